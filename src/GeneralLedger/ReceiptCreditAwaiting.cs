@@ -1,0 +1,56 @@
+using Dallanix.Data;
+using Dallanix.Data.Models.DocumentModels;
+using Dallanix.Data.Models.Mongo;
+using Dallanix.Logic.Extensions;
+using Dallanix.Logic.Models;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Dallanix.Logic.GeneralLedger
+{
+    /// <summary>
+    /// Books the receipt's grand total as a credit while it is in Awaiting status and not deleted;
+    /// a receipt tied to a down payment credits a different account from one that is not.
+    /// </summary>
+    public class ReceiptCreditAwaiting : IRuleEngine<Receipt, MongoDocument>
+    {
+        private int rowAffected;
+        private IBookOfAccountService<Receipt, MongoDocument> _bookService;
+        private List<Rule> rules;
+
+        public ReceiptCreditAwaiting(IBookOfAccountService<Receipt, MongoDocument> bookService)
+        {
+            _bookService = bookService;
+            rules = new List<Rule>
+            {
+                new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, ((int)Status.Awaiting).ToString()),
+                new Rule("Current.IsDelete", System.Linq.Expressions.ExpressionType.Equal, "false"),
+            } ;
+        }
+
+        public void Compile(IDocumentModel<Receipt, MongoDocument> document,
+            IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Models.DocumentSummary documentSummary, int previouseStatus)
+        {
+
+            // This condition sits alongside Status == Awaiting, so the rule fires only when
+            // previouseStatus is also Awaiting.
+            rules.Add(new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, ((int)previouseStatus).ToString()));
+
+            if (RuleEngine.CompileRule(rules).All(rule => rule.Invoke(document)))
+            {
+                // Any one DownPayment reference is enough to choose account 101; without one, the
+                // credit goes to account 116.
+                if (document.Current.DocumentReferences.Where(r => r.ReferenceDocumentType == DocumentTypes.DownPayment).FirstOrDefault() != null)
+                {
+                    _bookService.AddCredit(document, _systemChartOfAccounts[101], documentSummary.GrandTotal);
+                }
+                else
+                {
+                    _bookService.AddCredit(document, _systemChartOfAccounts[116], documentSummary.GrandTotal);
+                }
+            }
+
+
+        }
+    }
+}

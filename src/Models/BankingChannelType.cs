@@ -1,0 +1,25 @@
+namespace Dallanix.Logic.Models
+{
+    /// <summary>
+    /// Numeric values are fixed; changing them breaks stored records.
+    /// </summary>
+    public enum BankingChannelType
+    {
+        /// <summary>
+        /// Zero is the default for an unset field.
+        /// </summary>
+        Empty = 0,
+
+        BankAccount = 1,
+
+        PettyCash = 3,
+
+        Cheque = 5,
+
+        CreditCard = 7,
+
+        OtherChannel = 9,
+
+        OtherBank = 11
+    }
+}

@@ -1,0 +1,15 @@
+using Dallanix.Logic.Exceptions;
+using Dallanix.Logic.Services.DAO;
+
+namespace Dallanix.Logic.Models
+{
+    /// <summary>
+    /// Default sell and buy accounts for one non-inventory product type.
+    /// </summary>
+    public class ProdcutNonInventoryDefaultCOA
+    {
+        public ProductNonInventoryType ProductNonInventoryType { get; set; }
+        public long SellChartOfAccountId { get; set; }
+        public long BuyChartOfAccountId { get; set; }
+    }
+}
