@@ -5,7 +5,6 @@ using Dallanix.Data;
 using Dallanix.Logic.Extensions;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Models;
-using Elastic.Apm.Api;
 using Dallanix.Logic.Helpers;
 
 namespace Dallanix.Logic.Logics

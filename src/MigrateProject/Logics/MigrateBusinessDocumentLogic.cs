@@ -3,7 +3,6 @@ using Core.Exceptions;
 using Core.Interface;
 using Core.Util;
 using Core.Util.Message;
-using Elastic.Apm.Api;
 using Dallanix.Core;
 using Dallanix.Core.Security;
 using Dallanix.CurrentProfile;

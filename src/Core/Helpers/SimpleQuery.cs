@@ -1,0 +1,6 @@
+namespace Core.Helpers
+{
+    public class SimpleQuery
+    {
+    }
+}

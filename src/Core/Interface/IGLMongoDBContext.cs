@@ -1,0 +1,6 @@
+namespace Core.Interface
+{
+    public interface IGLMongoDBContext
+    {
+    }
+}

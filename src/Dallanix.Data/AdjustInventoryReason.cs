@@ -1,0 +1,9 @@
+namespace Dallanix.Data
+{
+    public enum AdjustInventoryReason
+    {
+        InventoryIncrease,
+        None,
+        Other
+    }
+}

@@ -1,0 +1,12 @@
+namespace Dallanix.Data
+{
+    public enum BatchTaxFilingStatus
+    {
+        Completed,
+        Filed,
+        Filing,
+        Paid,
+        Submitted,
+        Unpaid
+    }
+}

@@ -1,0 +1,17 @@
+namespace Dallanix.Data
+{
+    public enum ChartOfAccountCategory
+    {
+        Asset,
+        CostOfSales,
+        EXPENSES,
+        Equity,
+        Expense,
+        Expenses,
+        Liabilities,
+        Liability,
+        OtherExpenses,
+        REVENUES,
+        Revenue
+    }
+}

@@ -1,0 +1,11 @@
+namespace Dallanix.Data
+{
+    public enum ContactTypes
+    {
+        All,
+        Customer,
+        Customers,
+        Suppliers,
+        Vendor
+    }
+}

@@ -1,0 +1,40 @@
+namespace Dallanix.Data
+{
+    public enum CreditNoteStatus
+    {
+        Approved,
+        Awaiting,
+        CLAIMED,
+        Canceled,
+        Cancelled,
+        CancelledFinished,
+        CarryForward,
+        Closed,
+        Complete,
+        DeductedFromBN,
+        DefaultOp,
+        Delete,
+        Deleted,
+        Draft,
+        Finished,
+        IsFullPaid,
+        IsPartialCredit,
+        IsPartialPaid,
+        Outstanding,
+        Paid,
+        Partial,
+        Posted,
+        Processing,
+        Received,
+        Referenced,
+        Sent,
+        Unpaid,
+        VOIDED,
+        Viewed,
+        Void,
+        Voided,
+        Waiting,
+        WaitingCreditNote,
+        WaitingForPayment
+    }
+}

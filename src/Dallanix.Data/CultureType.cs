@@ -1,0 +1,19 @@
+namespace Dallanix.Data
+{
+    public enum CultureType
+    {
+        EN,
+        En,
+        EnUS,
+        English,
+        ForeignLanguage,
+        LocalLanguage,
+        TH,
+        TN,
+        Th,
+        ThTH,
+        Thai,
+        en,
+        th
+    }
+}

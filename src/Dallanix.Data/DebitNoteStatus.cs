@@ -1,0 +1,39 @@
+namespace Dallanix.Data
+{
+    public enum DebitNoteStatus
+    {
+        Approved,
+        Awaiting,
+        CLAIMED,
+        Cancel,
+        Canceled,
+        Cancelled,
+        CancelledFinished,
+        Closed,
+        Complete,
+        CompletedLinking,
+        Create,
+        Created,
+        DefaultOp,
+        Draft,
+        Finished,
+        IsFullPaid,
+        IsPartialCredit,
+        IsPartialPaid,
+        Outstanding,
+        PAID,
+        PAID_TRANSACTION_FEE_APPLIED,
+        Paid,
+        PartialLinking,
+        PartialPaid,
+        ReadjustCOAPayment,
+        ReadjustCOARef,
+        Received,
+        UsedInUpgradeBN,
+        VOIDED,
+        Viewed,
+        Void,
+        Waiting,
+        WaitingDebitNote
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dallanix.Data.Exceptions
+{
+    public class PermissionExceptionCode
+    {
+    }
+}

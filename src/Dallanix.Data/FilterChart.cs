@@ -1,0 +1,12 @@
+namespace Dallanix.Data
+{
+    public enum FilterChart
+    {
+        NinetyDay,
+        OneHundredEightyDay,
+        SixtyDay,
+        ThirtyDay,
+        ThisYear,
+        ThreeHundredSixtyFiveDay
+    }
+}

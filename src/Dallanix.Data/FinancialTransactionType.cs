@@ -1,0 +1,10 @@
+namespace Dallanix.Data
+{
+    public enum FinancialTransactionType
+    {
+        CREDIT,
+        Credit,
+        DEBIT,
+        Debit
+    }
+}

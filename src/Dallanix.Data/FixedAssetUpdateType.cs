@@ -1,0 +1,11 @@
+namespace Dallanix.Data
+{
+    public enum FixedAssetUpdateType
+    {
+        Add,
+        CancelAsset,
+        Delete,
+        Destroy,
+        Edit
+    }
+}

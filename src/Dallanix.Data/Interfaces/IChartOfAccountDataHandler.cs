@@ -1,0 +1,6 @@
+namespace Dallanix.Data.Interfaces
+{
+    public interface IChartOfAccountDataHandler
+    {
+    }
+}

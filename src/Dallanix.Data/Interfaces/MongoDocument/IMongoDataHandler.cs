@@ -1,0 +1,6 @@
+namespace Dallanix.Data.Interfaces.MongoDocument
+{
+    public interface IMongoDataHandler<T, TContext>
+    {
+    }
+}

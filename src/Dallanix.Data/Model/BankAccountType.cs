@@ -1,0 +1,11 @@
+namespace Dallanix.Data.Model
+{
+    public enum BankAccountType
+    {
+        Current,
+        FixedDeposit,
+        None,
+        Saving,
+        Savings
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dallanix.Data.Models
+{
+    public partial class CashInvoice : Dallanix.Data.IPayableDocument
+    {
+    }
+}

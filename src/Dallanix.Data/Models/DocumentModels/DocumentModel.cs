@@ -1,0 +1,6 @@
+namespace Dallanix.Data.Models.DocumentModels
+{
+    public class DocumentModel<T, TJson>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dallanix.Data.Models.DocumentModels
+{
+    public interface IDocumentModel<T, TJson>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dallanix.Data.Models.SimpleModel
+{
+    public class SimpleList<T>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dallanix.Data.Mongo
+{
+    public class MongoDBContext
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Dallanix.Data
+{
+    public enum PackageStatus
+    {
+        CANCELED,
+        EXPIRED,
+        PAID,
+        REJECTED,
+        WAIT_CONFIRMED
+    }
+}

@@ -1,0 +1,36 @@
+namespace Dallanix.Data
+{
+    public enum PartialPaymentMethod
+    {
+        AMOUNT,
+        AfterTotal,
+        Auto,
+        BatchPayment,
+        CumulativePartialPayment,
+        CustomReceive,
+        DirectWithhold,
+        Discount,
+        Full,
+        INVOICE_CLOSED,
+        Manual,
+        NONE,
+        NoPartialPayment,
+        Normal,
+        NotCollectRemaining,
+        PartialAmount,
+        PartialsByPercent,
+        PartialsByQuantity,
+        Price,
+        PriceAndPayment,
+        Product,
+        Quantity,
+        SevenPlusThree,
+        TaxCreditNote,
+        WholeDocument,
+        WithAllData,
+        WithAllLines,
+        _1,
+        _3,
+        percent
+    }
+}

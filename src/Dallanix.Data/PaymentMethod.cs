@@ -1,0 +1,39 @@
+namespace Dallanix.Data
+{
+    public enum PaymentMethod
+    {
+        BankAccount,
+        BankTransfer,
+        CARD,
+        CASH,
+        CHEQUE,
+        Card,
+        Cash,
+        Check,
+        Cheque,
+        ChequePaid,
+        Cod,
+        Credit,
+        CreditCard,
+        CreditCardDebitCard,
+        CreditCardPaid,
+        CreditCharge,
+        Creditcard,
+        Credited,
+        DebitNoteDeposit,
+        Debt,
+        DirectTransferBankTransfer,
+        Nothing,
+        OTHERCHANNELS,
+        Other,
+        OtherChannel,
+        PETTYCASH,
+        Paypal,
+        PettyCash,
+        SmartWHT,
+        TRANS,
+        Transfer,
+        TransferMoney,
+        VisaMaster
+    }
+}

@@ -1,0 +1,11 @@
+namespace Dallanix.Data
+{
+    public enum Platform
+    {
+        Android,
+        Web,
+        dekstop,
+        iOS,
+        mobile
+    }
+}

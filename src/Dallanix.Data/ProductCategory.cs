@@ -1,0 +1,6 @@
+namespace Dallanix.Data
+{
+    public partial class ProductCategory : Dallanix.Data.Interfaces.ICategory
+    {
+    }
+}

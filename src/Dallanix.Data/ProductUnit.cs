@@ -1,0 +1,6 @@
+namespace Dallanix.Data
+{
+    public partial class ProductUnit : Dallanix.Data.Interfaces.ICategory
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace Dallanix.Data
+{
+    public enum ReceivableInvoiceStatus
+    {
+        Cancelled,
+        Draft,
+        Paid,
+        Upgraded,
+        WaitingForPayment,
+        WaitingPayment
+    }
+}

@@ -1,0 +1,21 @@
+namespace Dallanix.Data
+{
+    public enum SupplierInvoiceStatus
+    {
+        Conflict,
+        Hilight,
+        Match,
+        NOREFUND,
+        None,
+        NotFiled,
+        Open,
+        PayAndFiled,
+        PendingToReceive,
+        RAW,
+        Receive,
+        Sending,
+        Value,
+        Wait,
+        Waiting
+    }
+}

@@ -1,0 +1,11 @@
+namespace Dallanix.Data
+{
+    public enum VatTypes
+    {
+        None,
+        Nonvat,
+        Vat7,
+        VatSale,
+        ZeroRate
+    }
+}

@@ -1,0 +1,11 @@
+namespace Dallanix.Data
+{
+    public enum WithholdingTaxStatus
+    {
+        Complete,
+        Deleted,
+        Draft,
+        Invoiced,
+        Pending
+    }
+}

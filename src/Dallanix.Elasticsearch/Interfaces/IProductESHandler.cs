@@ -1,0 +1,6 @@
+namespace Dallanix.Elasticsearch.Interfaces
+{
+    public interface IProductESHandler<T>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dallanix.Elasticsearch.Models
+{
+    public class ProductESModel
+    {
+    }
+}

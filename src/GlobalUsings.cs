@@ -1,0 +1,2 @@
+global using Dallanix.Data;
+global using Core.Helpers;

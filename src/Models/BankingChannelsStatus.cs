@@ -1,0 +1,12 @@
+namespace Dallanix.Logic.Models
+{
+    public enum BankingChannelsStatus
+    {
+        Activated,
+        Active,
+        Cancel,
+        Enable,
+        Enabled,
+        WaitApprove
+    }
+}

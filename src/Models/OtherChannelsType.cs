@@ -1,0 +1,8 @@
+namespace Dallanix.Logic.Models
+{
+    public enum OtherChannelsType
+    {
+        Deposit,
+        WithHoldingTax
+    }
+}

@@ -1,0 +1,10 @@
+namespace Dallanix.Logic.Models
+{
+    public enum PaymentChannelsType
+    {
+        BankTransfer,
+        BurCMR,
+        BurRN,
+        BurTP
+    }
+}
