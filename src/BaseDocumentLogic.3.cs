@@ -11,20 +11,12 @@ using Dallanix.Data.Interfaces.MongoDocument;
 using Dallanix.Data.Interfaces.Redis;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Mongo;
-using Dallanix.Logic.Infos;
 using Dallanix.Logic.Models;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using static Dallanix.Logic.Constants.DocumentConstants;
-using Dallanix.Logic.Constants;
-using Dallanix.Logic.Handlers.Accounting;
-using Dallanix.Logic.Handlers.Accounting.Living.AccountingSaving;
-using Dallanix.Logic.Handlers.Sales;
 using Dallanix.Logic.Interfaces;
-using Dallanix.Logic.MongoDocument.MongoDashboards;
 using Core.Interface;
-using Dallanix.Logic.Handlers.Inventories;
-using Dallanix.Logic.Handlers.WebSocket;
 using Core;
 
 namespace Dallanix.Logic

@@ -1,8 +1,6 @@
 using Core.Helper;
 using Core.Interface;
 using Elastic.Apm.Api;
-using Dallanix.CompileRules.Interfaces;
-using Dallanix.CompileRules.Models;
 using Dallanix.CurrentProfile;
 using Dallanix.Data;
 using Dallanix.Data.Commons;
@@ -23,9 +21,7 @@ using Dallanix.Logic.Extensions;
 using Dallanix.Logic.GeneralLedger;
 using Dallanix.Logic.Helpers;
 using Dallanix.Logic.Interfaces;
-using Dallanix.Logic.MongoLogic;
 using Dallanix.Logic.Models;
-using Dallanix.Logic.Resources.Jobs;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using MongoDB.Bson;
 using Newtonsoft.Json;

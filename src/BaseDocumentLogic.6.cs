@@ -9,8 +9,6 @@ using Dallanix.Data.Mongo;
 using Dallanix.Logic.Helpers;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Interfaces.Document;
-using Dallanix.Logic.Interfaces.Documents;
-using Dallanix.Logic.Interfaces.Payment;
 using Dallanix.Logic.Models;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Dallanix.Data.Extensions;

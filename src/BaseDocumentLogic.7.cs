@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Dallanix.Core.Caches;
-using Dallanix.Core.Exceptions.Log;
-using Dallanix.Core.Extensions;
 using Dallanix.CurrentProfile;
 using Dallanix.Data;
 using Dallanix.Data.Extensions;

@@ -1,12 +1,10 @@
 using Core.API.ElasticSearch.Interface;
-using DallaNix;
 using Dallanix.APIClient;
 using Dallanix.Data;
 using Dallanix.Data.Interfaces.MongoDocument;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
-using Dallanix.Logic.BusinessSummaryAdapter;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Interfaces.Document;
 using Dallanix.Logic.Interfaces.GeneralLedger;
@@ -15,15 +13,12 @@ using Dallanix.Logic.Logics;
 using Dallanix.Logic.Logics.Documents;
 using Dallanix.Logic.Models;
 using Dallanix.Logic.Models.Grids;
-using Dallanix.Logic.Models.GL;
 using Dallanix.Logic.Services;
 using Dallanix.WebSocket.Interface;
 using Nancy;
 using Nancy.Bootstrapper;
-using Nancy.ErrorHandling;
 using Nancy.TinyIoc;
 using Nancy.ViewEngines;
-using Nancy.ViewEngines.Razor;
 using Dallanix.Logic.GeneralLedger;
 using Dallanix.Data.Handlers;
 using Dallanix.Data.Handlers.Documents;
@@ -42,9 +37,7 @@ using Dallanix.Logic.Services.Document;
 using Dallanix.Data.Handlers.BankingChannels;
 using Dallanix.Logic.Services.Redis;
 using Dallanix.Logic.Decorators;
-using Dallanix.Logic.Services.Document.Readable;
 using Dallanix.Logic.Services.Document.PayableDocumentService;
-using Dallanix.Logic.Services.Document.PayableDocumentService.Readable;
 using Dallanix.Logic.GeneralLedger.Rules;
 
 namespace Dallanix.Logic

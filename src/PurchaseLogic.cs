@@ -12,8 +12,6 @@ using Dallanix.Elasticsearch.Interfaces;
 using Dallanix.Logic.Adapters;
 using Dallanix.Logic.Exceptions;
 using Dallanix.Logic.GeneralLedger;
-using Dallanix.Logic.Helpers.Documents.Purchase;
-using Dallanix.Logic.Helpers.XamrinMessage;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Interfaces.Document;
 using Dallanix.WebSocket;

@@ -12,7 +12,6 @@ using Dallanix.Logic.Adapters;
 using Dallanix.Logic.GeneralLedger;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Interfaces.Document;
-using Dallanix.Logic.Interfaces.Report.ShowFilter;
 using Dallanix.Logic.Interfaces.Service;
 using Dallanix.WebSocket;
 using MongoDB.Bson;

@@ -13,7 +13,6 @@ using Dallanix.Logic.Adapters;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Interfaces.Document;
 using Dallanix.Logic.GeneralLedger;
-using Dallanix.Logic.Interfaces.Report.ShowFilter;
 using Dallanix.CurrentProfile;
 using Core.Interface;
 using System.Threading.Tasks;

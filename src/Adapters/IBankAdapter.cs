@@ -1,7 +1,6 @@
 using Dallanix.APIClient.Models;
 using Dallanix.Data.Handlers;
 using Dallanix.Data.Handlers.Bank;
-using Dallanix.Framework;
 using MongoDB.Bson;
 using System.Xml.Serialization;
 using Dallanix.Data.Models;

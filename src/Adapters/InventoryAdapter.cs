@@ -7,10 +7,7 @@ using Dallanix.Logic.Interfaces;
 using MongoDB.Bson;
 using System.Collections.Generic;
 using Dallanix.Data;
-using Dallanix.Core.Interface;
 using Dallanix.Data.Models;
-using Dallanix.Redis;
-using Dallanix.Core;
 
 namespace Dallanix.Logic.Adapters
 {

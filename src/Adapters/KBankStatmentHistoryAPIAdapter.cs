@@ -5,8 +5,6 @@ using Dallanix.Data.Handlers;
 using Dallanix.Data.Handlers.Documents;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.Mongo;
-using Dallanix.Framework;
-using Dallanix.Logic.Helper;
 using MongoDB.Driver;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Dallanix.Framework;
 
 namespace Dallanix.Logic.Exceptions
 {

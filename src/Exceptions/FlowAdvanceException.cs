@@ -1,4 +1,3 @@
-using Dallanix.Core;
 using Dallanix.Data;
 using Dallanix.Data.Exceptions;
 using Dallanix.Logic.Helpers;

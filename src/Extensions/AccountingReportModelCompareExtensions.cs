@@ -1,4 +1,3 @@
-using Dallanix.Logic.GeneralLedger.Extensions;
 using Dallanix.Logic.GeneralLedger.Models;
 using Dallanix.Logic.Helpers;
 using System;

@@ -1,6 +1,5 @@
 using Dallanix.Data;
 using Dallanix.Data.Interfaces;
-using Dallanix.Logic.Invoicing.BusinessEnums;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -5,7 +5,6 @@ using Dallanix.Data.Interfaces.Document;
 using Dallanix.Data.Interfaces.MongoDocument;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.Mongo;
-using Dallanix.Logic.Common;
 using Dallanix.Logic.Exceptions;
 using Dallanix.Logic.Helpers;
 

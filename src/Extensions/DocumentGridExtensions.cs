@@ -18,7 +18,6 @@ using Document = Dallanix.Data.Models.Mongo.MongoDocument;
 
 namespace Dallanix.Logic.Extensions
 {
-    using Data.Extensions;
 
     public static class DocumentGridExtensions
     {

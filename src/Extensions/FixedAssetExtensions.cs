@@ -9,6 +9,7 @@ using Dallanix.Logic.Models;
 using System.Linq;
 using Newtonsoft.Json;
 using Dallanix.Elasticsearch.Extensions;
+using DepreciationDetail = Dallanix.Data.Models.DepreciationDetail;
 
 namespace Dallanix.Logic.Extensions
 {

@@ -4,7 +4,6 @@ using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Extensions;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Models;
-using Dallanix.Worker.GeneralLedger.GL.Engine;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,6 @@ using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Extensions;
 using Dallanix.Logic.Models;
-using Dallanix.Worker.GeneralLedger.GL.Engine;
 using MongoDB.Driver;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using Dallanix.Data;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Models;
-using Dallanix.Worker.GeneralLedger.GL.Engine;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,6 @@ using Dallanix.Data.Interfaces.Document;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Logic.Interfaces;
-using Dallanix.Worker.GeneralLedger.GL.Engine;
 using System;
 using System.Collections.Generic;
 using MongoDB.Driver;

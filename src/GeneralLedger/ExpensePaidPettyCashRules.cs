@@ -3,7 +3,6 @@ using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Extensions;
-using Dallanix.Logic.Helper.Constants;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Models;
 using System;

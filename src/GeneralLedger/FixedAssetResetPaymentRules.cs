@@ -25,7 +25,7 @@ namespace Dallanix.Logic.GeneralLedger
             _bookService = bookService;
         }
 
-        public void Compile(IDocumentModel<FixedAsset, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Models.DocumentSummary documentSummary, int previouseStatus)
+        public void Compile(IDocumentModel<FixedAsset, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Logic.Models.DocumentSummary documentSummary, int previouseStatus)
         {
             var Rules = RuleEngine.CompileRule(rules);
             

@@ -1,5 +1,3 @@
-using Dallanix.Common.Domain;
-using Dallanix.Common.Utilities;
 using Dallanix.Data;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;

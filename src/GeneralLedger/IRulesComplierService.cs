@@ -2,8 +2,6 @@ using Dallanix.Data;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Mongo;
 using Dallanix.Data.Shared;
-using Dallanix.Logic.GeneralLedger.RuleEngines;
-using Dallanix.Logic.GeneralLedger.RuleEngines.Processors;
 
 namespace Dallanix.Logic.GeneralLedger
 {

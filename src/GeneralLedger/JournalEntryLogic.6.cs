@@ -1,5 +1,4 @@
 using Dallanix.Data;
-using Dallanix.Constant;
 using Dallanix.Logic.Helpers;
 using Dallanix.Data.Handlers;
 using Dallanix.CurrentProfile;
@@ -9,10 +8,8 @@ using System.Linq;
 using Dallanix.Data.Interfaces;
 using Dallanix.WebSocket;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
-using Dallanix.Constants.Enums;
 using Dallanix.Logic.GeneralLedger.Interfaces;
 using System.Transactions;
-using Dallanix.Constants;
 
 namespace Dallanix.Logic.GeneralLedger
 {

@@ -3,16 +3,13 @@ using Dallanix.Data;
 using Dallanix.Data.Enums;
 using Dallanix.Data.Interfaces;
 using Dallanix.Logic.GeneralLedger.Interfaces;
-using Dallanix.Logic.Main.Parameters;
 using Core.Extensions;
 using Dallanix.CurrentProfile;
-using Dallanix.Logic.General;
 using MongoDB.Bson;
 using Dallanix.Data.Models;
 using Newtonsoft.Json;
 using Dallanix.Data.Constants;
 using System.Data.Entity;
-using Dallanix.Logic.Systems.Logger;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using CategoryExtensions = Core.Extensions.CategoryExtensions;
 

@@ -29,7 +29,7 @@ namespace Dallanix.Logic.GeneralLedger
         }
 
         public void Compile(IDocumentModel<Receipt, MongoDocument> document,
-            IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Models.DocumentSummary documentSummary, int previouseStatus)
+            IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Logic.Models.DocumentSummary documentSummary, int previouseStatus)
         {
 
             // This condition sits alongside Status == Awaiting, so the rule fires only when

@@ -2,7 +2,6 @@ using Dallanix.Data;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.GeneralLedger.Models;
 using Dallanix.Logic.Interfaces;
-using Dallanix.Logic.Models.SMTPTemplets;
 
 namespace Dallanix.Logic.GeneralLedger
 {

@@ -31,7 +31,7 @@ namespace Dallanix.Logic.GeneralLedger
             };
         }
 
-        public void Compile(Data.Models.DocumentModels.IDocumentModel<Data.Invoice, Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, Enum.CreateUpdateMode mode, Models.DocumentSummary documentSummary, int previouseStatus)
+        public void Compile(Data.Models.DocumentModels.IDocumentModel<Data.Invoice, Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Logic.Models.DocumentSummary documentSummary, int previouseStatus)
         {
             // The previous-status rule is appended per call and accumulates on a reused instance.
             this._rules.Add(new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()));
@@ -77,7 +77,7 @@ namespace Dallanix.Logic.GeneralLedger
             };
         }
 
-        public void Compile(Data.Models.DocumentModels.IDocumentModel<Data.Invoice, Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, Enum.CreateUpdateMode mode, Models.DocumentSummary documentSummary, int previouseStatus)
+        public void Compile(Data.Models.DocumentModels.IDocumentModel<Data.Invoice, Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Logic.Models.DocumentSummary documentSummary, int previouseStatus)
         {
             // Appended per call; status rules accumulate on a reused instance.
             this._rules.Add(new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()));

@@ -27,7 +27,7 @@ namespace Dallanix.Logic.GeneralLedger
             };
         }
 
-        public void Compile(Data.Models.DocumentModels.IDocumentModel<Invoice, Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, Enum.CreateUpdateMode mode, Models.DocumentSummary documentSummary, int previouseStatus)
+        public void Compile(Data.Models.DocumentModels.IDocumentModel<Invoice, Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Logic.Models.DocumentSummary documentSummary, int previouseStatus)
         {
             if (document.CurrentJson != null)
             {

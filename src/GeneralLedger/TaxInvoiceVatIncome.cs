@@ -25,7 +25,7 @@ namespace Dallanix.Logic.GeneralLedger
             };
         }
         
-        public void Compile(Data.Models.DocumentModels.IDocumentModel<Invoice, Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, Enum.CreateUpdateMode mode, Models.DocumentSummary documentSummary, int previouseStatus)
+        public void Compile(Data.Models.DocumentModels.IDocumentModel<Invoice, Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Logic.Models.DocumentSummary documentSummary, int previouseStatus)
         {
             // Each call appends another status rule, so a reused instance matches only while all
             // added statuses are equal.

@@ -30,7 +30,7 @@ namespace Dallanix.Logic.GeneralLedger
             };
         }
 
-        public void Compile(Data.Models.DocumentModels.IDocumentModel<Data.Invoice, Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, Enum.CreateUpdateMode mode, Models.DocumentSummary documentSummary, int previouseStatus)
+        public void Compile(Data.Models.DocumentModels.IDocumentModel<Data.Invoice, Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Logic.Models.DocumentSummary documentSummary, int previouseStatus)
         {
             var matched = RuleEngine.CompileRule<Data.Models.DocumentModels.IDocumentModel<Data.Invoice, Data.Models.Mongo.MongoDocument>>(this._rules).All(rule => rule(document));
             // GLdocumentType and DocumentDate are not set here, so this debit uses whatever the

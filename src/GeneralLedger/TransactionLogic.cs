@@ -2,10 +2,6 @@ using Dallanix.CurrentProfile;
 using Dallanix.Data;
 using Dallanix.Data.Enums;
 using Dallanix.Data.Interfaces;
-using Dallanix.Logic.General.Params;
-using Dallanix.Logic.GeneralLedger.Params;
-using Dallanix.Logic.Main.Models;
-using Dallanix.Logic.Main.Parameters;
 
 namespace Dallanix.Logic.GeneralLedger
 {

@@ -1,5 +1,4 @@
 #region Using Directives
-using Elastic.Apm.Api;
 using Dallanix.Data;
 using Dallanix.Data.Default;
 using Dallanix.Data.Extensions;

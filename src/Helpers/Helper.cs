@@ -10,7 +10,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Transactions;
 using System.Web;
-using System.Web.Configuration;
 using Core;
 using System.Drawing.Drawing2D;
 using Amazon.Lambda;

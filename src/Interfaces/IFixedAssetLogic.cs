@@ -6,7 +6,6 @@ using Dallanix.Data;
 using Dallanix.Data.Handlers.Documents;
 using Dallanix.Data.Models;
 using Dallanix.Logic.Models;
-using Common.Util;
 using Dallanix.APIClient;
 using Dallanix.APIClient.Models;
 using Dallanix.Data.Models.Mongo;

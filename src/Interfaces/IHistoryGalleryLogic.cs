@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DallaNix.Util;
 using Dallanix.Data.Handlers.Documents;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.SimpleModel;

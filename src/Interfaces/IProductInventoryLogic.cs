@@ -6,7 +6,6 @@ using Dallanix.Data.MongoDocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Models;
 using Dallanix.Logic.Services;
-using DallaNix.Util;
 using Dallanix.Data.Models;
 using MongoDB.Bson;
 

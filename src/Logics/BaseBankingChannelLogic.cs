@@ -3,7 +3,6 @@ using Dallanix.Data.Exceptions;
 using Dallanix.Data.Handlers;
 using Dallanix.Logic.Exceptions;
 using Dallanix.Logic.Interfaces;
-using Dallanix.Logic.Mappers;
 using Dallanix.Logic.Models;
 using MongoDB.Driver;
 using System;

@@ -1,6 +1,5 @@
 #region
 
-using Absolute.Logging.Messages;
 using Elastic.Apm.Api;
 using Dallanix.Data;
 using Dallanix.Data.Elasticsearch.Models;
@@ -13,12 +12,9 @@ using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Data.Utility;
-using Dallanix.Logic.Composition.RulePattern;
 using Dallanix.Logic.Extensions;
 using Dallanix.Logic.GeneralLedger.Rules;
-using Dallanix.Logic.Managers;
 using Dallanix.Logic.Models;
-using Dallanix.Logic.Publics;
 using Dallanix.Logic.Services;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Logics.Payments;

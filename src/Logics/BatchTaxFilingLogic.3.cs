@@ -9,7 +9,6 @@ using Dallanix.Data.Interfaces;
 using Dallanix.Data.Models.UnifiedDocument;
 using Dallanix.Logic.Logics;
 using MongoDB.Driver;
-using Nancy.Extensions;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.MasterData;
 using Dallanix.Data.Models.Mongo;

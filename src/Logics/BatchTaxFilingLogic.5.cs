@@ -5,10 +5,8 @@ using System.Data.Entity;
 using System.Linq;
 using Dallanix.Data;
 using Dallanix.Data.Interfaces;
-using Dallanix.Logic.Helpers.Collection;
 using System.Linq.Expressions;
 using Dallanix.Data.Models;
-using Dallanix.Logic.Helpers.Extension;
 using PagedList;
 
 namespace Dallanix.Logic.Logics

@@ -4,9 +4,7 @@ using System.Data.Entity;
 using System.Linq;
 using Dallanix.Data;
 using Dallanix.Data.Interfaces;
-using Dallanix.Logic.Helpers.Collection;
 using System.Linq.Expressions;
-using Dallanix.Logic.Helpers.Extension;
 using PagedList;
 
 namespace Dallanix.Logic.Logics

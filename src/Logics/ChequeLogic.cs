@@ -10,7 +10,6 @@ using Dallanix.CurrentProfile;
 using Dallanix.Logic.Exceptions;
 using Dallanix.Data.Exceptions;
 using Dallanix.Logic.Helpers;
-using Dallanix.Logic.Constants;
 
 namespace Dallanix.Logic.Logics
 {

@@ -7,8 +7,6 @@ using Dallanix.Logic.Exceptions;
 using Dallanix.Logic.Helpers;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Models;
-using Dallanix.Logic.Validators;
-using Dallanix.Utilities;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using System;
 using System.Collections.Generic;

@@ -20,6 +20,7 @@ using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Dallanix.Logic.Exceptions;
 using Dallanix.Data.Handlers.Documents;
 using PagedList;
+using DepreciationDetail = Dallanix.Data.Models.DepreciationDetail;
 
 namespace Dallanix.Logic.Logics
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Dallanix.Common.Libraries;
 using Dallanix.Data;
 using Dallanix.Data.Exceptions;
 using Dallanix.Data.Handlers;

@@ -4,7 +4,6 @@ using Dallanix.Data.Models;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Data.Models.Sql;
 using Dallanix.Data.Resources;
-using Dallanix.Logic.Daemons.Services;
 using Dallanix.Logic.Exceptions;
 using Dallanix.Logic.Helpers;
 using Dallanix.Logic.Interfaces;

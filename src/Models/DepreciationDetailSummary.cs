@@ -7,7 +7,7 @@ namespace Dallanix.Logic.Models
     /// </summary>
     public class DepreciationDetailSummary
     {
-        public DepreciationDetail DepreciationDetail { get; set; }
+        public Data.Models.DepreciationDetail DepreciationDetail { get; set; }
         public decimal MonthDepreciationAmount { get; set; }
     }
 }

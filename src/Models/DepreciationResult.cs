@@ -2,7 +2,6 @@ using Dallanix.Data;
 using Dallanix.Data.Models;
 using System;
 using System.Collections.Generic;
-using Dallanix.Logic.Attributes;
 using Newtonsoft.Json;
 
 namespace Dallanix.Logic.Models

@@ -4,7 +4,6 @@ using Dallanix.Data;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Data.Repositories;
-using Dallanix.Logic.Providers;
 
 namespace Dallanix.Logic.Models
 {

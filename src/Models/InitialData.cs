@@ -1,5 +1,4 @@
 using Dallanix.Logic.Exceptions;
-using Dallanix.Logic.Services.DAO;
 using System;
 using System.Collections.Generic;
 

@@ -9,16 +9,11 @@ namespace Dallanix.Logic.Services
     using Dallanix.Logic.Interfaces;
     using Dallanix.Logic.Logics;
     using Dallanix.Logic.Models;
-    using Dallanix.Logic.Models.Backoffice.BankList;
-    using Dallanix.Logic.Models.Backoffice.DocumentNameTemplate;
-    using Dallanix.Logic.Models.AutoBilling;
-    using Dallanix.Logic.ValueObjects;
     using Helpers;
     using Core;
     using System.Data.SqlClient;
     using Newtonsoft.Json;
     using System.Threading.Tasks;
-    using ElasticsearchExtension.Models.Document;
 
     /// <summary>
     /// Serves the banking-channel lists for the current company, caching each list shape in Redis

@@ -5,7 +5,6 @@ using Dallanix.Data.Extensions;
 using Dallanix.Data.Resources;
 using Dallanix.Logic;
 using Dallanix.Logic.Interfaces;
-using Dallanix.Website.Models;
 using MongoDB.Bson;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using Dallanix.Data;
 using Dallanix.Data.Extensions;
 using Dallanix.Logic;
 using Dallanix.Logic.Models;
-using Dallanix.Website.Models;
 using System.Collections.Generic;
 
 namespace Dallanix.Logic.Services

@@ -4,8 +4,6 @@ using System.Linq;
 using MongoDB.Driver;
 using Dallanix.Data;
 using Dallanix.Data.Exceptions;
-using Dallanix.Environment;
-using Dallanix.MongoHelper.Interfaces;
 using Dallanix.Logic.Models;
 using Dallanix.Data.Models;
 using Dallanix.Logic.Helpers;

@@ -1,6 +1,5 @@
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Interfaces.Service;
-using Dallanix.Logic.Models.Redis;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using StackExchange.Redis;
 using System;

@@ -433,37 +433,9 @@ namespace MongoServer
             BsonValue target = command[0];
             List<BsonDocument> input = target.IsString ? Documents(db, target.AsString).ToList() : new List<BsonDocument>();
             BsonArray pipeline = command.GetValue("pipeline", new BsonArray()).AsBsonArray;
-            BsonValue last = pipeline.Count > 0 ? pipeline[pipeline.Count - 1] : null;
-            if (last != null && (last.AsBsonDocument.Contains("$out") || last.AsBsonDocument.Contains("$merge")))
-            {
-                return OutputStage(db, input, pipeline, last.AsBsonDocument);
-            }
             List<BsonDocument> results = Aggregation.Run(store, db, input, pipeline);
             string ns = db + "." + (target.IsString ? target.AsString : "$cmd.aggregate");
             return CursorReply(ns, results, command);
-        }
-
-        // $out replaces the target collection with the results; $merge (simple form) upserts them by _id.
-        private BsonDocument OutputStage(string db, List<BsonDocument> input, BsonArray pipeline, BsonDocument last)
-        {
-            List<BsonDocument> results = Aggregation.Run(store, db, input, new BsonArray(pipeline.Take(pipeline.Count - 1)));
-            BsonValue spec = last[0];
-            string targetName = spec.IsString ? spec.AsString : spec.IsBsonDocument && spec["into"].IsString ? spec["into"].AsString : spec["into"]["coll"].AsString;
-            if (last.Contains("$out"))
-            {
-                store.GetCollection(db, targetName, true);
-                store.Databases[db][targetName] = new Collection();
-            }
-            Collection target = store.GetCollection(db, targetName, true);
-            foreach (BsonDocument result in results)
-            {
-                BsonDocument document = (BsonDocument)result.DeepClone();
-                if (!document.Contains("_id")) document.InsertAt(0, new BsonElement("_id", ObjectId.GenerateNewId()));
-                BsonDocument existing = target.Documents.FirstOrDefault(d => BsonOrder.Compare(d["_id"], document["_id"]) == 0);
-                if (existing != null) target.Replace(existing, document);
-                else target.Insert(document);
-            }
-            return Ok(new BsonDocument("cursor", new BsonDocument { { "firstBatch", new BsonArray() }, { "id", 0L }, { "ns", db + "." + targetName } }));
         }
 
         private BsonDocument ListDatabases(BsonDocument command)

@@ -51,7 +51,7 @@ namespace MongoServer
 
         private static readonly HashSet<string> NamedArguments = new HashSet<string>
         {
-            "$literal", "$cond", "$switch", "$filter", "$map", "$reduce", "$let", "$trim", "$ltrim", "$rtrim", "$regexMatch", "$dateToString"
+            "$literal", "$cond", "$switch", "$filter", "$map", "$reduce", "$let", "$trim", "$ltrim", "$rtrim", "$regexMatch", "$dateToString", "$dateTrunc"
         };
 
         private static BsonValue Operator(string name, BsonValue arg, BsonDocument root, Dictionary<string, BsonValue> vars)
@@ -263,6 +263,21 @@ namespace MongoServer
                         return format.Replace("%Y", date.ToString("yyyy")).Replace("%m", date.ToString("MM")).Replace("%d", date.ToString("dd"))
                             .Replace("%H", date.ToString("HH")).Replace("%M", date.ToString("mm")).Replace("%S", date.ToString("ss"))
                             .Replace("%L", date.ToString("fff")).Replace("%j", date.DayOfYear.ToString("000")).Replace("%%", "%");
+                    }
+                case "$dateTrunc":
+                    {
+                        BsonValue input = eval(arg["date"]);
+                        if (BsonOrder.IsNullOrMissing(input)) return BsonNull.Value;
+                        DateTime d = input.ToUniversalTime();
+                        switch (eval(arg["unit"]).AsString)
+                        {
+                            case "year": return new BsonDateTime(new DateTime(d.Year, 1, 1, 0, 0, 0, DateTimeKind.Utc));
+                            case "month": return new BsonDateTime(new DateTime(d.Year, d.Month, 1, 0, 0, 0, DateTimeKind.Utc));
+                            case "day": return new BsonDateTime(d.Date);
+                            case "hour": return new BsonDateTime(new DateTime(d.Year, d.Month, d.Day, d.Hour, 0, 0, DateTimeKind.Utc));
+                            case "minute": return new BsonDateTime(new DateTime(d.Year, d.Month, d.Day, d.Hour, d.Minute, 0, DateTimeKind.Utc));
+                            default: return new BsonDateTime(new DateTime(d.Year, d.Month, d.Day, d.Hour, d.Minute, d.Second, DateTimeKind.Utc));
+                        }
                     }
                 case "$toString": return BsonOrder.IsNullOrMissing(args[0]) ? BsonNull.Value : (BsonValue)ToText(args[0]);
                 case "$toInt": return BsonOrder.IsNullOrMissing(args[0]) ? BsonNull.Value : (BsonValue)(args[0].IsString ? int.Parse(args[0].AsString, CultureInfo.InvariantCulture) : args[0].ToInt32());

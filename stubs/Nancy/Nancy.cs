@@ -128,3 +128,21 @@ namespace Nancy.ViewEngines
     {
     }
 }
+
+namespace Nancy
+{
+    /// <summary>The application's root folder on disk.</summary>
+    public interface IRootPathProvider
+    {
+        string GetRootPath();
+    }
+
+    /// <summary>Nancy's default: the folder the application runs from.</summary>
+    public class DefaultRootPathProvider : IRootPathProvider
+    {
+        public string GetRootPath()
+        {
+            return AppDomain.CurrentDomain.BaseDirectory;
+        }
+    }
+}

@@ -1,14 +1,11 @@
 using Dallanix.Data;
 using Dallanix.Data.Models;
-using Dallanix.Logic.Commons;
 using Dallanix.Logic.Extensions;
 using Dallanix.Logic.Models;
 using Dallanix.Data.Models.DocumentModels;
-using Dallanix.Logic.Models.DocumentSummaries;
 using Dallanix.Data.Models.Products;
 using Dallanix.Logic.Service;
 using Dallanix.Logic.Interfaces;
-using Dallanix.Logic.Log;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Services;
 using Dallanix.Logic.GeneralLedger.Interfaces;

@@ -7,7 +7,6 @@ using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Extensions;
 using Dallanix.Logic.Models;
-using Dallanix.Logic.Rules;
 
 namespace Dallanix.Logic.GeneralLedger.Rules
 {

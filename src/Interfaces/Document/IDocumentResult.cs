@@ -3,7 +3,6 @@ using Dallanix.Data.Interfaces.MongoDocument;
 using Dallanix.Data.Mongo;
 using Dallanix.Data.MongoDocumentModels;
 using Dallanix.Logic.Models;
-using Dallanix.Logic.Models.MongoModel;
 using System;
 using System.Collections.Generic;
 namespace Dallanix.Logic.Interfaces.Document

@@ -9,7 +9,6 @@ using Dallanix.Logic.Helpers;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Models;
 using Dallanix.Logic.Models.BankingChannel;
-using Dallanix.Logic.Models.ChartOfAccount;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using System;

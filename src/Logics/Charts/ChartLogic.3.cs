@@ -1,9 +1,5 @@
 using Dallanix.Data;
-using Dallanix.Logic.BusinessModels;
 using Dallanix.Logic.Interfaces;
-using Dallanix.Logic.Model;
-using Dallanix.Repo;
-using Nancy.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,8 +1,6 @@
 using Dallanix.Data;
 using Dallanix.Logic;
-using Dallanix.Logic.Charts;
 using Dallanix.Logic.Logics.Charts;
-using Dallanix.Logic.Logics.Charts.Responses;
 
 namespace Dallanix.Logic.Logics.Charts
 {

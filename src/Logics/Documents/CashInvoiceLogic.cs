@@ -18,11 +18,9 @@ using Dallanix.Elasticsearch.Interfaces;
 using Dallanix.Logic.Adapters;
 using Dallanix.Logic.Exceptions;
 using Dallanix.Logic.GeneralLedger;
-using Dallanix.Logic.Helpers.Base;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Interfaces.Document;
 using Dallanix.Logic.Interfaces.Service;
-using Dallanix.Logic.Logics.Products;
 using Dallanix.Logic.Models;
 using Dallanix.WebSocket;
 using MongoDB.Bson;
@@ -32,7 +30,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Newtonsoft.Json;
-using Dallanix.Logic.Models.Document;
 
 namespace Dallanix.Logic.Logics.Documents
 {

@@ -2,7 +2,6 @@ using Dallanix.CurrentProfile;
 using Dallanix.Data;
 using Dallanix.Logic.Models;
 using Dallanix.Logic.Interfaces;
-using Dallanix.Logic.Extentions;
 using System;
 using PagedList;
 using Dallanix.Logic.Services;

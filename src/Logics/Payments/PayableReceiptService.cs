@@ -2,7 +2,6 @@ using Dallanix.CurrentProfile;
 using Dallanix.Data;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
-using Dallanix.Logic.Extentions;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Models;
 using System;

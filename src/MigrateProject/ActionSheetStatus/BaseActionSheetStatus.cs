@@ -1,7 +1,5 @@
 using Dallanix.Data;
 using Dallanix.Data.Mongo;
-using Dallanix.Logic.Base.ActionSheetStatus;
-using Dallanix.Logic.Business.ActionSheetStatus;
 using Dallanix.Logic.Helpers;
 using System;
 using System.Collections.Generic;

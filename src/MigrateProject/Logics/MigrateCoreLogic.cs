@@ -5,7 +5,6 @@ using Dallanix.Data.Models;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.GeneralLedger;
 using Dallanix.Logic.MigrateProject.Models;
-using Dallanix.Logic.Models.LogicModels;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -7,7 +7,6 @@ using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.GeneralLedger;
-using Dallanix.Logic.ReceiptProject.Logics;
 using Dallanix.Logic.MigrateProject.Models;
 using MongoDB.Bson;
 using MongoDB.Driver;

@@ -3,7 +3,6 @@ using Elastic.Apm.Api;
 using Dallanix.Data.Mongo.Bsons;
 using Dallanix.Data.MongoDocumentModels;
 using Dallanix.Logic.Interfaces;
-using Dallanix.Logic.Models.BankConnection;
 using Dallanix.Logic.Services;
 using System.Collections.Generic;
 

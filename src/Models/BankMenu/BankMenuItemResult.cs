@@ -1,5 +1,4 @@
 using Dallanix.Data.Mongo.Bsons;
-using Dallanix.Logic.Models.BankConnection;
 using System.Collections.Generic;
 
 namespace Dallanix.Logic.Models.BankMenu

@@ -1,14 +1,7 @@
-using Dallanix.CacheLayer;
 using Dallanix.Data;
-using Dallanix.Logic.CustomProviders;
 using Dallanix.Logic.GeneralLedger.Logics.AccountingReportLogics;
 using Dallanix.Logic.GeneralLedger.Models;
-using Dallanix.Logic.GeneralLedger.Services;
 using Dallanix.Logic.Helpers;
-using Dallanix.Logic.Inventory.Services;
-using Dallanix.Logic.Invoicing;
-using Dallanix.Logic.Invoicing.Services;
-using Dallanix.Redis;
 using MongoDB.Driver;
 using Dallanix.Logic.Extensions;
 using Newtonsoft.Json;

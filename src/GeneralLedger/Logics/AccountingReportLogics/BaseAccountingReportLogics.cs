@@ -8,7 +8,6 @@ using Dallanix.Logic.GeneralLedger.Logics.AccountingReportLogics.Interfaces;
 using MongoDB.Driver;
 using Dallanix.Data.Handlers;
 using Dallanix.Data.Enum;
-using Dallanix.Logic.GeneralLedger.Models.AccountingReportModels;
 using System.Linq.Expressions;
 using Elastic.Apm.Api;
 

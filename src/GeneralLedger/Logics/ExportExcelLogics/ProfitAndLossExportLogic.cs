@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Web;
-using Dallanix.Logic.Export;
 using Nancy;
 using Dallanix.Logic.GeneralLedger.Models;
 using Dallanix.Data.Resources;

@@ -10,7 +10,6 @@ using Dallanix.Logic.Extensions;
 using System.Linq.Expressions;
 using Core.Util;
 using System.Resources;
-using Dallanix.Logic.Models.Cache;
 using Dallanix.Logic.GeneralLedger;
 using Dallanix.Data.Models.Mongo;
 
