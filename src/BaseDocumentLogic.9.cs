@@ -7,5 +7,14 @@ namespace Dallanix.Logic
      where T : class, IDocument
      where TJson : class, IMongoDocument, new()
 	{
+        public virtual System.Collections.Generic.List<Dallanix.Logic.Models.PartialReference> GetOldPartial(long documentId)
+        {
+            return null;
+        }
+
+        public virtual System.Collections.Generic.List<DocumentReference> GetDocumentSerialFromPartialQT(System.Collections.Generic.List<long> documentId)
+        {
+            return null;
+        }
     }
 }

@@ -243,6 +243,26 @@ namespace Dallanix.Logic
             return true;
         }
 
+        public override Task<bool> UpgradeBatchDocumentAsync(IDocumentModel<BillingNote, MongoDocument> _document)
+        {
+            return Task.FromResult(UpgradeBatchDocument(_document));
+        }
+
+        public override bool UpgradeBatchDocument(IDocumentModel<BillingNote, MongoDocument> _document)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void HandleBatchPartial(CreateUpdateMode mode, BillingNote receipt, List<long> allRefInvIds)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void HandleCreateBatchPartial(IDocumentModel<BillingNote, MongoDocument> _document)
+        {
+            throw new NotSupportedException();
+        }
+
         public override IBatchDocumentService<BillingNote, Invoice> GetBatchDocumentService<BillingNote, Invoice>()
         {
             return (IBatchDocumentService<BillingNote, Invoice>)this._batchDocumentService;

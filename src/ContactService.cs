@@ -6,8 +6,9 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Core.Util.ConfigHelper;
-using Core.Util.FileDownloadHelper;
-using Core.Util.FileUploadHelper;
+using Core.Util;
+using static Core.Util.FileDownloadHelper;
+using static Core.Util.FileUploadHelper;
 using Dallanix.Data;
 using Dallanix.Data.Extensions;
 using Dallanix.Data.Interfaces;
@@ -683,6 +684,13 @@ namespace Dallanix.Logic
                 return _contactESHandler.FindCode(contactCode).ToContactView();
             }
             return _contactViewHandler.Find(c => c.ContactCode.Equals(contactCode) && c.CompanyId == _currentProfile.Company.Id && c.IsDelete == false);
+        }
+
+        public bool RemoveContact(long id, out ContactTypes type)
+        {
+            var result = RemoveContactAsync(id).GetAwaiter().GetResult();
+            type = result.Item2;
+            return result.Item1;
         }
 
         public async Task<Tuple<bool, ContactTypes>> RemoveContactAsync(long id)

@@ -370,6 +370,11 @@ namespace Dallanix.Logic
         }
 
         #region Upgrade Document&Fields
+        public void OnUpgradeSuccess(IDocumentModel<CreditNote, MongoDocument> _document, DocumentTypes _toDocumentType)
+        {
+            throw new NotSupportedException();
+        }
+
 
         public Task<bool> UpgradeAsync(IDocumentModel<CreditNote, MongoDocument> _document)
         {

@@ -278,6 +278,18 @@ namespace Dallanix.Logic
             return _category;
         }
 
+        public Task<ExpenseCategory> UpdateAsync(ICategory _item)
+        {
+            return Task.FromResult(Update(_item));
+        }
+
+        public ExpenseCategory Update(ICategory _item)
+        {
+            ExpenseCategory _category = (ExpenseCategory)_item;
+            _categorytHandler.Save(CreateUpdateMode.Update, _category);
+            return _category;
+        }
+
         public ExpenseCategory HandleCategory(string _categoryName, long _categoryId)
         {
             if (_categoryName != null && _categoryName != string.Empty && _categoryId == 0)

@@ -233,6 +233,10 @@ namespace Dallanix.Logic
             return ((PurchaseStatus)status).ToString();
         }
 
+        public void OnUpgradeSuccess(IDocumentModel<Purchase, MongoDocument> _document, DocumentTypes _toDocumentType)
+        {
+        }
+
         public Task<bool> UpgradeAsync(IDocumentModel<Purchase, MongoDocument> _document)
         {
             return Task.FromResult(Upgrade(_document));

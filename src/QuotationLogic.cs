@@ -143,6 +143,33 @@ namespace Dallanix.Logic
             return Task.FromResult(ChangeStatus(_statuses));
         }
 
+        public bool PartialManual(long documentId, bool isPayall)
+        {
+            var status = isPayall ? QuotationStatus.PartialsPaid : QuotationStatus.PartialsRemaining;
+            return ChangeStatus(new Dictionary<long, Enum> { { documentId, status } });
+        }
+
+        public bool ChangeStatus(Dictionary<long, Enum> _statuses)
+        {
+            List<Quotation> documents = new List<Quotation>();
+            _statuses.ToList().ForEach(pair =>
+            {
+                var quotation = _documentDataHandler.Find(c => c.Id == pair.Key && c.CompanyId == _currentProfile.Company.Id && !c.IsDelete);
+                if (quotation == null)
+                {
+                    throw new Exception("Document does not exists.");
+                }
+
+                quotation.Status = (QuotationStatus)pair.Value;
+                documents.Add(quotation);
+            });
+
+            var result = _documentDataHandler.Save(CreateUpdateMode.Update, documents.ToArray());
+            _redisDashboardsService.Remove();
+            documents.ForEach(doc => EnqueueMessage(doc, MessageMode.Update, DocumentTypes.Quotation));
+            return result == _statuses.Count;
+        }
+
         /// <summary>
         /// Rebuilds the partial-payment history of a migrated quotation from its legacy link rows.
         /// Only quotations in one of the four partial or closed statuses, flagged IsMigrate and
@@ -379,6 +406,11 @@ namespace Dallanix.Logic
         public Task<bool> UpgradeAsync(IDocumentModel<Dallanix.Data.Quotation, MongoDocument> _document)
         {
             return Task.FromResult(Upgrade(_document));
+        }
+
+        public bool Upgrade(IDocumentModel<Dallanix.Data.Quotation, MongoDocument> _document)
+        {
+            throw new NotSupportedException();
         }
 
         /// <summary>

@@ -170,7 +170,7 @@ namespace Dallanix.Logic.Builders
         {
             try
             {
-                if (System.Configuration.ConfigurationManager.AppSettings["environmentName"] != "DEV")
+                if (Core.Util.ConfigurationManager.GetAppSetting("environmentName") != "DEV")
                 {
                     //upload source document guid
                     if (_auditLog?.SourceDocument != null)

@@ -1,6 +1,6 @@
 namespace Dallanix.Data
 {
-    public class AuditState
+    public enum AuditState
     {
     }
 }

@@ -2,14 +2,15 @@ namespace Dallanix.Data
 {
     public enum CashInvoiceStatus
     {
-        Active,
-        Approved,
-        Awaiting,
+        Draft,
+        Savedraft,
         Create,
         Created,
-        Deleted,
+        Awaiting,
+        WaitingApproval,
+        Approved,
+        Active,
         Disapproved,
-        Draft,
         Paid,
         Partial,
         PartiallyPaid,
@@ -17,9 +18,8 @@ namespace Dallanix.Data
         PostTax,
         Received,
         Rejected,
-        Savedraft,
         Valid,
         Void,
-        WaitingApproval
+        Deleted
     }
 }

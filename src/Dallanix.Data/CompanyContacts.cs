@@ -1,6 +1,8 @@
 namespace Dallanix.Data
 {
-    public class CompanyContacts
+    public partial class CompanyContacts
     {
+        public long CompanyId { get; set; }
+        public long ContactId { get; set; }
     }
 }

@@ -1,6 +1,8 @@
 namespace Dallanix.Data
 {
-    public class CompanyExpenseCategory
+    public partial class CompanyExpenseCategory
     {
+        public long CompanyId { get; set; }
+        public long ExpenseCategoryId { get; set; }
     }
 }

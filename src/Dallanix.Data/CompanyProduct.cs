@@ -1,6 +1,8 @@
 namespace Dallanix.Data
 {
-    public class CompanyProduct
+    public partial class CompanyProduct
     {
+        public long CompanyId { get; set; }
+        public long ProductId { get; set; }
     }
 }

@@ -1,6 +1,8 @@
 namespace Dallanix.Data
 {
-    public class CompanyProductCategory
+    public partial class CompanyProductCategory
     {
+        public long CompanyId { get; set; }
+        public long ProductCategoryId { get; set; }
     }
 }

@@ -1,6 +1,9 @@
 namespace Dallanix.Data
 {
-    public class CompanyProductStockOnHand
+    public partial class CompanyProductStockOnHand
     {
+        public long CompanyId { get; set; }
+        public long ProductId { get; set; }
+        public decimal Quantity { get; set; }
     }
 }

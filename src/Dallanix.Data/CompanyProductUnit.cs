@@ -1,6 +1,8 @@
 namespace Dallanix.Data
 {
-    public class CompanyProductUnit
+    public partial class CompanyProductUnit
     {
+        public long CompanyId { get; set; }
+        public long ProductUnitId { get; set; }
     }
 }

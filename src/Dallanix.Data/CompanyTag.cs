@@ -1,6 +1,6 @@
 namespace Dallanix.Data
 {
-    public class CompanyTag
+    public partial class CompanyTag
     {
     }
 }

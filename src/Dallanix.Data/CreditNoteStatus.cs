@@ -2,20 +2,18 @@ namespace Dallanix.Data
 {
     public enum CreditNoteStatus
     {
-        Approved,
+        Draft,
         Awaiting,
+        Waiting,
+        Approved,
+        WaitingForPayment,
         CLAIMED,
-        Canceled,
-        Cancelled,
         CancelledFinished,
         CarryForward,
         Closed,
         Complete,
         DeductedFromBN,
         DefaultOp,
-        Delete,
-        Deleted,
-        Draft,
         Finished,
         IsFullPaid,
         IsPartialCredit,
@@ -29,12 +27,14 @@ namespace Dallanix.Data
         Referenced,
         Sent,
         Unpaid,
-        VOIDED,
         Viewed,
+        WaitingCreditNote,
         Void,
         Voided,
-        Waiting,
-        WaitingCreditNote,
-        WaitingForPayment
+        VOIDED,
+        Canceled,
+        Cancelled,
+        Deleted,
+        Delete
     }
 }

@@ -1,6 +1,8 @@
 namespace Dallanix.Data
 {
-    public class Culture
+    public partial class Culture
     {
+        public long Id { get; set; }
+        public CultureType CultureCode { get; set; }
     }
 }

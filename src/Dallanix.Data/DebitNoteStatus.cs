@@ -2,20 +2,18 @@ namespace Dallanix.Data
 {
     public enum DebitNoteStatus
     {
-        Approved,
+        Draft,
+        Create,
+        Created,
         Awaiting,
+        Waiting,
+        Approved,
         CLAIMED,
-        Cancel,
-        Canceled,
-        Cancelled,
         CancelledFinished,
         Closed,
         Complete,
         CompletedLinking,
-        Create,
-        Created,
         DefaultOp,
-        Draft,
         Finished,
         IsFullPaid,
         IsPartialCredit,
@@ -30,10 +28,12 @@ namespace Dallanix.Data
         ReadjustCOARef,
         Received,
         UsedInUpgradeBN,
-        VOIDED,
         Viewed,
+        WaitingDebitNote,
         Void,
-        Waiting,
-        WaitingDebitNote
+        VOIDED,
+        Cancel,
+        Canceled,
+        Cancelled
     }
 }

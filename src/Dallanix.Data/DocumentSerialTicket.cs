@@ -1,6 +1,13 @@
 namespace Dallanix.Data
 {
-    public class DocumentSerialTicket
+    public partial class DocumentSerialTicket
     {
+        public long Id { get; set; }
+        public long CompanyId { get; set; }
+        public DocumentTypes DocumentType { get; set; }
+        public DocumentSerialMode RunningNumberType { get; set; }
+        public int RunningNumberYear { get; set; }
+        public int? RunningNumberMonth { get; set; }
+        public long RunningNumber { get; set; }
     }
 }

@@ -1,6 +1,11 @@
+using System.Collections.Generic;
+
 namespace Dallanix.Data
 {
-    public class Gallery
+    public partial class Gallery
     {
+        public long Id { get; set; }
+
+        public virtual ICollection<Media> Media { get; set; }
     }
 }

@@ -1,6 +1,10 @@
 namespace Dallanix.Data
 {
+    /// <summary>
+    /// A document that can be put on a batch tax filing.
+    /// </summary>
     public interface IBatchTaxFilingItem
     {
+        long? BatchTaxFilingId { get; set; }
     }
 }

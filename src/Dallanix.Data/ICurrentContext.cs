@@ -1,6 +1,9 @@
+using Nancy;
+
 namespace Dallanix.Data
 {
     public interface ICurrentContext
     {
+        IRootPathProvider RootPathProvider { get; }
     }
 }

@@ -2,5 +2,6 @@ namespace Dallanix.Data
 {
     public interface IHasSupplierInvoice
     {
+        SupplierInvoiceStatus? SupplierInvoiceStatus { get; set; }
     }
 }

@@ -1,6 +1,7 @@
 namespace Dallanix.Data
 {
-    public interface IPayableChequePaidDocument
+    public interface IPayableChequePaidDocument : IPayableDocument
     {
+        long? ChequeId { get; set; }
     }
 }

@@ -1,6 +1,7 @@
 namespace Dallanix.Data
 {
-    public interface IPayableCreditCardPaidDocument
+    public interface IPayableCreditCardPaidDocument : IPayableDocument
     {
+        long? CreditCardId { get; set; }
     }
 }

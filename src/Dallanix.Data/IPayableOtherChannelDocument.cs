@@ -1,6 +1,7 @@
 namespace Dallanix.Data
 {
-    public interface IPayableOtherChannelDocument
+    public interface IPayableOtherChannelDocument : IPayableDocument
     {
+        long? OtherChannelId { get; set; }
     }
 }

@@ -1,6 +1,8 @@
 namespace Dallanix.Data
 {
-    public interface IPayablePettyCashDocument
+    public interface IPayablePettyCashDocument : IPayableDocument
     {
+        long? PettyCashId { get; set; }
+        string PettyCashName { get; set; }
     }
 }

@@ -1,6 +1,174 @@
+using System.Data.Entity;
+using System.Data.Entity.ModelConfiguration.Conventions;
+using System.Data.SQLite;
+using Dallanix.Data.Models;
+using Dallanix.Data.Models.Mongo;
+
 namespace Dallanix.Data
 {
-    public class InvoicingEntities
+    /// <summary>
+    /// The SQL database. The connection string is the app setting "InvoicingEntities"; tables
+    /// are named after the entity classes.
+    /// </summary>
+    [DbConfigurationType(typeof(SQLiteConfiguration))]
+    public partial class InvoicingEntities : DbContext
     {
+        public InvoicingEntities()
+            : base(new SQLiteConnection(Core.Util.ConfigurationManager.GetAppSetting("InvoicingEntities")), true)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Conventions.Remove<PluralizingTableNameConvention>();
+        }
+
+        public virtual DbSet<AuditLog> AuditLog { get; set; }
+
+        public virtual DbSet<AutoKeyHistory> AutoKeyHistory { get; set; }
+
+        public virtual DbSet<AutoKeyHistoryGallery> AutoKeyHistoryGallery { get; set; }
+
+        public virtual DbSet<Bank> Bank { get; set; }
+
+        public virtual DbSet<BankAccount> BankAccount { get; set; }
+
+        public virtual DbSet<BankTransfer> BankTransfer { get; set; }
+
+        public virtual DbSet<BatchTaxFiling> BatchTaxFiling { get; set; }
+
+        public virtual DbSet<BillingNote> BillingNote { get; set; }
+
+        public virtual DbSet<CashInvoice> CashInvoice { get; set; }
+
+        public virtual DbSet<ChartOfAccount> ChartOfAccount { get; set; }
+
+        public virtual DbSet<Cheque> Cheque { get; set; }
+
+        public virtual DbSet<Company> Company { get; set; }
+
+        public virtual DbSet<CompanyContacts> CompanyContacts { get; set; }
+
+        public virtual DbSet<CompanyExpenseCategory> CompanyExpenseCategory { get; set; }
+
+        public virtual DbSet<CompanyMigrations> CompanyMigrations { get; set; }
+
+        public virtual DbSet<CompanyPreferences> CompanyPreferences { get; set; }
+
+        public virtual DbSet<CompanyProduct> CompanyProduct { get; set; }
+
+        public virtual DbSet<CompanyProductCategory> CompanyProductCategory { get; set; }
+
+        public virtual DbSet<CompanyProductStockOnHand> CompanyProductStockOnHand { get; set; }
+
+        public virtual DbSet<CompanyProductUnit> CompanyProductUnit { get; set; }
+
+        public virtual DbSet<CompanySubscription> CompanySubscription { get; set; }
+
+        public virtual DbSet<CompanyTag> CompanyTag { get; set; }
+
+        public virtual DbSet<CompanyUser> CompanyUser { get; set; }
+
+        public virtual DbSet<Contact> Contact { get; set; }
+
+        public virtual DbSet<ContactBankAccount> ContactBankAccount { get; set; }
+
+        public virtual DbSet<ContactView> ContactView { get; set; }
+
+        public virtual DbSet<Coupon> Coupon { get; set; }
+
+        public virtual DbSet<CreditCard> CreditCard { get; set; }
+
+        public virtual DbSet<CreditNote> CreditNote { get; set; }
+
+        public virtual DbSet<Culture> Culture { get; set; }
+
+        public virtual DbSet<DebitNote> DebitNote { get; set; }
+
+        public virtual DbSet<Depreciation> Depreciation { get; set; }
+
+        public virtual DbSet<DepreciationDetail> DepreciationDetail { get; set; }
+
+        public virtual DbSet<DepreciationDetailHistory> DepreciationDetailHistory { get; set; }
+
+        public virtual DbSet<DocumentReference> DocumentReference { get; set; }
+
+        public virtual DbSet<DocumentSerialTicket> DocumentSerialTicket { get; set; }
+
+        public virtual DbSet<ExpenseCategory> ExpenseCategory { get; set; }
+
+        public virtual DbSet<ExpenseList> ExpenseList { get; set; }
+
+        public virtual DbSet<FiscalYear> FiscalYear { get; set; }
+
+        public virtual DbSet<FixedAsset> FixedAsset { get; set; }
+
+        public virtual DbSet<Gallery> Gallery { get; set; }
+
+        public virtual DbSet<Invoice> Invoice { get; set; }
+
+        public virtual DbSet<JournalEntry> JournalEntry { get; set; }
+
+        public virtual DbSet<Media> Media { get; set; }
+
+        public virtual DbSet<OtherChannels> OtherChannels { get; set; }
+
+        public virtual DbSet<PackageList> PackageList { get; set; }
+
+        public virtual DbSet<PartialPayment> PartialPayment { get; set; }
+
+        public virtual DbSet<Payroll> Payroll { get; set; }
+
+        public virtual DbSet<PayrollDetail> PayrollDetail { get; set; }
+
+        public virtual DbSet<PayrollPreferences> PayrollPreferences { get; set; }
+
+        public virtual DbSet<PeriodSetting> PeriodSetting { get; set; }
+
+        public virtual DbSet<PettyCash> PettyCash { get; set; }
+
+        public virtual DbSet<ProductCategory> ProductCategory { get; set; }
+
+        public virtual DbSet<ProductInventory> ProductInventory { get; set; }
+
+        public virtual DbSet<ProductItem> ProductItem { get; set; }
+
+        public virtual DbSet<ProductList> ProductList { get; set; }
+
+        public virtual DbSet<ProductListView> ProductListView { get; set; }
+
+        public virtual DbSet<ProductUnit> ProductUnit { get; set; }
+
+        public virtual DbSet<Purchase> Purchase { get; set; }
+
+        public virtual DbSet<PurchaseOrder> PurchaseOrder { get; set; }
+
+        public virtual DbSet<PurchaseTaxDocumentView> PurchaseTaxDocumentView { get; set; }
+
+        public virtual DbSet<Quotation> Quotation { get; set; }
+
+        public virtual DbSet<QuotationBillingNotePartialPayment> QuotationBillingNotePartialPayment { get; set; }
+
+        public virtual DbSet<QuotationInvoicePartialPayment> QuotationInvoicePartialPayment { get; set; }
+
+        public virtual DbSet<Receipt> Receipt { get; set; }
+
+        public virtual DbSet<ReceivableInvoice> ReceivableInvoice { get; set; }
+
+        public virtual DbSet<Role> Role { get; set; }
+
+        public virtual DbSet<SaleCashReportView> SaleCashReportView { get; set; }
+
+        public virtual DbSet<SupplierInvoice> SupplierInvoice { get; set; }
+
+        public virtual DbSet<SystemChartOfAccount> SystemChartOfAccount { get; set; }
+
+        public virtual DbSet<User> User { get; set; }
+
+        public virtual DbSet<UserLogin> UserLogin { get; set; }
+
+        public virtual DbSet<UserPreferences> UserPreferences { get; set; }
+
+        public virtual DbSet<WithholdingTax> WithholdingTax { get; set; }
     }
 }

@@ -1,6 +1,6 @@
 namespace Dallanix.Data
 {
-    public class ModulePermission
+    public enum ModulePermission
     {
     }
 }

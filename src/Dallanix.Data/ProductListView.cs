@@ -1,6 +1,39 @@
+using System;
+
 namespace Dallanix.Data
 {
-    public class ProductListView
+    /// <summary>
+    /// Read-only row of the product view: a product joined with the company it belongs to.
+    /// Type holds a <see cref="ProductTypes"/> value.
+    /// </summary>
+    public partial class ProductListView
     {
+        public long Id { get; set; }
+        public long CompanyId { get; set; }
+        public int Type { get; set; }
+        public string ProductCode { get; set; }
+        public string Name { get; set; }
+        public string BarCode { get; set; }
+        public string Image { get; set; }
+        public string Description { get; set; }
+        public decimal? UnitPrice { get; set; }
+        public decimal? UnitPriceWithVat { get; set; }
+        public bool IsVat { get; set; }
+        public int VatRate { get; set; }
+        public long? SellChartOfAccountId { get; set; }
+        public string BuyDescription { get; set; }
+        public decimal? BuyPrice { get; set; }
+        public decimal? BuyPriceWithVat { get; set; }
+        public bool IsBuyVat { get; set; }
+        public int? BuyVatRate { get; set; }
+        public long? BuyChartOfAccountId { get; set; }
+        public long? CategoryId { get; set; }
+        public long? MainUnitId { get; set; }
+        public decimal MainUnitAmount { get; set; }
+        public long? SubUnitId { get; set; }
+        public decimal SubUnitAmount { get; set; }
+        public Dallanix.Logic.Models.ProductNonInventoryType? ProductNonInventoryType { get; set; }
+        public DateTime? BroughtForwardOn { get; set; }
+        public bool AllowOverSold { get; set; }
     }
 }

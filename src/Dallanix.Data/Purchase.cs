@@ -1,6 +1,92 @@
+using System;
+using System.Collections.Generic;
+using Dallanix.Data.Models.Mongo;
+
 namespace Dallanix.Data
 {
-    public partial class Purchase : IPayableDocument
+    public partial class Purchase : IPayableChequePaidDocument, IPayableCreditCardPaidDocument, IPayablePettyCashDocument, IPayableOtherChannelDocument, IHasSupplierInvoice, IBatchTaxFilingItem, IGLDocument
     {
+        public long Id { get; set; }
+        public long CompanyId { get; set; }
+        public string DocumentId { get; set; }
+        public string DocumentSerial { get; set; }
+        public long? DocumentSerialNoPrefix { get; set; }
+        public long ContactId { get; set; }
+        public string Name { get; set; }
+        public string InternalNotes { get; set; }
+        public string Remarks { get; set; }
+        public DateTime CreatedOn { get; set; }
+        public long CreatedBy { get; set; }
+        public DateTime? ModifiedOn { get; set; }
+        public DateTime? DocumentDate { get; set; }
+        public DateTime PublishedOn { get; set; }
+        public DateTime? DueDate { get; set; }
+        public bool Published { get; set; }
+        public bool IsDelete { get; set; }
+        public bool IsMigrate { get; set; }
+        public bool IsReCalculate { get; set; }
+        public bool IsVatInclusive { get; set; }
+        public bool IsInlineDiscount { get; set; }
+        public bool IsInlineVat { get; set; }
+        public decimal? VatRate { get; set; }
+        public decimal? VATValue { get; set; }
+        public decimal? VatAmount { get; set; }
+        public decimal VatableAmount { get; set; }
+        public decimal ExemptAmount { get; set; }
+        public decimal SubTotal { get; set; }
+        public decimal TotalAfterDiscount { get; set; }
+        public decimal InlineDiscountValue { get; set; }
+        public decimal InlineVatValue { get; set; }
+        public decimal? RoundingAdjustment { get; set; }
+        public decimal Value { get; set; }
+        public PartialPaymentMethod? PartialPaymentMethod { get; set; }
+        public RuleCompileStatus RuleCompileStatus { get; set; }
+        public PaymentMethod? MethodPayment { get; set; }
+        public DateTime? DatePayment { get; set; }
+        public decimal? Charge { get; set; }
+        public decimal? Tax { get; set; }
+        public decimal Collected { get; set; }
+        public decimal PaymentWithHeld { get; set; }
+        public decimal Outstanding { get; set; }
+        public decimal? RemainingCollected { get; set; }
+        public RemainingCollectedType? RemainingCollectedType { get; set; }
+        public decimal? DeductionAmount { get; set; }
+        public DeductionType? PaymentDeductionType { get; set; }
+        public DeductionType? DocumentDeductionType { get; set; }
+        public long? BankAccountId { get; set; }
+        public string BankAccountNumber { get; set; }
+        public string CheckNumber { get; set; }
+        public string CheckBankId { get; set; }
+        public DateTime? CheckDatePaid { get; set; }
+        public string TransferBankId { get; set; }
+        public long? BatchTaxFilingId { get; set; }
+        public SupplierInvoiceStatus? SupplierInvoiceStatus { get; set; }
+        public long? ChequeId { get; set; }
+        public long? CreditCardId { get; set; }
+        public long? PettyCashId { get; set; }
+        public string PettyCashName { get; set; }
+        public long? OtherChannelId { get; set; }
+        public PurchaseStatus Status { get; set; }
+
+        public virtual Contact Contact { get; set; }
+
+        public ICollection<DocumentReference> DocumentReferences { get; set; }
+        public IEnumerable<DocumentReference> ReferencedByMe { get; set; }
+        public IEnumerable<DocumentReference> ReferencedToMe { get; set; }
+
+        public int StatusInt
+        {
+            get { return (int)Status; }
+        }
+
+        public string Serial
+        {
+            get { return DocumentSerial; }
+        }
+
+        public DocumentTypes GetDocumentType()
+        {
+            return DocumentTypes.Purchase;
+        }
     }
 }

@@ -2,16 +2,16 @@ namespace Dallanix.Data
 {
     public enum PurchaseOrderStatus
     {
-        Approved,
-        Cancelled,
-        Complete,
-        Deleted,
         Draft,
+        Waiting,
+        Approved,
+        Complete,
         PAID,
         PAID_PARTIAL_TRANSACTION_FEE_APPLIED,
         PAID_TRANSACTION_FEE_APPLIED,
         Paid,
         Rejected,
-        Waiting
+        Cancelled,
+        Deleted
     }
 }

@@ -2,10 +2,11 @@ namespace Dallanix.Data
 {
     public enum PurchaseStatus
     {
-        Approved,
-        Cancelled,
-        Completed,
         Draft,
+        Waiting,
+        Approved,
+        WaitingForPayment,
+        Completed,
         PAID,
         PAID_PARTIAL_TRANSACTION_FEE_APPLIED,
         PAID_TRANSACTION_FEE_APPLIED,
@@ -16,7 +17,6 @@ namespace Dallanix.Data
         Rejected,
         Submit,
         Void,
-        Waiting,
-        WaitingForPayment
+        Cancelled
     }
 }

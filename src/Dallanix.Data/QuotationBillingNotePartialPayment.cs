@@ -1,6 +1,10 @@
 namespace Dallanix.Data
 {
-    public class QuotationBillingNotePartialPayment
+    public partial class QuotationBillingNotePartialPayment : IQuotationOldPartialPayment
     {
+        public long Id { get; set; }
+        public long QuotationId { get; set; }
+        public long RefDocumentId { get; set; }
+        public bool IsDelete { get; set; }
     }
 }

@@ -2,26 +2,26 @@ namespace Dallanix.Data
 {
     public enum ReceiptStatus
     {
-        APPROVED,
-        Awaiting,
-        CANCEL,
-        Canceled,
-        Completed,
+        Draft,
+        Savedraft,
         Created,
+        Awaiting,
+        Waiting,
+        Submitted,
+        APPROVED,
+        Completed,
         DRAFT,
-        Deleted,
         Delivered,
         Disapproved,
-        Draft,
         Finished,
         PARTIAL,
         Paid,
         Processed,
         Received,
         RefundAwaiting,
-        Savedraft,
-        Submitted,
         Void,
-        Waiting
+        Canceled,
+        CANCEL,
+        Deleted
     }
 }

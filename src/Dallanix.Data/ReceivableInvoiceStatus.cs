@@ -2,11 +2,11 @@ namespace Dallanix.Data
 {
     public enum ReceivableInvoiceStatus
     {
-        Cancelled,
         Draft,
+        WaitingForPayment,
+        WaitingPayment,
         Paid,
         Upgraded,
-        WaitingForPayment,
-        WaitingPayment
+        Cancelled
     }
 }

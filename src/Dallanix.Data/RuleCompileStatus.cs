@@ -43,6 +43,7 @@ namespace Dallanix.Data
         UPDATE_TO_MONGO_LOCKED,
         UPDATE_TO_MONGO_UNLOCKED,
         UnReported,
-        Updated
+        Updated,
+        มีค้างชำระ
     }
 }

@@ -1,6 +1,12 @@
 namespace Dallanix.Data
 {
-    public class SaleCashReportView
+    public partial class SaleCashReportView
     {
+        public long Id { get; set; }
+        public long CompanyId { get; set; }
+        public int DocumentTypes { get; set; }
+        public string DocumentSerial { get; set; }
+        public long? BatchTaxFilingId { get; set; }
+        public bool IsDelete { get; set; }
     }
 }

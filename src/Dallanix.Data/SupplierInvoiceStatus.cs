@@ -16,6 +16,8 @@ namespace Dallanix.Data
         Sending,
         Value,
         Wait,
-        Waiting
+        Waiting,
+        เรียกเก็บเงินได้ก่อนกำหนด,
+        ไม่สามารถเรียกเก็บเงินได้
     }
 }

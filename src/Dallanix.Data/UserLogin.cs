@@ -1,6 +1,7 @@
 namespace Dallanix.Data
 {
-    public class UserLogin
+    public partial class UserLogin
     {
+        public long UserId { get; set; }
     }
 }

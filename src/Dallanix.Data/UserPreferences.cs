@@ -1,6 +1,9 @@
 namespace Dallanix.Data
 {
-    public class UserPreferences
+    public partial class UserPreferences
     {
+        public long UserId { get; set; }
+        public string SignatureUrl { get; set; }
+        public string Language { get; set; }
     }
 }

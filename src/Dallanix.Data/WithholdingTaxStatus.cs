@@ -2,10 +2,10 @@ namespace Dallanix.Data
 {
     public enum WithholdingTaxStatus
     {
-        Complete,
-        Deleted,
         Draft,
+        Pending,
+        Complete,
         Invoiced,
-        Pending
+        Deleted
     }
 }

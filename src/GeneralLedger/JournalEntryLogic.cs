@@ -29,6 +29,10 @@ namespace Dallanix.Logic.GeneralLedger
 {
     public partial class JournalEntryLogic : IJournalLogic
     {
+        public class DynamicQueryModel
+        {
+        }
+
         #region Declare
         private ICurrentProfile _currentProfile;
         private IJournalEntryDataHandler _journalEntryHandler;

@@ -1,6 +1,7 @@
 using Dallanix.Data;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.Mongo;
+using Dallanix.Data.Mongo;
 using Dallanix.Data.Models.SimpleModel;
 using Dallanix.Logic.Models;
 using Nancy;

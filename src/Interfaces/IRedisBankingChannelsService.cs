@@ -1,4 +1,4 @@
-using Dallanix.Logic.Models;
+using Dallanix.Logic.Services;
 using Newtonsoft.Json;
 
 namespace Dallanix.Logic.Interfaces

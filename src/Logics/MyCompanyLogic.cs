@@ -133,6 +133,19 @@ namespace Dallanix.Logic.Logics
         /// profile must still hold the type stored before this update. The title reset below relies
         /// on that.
         /// </summary>
+        public bool CreateCompany(Company company)
+        {
+            return _companyHandler.Save(CreateUpdateMode.Add, company) > 0;
+        }
+
+        public bool RemoveCompany(Company company)
+        {
+            company.IsActive = false;
+            company.ModifiedOn = DateTime.Now;
+            company.ModifiedBy = _currentProfile.User.Id;
+            return _companyHandler.Save(CreateUpdateMode.Modified, company) > 0;
+        }
+
         public bool UpdateCompanyInfo(Company company)
         {
             var result = 0;

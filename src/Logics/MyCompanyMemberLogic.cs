@@ -167,6 +167,15 @@ namespace Dallanix.Logic.Logics
             return userReqest;
         }
 
+        public bool _updateUserRole(long userId, long roleId)
+        {
+            var companyUser = _companyUserHandler.Find(c => c.UserId == userId && c.CompanyId == _currentProfile.Company.Id);
+            if (companyUser == null) throw new Exception("User not found.");
+            companyUser.RoleId = roleId;
+
+            return _companyUserHandler.Save(CreateUpdateMode.Edit, companyUser) > 0;
+        }
+
         public bool UploadUserSignature(string signature)
         {
             if (string.IsNullOrEmpty(signature)) throw new Exception("Signature is null");

@@ -93,6 +93,11 @@ namespace Dallanix.Logic.Logics
             return false;
         }
 
+        public bool AddSubscriptionByChargeOmise(long companyId, long userId, int newPackageId, PackageType packageId, string couponCode, string omiseToken)
+        {
+            return false;
+        }
+
         private PackageList GetPackage(int newPackageId = 0, PackageType packageId = PackageType.Site)
         {
             var configuration = Newtonsoft.Json.JsonConvert.DeserializeObject<PackageConfiguration>(_currentProfile.Subscription.PackageList.Configuration);

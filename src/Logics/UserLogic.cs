@@ -161,6 +161,60 @@ namespace Dallanix.Logic.Logics
             }
         }
 
+        public List<UserGrid> GetUserList()
+        {
+            return GetList().Select(m => new UserGrid
+            {
+                UserName = m.Email,
+                Name = $"{m.FirstName} {m.LastName}".Trim(),
+                FirstName = m.FirstName,
+                LastName = m.LastName,
+                Email = m.Email,
+                Mobile = m.Mobile,
+                id = m.Id
+            }).ToList();
+        }
+
+        public UserResult GetUser(long userId)
+        {
+            var user = GetUserInfo(userId);
+            return new UserResult
+            {
+                Email = user.UserName,
+                FirstName = user.Firstname,
+                LastName = user.Lastname,
+                Mobile = user.Mobile,
+                SignatureUrl = user.UserPreferences != null ? user.UserPreferences.SignatureUrl : string.Empty
+            };
+        }
+
+        public bool CreateUserInfo(User user)
+        {
+            CreateUpdate(new MemberResultTest { Email = user.Email, FirstName = user.Firstname, LastName = user.Lastname, Mobile = user.Mobile });
+            return true;
+        }
+
+        public UserResult UpdateUserInfo(UserResult user)
+        {
+            CreateUpdate(new MemberResultTest { Id = _currentProfile.User.Id, Email = user.Email, FirstName = user.FirstName, LastName = user.LastName, Mobile = user.Mobile });
+            return user;
+        }
+
+        public bool RemoveUser(long id)
+        {
+            var companyId = _currentProfile.Company.Id;
+            var companyUser = _companyUserHandler.Find(c => c.UserId == id && c.CompanyId == companyId);
+            var user = companyUser != null ? _userHandler.Find(c => c.Id == id) : null;
+            if (user == null)
+            {
+                throw new Exception("User not found");
+            }
+
+            user.IsActive = 0;
+            user.Modifiedon = DateTime.Now;
+            return _userHandler.Save(CreateUpdateMode.Update, new[] { user }) > 0;
+        }
+
         public static string GetUniqueGuidToken()
         {
             // Dropping "=" and "+" from a 16-byte GUID encoding leaves at most 22 characters; "/"

@@ -1,6 +1,6 @@
 namespace Dallanix.Logic.Models
 {
-    public class ProductNonInventoryType
+    public enum ProductNonInventoryType
     {
     }
 }

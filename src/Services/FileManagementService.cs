@@ -2,8 +2,9 @@ using Dallanix.Logic.Interfaces.Service;
 using Nancy;
 using System.IO;
 using System.Collections.Generic;
-using Core.Util.FileUploadHelper;
-using Core.Util.FileDownloadHelper;
+using Core.Util;
+using static Core.Util.FileUploadHelper;
+using static Core.Util.FileDownloadHelper;
 using Dallanix.Logic.Logics;
 using System.Linq;
 

@@ -67,6 +67,12 @@ namespace Dallanix.Logic.Services
             return model;
         }
 
+        public IList<PartialPayment> Get(IDocument item)
+        {
+            var documentType = item.GetDocumentType();
+            return _partialPaymentHandler.FindList(c => c.DocumentId == item.Id && c.DocumentType == documentType && c.IsDelete == false);
+        }
+
         /// <summary>
         /// Subtracts each paid line from the reference line with the same Id and No, changing the
         /// reference items in place, then returns only the reference lines that still have

@@ -696,6 +696,13 @@ namespace Dallanix.Logic.Services
         }
 
 
+        public bool Remove(long id, out ProductTypes type)
+        {
+            var result = RemoveAsync(id).GetAwaiter().GetResult();
+            type = result.Item2;
+            return result.Item1;
+        }
+
         public async System.Threading.Tasks.Task<Tuple<bool, ProductTypes>> RemoveAsync(long id)
         {
             var exsiting = _productHandler.Find(c => c.Id == id && c.CompanyProduct.Any(cc => cc.CompanyId == _currentProfile.Company.Id) && c.IsDelete == false, c => c.CompanyProduct);
@@ -798,6 +805,20 @@ namespace Dallanix.Logic.Services
         {
             _createUpdateProductInventory(CreateUpdateMode.Add, productId, publihsedOn, unitPrice, quantity, InventoryType.AdjustmentIn);
             _createUpdateStockOnHand(CreateUpdateMode.Add, productId, quantity);
+
+            return true;
+        }
+
+        public bool AddInventoryAdjustIn(long productId, DateTime publihsedOn, decimal unitPrice, decimal quantity)
+        {
+            _createUpdateProductInventory(CreateUpdateMode.Add, productId, publihsedOn, unitPrice, quantity, InventoryType.AdjustmentIn);
+
+            return true;
+        }
+
+        public bool AddInventoryAdjustOut(long productId, DateTime publihsedOn, decimal unitPrice, decimal quantity)
+        {
+            _createUpdateProductInventory(CreateUpdateMode.Add, productId, publihsedOn, unitPrice, quantity, InventoryType.AdjustmentOut);
 
             return true;
         }

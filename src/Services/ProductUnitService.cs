@@ -106,5 +106,30 @@ namespace Dallanix.Logic.Services
         {
             return _productUnitHandler.Find(c => c.Id == id && !c.IsDelete, navigationProperties);
         }
+
+        public IList<Data.ProductUnit> FindCategories(string query)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IList<Data.ProductUnit> FindSharedCategories(params Expression<Func<Data.ProductUnit, object>>[] navigationProperties)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IList<Data.ProductUnit> GetCategories(params Expression<Func<Data.ProductUnit, object>>[] navigationProperties)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Data.ProductUnit HandleCategory(string _categoryName, long _categoryId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool IsCategoryNameExists(string _name)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

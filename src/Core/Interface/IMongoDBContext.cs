@@ -1,6 +1,9 @@
+using MongoDB.Driver;
+
 namespace Core.Interface
 {
     public interface IMongoDBContext
     {
+        IMongoDatabase Database { get; }
     }
 }

@@ -1,6 +1,6 @@
 namespace Dallanix.Data.Exceptions
 {
-    public class PermissionExceptionCode
+    public enum PermissionExceptionCode
     {
     }
 }

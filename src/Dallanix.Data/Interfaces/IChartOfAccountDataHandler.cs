@@ -1,6 +1,6 @@
 namespace Dallanix.Data.Interfaces
 {
-    public interface IChartOfAccountDataHandler
+    public interface IChartOfAccountDataHandler : IDataHandler<ChartOfAccount>
     {
     }
 }

@@ -1,6 +1,8 @@
 namespace Dallanix.Data.Models
 {
-    public class AutoKeyHistory
+    public partial class AutoKeyHistory
     {
+        public long Id { get; set; }
+        public long CompanyId { get; set; }
     }
 }

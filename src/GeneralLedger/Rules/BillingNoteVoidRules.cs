@@ -1,6 +1,7 @@
 using Dallanix.Data;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
+using Dallanix.Logic.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;

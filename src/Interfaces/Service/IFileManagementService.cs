@@ -1,4 +1,5 @@
-using Core.Util.FileUploadHelper;
+using Core.Util;
+using static Core.Util.FileUploadHelper;
 using Nancy;
 using System.Collections.Generic;
 using System.IO;

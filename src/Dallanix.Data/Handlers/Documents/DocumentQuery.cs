@@ -1,6 +1,18 @@
+using System.Collections.Generic;
+
 namespace Dallanix.Data.Handlers.Documents
 {
-    public class DocumentQuery
+    /// <summary>
+    /// A list query of a document screen.
+    /// </summary>
+    public class DocumentQuery : SimpleQuery
     {
+        public int DocumentStatus { get; set; }
+
+        public List<CustomDocumentModel> CustomDocumentModels { get; set; }
+
+        public List<InputBill> InputBills { get; set; }
+
+        public List<long> WithholdingTaxItemIds { get; set; }
     }
 }

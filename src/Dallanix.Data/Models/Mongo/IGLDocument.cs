@@ -1,6 +1,10 @@
 namespace Dallanix.Data.Models.Mongo
 {
+    /// <summary>
+    /// A document whose accounting rules are compiled into the general ledger.
+    /// </summary>
     public interface IGLDocument
     {
+        RuleCompileStatus RuleCompileStatus { get; set; }
     }
 }

@@ -1,6 +1,21 @@
+using System;
+using System.Collections.Generic;
+using MongoDB.Bson.Serialization.Attributes;
+
 namespace Dallanix.Data.Models.Mongo
 {
-    public partial class TaxDocument : Dallanix.Data.Mongo.IMongoDocument
+    /// <summary>
+    /// The Mongo body of a withholding tax certificate.
+    /// </summary>
+    [BsonIgnoreExtraElements]
+    public partial class TaxDocument : BaseMongoDocument
     {
+        public string Income { get; set; }
+        public decimal? SocialSecurityAmount { get; set; }
+        public string textOther { get; set; }
+        public decimal TotalTaxWithheld { get; set; }
+        public bool useInlineDiscount { get; set; }
+        public bool useInlineVat { get; set; }
+        public List<WithholdingTaxItem> WithholdingTaxItems { get; set; }
     }
 }

@@ -1,6 +1,6 @@
 namespace Dallanix.Data.Models.Mongo
 {
-    public class TutorialType
+    public enum TutorialType
     {
     }
 }

@@ -631,6 +631,16 @@ namespace Dallanix.Logic.GeneralLedger.Logics.AccountingReportLogics
                     group s by s.ChartOfAccount.Id into g
                     select g);
         }
+
+        public virtual List<AccountingReportModel> MakeData(DateTime expression, bool showZero)
+        {
+            throw new NotImplementedException();
+        }
+
+        public virtual List<AccountingReportModel> MakeData(DateTime expression, DateTime begin, DateTime end, DateTime previousExpression, bool showZero, bool showDraft)
+        {
+            throw new NotImplementedException();
+        }
         #endregion
     }
 }

@@ -1,6 +1,6 @@
 namespace Dallanix.Data
 {
-    public class CompanyService
+    public enum CompanyUserStatus
     {
     }
 }

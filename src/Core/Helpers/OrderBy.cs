@@ -1,0 +1,10 @@
+namespace Core.Helpers
+{
+    public enum OrderBy
+    {
+        ASC,
+        DESC,
+        Desc,
+        Descending
+    }
+}

@@ -1,0 +1,10 @@
+namespace Core.Helpers
+{
+    public enum PredicateOperator
+    {
+        Equal,
+        Equals,
+        IsEqualTo,
+        OR
+    }
+}

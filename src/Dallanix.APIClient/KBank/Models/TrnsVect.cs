@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Dallanix.APIClient.KBank.Models
+{
+    public class TrnsVect
+    {
+        public List<CBSTransaction> CBSTransaction { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dallanix.APIClient.Models
+{
+    public class User
+    {
+        public long Id { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dallanix.CurrentProfile
+{
+    public class CompanyService
+    {
+        public void DeleteCompany(long companyId)
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Dallanix.Data;
+using Nancy;
+
+namespace Dallanix.CurrentProfile
+{
+    public class CurrentContext : ICurrentContext
+    {
+        public CurrentContext()
+        {
+            RootPathProvider = new DefaultRootPathProvider();
+        }
+
+        public IRootPathProvider RootPathProvider { get; private set; }
+    }
+}

@@ -1,6 +1,0 @@
-namespace Dallanix.Data
-{
-    public class BaseBankingChannel
-    {
-    }
-}

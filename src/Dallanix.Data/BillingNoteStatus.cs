@@ -1,0 +1,33 @@
+namespace Dallanix.Data
+{
+    public enum BillingNoteStatus
+    {
+        Draft,
+        Created,
+        Waiting,
+        Approved,
+        WaitingPayment,
+        BillReturn,
+        Close,
+        Completed,
+        Disapproved,
+        Finished,
+        InProgress,
+        IsFullPaid,
+        IsPartialCredit,
+        IsPartialPaid,
+        New,
+        Paid,
+        Partial,
+        PartialApproved,
+        PartialPaid,
+        Unpaid,
+        VoidedAndInvoice,
+        Void,
+        Voided,
+        Cancel,
+        Canceled,
+        Cancelled,
+        Deleted
+    }
+}

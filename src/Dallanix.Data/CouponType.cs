@@ -1,0 +1,9 @@
+namespace Dallanix.Data
+{
+    public enum CouponType
+    {
+        OneTime,
+        Upgrade,
+        DiscountPackage
+    }
+}

@@ -1,0 +1,30 @@
+namespace Dallanix.Data
+{
+    public enum ExpenseStatus
+    {
+        Draft,
+        WaitingApproval,
+        Approved,
+        WaitingForPayment,
+        APPROVE_PAYMENT,
+        ARROVED,
+        Closed,
+        DRAFT,
+        PAID,
+        PAID_WITH_TRANSACTION_FEE_APPLIED,
+        Paid,
+        Partial,
+        PartialPaid,
+        PartiallyPaid,
+        PendingWithHeld,
+        PendingWithHeldWithSuplierInvoice,
+        Rejected,
+        SpecialWaitingForPayment,
+        UnClear,
+        VOID,
+        VoidAll,
+        VoidWithHeld,
+        Void,
+        Cancel
+    }
+}

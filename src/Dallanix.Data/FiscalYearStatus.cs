@@ -1,0 +1,9 @@
+namespace Dallanix.Data
+{
+    public enum FiscalYearStatus
+    {
+        Active,
+        Current,
+        Inactive
+    }
+}

@@ -1,0 +1,187 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Data.Entity;
+using System.Data.Entity.Infrastructure;
+using System.Linq;
+using System.Linq.Expressions;
+
+namespace Dallanix.Data.Handlers
+{
+    /// <summary>
+    /// Entity Framework handler of one entity type on an InvoicingEntities context. Every Save
+    /// and Delete writes at once.
+    /// </summary>
+    public class DataHandler<T> : IDataHandler<T> where T : class
+    {
+        protected readonly InvoicingEntities _context;
+
+        public DataHandler(InvoicingEntities context)
+        {
+            _context = context;
+        }
+
+        public InvoicingEntities Context()
+        {
+            return _context;
+        }
+
+        public T Find(Expression<Func<T, bool>> predicate, params Expression<Func<T, object>>[] navigationProperties)
+        {
+            return Include(_context.Set<T>(), navigationProperties).FirstOrDefault(predicate);
+        }
+
+        public IList<T> FindList()
+        {
+            return _context.Set<T>().ToList();
+        }
+
+        public IList<T> FindList(Expression<Func<T, bool>> predicate, params Expression<Func<T, object>>[] navigationProperties)
+        {
+            return Include(_context.Set<T>(), navigationProperties).Where(predicate).ToList();
+        }
+
+        public IQueryable<T> GetQuery(Expression<Func<T, bool>> predicate, params Expression<Func<T, object>>[] navigationProperties)
+        {
+            return Include(_context.Set<T>(), navigationProperties).Where(predicate);
+        }
+
+        public IQueryable<TEntity> GetQuery<TEntity>(Expression<Func<TEntity, bool>> predicate) where TEntity : class
+        {
+            return _context.Set<TEntity>().Where(predicate);
+        }
+
+        public int Save(CreateUpdateMode mode, params T[] entities)
+        {
+            return Save(mode, (IEnumerable<T>)entities);
+        }
+
+        public int Save(CreateUpdateMode mode, IEnumerable<T> entities)
+        {
+            foreach (var entity in entities)
+            {
+                SetState(mode, entity);
+            }
+            return _context.SaveChanges();
+        }
+
+        public int Save(CreateUpdateMode mode, DbTransaction transaction, params T[] entities)
+        {
+            var current = _context.Database.CurrentTransaction;
+            if (current == null || current.UnderlyingTransaction != transaction)
+            {
+                _context.Database.UseTransaction(transaction);
+            }
+            return Save(mode, entities);
+        }
+
+        public int Delete(params T[] entities)
+        {
+            return Delete((IEnumerable<T>)entities);
+        }
+
+        public int Delete(IEnumerable<T> entities)
+        {
+            return Save(CreateUpdateMode.Delete, entities);
+        }
+
+        public void Detached(params T[] entities)
+        {
+            Detached((IEnumerable<T>)entities);
+        }
+
+        public void Detached(IEnumerable<T> entities)
+        {
+            foreach (var entity in entities)
+            {
+                _context.Entry(entity).State = EntityState.Detached;
+            }
+        }
+
+        public int SaveChanges()
+        {
+            return _context.SaveChanges();
+        }
+
+        /// <summary>
+        /// Delete modes remove the row; add modes insert it; AddOrUpdate, CreateOrUpdate and Auto
+        /// insert an entity whose key is not set yet and update any other; every other mode
+        /// updates.
+        /// </summary>
+        protected void SetState(CreateUpdateMode mode, T entity)
+        {
+            switch (mode)
+            {
+                case CreateUpdateMode.Delete:
+                case CreateUpdateMode.DELETE:
+                    var entry = _context.Entry(entity);
+                    if (entry.State == EntityState.Detached)
+                    {
+                        _context.Set<T>().Attach(entity);
+                    }
+                    _context.Set<T>().Remove(entity);
+                    break;
+                case CreateUpdateMode.Add:
+                case CreateUpdateMode.Added:
+                case CreateUpdateMode.AddOnly:
+                case CreateUpdateMode.Create:
+                case CreateUpdateMode.CREATE:
+                case CreateUpdateMode.create:
+                case CreateUpdateMode.Insert:
+                case CreateUpdateMode.insert:
+                case CreateUpdateMode.InsertAll:
+                case CreateUpdateMode.New:
+                    _context.Set<T>().Add(entity);
+                    break;
+                case CreateUpdateMode.AddOrUpdate:
+                case CreateUpdateMode.CreateOrUpdate:
+                case CreateUpdateMode.Auto:
+                    if (_context.Entry(entity).State == EntityState.Detached && !HasKey(entity))
+                    {
+                        _context.Set<T>().Add(entity);
+                    }
+                    else
+                    {
+                        SetModified(entity);
+                    }
+                    break;
+                default:
+                    SetModified(entity);
+                    break;
+            }
+        }
+
+        private void SetModified(T entity)
+        {
+            var entry = _context.Entry(entity);
+            if (entry.State != EntityState.Added)
+            {
+                entry.State = EntityState.Modified;
+            }
+        }
+
+        private bool HasKey(T entity)
+        {
+            var objectContext = ((IObjectContextAdapter)_context).ObjectContext;
+            var keyNames = objectContext.CreateObjectSet<T>().EntitySet.ElementType.KeyMembers.Select(k => k.Name);
+            foreach (var name in keyNames)
+            {
+                var value = typeof(T).GetProperty(name).GetValue(entity);
+                if (value == null || (value.GetType().IsValueType && value.Equals(Activator.CreateInstance(value.GetType()))))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        private static IQueryable<T> Include(IQueryable<T> query, Expression<Func<T, object>>[] navigationProperties)
+        {
+            foreach (var navigationProperty in navigationProperties)
+            {
+                query = query.Include(navigationProperty);
+            }
+            return query;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dallanix.Data.Handlers.Documents
+{
+    public enum CustomDocumentModel
+    {
+        Product
+    }
+}

@@ -1,0 +1,8 @@
+using Dallanix.Data.Interfaces;
+
+namespace Dallanix.Data.Handlers
+{
+    public class TransactionDataHandler : ITransactionDataHandler
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dallanix.Data.Handlers
+{
+    public class TrialBalanceDataHandler
+    {
+    }
+}

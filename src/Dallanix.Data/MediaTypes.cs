@@ -1,0 +1,11 @@
+namespace Dallanix.Data
+{
+    public enum MediaTypes
+    {
+        Image,
+        PDF,
+        Excel,
+        PowerPoint,
+        Word
+    }
+}

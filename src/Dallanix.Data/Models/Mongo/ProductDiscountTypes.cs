@@ -1,0 +1,9 @@
+namespace Dallanix.Data.Models.Mongo
+{
+    public enum ProductDiscountTypes
+    {
+        Amount,
+        Percent,
+        Percentage
+    }
+}

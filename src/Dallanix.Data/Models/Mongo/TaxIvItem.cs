@@ -1,0 +1,6 @@
+namespace Dallanix.Data.Models.Mongo
+{
+    public class TaxIvItem
+    {
+    }
+}

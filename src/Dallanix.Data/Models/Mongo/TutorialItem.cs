@@ -1,0 +1,11 @@
+using System;
+
+namespace Dallanix.Data.Models.Mongo
+{
+    public class TutorialItem
+    {
+        public string Name { get; set; }
+        public bool Seen { get; set; }
+        public DateTime SeenOn { get; set; }
+    }
+}

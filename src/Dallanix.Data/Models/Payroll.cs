@@ -1,6 +1,0 @@
-namespace Dallanix.Data.Models
-{
-    public class Payroll
-    {
-    }
-}

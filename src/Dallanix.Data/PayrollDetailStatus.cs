@@ -1,0 +1,12 @@
+namespace Dallanix.Data
+{
+    public enum PayrollDetailStatus
+    {
+        Approved,
+        Export,
+        Exporting,
+        InProcess,
+        NotAllApproved,
+        NotAllInProcess
+    }
+}

@@ -1,0 +1,39 @@
+namespace Dallanix.Data
+{
+    public enum QuotationStatus
+    {
+        Approved,
+        Accepted,
+        BillComplete,
+        BillPartial,
+        BilledCompleted,
+        ChequeComplete,
+        ChequePartial,
+        Completed,
+        DepositOpen,
+        Expired,
+        InvoiceComplete,
+        InvoicePartial,
+        InvoiedCompleted,
+        IsBilled,
+        IsInvoice,
+        IsIsDepositInvoice,
+        IsPartialIsDepositInvoice,
+        IsReceipt,
+        Open,
+        PartialsPaid,
+        PartialsRemaining,
+        ReceiptCompleted,
+        Rejected,
+        close,
+        closeInInvoice,
+        closeInSaleOrder,
+        partialPayment,
+        partialPaymentInInvoice,
+        processed,
+        rejected,
+        void_doc,
+        Void,
+        Cancel
+    }
+}
