@@ -1,5 +1,4 @@
 using Core.Interface;
-using Core.Models;
 using Core.Resources;
 using Elastic.Apm;
 using Elastic.Apm.Api;

@@ -1,4 +1,3 @@
-using Core.Helper;
 using Core.Interface;
 using Elastic.Apm.Api;
 using Dallanix.CurrentProfile;

@@ -12,7 +12,6 @@ using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Data.Mongo;
 using Dallanix.Elasticsearch;
-using Dallanix.Elasticsearch.Exceptions;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Interfaces.Document;
 using Dallanix.Logic.Models;

@@ -1,6 +1,5 @@
 using Core.Interface;
 using Dallanix.APIClient;
-using Dallanix.APIClient.Interface.ICallBack;
 using Dallanix.Data;
 using Dallanix.Data.Handlers.Documents;
 using Dallanix.Data.Handlers.Temporary;

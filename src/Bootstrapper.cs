@@ -1,4 +1,3 @@
-using Core.API.ElasticSearch.Interface;
 using Dallanix.APIClient;
 using Dallanix.Data;
 using Dallanix.Data.Interfaces.MongoDocument;
@@ -14,7 +13,6 @@ using Dallanix.Logic.Logics.Documents;
 using Dallanix.Logic.Models;
 using Dallanix.Logic.Models.Grids;
 using Dallanix.Logic.Services;
-using Dallanix.WebSocket.Interface;
 using Nancy;
 using Nancy.Bootstrapper;
 using Nancy.TinyIoc;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using Core.Util.ConfigHelper;
 using Core.Util;
 using static Core.Util.FileDownloadHelper;
 using static Core.Util.FileUploadHelper;

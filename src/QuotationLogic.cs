@@ -1,5 +1,3 @@
-using Core.Auth;
-using Core.Helper;
 using Dallanix.Data;
 using Dallanix.Data.Handlers.Document;
 using Dallanix.Data.Handlers.Documents;

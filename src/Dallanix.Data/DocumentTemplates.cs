@@ -1,6 +1,9 @@
 namespace Dallanix.Data
 {
-    public class DocumentTemplates
+    /// <summary>
+    /// The print layout a company picks for its documents (stored on CompanyPreferences).
+    /// </summary>
+    public enum DocumentTemplates
     {
     }
 }

@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Data.Entity;
+using System.Linq;
 using System.Data.Entity.ModelConfiguration.Conventions;
 using System.Data.SQLite;
 using Dallanix.Data.Models;
@@ -21,6 +24,22 @@ namespace Dallanix.Data
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
         {
             modelBuilder.Conventions.Remove<PluralizingTableNameConvention>();
+            modelBuilder.Ignore(SubclassesOutsideModel());
+        }
+
+        /// <summary>
+        /// Classes of other namespaces that derive from an entity (result and view models) are not
+        /// entities; Code First would otherwise map them as derived entity types.
+        /// </summary>
+        private static IEnumerable<Type> SubclassesOutsideModel()
+        {
+            var entityTypes = typeof(InvoicingEntities).GetProperties()
+                .Where(p => p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(DbSet<>))
+                .Select(p => p.PropertyType.GetGenericArguments()[0])
+                .ToList();
+            return typeof(InvoicingEntities).Assembly.GetTypes()
+                .Where(t => t.IsClass && !entityTypes.Contains(t) && entityTypes.Any(e => e.IsAssignableFrom(t)))
+                .ToList();
         }
 
         public virtual DbSet<AuditLog> AuditLog { get; set; }

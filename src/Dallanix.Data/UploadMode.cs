@@ -1,6 +1,9 @@
 namespace Dallanix.Data
 {
-    public class UploadMode
+    /// <summary>
+    /// How an image upload call treats the file name it is given (set or clear).
+    /// </summary>
+    public enum UploadMode
     {
     }
 }

@@ -8,7 +8,6 @@ using Dallanix.Data.Models;
 using Dallanix.Logic.Models;
 using System.Linq;
 using Newtonsoft.Json;
-using Dallanix.Elasticsearch.Extensions;
 using DepreciationDetail = Dallanix.Data.Models.DepreciationDetail;
 
 namespace Dallanix.Logic.Extensions

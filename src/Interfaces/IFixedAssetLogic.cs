@@ -11,7 +11,6 @@ using Dallanix.APIClient.Models;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Data.MongoDocumentModels;
 using Dallanix.Logic.Services;
-using Dallanix.WebSocket.MongoModel;
 using Dallanix.Data.Repository;
 
 namespace Dallanix.Logic.Interfaces

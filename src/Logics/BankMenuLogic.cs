@@ -6,7 +6,6 @@ using Dallanix.Data.Handlers;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.BankConnection;
 using Dallanix.Data.MongoDocumentModels;
-using Dallanix.Elasticsearch.Dao;
 using Dallanix.Elasticsearch.Models;
 using Dallanix.Logic.Builders;
 using Dallanix.Logic.Extensions;

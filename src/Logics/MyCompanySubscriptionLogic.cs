@@ -1,5 +1,4 @@
 using Core;
-using Core.Payment;
 using Core.Util;
 using static Core.Util.FileUploadHelper;
 using Dallanix.CurrentProfile;

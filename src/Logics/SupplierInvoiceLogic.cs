@@ -17,7 +17,6 @@ using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Interfaces.Document;
 using Dallanix.Logic.Models;
 using Dallanix.WebSocket;
-using Dallanix.WebSocket.Models;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using MongoDB.Bson;
 using Nancy;

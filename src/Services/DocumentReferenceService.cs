@@ -1,4 +1,3 @@
-using Core.DIContainer;
 using Dallanix.CurrentProfile;
 using Dallanix.Data;
 using Dallanix.Data.Extensions;
@@ -10,7 +9,6 @@ using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Extensions;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Logics;
-using Core.Debugger;
 using System;
 using System.Collections.Generic;
 using System.Linq;

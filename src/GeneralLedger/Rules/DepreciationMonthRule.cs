@@ -1,5 +1,3 @@
-using Dallanix.APIClient.Helper;
-using Dallanix.APIClient.Helpers;
 using Dallanix.Data;
 using Dallanix.Data.Interfaces.Document;
 using Dallanix.Data.Models;

@@ -1,4 +1,3 @@
-using Core.SQS;
 using Dallanix.Data;
 using System;
 using System.Collections.Generic;

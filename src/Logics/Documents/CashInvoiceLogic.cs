@@ -1,4 +1,3 @@
-using Core.Entity;
 using Core.Interface;
 using Dallanix.CurrentProfile;
 using Dallanix.Data;

@@ -1,4 +1,3 @@
-using Dallanix.APIClient.Models.Requests.Purchase;
 using Dallanix.Data;
 using Dallanix.Data.Handlers.Documents;
 using Dallanix.Data.Interfaces.MongoDocument;
@@ -21,7 +20,6 @@ using static Dallanix.Logic.Logics.Documents.PurchaseOrderLogic;
 using Dallanix.Elasticsearch.Interfaces;
 using Dallanix.Elasticsearch;
 using Dallanix.Logic.Interfaces.Document;
-using Dallanix.Elasticsearch.Setting;
 
 namespace Dallanix.Logic.Logics.Documents
 {

@@ -207,25 +207,25 @@ namespace Dallanix.Logic.MigrateProject.Extensions
                     // number as the first format argument.
                     if (paymentMethos == PaymentMethod.Cash || paymentMethos == PaymentMethod.Transfer)
                     {
-                        jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("PVPOCashOrTransferDescription", Resources.CultureType.TH),
+                        jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("PVPOCashOrTransferDescription", CultureType.TH),
                             model.CurrentJson.ContactName,
                             model.CurrentJson.DocumentSerial
                             );
 
-                        jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("PVPOCashOrTransferDescription", Resources.CultureType.EN),
+                        jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("PVPOCashOrTransferDescription", CultureType.EN),
                             model.CurrentJson.ContactName,
                             model.CurrentJson.DocumentSerial
                             );
                     }
                     else if (paymentMethos == PaymentMethod.Cheque)
                     {
-                        jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("PVPOChequeDescription", Resources.CultureType.TH),
+                        jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("PVPOChequeDescription", CultureType.TH),
                             paydoc.CheckNumber,
                             model.CurrentJson.ContactName,
                             model.CurrentJson.DocumentSerial
                             );
 
-                        jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("PVPOChequeDescription", Resources.CultureType.EN),
+                        jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("PVPOChequeDescription", CultureType.EN),
                             paydoc.CheckNumber,
                             model.CurrentJson.ContactName,
                             model.CurrentJson.DocumentSerial
@@ -233,12 +233,12 @@ namespace Dallanix.Logic.MigrateProject.Extensions
                     }
                     else if (paymentMethos == PaymentMethod.CreditCard)
                     {
-                        jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("PVPOCreditCardDescription", Resources.CultureType.TH),
+                        jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("PVPOCreditCardDescription", CultureType.TH),
                             model.CurrentJson.ContactName,
                             model.CurrentJson.DocumentSerial
                             );
 
-                        jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("PVPOCreditCardDescription", Resources.CultureType.EN),
+                        jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("PVPOCreditCardDescription", CultureType.EN),
                             model.CurrentJson.ContactName,
                             model.CurrentJson.DocumentSerial
                             );
@@ -252,13 +252,13 @@ namespace Dallanix.Logic.MigrateProject.Extensions
                     var docPurchasesResouceInfo = model.CurrentJson.ProductItems.GetResourceTypeStringByDocumentProductTypes();
                     if (paymentMethos == PaymentMethod.Cash || paymentMethos == PaymentMethod.Transfer)
                     {
-                        jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("PVRICashOrTransferDescription", Resources.CultureType.TH),
+                        jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("PVRICashOrTransferDescription", CultureType.TH),
                             docPurchasesResouceInfo.Item1,
                             model.CurrentJson.ContactName,
                             model.CurrentJson.DocumentSerial
                             );
 
-                        jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("PVRICashOrTransferDescription", Resources.CultureType.EN),
+                        jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("PVRICashOrTransferDescription", CultureType.EN),
                             docPurchasesResouceInfo.Item2,
                             model.CurrentJson.ContactName,
                             model.CurrentJson.DocumentSerial
@@ -266,14 +266,14 @@ namespace Dallanix.Logic.MigrateProject.Extensions
                     }
                     else if (paymentMethos == PaymentMethod.Cheque)
                     {
-                        jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("PVRIChequeDescription", Resources.CultureType.TH),
+                        jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("PVRIChequeDescription", CultureType.TH),
                             paydoc.CheckNumber,
                             docPurchasesResouceInfo.Item1,
                             model.CurrentJson.ContactName,
                             model.CurrentJson.DocumentSerial
                             );
 
-                        jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("PVRIChequeDescription", Resources.CultureType.EN),
+                        jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("PVRIChequeDescription", CultureType.EN),
                             paydoc.CheckNumber,
                             docPurchasesResouceInfo.Item2,
                             model.CurrentJson.ContactName,
@@ -282,13 +282,13 @@ namespace Dallanix.Logic.MigrateProject.Extensions
                     }
                     else if (paymentMethos == PaymentMethod.CreditCard)
                     {
-                        jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("PVRICreditCardDescription", Resources.CultureType.TH),
+                        jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("PVRICreditCardDescription", CultureType.TH),
                             docPurchasesResouceInfo.Item1,
                             model.CurrentJson.ContactName,
                             model.CurrentJson.DocumentSerial
                             );
 
-                        jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("PVRICreditCardDescription", Resources.CultureType.EN),
+                        jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("PVRICreditCardDescription", CultureType.EN),
                             docPurchasesResouceInfo.Item2,
                             model.CurrentJson.ContactName,
                             model.CurrentJson.DocumentSerial
@@ -298,12 +298,12 @@ namespace Dallanix.Logic.MigrateProject.Extensions
 
                 case DocumentTypes.Expense:
                     // Expense wording does not depend on the payment method.
-                    jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("PVExpensePaidDescription", Resources.CultureType.TH),
+                    jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("PVExpensePaidDescription", CultureType.TH),
                             model.CurrentJson.ContactName,
                             model.CurrentJson.DocumentSerial
                             );
 
-                    jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("PVExpensePaidDescription", Resources.CultureType.EN),
+                    jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("PVExpensePaidDescription", CultureType.EN),
                         model.CurrentJson.ContactName,
                         model.CurrentJson.DocumentSerial
                         );
@@ -332,12 +332,12 @@ namespace Dallanix.Logic.MigrateProject.Extensions
             switch (documentType)
             {
                 case DocumentTypes.Expense:
-                    jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("UVExpensePaidDescription", Resources.CultureType.TH),
+                    jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("UVExpensePaidDescription", CultureType.TH),
                             model.CurrentJson.ContactName,
                             model.CurrentJson.DocumentSerial
                             );
 
-                    jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("UVExpensePaidDescription", Resources.CultureType.EN),
+                    jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("UVExpensePaidDescription", CultureType.EN),
                         model.CurrentJson.ContactName,
                         model.CurrentJson.DocumentSerial
                         );
@@ -354,14 +354,14 @@ namespace Dallanix.Logic.MigrateProject.Extensions
                         // only matching reference is deleted, FirstOrDefault returns null and
                         // reading its serial throws.
                         string refSerial = model.Current.DocumentReferences.Where(s => !s.IsDelete && s.ReferenceDocumentType == DocumentTypes.PurchaseOrder).FirstOrDefault().ReferenceDocumentSerial;
-                        jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("UVRIRefDescription", Resources.CultureType.TH),
+                        jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("UVRIRefDescription", CultureType.TH),
                             docPurchasesResouceInfo.Item1,
                             refSerial,
                             model.CurrentJson.ContactName,
                             model.CurrentJson.DocumentSerial
                             );
 
-                        jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("UVRIRefDescription", Resources.CultureType.EN),
+                        jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("UVRIRefDescription", CultureType.EN),
                             docPurchasesResouceInfo.Item2,
                             refSerial,
                             model.CurrentJson.ContactName,
@@ -370,13 +370,13 @@ namespace Dallanix.Logic.MigrateProject.Extensions
                     }
                     else
                     {
-                        jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("UVRINoRefDescription", Resources.CultureType.TH),
+                        jvMainDesc = string.Format(LblMigration.ResourceManager.TranslateResource("UVRINoRefDescription", CultureType.TH),
                             docPurchasesResouceInfo.Item1,
                             model.CurrentJson.ContactName,
                             model.CurrentJson.DocumentSerial
                             );
 
-                        jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("UVRINoRefDescription", Resources.CultureType.EN),
+                        jvMainDescForeign = string.Format(LblMigration.ResourceManager.TranslateResource("UVRINoRefDescription", CultureType.EN),
                             docPurchasesResouceInfo.Item2,
                             model.CurrentJson.ContactName,
                             model.CurrentJson.DocumentSerial
@@ -411,24 +411,24 @@ namespace Dallanix.Logic.MigrateProject.Extensions
             {
                 return new Tuple<string, string>
                 (
-                    resource.TranslateResource("goods", Resources.CultureType.TH) + "/" + resource.TranslateResource("services", Resources.CultureType.TH),
-                    resource.TranslateResource("goods", Resources.CultureType.EN) + "/" + resource.TranslateResource("services", Resources.CultureType.EN)
+                    resource.TranslateResource("goods", CultureType.TH) + "/" + resource.TranslateResource("services", CultureType.TH),
+                    resource.TranslateResource("goods", CultureType.EN) + "/" + resource.TranslateResource("services", CultureType.EN)
                 );
             }
             else if (hasGoods && !hasServices)
             {
                 return new Tuple<string, string>
                 (
-                    resource.TranslateResource("goods", Resources.CultureType.TH),
-                    resource.TranslateResource("goods", Resources.CultureType.EN)
+                    resource.TranslateResource("goods", CultureType.TH),
+                    resource.TranslateResource("goods", CultureType.EN)
                 );
             }
             else // default services
             {
                 return new Tuple<string, string>
                 (
-                    resource.TranslateResource("services", Resources.CultureType.TH),
-                    resource.TranslateResource("services", Resources.CultureType.EN)
+                    resource.TranslateResource("services", CultureType.TH),
+                    resource.TranslateResource("services", CultureType.EN)
                 );
             }
         }

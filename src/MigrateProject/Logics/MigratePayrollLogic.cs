@@ -196,10 +196,10 @@ namespace Dallanix.Logic.MigrateProject.Logics
 
             // A single ListObjects call returns at most one page of keys (1000 by default), and no
             // continuation is requested.
-            ListObjectsResponse listResponse = s3Client.ListObjects(listRequest);
+            ListObjectsResponse listResponse = s3Client.ListObjectsAsync(listRequest).GetAwaiter().GetResult();
 
             //Copy file
-            foreach (S3Object file in listResponse.S3Objects)
+            foreach (S3Object file in listResponse.S3Objects ?? new List<S3Object>())
             {
                 CopyObjectRequest copyRequest = new CopyObjectRequest();
                 copyRequest.SourceBucket = file.BucketName;
@@ -209,11 +209,11 @@ namespace Dallanix.Logic.MigrateProject.Logics
                 // key "x/a.pdf" becomes "y/a.pdf" when the destination prefix is "y/".
                 copyRequest.DestinationKey = destinationFolder + file.Key.Substring(sourceFolder.Length);
                 copyRequest.CannedACL = S3CannedACL.Private;
-                s3Client.CopyObject(copyRequest);
+                s3Client.CopyObjectAsync(copyRequest).GetAwaiter().GetResult();
             }
 
             //Recursive in Folder
-            foreach (string folder in listResponse.CommonPrefixes)
+            foreach (string folder in listResponse.CommonPrefixes ?? new List<string>())
             {
                 // A common prefix such as "x/sub/" is cut down to "sub" before recursing on both
                 // paths.
@@ -232,7 +232,7 @@ namespace Dallanix.Logic.MigrateProject.Logics
         {
             Amazon.SecurityToken.AmazonSecurityTokenServiceClient client = new Amazon.SecurityToken.AmazonSecurityTokenServiceClient(accessKeyId, secretAccessKeyId);
             Amazon.SecurityToken.Model.GetSessionTokenRequest getSessionTokenRequest = new Amazon.SecurityToken.Model.GetSessionTokenRequest();
-            Amazon.SecurityToken.Model.Credentials credentials = client.GetSessionToken(getSessionTokenRequest).Credentials;
+            Amazon.SecurityToken.Model.Credentials credentials = client.GetSessionTokenAsync(getSessionTokenRequest).GetAwaiter().GetResult().Credentials;
 
             Amazon.Runtime.SessionAWSCredentials sessionAWSCredentials = new Amazon.Runtime.SessionAWSCredentials(
                 credentials.AccessKeyId,
