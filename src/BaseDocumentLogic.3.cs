@@ -31,7 +31,7 @@ namespace Dallanix.Logic
             _createBy = GetCreateBy();
             // The isolation level covers only the SQL reads inside this scope. Passing
             // useReadUncommit allows reading uncommitted rows from other transactions.
-            using (TransactionScope transactionScope = new TransactionScope(TransactionScopeOption.Required, new TransactionOptions() { IsolationLevel = (useReadUncommit) ? IsolationLevel.ReadUncommitted : IsolationLevel.ReadCommitted }))
+            using (TransactionScope transactionScope = new TransactionScope(TransactionScopeOption.Required, new System.Transactions.TransactionOptions() { IsolationLevel = (useReadUncommit) ? IsolationLevel.ReadUncommitted : IsolationLevel.ReadCommitted }))
             {
                 if (_queryable != null)
                 {

@@ -218,7 +218,7 @@ namespace Dallanix.Logic
         private IDocumentListResult _getDocumentList(long documentId)
         {
             var query = new DocumentQuery();
-            SimpleQueryExtensions.Filter<IDocument>(query,
+            Data.Handlers.Documents.SimpleQueryExtensions.Filter<IDocument>(query,
                  _documentDataHandler.GetQuery(c => c.Id == documentId && !c.IsDelete));
             // One row, newest id first, so at most the single matching document is returned.
             query.PageSize = 1;

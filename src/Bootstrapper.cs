@@ -37,6 +37,7 @@ using Dallanix.Logic.Services.Redis;
 using Dallanix.Logic.Decorators;
 using Dallanix.Logic.Services.Document.PayableDocumentService;
 using Dallanix.Logic.GeneralLedger.Rules;
+using DepreciationDetail = Dallanix.Data.Models.DepreciationDetail;
 
 namespace Dallanix.Logic
 {

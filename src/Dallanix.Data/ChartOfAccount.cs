@@ -36,5 +36,6 @@ namespace Dallanix.Data
         public virtual Cheque Cheque { get; set; }
         public virtual CreditCard CreditCard { get; set; }
         public virtual OtherChannels OtherChannels { get; set; }
+        public virtual SystemChartOfAccount SystemChartOfAccount { get; set; }
     }
 }

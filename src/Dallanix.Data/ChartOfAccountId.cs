@@ -78,6 +78,8 @@ namespace Dallanix.Data
         WithHoldingTaxCorporation,
         WithholdingTaxIndividual,
         WithholdingTaxNoWithholding,
-        WithholdingTaxRental
+        WithholdingTaxRental,
+        ขาดกำไรจากการปรับเศษสตางคคั้น,
+        ใบกำกับภาษีที่ยังไม่เรียกเก็บ
     }
 }

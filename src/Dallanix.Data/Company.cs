@@ -33,6 +33,7 @@ namespace Dallanix.Data
         public bool IsVat { get; set; }
         public bool IsActive { get; set; }
         public bool IsAdvance { get; set; }
+        public string ChequeDocumentFormat { get; set; }
         public long ModifiedBy { get; set; }
         public DateTime ModifiedOn { get; set; }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations.Schema;
 using Dallanix.Data.Models.Mongo;
+using Dallanix.Data.Mongo;
 
 namespace Dallanix.Data
 {
@@ -40,15 +42,30 @@ namespace Dallanix.Data
         public decimal? RoundingAdjustment { get; set; }
         public decimal Value { get; set; }
         public PartialPaymentMethod? PartialPaymentMethod { get; set; }
+        public int RunningNumberType { get; set; }
+        public DateTime? RunningModifiedOn { get; set; }
+        public bool Approved { get; set; }
+        public long? GalleryId { get; set; }
         public RuleCompileStatus RuleCompileStatus { get; set; }
         public long? BatchTaxFilingId { get; set; }
         public DebitNoteStatus Status { get; set; }
+        public decimal Collected { get; set; }
 
         public virtual Contact Contact { get; set; }
+
+        public virtual Gallery Gallery { get; set; }
 
         public ICollection<DocumentReference> DocumentReferences { get; set; }
         public IEnumerable<DocumentReference> ReferencedByMe { get; set; }
         public IEnumerable<DocumentReference> ReferencedToMe { get; set; }
+
+        [NotMapped]
+        public List<Tuple<IDocument, IMongoDocument>> RefDocuments { get; set; }
+
+        public DocumentTypes DocumentType
+        {
+            get { return GetDocumentType(); }
+        }
 
         public int StatusInt
         {

@@ -1,3 +1,5 @@
+using System;
+
 namespace Dallanix.Data
 {
     /// <summary>
@@ -19,6 +21,16 @@ namespace Dallanix.Data
         public long ReferenceId { get; set; }
         public string ReferenceDocumentSerial { get; set; }
         public int RefDocumentStatus { get; set; }
+        public string RefDocumentStatusString { get; set; }
+        public string RefDocument { get; set; }
+        public decimal RefDocumentAmountWithVat { get; set; }
+        public DateTime RefCreatedOn { get; set; }
+        public DateTime? RefModifiedOn { get; set; }
+        public bool RefIsMigrate { get; set; }
+        public long ReferenceTo { get; set; }
+        public decimal PartialPaymentTotalAmount { get; set; }
+        public bool IsCompileRule { get; set; }
+        public DocumentReferenceStatus Status { get; set; }
         public string Reference { get; set; }
         public bool IsDelete { get; set; }
     }

@@ -5,7 +5,7 @@ namespace Dallanix.Data
         public long Id { get; set; }
         public long CompanyId { get; set; }
         public DocumentTypes DocumentType { get; set; }
-        public DocumentSerialMode RunningNumberType { get; set; }
+        public RunningNumberType RunningNumberType { get; set; }
         public int RunningNumberYear { get; set; }
         public int? RunningNumberMonth { get; set; }
         public long RunningNumber { get; set; }

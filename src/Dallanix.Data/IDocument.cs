@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Dallanix.Data.Mongo;
 
 namespace Dallanix.Data
 {
@@ -45,6 +46,13 @@ namespace Dallanix.Data
         decimal? RoundingAdjustment { get; set; }
         decimal Value { get; set; }
         PartialPaymentMethod? PartialPaymentMethod { get; set; }
+        int RunningNumberType { get; set; }
+        DateTime? RunningModifiedOn { get; set; }
+        bool Approved { get; set; }
+        long? GalleryId { get; set; }
+        Gallery Gallery { get; set; }
+        List<Tuple<IDocument, IMongoDocument>> RefDocuments { get; set; }
+        DocumentTypes DocumentType { get; }
         ICollection<DocumentReference> DocumentReferences { get; set; }
         IEnumerable<DocumentReference> ReferencedByMe { get; set; }
         IEnumerable<DocumentReference> ReferencedToMe { get; set; }

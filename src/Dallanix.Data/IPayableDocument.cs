@@ -25,5 +25,7 @@ namespace Dallanix.Data
         string CheckBankId { get; set; }
         DateTime? CheckDatePaid { get; set; }
         string TransferBankId { get; set; }
+        int RefDocumentStatus { get; set; }
+        string RefDocumentStatusString { get; set; }
     }
 }

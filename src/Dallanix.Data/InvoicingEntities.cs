@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
+using System.Reflection;
+using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity.ModelConfiguration.Conventions;
 using System.Data.SQLite;
 using Dallanix.Data.Models;
@@ -25,7 +27,72 @@ namespace Dallanix.Data
         {
             modelBuilder.Conventions.Remove<PluralizingTableNameConvention>();
             modelBuilder.Ignore(SubclassesOutsideModel());
+            modelBuilder.Types().Configure(c =>
+            {
+                foreach (var property in c.ClrType.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    if (property.Name.Contains(".") || UnmappedDocumentMembers.Contains(property.Name))
+                    {
+                        c.Ignore(property);
+                    }
+                }
+            });
+
+            modelBuilder.Ignore<CompanyTag>();
+            modelBuilder.Entity<AuditLog>().HasKey(a => a.Guid);
+            modelBuilder.Entity<AuditLog>().Ignore(a => a.SourceDocument);
+            modelBuilder.Entity<BankTransfer>().Ignore(b => b.FromBankingChannel);
+            modelBuilder.Entity<BankTransfer>().Ignore(b => b.ToBankingChannel);
+            modelBuilder.Entity<BatchTaxFiling>().Ignore(b => b.Items);
+            modelBuilder.Entity<BatchTaxFiling>().Ignore(b => b.DocItems);
+            modelBuilder.Entity<JournalEntry>().Ignore(j => j.BookOfAccounts);
+            modelBuilder.Entity<CreditCard>().Ignore(c => c.Type);
+
+            // The banking channel of an account is found from the channel's ChartOfAccountId.
+            modelBuilder.Entity<ChartOfAccount>().Ignore(c => c.BankAccount);
+            modelBuilder.Entity<ChartOfAccount>().Ignore(c => c.PettyCash);
+            modelBuilder.Entity<ChartOfAccount>().Ignore(c => c.Cheque);
+            modelBuilder.Entity<ChartOfAccount>().Ignore(c => c.CreditCard);
+            modelBuilder.Entity<ChartOfAccount>().Ignore(c => c.OtherChannels);
+
+            modelBuilder.Entity<PurchaseTaxDocumentView>().HasKey(v => new { v.Id, v.DocumentTypes });
+            modelBuilder.Entity<SaleCashReportView>().HasKey(v => new { v.Id, v.DocumentTypes });
+            modelBuilder.Entity<CompanyPreferences>().HasKey(c => c.CompanyId);
+            modelBuilder.Entity<CompanyPreferences>().Property(c => c.CompanyId).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
+            modelBuilder.Entity<PayrollPreferences>().HasKey(c => c.CompanyId);
+            modelBuilder.Entity<PayrollPreferences>().Property(c => c.CompanyId).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
+            modelBuilder.Entity<PeriodSetting>().HasKey(c => c.CompanyId);
+            modelBuilder.Entity<PeriodSetting>().Property(c => c.CompanyId).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
+            modelBuilder.Entity<FiscalYear>().HasKey(c => c.CompanyId);
+            modelBuilder.Entity<FiscalYear>().Property(c => c.CompanyId).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
+            modelBuilder.Entity<UserPreferences>().HasKey(u => u.UserId);
+            modelBuilder.Entity<UserPreferences>().Property(u => u.UserId).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
+            modelBuilder.Entity<UserLogin>().HasKey(u => u.UserId);
+            modelBuilder.Entity<UserLogin>().Property(u => u.UserId).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
+            modelBuilder.Entity<SystemChartOfAccount>().HasKey(s => new { s.CompanyId, s.SystemCode });
+            modelBuilder.Entity<CompanyUser>().HasKey(c => new { c.CompanyId, c.UserId });
+            modelBuilder.Entity<CompanyContacts>().HasKey(c => new { c.CompanyId, c.ContactId });
+            modelBuilder.Entity<CompanyExpenseCategory>().HasKey(c => new { c.CompanyId, c.ExpenseCategoryId });
+            modelBuilder.Entity<CompanyProduct>().HasKey(c => new { c.CompanyId, c.ProductId });
+            modelBuilder.Entity<CompanyProductCategory>().HasKey(c => new { c.CompanyId, c.ProductCategoryId });
+            modelBuilder.Entity<CompanyProductStockOnHand>().HasKey(c => new { c.CompanyId, c.ProductId });
+            modelBuilder.Entity<CompanyProductUnit>().HasKey(c => new { c.CompanyId, c.ProductUnitId });
+
+            modelBuilder.Entity<Company>().HasOptional(c => c.CompanyPreferences).WithRequired();
+            modelBuilder.Entity<Company>().HasOptional(c => c.PayrollPreferences).WithRequired();
+            modelBuilder.Entity<User>().HasOptional(u => u.UserPreferences).WithRequired();
+            modelBuilder.Entity<CompanySubscription>().HasRequired(c => c.PackageList).WithMany().HasForeignKey(c => c.PackageId);
+            modelBuilder.Entity<PettyCash>().HasRequired(p => p.CashHolder).WithMany().HasForeignKey(p => p.CashHolderId);
+            modelBuilder.Entity<ProductList>().HasOptional(p => p.ProductCategory).WithMany().HasForeignKey(p => p.CategoryId);
+            modelBuilder.Entity<ProductList>().HasOptional(p => p.ProductMainUnit).WithMany().HasForeignKey(p => p.MainUnitId);
+            modelBuilder.Entity<ProductList>().HasOptional(p => p.ProductSubUnit).WithMany().HasForeignKey(p => p.SubUnitId);
+            modelBuilder.Entity<ProductList>().HasMany(p => p.CompanyProduct).WithRequired().HasForeignKey(c => c.ProductId);
+            modelBuilder.Entity<ProductInventory>().HasRequired(p => p.ProductList).WithMany().HasForeignKey(p => p.ProductId);
+            modelBuilder.Entity<FixedAsset>().HasOptional(f => f.Gallery).WithMany().HasForeignKey(f => f.GalleryId);
+            modelBuilder.Entity<FixedAsset>().HasOptional(f => f.AssetImageGallery).WithMany().HasForeignKey(f => f.AssetImageGalleryId);
         }
+
+        private static readonly string[] UnmappedDocumentMembers = { "DocumentReferences", "ReferencedByMe", "ReferencedToMe" };
 
         /// <summary>
         /// Classes of other namespaces that derive from an entity (result and view models) are not

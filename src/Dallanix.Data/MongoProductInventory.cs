@@ -18,6 +18,7 @@ namespace Dallanix.Data
         public string UnitName { get; set; }
         public InventoryType Type { get; set; }
         public long DocumentId { get; set; }
+        public DocumentTypes DocumentType { get; set; }
         public string DocumentSerial { get; set; }
         public DateTime DocumentCreatedOn { get; set; }
         public DateTime PublishedOn { get; set; }
@@ -30,6 +31,8 @@ namespace Dallanix.Data
         public decimal StockOnHand { get; set; }
         public bool IsOverSold { get; set; }
         public bool IsMigrate { get; set; }
+        public bool ExcludeCalculate { get; set; }
+        public bool? ReferenceInvoice { get; set; }
         public AdjustInventoryReason? Reason { get; set; }
         public string ReasonDescription { get; set; }
         public string Remarks { get; set; }

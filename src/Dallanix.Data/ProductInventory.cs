@@ -10,6 +10,7 @@ namespace Dallanix.Data
         public InventoryType Type { get; set; }
         public long DocumentId { get; set; }
         public DocumentTypes DocumentType { get; set; }
+        public bool? ReferenceInvoice { get; set; }
         public string DocumentSerial { get; set; }
         public int RowIndex { get; set; }
         public DateTime PublishedOn { get; set; }

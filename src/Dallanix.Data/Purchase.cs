@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations.Schema;
 using Dallanix.Data.Models.Mongo;
+using Dallanix.Data.Mongo;
 
 namespace Dallanix.Data
 {
@@ -40,6 +42,10 @@ namespace Dallanix.Data
         public decimal? RoundingAdjustment { get; set; }
         public decimal Value { get; set; }
         public PartialPaymentMethod? PartialPaymentMethod { get; set; }
+        public int RunningNumberType { get; set; }
+        public DateTime? RunningModifiedOn { get; set; }
+        public bool Approved { get; set; }
+        public long? GalleryId { get; set; }
         public RuleCompileStatus RuleCompileStatus { get; set; }
         public PaymentMethod? MethodPayment { get; set; }
         public DateTime? DatePayment { get; set; }
@@ -59,6 +65,12 @@ namespace Dallanix.Data
         public string CheckBankId { get; set; }
         public DateTime? CheckDatePaid { get; set; }
         public string TransferBankId { get; set; }
+
+        [NotMapped]
+        public int RefDocumentStatus { get; set; }
+
+        [NotMapped]
+        public string RefDocumentStatusString { get; set; }
         public long? BatchTaxFilingId { get; set; }
         public SupplierInvoiceStatus? SupplierInvoiceStatus { get; set; }
         public long? ChequeId { get; set; }
@@ -70,9 +82,19 @@ namespace Dallanix.Data
 
         public virtual Contact Contact { get; set; }
 
+        public virtual Gallery Gallery { get; set; }
+
         public ICollection<DocumentReference> DocumentReferences { get; set; }
         public IEnumerable<DocumentReference> ReferencedByMe { get; set; }
         public IEnumerable<DocumentReference> ReferencedToMe { get; set; }
+
+        [NotMapped]
+        public List<Tuple<IDocument, IMongoDocument>> RefDocuments { get; set; }
+
+        public DocumentTypes DocumentType
+        {
+            get { return GetDocumentType(); }
+        }
 
         public int StatusInt
         {

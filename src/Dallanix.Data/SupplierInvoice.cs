@@ -8,6 +8,8 @@ namespace Dallanix.Data
         public long CompanyId { get; set; }
         public DocumentTypes ReferenceDocumentType { get; set; }
         public long ReferenceDocumentId { get; set; }
+        public string DocumentId { get; set; }
+        public SupplierInvoiceStatus Status { get; set; }
         public string DocumentSerial { get; set; }
         public DateTime? DocumentDate { get; set; }
         public string ContactName { get; set; }

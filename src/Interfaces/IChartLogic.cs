@@ -10,8 +10,8 @@ namespace Dallanix.Logic.Interfaces
     public interface IChartLogic
     {
         /// <summary>
-        /// isVat picks which figures go into the totals.
+        /// One row per month of the period; isVat picks which figures go into the totals.
         /// </summary>
-        List<DocumentTotalGroupByMonthViewModel> GetChartData(FilterChart filterChart, bool isVat);
+        List<DocumentTotalMonthlyModel> GetChartData(FilterChart filterChart, bool isVat);
     }
 }

@@ -198,7 +198,7 @@ namespace Dallanix.Logic.Logics
             if (isSortByClaimDate != null)
             {
                 _searchQuery.SortBy = _searchQuery.SortBy.Where(c => c.name != "claimDate").ToList();
-                query = SimpleQueryExtensions.Filter(_searchQuery, query);
+                query = Data.Handlers.Documents.SimpleQueryExtensions.Filter(_searchQuery, query);
                 //sort by claim date
                 if (isSortByClaimDate.sortOrder == OrderBy.ASC)
                 {
@@ -215,7 +215,7 @@ namespace Dallanix.Logic.Logics
             else
             {
                 //non-sort by claim date
-                query = SimpleQueryExtensions.Filter(_searchQuery, query);
+                query = Data.Handlers.Documents.SimpleQueryExtensions.Filter(_searchQuery, query);
             }
 
             // Pages only when both page number and size are given; otherwise every matching batch

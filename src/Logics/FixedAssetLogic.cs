@@ -165,7 +165,7 @@ namespace Dallanix.Logic.Logics
                     _searchQuery.Filter = _searchQuery.Filter.Where(c => c.ColumnName != searchTextFilter.ColumnName).ToList();
                 }
 
-                _dataHandlerDocumentPaging = SimpleQueryExtensions.Filter(_searchQuery, _dataHandlerDocumentPaging);
+                _dataHandlerDocumentPaging = Data.Handlers.Documents.SimpleQueryExtensions.Filter(_searchQuery, _dataHandlerDocumentPaging);
 
                 var itemsOnPage = (_searchQuery.CurrentPage != null && _searchQuery.PageSize != null ?
                     _dataHandlerDocumentPaging.ToPagedList(_searchQuery.CurrentPage.Value, _searchQuery.PageSize.Value).ToList() :

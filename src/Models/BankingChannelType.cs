@@ -20,6 +20,14 @@ namespace Dallanix.Logic.Models
 
         OtherChannel = 9,
 
-        OtherBank = 11
+        OtherBank = 11,
+
+        Cash = 13,
+
+        Branch = 15,
+
+        Bank = BankAccount,
+
+        OtherChannels = OtherChannel
     }
 }

@@ -8,7 +8,21 @@ namespace Dallanix.Logic.Models
         Awating = 1,
         Active = 3,
         InActive = 5,
-        Deprecated = 7
+        Deprecated = 7,
+
+        None = 0,
+        Registered = 9,
+        Sell = 11,
+        DonatedOrDestroyed = 13,
+        WriteOff = 15,
+
+        // Other spellings the files use for the same statuses.
+        Depreciate = Registered,
+        อนุมัติแล้ว = Registered,
+        Selled = Sell,
+        Sold = Sell,
+        จำหน่าย = Sell,
+        Donated_Broken_Lost = DonatedOrDestroyed
     }
 
     /// <summary>
@@ -18,5 +32,7 @@ namespace Dallanix.Logic.Models
     {
         StandAlone = 1,
         FromExpense = 2,
+        EQUIPMENTS = StandAlone,
+        Expense = FromExpense,
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Dallanix.Data.Mongo;
 
 namespace Dallanix.Data.Models
 {
@@ -37,6 +38,12 @@ namespace Dallanix.Data.Models
         private ICollection<DocumentReference> _documentReferences;
         private IEnumerable<DocumentReference> _referencedByMe;
         private IEnumerable<DocumentReference> _referencedToMe;
+        private int _runningNumberType;
+        private DateTime? _runningModifiedOn;
+        private bool _approved;
+        private List<Tuple<IDocument, IMongoDocument>> _refDocuments;
+        private long? _galleryId;
+        private Gallery _gallery;
 
         string IDocument.DocumentId
         {
@@ -240,6 +247,47 @@ namespace Dallanix.Data.Models
         {
             get { return _referencedToMe; }
             set { _referencedToMe = value; }
+        }
+
+        int IDocument.RunningNumberType
+        {
+            get { return _runningNumberType; }
+            set { _runningNumberType = value; }
+        }
+
+        DateTime? IDocument.RunningModifiedOn
+        {
+            get { return _runningModifiedOn; }
+            set { _runningModifiedOn = value; }
+        }
+
+        bool IDocument.Approved
+        {
+            get { return _approved; }
+            set { _approved = value; }
+        }
+
+        List<Tuple<IDocument, IMongoDocument>> IDocument.RefDocuments
+        {
+            get { return _refDocuments; }
+            set { _refDocuments = value; }
+        }
+
+        DocumentTypes IDocument.DocumentType
+        {
+            get { return ((IDocument)this).GetDocumentType(); }
+        }
+
+        long? IDocument.GalleryId
+        {
+            get { return _galleryId; }
+            set { _galleryId = value; }
+        }
+
+        Gallery IDocument.Gallery
+        {
+            get { return _gallery; }
+            set { _gallery = value; }
         }
 
         string IDocument.Serial

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations.Schema;
 using Dallanix.Data.Models.Mongo;
+using Dallanix.Data.Mongo;
 
 namespace Dallanix.Data.Models
 {
@@ -40,12 +42,18 @@ namespace Dallanix.Data.Models
         public decimal? RoundingAdjustment { get; set; }
         public decimal Value { get; set; }
         public PartialPaymentMethod? PartialPaymentMethod { get; set; }
+        public int RunningNumberType { get; set; }
+        public DateTime? RunningModifiedOn { get; set; }
+        public bool Approved { get; set; }
+        public long? GalleryId { get; set; }
         public RuleCompileStatus RuleCompileStatus { get; set; }
         public PaymentMethod? MethodPayment { get; set; }
         public DateTime? DatePayment { get; set; }
         public decimal? Charge { get; set; }
         public decimal? Tax { get; set; }
         public decimal Collected { get; set; }
+        public DateTime? ChequeCashingDate { get; set; }
+        public long? ChequeDepositBankId { get; set; }
         public decimal PaymentWithHeld { get; set; }
         public decimal Outstanding { get; set; }
         public decimal? RemainingCollected { get; set; }
@@ -59,15 +67,31 @@ namespace Dallanix.Data.Models
         public string CheckBankId { get; set; }
         public DateTime? CheckDatePaid { get; set; }
         public string TransferBankId { get; set; }
+
+        [NotMapped]
+        public int RefDocumentStatus { get; set; }
+
+        [NotMapped]
+        public string RefDocumentStatusString { get; set; }
         public long? BatchTaxFilingId { get; set; }
         public long? OtherChannelId { get; set; }
         public CashInvoiceStatus Status { get; set; }
 
         public virtual Contact Contact { get; set; }
 
+        public virtual Gallery Gallery { get; set; }
+
         public ICollection<DocumentReference> DocumentReferences { get; set; }
         public IEnumerable<DocumentReference> ReferencedByMe { get; set; }
         public IEnumerable<DocumentReference> ReferencedToMe { get; set; }
+
+        [NotMapped]
+        public List<Tuple<IDocument, IMongoDocument>> RefDocuments { get; set; }
+
+        public DocumentTypes DocumentType
+        {
+            get { return GetDocumentType(); }
+        }
 
         public int StatusInt
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Dallanix.Data.Mongo;
 
 namespace Dallanix.Data.Models
 {
@@ -34,6 +35,10 @@ namespace Dallanix.Data.Models
         private ICollection<DocumentReference> _documentReferences;
         private IEnumerable<DocumentReference> _referencedByMe;
         private IEnumerable<DocumentReference> _referencedToMe;
+        private int _runningNumberType;
+        private DateTime? _runningModifiedOn;
+        private bool _approved;
+        private List<Tuple<IDocument, IMongoDocument>> _refDocuments;
 
         string IDocument.DocumentId
         {
@@ -207,6 +212,35 @@ namespace Dallanix.Data.Models
         {
             get { return _referencedToMe; }
             set { _referencedToMe = value; }
+        }
+
+        int IDocument.RunningNumberType
+        {
+            get { return _runningNumberType; }
+            set { _runningNumberType = value; }
+        }
+
+        DateTime? IDocument.RunningModifiedOn
+        {
+            get { return _runningModifiedOn; }
+            set { _runningModifiedOn = value; }
+        }
+
+        bool IDocument.Approved
+        {
+            get { return _approved; }
+            set { _approved = value; }
+        }
+
+        List<Tuple<IDocument, IMongoDocument>> IDocument.RefDocuments
+        {
+            get { return _refDocuments; }
+            set { _refDocuments = value; }
+        }
+
+        DocumentTypes IDocument.DocumentType
+        {
+            get { return ((IDocument)this).GetDocumentType(); }
         }
 
         string IDocument.Serial

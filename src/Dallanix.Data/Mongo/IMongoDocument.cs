@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Dallanix.Data.Models.Mongo;
 
 namespace Dallanix.Data.Mongo
 {
@@ -19,6 +21,9 @@ namespace Dallanix.Data.Mongo
         string CompanyAddressLine3En { get; set; }
         string CompanyName { get; set; }
         string CompanyNameEn { get; set; }
+        long CompanyId { get; set; }
+        DateTime CreatedOn { get; set; }
+        long CreatedBy { get; set; }
         string CompanyTaxId { get; set; }
         string CompanyWebsite { get; set; }
         string ContactAddress { get; set; }
@@ -57,6 +62,7 @@ namespace Dallanix.Data.Mongo
         string Remarks { get; set; }
         decimal RoundingAdjustment { get; set; }
         decimal Total { get; set; }
+        List<TaxIvItem> TaxIvItems { get; set; }
         decimal VatableAmount { get; set; }
         int Version { get; set; }
         string ZipCode { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Dallanix.Data.Mongo;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
@@ -9,6 +10,10 @@ namespace Dallanix.Data.Models.Mongo
     public class BaseMongoDocument : IMongoDocument
     {
         public ObjectId Id { get; set; }
+        public long CompanyId { get; set; }
+        public DateTime CreatedOn { get; set; }
+        public long CreatedBy { get; set; }
+        public List<TaxIvItem> TaxIvItems { get; set; }
         public bool IsVatInclusive { get; set; }
         public string Address { get; set; }
         public long? AmphurId { get; set; }

@@ -14,8 +14,6 @@ namespace Dallanix.Data.Models.Mongo
         public List<TaxIvItem> BillTaxItems { get; set; }
         public long? CategoryId { get; set; }
         public string CategoryName { get; set; }
-        public long CompanyId { get; set; }
-        public DateTime CreatedOn { get; set; }
         public int CreditDays { get; set; }
         public CreditTypes CreditType { get; set; }
         public decimal? DeductionAmount { get; set; }
@@ -49,7 +47,6 @@ namespace Dallanix.Data.Models.Mongo
         public long? SalesId { get; set; }
         public string SalesName { get; set; }
         public bool ShowSignatureOrStamp { get; set; }
-        public List<TaxIvItem> TaxIvItems { get; set; }
         public decimal? TotalAfterDeposit { get; set; }
         public bool UseInlineDiscount { get; set; }
         public bool UseInlineVat { get; set; }

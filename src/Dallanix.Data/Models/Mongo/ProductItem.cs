@@ -8,6 +8,7 @@ namespace Dallanix.Data.Models.Mongo
     public class ProductItem
     {
         public long? Id { get; set; }
+        public long ProductItemId { get; set; }
         public int No { get; set; }
         public string Name { get; set; }
         public string Description { get; set; }

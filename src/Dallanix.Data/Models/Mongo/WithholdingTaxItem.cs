@@ -12,5 +12,7 @@ namespace Dallanix.Data.Models.Mongo
         public decimal Total { get; set; }
         public decimal VatRate { get; set; }
         public decimal Withheld { get; set; }
+        public TaxType TaxType { get; set; }
+        public IncomeType? IncomeType { get; set; }
     }
 }

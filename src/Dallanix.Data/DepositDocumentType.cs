@@ -1,4 +1,4 @@
-namespace Dallanix.Data.Models.Mongo
+namespace Dallanix.Data
 {
     public enum DepositDocumentType
     {

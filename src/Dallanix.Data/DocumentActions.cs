@@ -1,0 +1,39 @@
+namespace Dallanix.Data
+{
+    public enum DocumentActions
+    {
+        Close,
+        Contact,
+        CreditNoteClearBilling,
+        DebitNoteClearBilling,
+        DisplayRemark,
+        Log,
+        PrintWorkWithWht,
+        ReceivePayment,
+        RequestWorkWithWht,
+        Reset,
+        UpgradeToBatchBillingNote,
+        UpgradeToBatchReceipt,
+        UpgradeToBillingNote,
+        UpgradeToBillingNoteDeposit,
+        UpgradeToBillingNoteLastDeposit,
+        UpgradeToBillingNotePartials,
+        UpgradeToCashInvoice,
+        UpgradeToCashInvoiceDeposit,
+        UpgradeToCashInvoiceLastDeposit,
+        UpgradeToCashInvoicePartials,
+        UpgradeToCreditNote,
+        UpgradeToDebitNote,
+        UpgradeToExpense,
+        UpgradeToInvoice,
+        UpgradeToInvoiceDeposit,
+        UpgradeToInvoiceLastDeposit,
+        UpgradeToInvoicePartials,
+        UpgradeToPurchase,
+        UpgradeToPurchaseOrder,
+        UpgradeToReceipt,
+        UpgradeToReceiptPartials,
+        UpgradeToReceivableInvoice,
+        WorkWithWht
+    }
+}

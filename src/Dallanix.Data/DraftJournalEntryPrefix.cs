@@ -1,0 +1,11 @@
+namespace Dallanix.Data
+{
+    public enum DraftJournalEntryPrefix
+    {
+        DraftJournalVoucher,
+        DraftBillVouchure,
+        DraftInvoice,
+        DraftElectricVoucherPayment,
+        DraftElectricVoucherReceipt
+    }
+}

@@ -1,0 +1,10 @@
+namespace Dallanix.Data.Exceptions
+{
+    public enum BankExceptionCode
+    {
+        AccountAlreadyExist,
+        ImportBankStatementNotComplete,
+        IncorrectCountedFile,
+        ReplaceFailed
+    }
+}

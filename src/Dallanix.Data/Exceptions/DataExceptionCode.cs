@@ -1,0 +1,7 @@
+namespace Dallanix.Data.Exceptions
+{
+    public enum DataExceptionCode
+    {
+        PartialPaymentInvalidMethod
+    }
+}

@@ -1,0 +1,8 @@
+namespace Dallanix.Data.Exceptions
+{
+    public enum InventoryExceptionCode
+    {
+        NotEnoughFoStockOnCreation,
+        NotEnoughStock
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dallanix.Data
+{
+    public interface IPartialWithUpdateInventory
+    {
+        bool? IsPartialWithUpdateInventory { get; set; }
+    }
+}

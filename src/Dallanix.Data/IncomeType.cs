@@ -1,0 +1,6 @@
+namespace Dallanix.Data
+{
+    public enum IncomeType
+    {
+    }
+}

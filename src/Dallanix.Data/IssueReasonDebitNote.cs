@@ -1,0 +1,10 @@
+namespace Dallanix.Data
+{
+    public enum IssueReasonDebitNote
+    {
+        Adjust,
+        CompleteInvalidCodeReplace,
+        PreCompleteInvalidCodeReplace,
+        TaxationResult
+    }
+}

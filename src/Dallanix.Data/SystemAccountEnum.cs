@@ -1,0 +1,7 @@
+namespace Dallanix.Data
+{
+    public enum SystemAccountEnum
+    {
+        รายรับอื่น = 159
+    }
+}

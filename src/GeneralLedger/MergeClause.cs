@@ -1,0 +1,7 @@
+namespace Dallanix.Logic.GeneralLedger
+{
+    public enum MergeClause
+    {
+        And
+    }
+}
