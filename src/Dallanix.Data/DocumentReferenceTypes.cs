@@ -10,6 +10,7 @@ namespace Dallanix.Data
         CashInvoice,
         Child,
         Combine,
+        Convert,
         ConvertFrom,
         CopyFrom,
         CopyItemsTaxAssesment,

@@ -19,8 +19,8 @@ namespace Dallanix.Data
         public string Remarks { get; set; }
         public DateTime CreatedOn { get; set; }
         public long CreatedBy { get; set; }
-        public DateTime? ModifiedOn { get; set; }
-        public DateTime? DocumentDate { get; set; }
+        public DateTime ModifiedOn { get; set; }
+        public DateTime DocumentDate { get; set; }
         public DateTime PublishedOn { get; set; }
         public DateTime? DueDate { get; set; }
         public bool Published { get; set; }

@@ -23,8 +23,8 @@ namespace Dallanix.Data
         string Remarks { get; set; }
         DateTime CreatedOn { get; set; }
         long CreatedBy { get; set; }
-        DateTime? ModifiedOn { get; set; }
-        DateTime? DocumentDate { get; set; }
+        DateTime ModifiedOn { get; set; }
+        DateTime DocumentDate { get; set; }
         DateTime PublishedOn { get; set; }
         DateTime? DueDate { get; set; }
         bool Published { get; set; }

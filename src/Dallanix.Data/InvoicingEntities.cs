@@ -69,7 +69,7 @@ namespace Dallanix.Data
             modelBuilder.Entity<UserPreferences>().Property(u => u.UserId).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
             modelBuilder.Entity<UserLogin>().HasKey(u => u.UserId);
             modelBuilder.Entity<UserLogin>().Property(u => u.UserId).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
-            modelBuilder.Entity<SystemChartOfAccount>().HasKey(s => new { s.CompanyId, s.SystemCode });
+            modelBuilder.Entity<SystemChartOfAccount>().HasKey(s => s.ChartOfAccountId);
             modelBuilder.Entity<CompanyUser>().HasKey(c => new { c.CompanyId, c.UserId });
             modelBuilder.Entity<CompanyContacts>().HasKey(c => new { c.CompanyId, c.ContactId });
             modelBuilder.Entity<CompanyExpenseCategory>().HasKey(c => new { c.CompanyId, c.ExpenseCategoryId });
@@ -81,6 +81,7 @@ namespace Dallanix.Data
             modelBuilder.Entity<Company>().HasOptional(c => c.CompanyPreferences).WithRequired();
             modelBuilder.Entity<Company>().HasOptional(c => c.PayrollPreferences).WithRequired();
             modelBuilder.Entity<User>().HasOptional(u => u.UserPreferences).WithRequired();
+            modelBuilder.Entity<ChartOfAccount>().HasOptional(c => c.SystemChartOfAccount).WithRequired(s => s.ChartOfAccount);
             modelBuilder.Entity<CompanySubscription>().HasRequired(c => c.PackageList).WithMany().HasForeignKey(c => c.PackageId);
             modelBuilder.Entity<PettyCash>().HasRequired(p => p.CashHolder).WithMany().HasForeignKey(p => p.CashHolderId);
             modelBuilder.Entity<ProductList>().HasOptional(p => p.ProductCategory).WithMany().HasForeignKey(p => p.CategoryId);
@@ -92,7 +93,7 @@ namespace Dallanix.Data
             modelBuilder.Entity<FixedAsset>().HasOptional(f => f.AssetImageGallery).WithMany().HasForeignKey(f => f.AssetImageGalleryId);
         }
 
-        private static readonly string[] UnmappedDocumentMembers = { "DocumentReferences", "ReferencedByMe", "ReferencedToMe" };
+        private static readonly string[] UnmappedDocumentMembers = { "DocumentReferences", "ReferencedByMe", "ReferencedToMe", "RefDocuments" };
 
         /// <summary>
         /// Classes of other namespaces that derive from an entity (result and view models) are not

@@ -16,6 +16,7 @@ namespace Dallanix.Data.Exceptions
         Void,
         Warning,
         alert,
-        validateBoth
+        validateBoth,
+        REQUEST_RESPONSE
     }
 }

@@ -99,16 +99,16 @@ namespace Dallanix.Data.Models
             set { _createdBy = value; }
         }
 
-        DateTime? IDocument.ModifiedOn
+        DateTime IDocument.ModifiedOn
         {
             get { return ModifiedOn; }
-            set { ModifiedOn = value.GetValueOrDefault(); }
+            set { ModifiedOn = value; }
         }
 
-        DateTime? IDocument.DocumentDate
+        DateTime IDocument.DocumentDate
         {
             get { return DocumentDate; }
-            set { DocumentDate = value.GetValueOrDefault(); }
+            set { DocumentDate = value; }
         }
 
         DateTime IDocument.PublishedOn

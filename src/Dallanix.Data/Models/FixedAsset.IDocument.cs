@@ -12,7 +12,7 @@ namespace Dallanix.Data.Models
         private Contact _contact;
         private string _internalNotes;
         private string _remarks;
-        private DateTime? _documentDate;
+        private DateTime _documentDate;
         private DateTime _publishedOn;
         private DateTime? _dueDate;
         private bool _published;
@@ -76,7 +76,13 @@ namespace Dallanix.Data.Models
             set { _remarks = value; }
         }
 
-        DateTime? IDocument.DocumentDate
+        DateTime IDocument.ModifiedOn
+        {
+            get { return ModifiedOn.GetValueOrDefault(); }
+            set { ModifiedOn = value; }
+        }
+
+        DateTime IDocument.DocumentDate
         {
             get { return _documentDate; }
             set { _documentDate = value; }

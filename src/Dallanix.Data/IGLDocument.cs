@@ -1,4 +1,4 @@
-namespace Dallanix.Data.Models.Mongo
+namespace Dallanix.Data
 {
     /// <summary>
     /// A document whose accounting rules are compiled into the general ledger.

@@ -1,0 +1,7 @@
+namespace Dallanix.Data
+{
+    public partial class BankLocation
+    {
+        public long Id { get; set; }
+    }
+}

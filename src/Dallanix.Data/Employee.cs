@@ -1,0 +1,7 @@
+namespace Dallanix.Data
+{
+    public partial class Employee
+    {
+        public long Id { get; set; }
+    }
+}
