@@ -1,7 +1,6 @@
 using Dallanix.Data;
 using Dallanix.Data.Exceptions;
 using Dallanix.Data.Extensions;
-using Dallanix.Data.Interfaces.Document;
 using Dallanix.Data.Interfaces.MongoDocument;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Dallanix.CurrentProfile;
 using Dallanix.Data;
-using Dallanix.Data.FlowExpressions;
-using Dallanix.Data.FlowExpressions.DebitNote;
 using Dallanix.Data.Handlers.Documents;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
@@ -22,13 +20,11 @@ using Dallanix.WebSocket;
 using MongoDB.Bson;
 using System.Data.Entity;
 using Dallanix.Data.Extensions;
-using Dallanix.Data.Models.Mongo.Views;
-using Dallanix.Data.Models.Mongo.EventProcess;
-using Dallanix.Data.ViewModels.Payment;
-using Dallanix.Data.Models.ReceiptModels;
+using Dallanix.Data.Exceptions;
+using Dallanix.Data.Interfaces.MongoDocument;
+using Dallanix.Logic.Interfaces.Service;
 using MongoDB.Driver;
 using Newtonsoft.Json;
-using Delta = Dallanix.Logic.Resources.Msgpack.Delta;
 
 namespace Dallanix.Logic
 {

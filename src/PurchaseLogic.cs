@@ -1,9 +1,7 @@
 using Dallanix.CurrentProfile;
 using Dallanix.Data;
 using Dallanix.Data.Exceptions;
-using Dallanix.Data.Handlers.Contacts;
 using Dallanix.Data.Handlers.Documents;
-using Dallanix.Data.Helpers;
 using Dallanix.Data.Interfaces.MongoDocument;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
@@ -29,7 +27,7 @@ namespace Dallanix.Logic
         private IUpgradeDocumentService<Purchase, PurchaseOrder, MongoDocument, MongoDocument> _upgradePurchaseByPurchaseOrder;
         private IDataHandler<SupplierInvoice> _dataHandlerSupplierInvoice;
         private IBankTransferService _bankTransferService;
-        public PurchaseLogic(ICurrentProfile currentProfile, IDocumentDataHandler<Purchase> dataHandler, IProductService productService, IDocumentReferenceService documentReferenceService, IMongoDataHandler<MongoDocument, Core.Interface.IMongoDBContext> mongoHandler, IDataHandler<CompanyUser> companyUserHandler, Service.IDocumentSerialService<Purchase> documentSerialService, IContactService contactService, IInventoryAdapter inventoryAdapter, IUpgradeDocumentService<Purchase, PurchaseOrder, MongoDocument, MongoDocument> upgradePurchaseByPurchaseOrder, GeneralLedger.IRulesComplierService<Purchase, MongoDocument> rulesComplierService, ProductInventoryLogic productInventoryLogic, ChartOfAccountLogic chartOfAccountLogic, IWebSocket webSocket, IDocumentESHandler<DocumentESModel> documentESModel, IDataHandler<SupplierInvoice> dataHandlerSupplierInvoice, IRedisDashboardsService redisDashboardsService, IBankTransferService bankTransferService)
+        public PurchaseLogic(ICurrentProfile currentProfile, IDocumentDataHandler<Purchase> dataHandler, IProductService productService, IDocumentReferenceService documentReferenceService, IMongoDataHandler<MongoDocument, Core.Interface.IMongoDBContext> mongoHandler, IDataHandler<CompanyUser> companyUserHandler, Interfaces.Service.IDocumentSerialService<Purchase> documentSerialService, IContactService contactService, IInventoryAdapter inventoryAdapter, IUpgradeDocumentService<Purchase, PurchaseOrder, MongoDocument, MongoDocument> upgradePurchaseByPurchaseOrder, GeneralLedger.IRulesComplierService<Purchase, MongoDocument> rulesComplierService, ProductInventoryLogic productInventoryLogic, ChartOfAccountLogic chartOfAccountLogic, IWebSocket webSocket, IDocumentESHandler<DocumentESModel> documentESModel, IDataHandler<SupplierInvoice> dataHandlerSupplierInvoice, IRedisDashboardsService redisDashboardsService, IBankTransferService bankTransferService)
             : base(currentProfile, DocumentTypes.Purchase, dataHandler, mongoHandler, documentSerialService, companyUserHandler, productService, contactService, documentReferenceService, inventoryAdapter, rulesComplierService, productInventoryLogic, chartOfAccountLogic, webSocket, documentESModel, redisDashboardsService)
         {
             _upgradePurchaseByPurchaseOrder = upgradePurchaseByPurchaseOrder;

@@ -1,15 +1,9 @@
 using Dallanix.Data;
-using Dallanix.Data.Handlers.Document;
 using Dallanix.Data.Handlers.Documents;
-using Dallanix.Data.Handlers.DocumentSerials;
 using Dallanix.Data.Interfaces.MongoDocument;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
-using Dallanix.Data.Models.Mongo.Statuses.Document;
-using Dallanix.Data.Models.Mongo.Statuses.DocumentReferences;
-using Dallanix.Data.Models.Mongo.Statuses.PartialPayment;
-using Dallanix.Data.Models.Statuses;
 using Dallanix.Elasticsearch;
 using Dallanix.Elasticsearch.Interfaces;
 using Dallanix.Logic.Adapters;

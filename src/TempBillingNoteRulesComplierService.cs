@@ -3,7 +3,6 @@ using Dallanix.Data.Models.Mongo;
 using System.Linq.Expressions;
 using Dallanix.Logic.GeneralLedger;
 using Dallanix.Logic.Interfaces;
-using Dallanix.Data.Filters;
 
 namespace Dallanix.Logic
 {

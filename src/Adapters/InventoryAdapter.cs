@@ -8,6 +8,7 @@ using MongoDB.Bson;
 using System.Collections.Generic;
 using Dallanix.Data;
 using Dallanix.Data.Models;
+using Core.Interface;
 
 namespace Dallanix.Logic.Adapters
 {

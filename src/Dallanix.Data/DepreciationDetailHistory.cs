@@ -23,16 +23,16 @@ namespace Dallanix.Data
         public string UnitName { get; set; }
         public decimal AssetPurchasePrice { get; set; }
         public bool DepreciableAsset { get; set; }
-        public decimal? ResidualValue { get; set; }
-        public decimal? DepreciableAmount { get; set; }
-        public decimal? TaxLife { get; set; }
-        public decimal? AnnualDepreciationPercent { get; set; }
+        public decimal ResidualValue { get; set; }
+        public decimal DepreciableAmount { get; set; }
+        public decimal TaxLife { get; set; }
+        public decimal AnnualDepreciationPercent { get; set; }
         public bool DepreciationBroughtForward { get; set; }
-        public decimal? AccumulatedDepreciationBroughtForward { get; set; }
+        public decimal AccumulatedDepreciationBroughtForward { get; set; }
         public DateTime? DepreciationCalculationStartDate { get; set; }
         public decimal AnnualDepreciationAmount { get; set; }
-        public decimal? AccumulatedDepreciationAmount { get; set; }
-        public decimal? TotalDepreciationAmount { get; set; }
+        public decimal AccumulatedDepreciationAmount { get; set; }
+        public decimal TotalDepreciationAmount { get; set; }
         public decimal TaxAmount { get; set; }
         public DateTime? SellDate { get; set; }
         public long? ExpenseId { get; set; }

@@ -34,7 +34,7 @@ namespace Dallanix.Data
         bool IsVatInclusive { get; set; }
         bool IsInlineDiscount { get; set; }
         bool IsInlineVat { get; set; }
-        decimal? VatRate { get; set; }
+        int VatRate { get; set; }
         decimal? VATValue { get; set; }
         decimal? VatAmount { get; set; }
         decimal VatableAmount { get; set; }

@@ -30,7 +30,7 @@ namespace Dallanix.Data
         public bool IsVatInclusive { get; set; }
         public bool IsInlineDiscount { get; set; }
         public bool IsInlineVat { get; set; }
-        public decimal? VatRate { get; set; }
+        public int VatRate { get; set; }
         public decimal? VATValue { get; set; }
         public decimal? VatAmount { get; set; }
         public decimal VatableAmount { get; set; }

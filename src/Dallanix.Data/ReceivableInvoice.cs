@@ -30,7 +30,7 @@ namespace Dallanix.Data
         public bool IsVatInclusive { get; set; }
         public bool IsInlineDiscount { get; set; }
         public bool IsInlineVat { get; set; }
-        public decimal? VatRate { get; set; }
+        public int VatRate { get; set; }
         public decimal? VATValue { get; set; }
         public decimal? VatAmount { get; set; }
         public decimal VatableAmount { get; set; }
@@ -48,12 +48,7 @@ namespace Dallanix.Data
         public long? GalleryId { get; set; }
         public RuleCompileStatus RuleCompileStatus { get; set; }
         public ReceivableInvoiceStatus Status { get; set; }
-
-        [NotMapped]
-        public long CreateBy
-        {
-            get { return CreatedBy; }
-        }
+        public int? CreateBy { get; set; }
 
         public virtual Contact Contact { get; set; }
 

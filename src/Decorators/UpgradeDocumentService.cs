@@ -1,12 +1,7 @@
 using Dallanix.Data;
-using Dallanix.Data.Enumerate;
 using Dallanix.Data.Exceptions;
 using Dallanix.Data.Extensions;
 using Dallanix.Data.Handlers.Documents;
-using Dallanix.Data.Interfaces.Document;
-using Dallanix.Data.Interfaces.Handler.Documents;
-using Dallanix.Data.Interfaces.MongoDataHandlers;
-using Dallanix.Data.Models.Documents;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Data.Mongo;

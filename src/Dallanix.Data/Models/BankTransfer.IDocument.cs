@@ -23,7 +23,7 @@ namespace Dallanix.Data.Models
         private bool _isVatInclusive;
         private bool _isInlineDiscount;
         private bool _isInlineVat;
-        private decimal? _vatRate;
+        private int _vatRate;
         private decimal? _vatValue;
         private decimal? _vatAmount;
         private decimal _vatableAmount;
@@ -159,7 +159,7 @@ namespace Dallanix.Data.Models
             set { _isInlineVat = value; }
         }
 
-        decimal? IDocument.VatRate
+        int IDocument.VatRate
         {
             get { return _vatRate; }
             set { _vatRate = value; }

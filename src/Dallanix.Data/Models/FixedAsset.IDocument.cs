@@ -20,7 +20,7 @@ namespace Dallanix.Data.Models
         private bool _isReCalculate;
         private bool _isInlineDiscount;
         private bool _isInlineVat;
-        private decimal? _vatRate;
+        private int _vatRate;
         private decimal? _vatValue;
         private decimal? _vatAmount;
         private decimal _vatableAmount;
@@ -130,7 +130,7 @@ namespace Dallanix.Data.Models
             set { _isInlineVat = value; }
         }
 
-        decimal? IDocument.VatRate
+        int IDocument.VatRate
         {
             get { return _vatRate; }
             set { _vatRate = value; }

@@ -1,14 +1,10 @@
 using Core.Interface;
 using Dallanix.CurrentProfile;
 using Dallanix.Data;
-using Dallanix.Data.Documents.BatchFiling;
 using Dallanix.Data.Exceptions;
 using Dallanix.Data.Handlers;
 using Dallanix.Data.Handlers.Documents;
-using Dallanix.Data.Installment;
 using Dallanix.Data.Interfaces.MongoDocument;
-using Dallanix.Data.MainTable;
-using Dallanix.Data.Managers.Products;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;

@@ -1,7 +1,6 @@
 using Dallanix.Data;
 using Dallanix.Data.Handlers.Documents;
 using Dallanix.Data.Interfaces.MongoDocument;
-using Dallanix.Data.Interfaces.SearchModels;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Data.Mongo;
@@ -16,7 +15,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static Dallanix.Logic.Logics.Documents.PurchaseOrderLogic;
+using Dallanix.Logic.Interfaces.Service;
 using Dallanix.Elasticsearch.Interfaces;
 using Dallanix.Elasticsearch;
 using Dallanix.Logic.Interfaces.Document;

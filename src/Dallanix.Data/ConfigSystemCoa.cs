@@ -1,0 +1,12 @@
+namespace Dallanix.Data
+{
+    /// <summary>
+    /// System chart of account codes of the parent folders of bank accounts, one per account type.
+    /// </summary>
+    public enum ConfigSystemCoa
+    {
+        BankAccountCurrent,
+        BankAccountSaving,
+        BankAccountFixed
+    }
+}

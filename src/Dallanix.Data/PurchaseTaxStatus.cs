@@ -1,0 +1,9 @@
+namespace Dallanix.Data
+{
+    public enum PurchaseTaxStatus
+    {
+        Created,
+        Voided,
+        Canceled
+    }
+}

@@ -1,0 +1,8 @@
+namespace Dallanix.Data
+{
+    public enum SalesAllowanceStatus
+    {
+        ApprovedAndProcessed,
+        Rejected
+    }
+}

@@ -1,0 +1,10 @@
+namespace Dallanix.Data
+{
+    /// <summary>
+    /// System chart of account codes of banking channel folders.
+    /// </summary>
+    public enum SystemCOA
+    {
+        PettyCash = 111
+    }
+}

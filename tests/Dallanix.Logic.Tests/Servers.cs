@@ -1,0 +1,66 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Data.SQLite;
+using Xunit;
+
+namespace Dallanix.Logic.Tests
+{
+    /// <summary>
+    /// What the jobs talk to, set up once for the test run: the MongoDB stand-in on a free port, a new
+    /// SQLite file with the schema laid on it, and Redis on 127.0.0.1:6379 (started by .ci/run). The
+    /// settings point at them through environment variables, which override the settings file.
+    /// </summary>
+    public sealed class Servers : IDisposable
+    {
+        private readonly Process _mongo;
+
+        public Servers()
+        {
+            var server = Path.Combine(AppContext.BaseDirectory, "MongoServer.dll");
+            _mongo = Process.Start(new ProcessStartInfo("dotnet", "\"" + server + "\" 0")
+            {
+                RedirectStandardOutput = true,
+                UseShellExecute = false
+            });
+            var banner = _mongo.StandardOutput.ReadLine() ?? string.Empty;
+            var mongo = "mongodb://127.0.0.1:" + banner.Substring(banner.LastIndexOf(':') + 1);
+            Environment.SetEnvironmentVariable("MongodbConnectionString", mongo);
+            Environment.SetEnvironmentVariable("GLMongodbConnectionString", mongo);
+
+            DatabaseFile = Path.Combine(Path.GetTempPath(), "dallanix-tests-" + Guid.NewGuid().ToString("N") + ".sqlite");
+            using (var connection = new SQLiteConnection("Data Source=" + DatabaseFile))
+            {
+                connection.Open();
+                foreach (var script in new[] { "schema.sql", "views.sql", "seed.sql" })
+                {
+                    var path = Path.Combine(AppContext.BaseDirectory, "Dallanix.Data", "Schema", script);
+                    if (File.Exists(path))
+                    {
+                        using (var command = new SQLiteCommand(File.ReadAllText(path), connection))
+                        {
+                            command.ExecuteNonQuery();
+                        }
+                    }
+                }
+            }
+            Environment.SetEnvironmentVariable("InvoicingEntities", "Data Source=" + DatabaseFile + ";Foreign Keys=True");
+        }
+
+        public string DatabaseFile { get; private set; }
+
+        public void Dispose()
+        {
+            if (!_mongo.HasExited)
+            {
+                _mongo.Kill();
+            }
+            File.Delete(DatabaseFile);
+        }
+    }
+
+    [CollectionDefinition("servers")]
+    public class ServersCollection : ICollectionFixture<Servers>
+    {
+    }
+}
