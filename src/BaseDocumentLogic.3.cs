@@ -8,7 +8,6 @@ using Dallanix.Data;
 using Dallanix.Data.Handlers.Documents;
 using Dallanix.Data.Interfaces;
 using Dallanix.Data.Interfaces.MongoDocument;
-using Dallanix.Data.Interfaces.Redis;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Mongo;
 using Dallanix.Logic.Models;

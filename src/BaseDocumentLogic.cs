@@ -20,7 +20,6 @@ using Dallanix.Logic.GeneralLedger.Interfaces;
 using Dallanix.Logic.Extensions;
 using Dallanix.Logic.Exceptions;
 using Dallanix.Data.Models.DocumentModels;
-using Dallanix.Data.Models.Document;
 using static Dallanix.Logic.Helpers.ProductIndexHelper;
 using Dallanix.WebSocket;
 using Dallanix.Elasticsearch.Interfaces;

@@ -28,7 +28,7 @@ using Dallanix.CurrentProfile;
 
 namespace Dallanix.Logic
 {
-    public partial class BillingNoteLogic : BaseCumulativeDocumentLogic<BillingNote, MongoDocument>
+    public partial class BillingNoteLogic : BaseCumulativeDocumentLogic<BillingNote, MongoDocument>, IDocumentLogic<IDocumentModel<BillingNote, MongoDocument>>
     {
         private IUpgradeDocumentService<BillingNote, Quotation, MongoDocument, MongoDocument> _upgradeBillingNoteByQuotation;
         private IBatchDocumentService<BillingNote, Invoice> _batchDocumentService;
@@ -140,7 +140,7 @@ namespace Dallanix.Logic
             // The dashboard cache is cleared and the edit message queued even when the save
             // changed nothing.
             _redisDashboardsService.Remove();
-            EnqueueMessage(document, MessageMode.Edit);
+            EnqueueMessage(document, MessageMode.Edit, DocumentTypes.BillingNote);
             return result == statusList.Count;
         }
 

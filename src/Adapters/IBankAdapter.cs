@@ -1,6 +1,5 @@
 using Dallanix.APIClient.Models;
 using Dallanix.Data.Handlers;
-using Dallanix.Data.Handlers.Bank;
 using MongoDB.Bson;
 using System.Xml.Serialization;
 using Dallanix.Data.Models;

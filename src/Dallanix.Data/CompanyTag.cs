@@ -2,5 +2,6 @@ namespace Dallanix.Data
 {
     public partial class CompanyTag
     {
+        public long Id { get; set; }
     }
 }

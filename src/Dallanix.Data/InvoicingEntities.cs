@@ -38,7 +38,6 @@ namespace Dallanix.Data
                 }
             });
 
-            modelBuilder.Ignore<CompanyTag>();
             modelBuilder.Entity<AuditLog>().HasKey(a => a.Guid);
             modelBuilder.Entity<AuditLog>().Ignore(a => a.SourceDocument);
             modelBuilder.Entity<BankTransfer>().Ignore(b => b.FromBankingChannel);
@@ -118,6 +117,8 @@ namespace Dallanix.Data
 
         public virtual DbSet<Bank> Bank { get; set; }
 
+        public virtual DbSet<BankLocation> BankLocation { get; set; }
+
         public virtual DbSet<BankAccount> BankAccount { get; set; }
 
         public virtual DbSet<BankTransfer> BankTransfer { get; set; }
@@ -156,6 +157,8 @@ namespace Dallanix.Data
 
         public virtual DbSet<CompanyUser> CompanyUser { get; set; }
 
+        public virtual DbSet<CompanyUserPermission> CompanyUserPermission { get; set; }
+
         public virtual DbSet<Contact> Contact { get; set; }
 
         public virtual DbSet<ContactBankAccount> ContactBankAccount { get; set; }
@@ -181,6 +184,8 @@ namespace Dallanix.Data
         public virtual DbSet<DocumentReference> DocumentReference { get; set; }
 
         public virtual DbSet<DocumentSerialTicket> DocumentSerialTicket { get; set; }
+
+        public virtual DbSet<Employee> Employee { get; set; }
 
         public virtual DbSet<ExpenseCategory> ExpenseCategory { get; set; }
 

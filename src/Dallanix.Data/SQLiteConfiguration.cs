@@ -19,6 +19,7 @@ namespace Dallanix.Data
             SetProviderServices("System.Data.SQLite", providerServices);
             SetProviderServices("System.Data.SQLite.EF6", providerServices);
             SetDatabaseInitializer<InvoicingEntities>(null);
+            AddInterceptor(new SQLiteCommandInterceptor());
         }
     }
 }

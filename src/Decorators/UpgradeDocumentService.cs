@@ -98,7 +98,7 @@ namespace Dallanix.Logic.Decorators
                 CompanyId = _currentProfile.Company.Id,
                 Type = upgradableDocument.Current.DocumentReferences.FirstOrDefault().Type
             };
-            _documentAttachmentService.AttachDocumentsAsReference(relf.DocumentId, relf.DocumentSerial, new List<DocumentReference> { relf });
+            _documentAttachmentService.AttachDocumentsAsReference<TUpgradeDocument>(relf.DocumentId, relf.DocumentSerial, new List<DocumentReference> { relf });
             var rf = new DocumentModel<TReferenceDocument, TReferenceMongo>();
             rf.Current = referenceDocument.Current as TReferenceDocument;
             rf.CurrentJson = referenceDocument.CurrentJson as TReferenceMongo;
@@ -264,7 +264,7 @@ namespace Dallanix.Logic.Decorators
                 CompanyId = _currentProfile.Company.Id,
                 Type = DocumentReferenceTypes.Batch
             };
-            _documentAttachmentService.AttachDocumentsAsReference(relf.DocumentId, relf.DocumentSerial, new List<DocumentReference> { relf });
+            _documentAttachmentService.AttachDocumentsAsReference<TUpgradeDocument>(relf.DocumentId, relf.DocumentSerial, new List<DocumentReference> { relf });
             var rf = new DocumentModel<TReferenceDocument, TReferenceMongo>();
             rf.Current = referenceDocument.Current as TReferenceDocument;
             rf.CurrentJson = referenceDocument.CurrentJson as TReferenceMongo;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Dallanix.Data;
-using Dallanix.Data.Interfaces.Document;
 using Dallanix.Data.Interfaces.MongoDocument;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.Mongo;

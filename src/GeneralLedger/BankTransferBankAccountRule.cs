@@ -1,5 +1,4 @@
 using Dallanix.Data;
-using Dallanix.Data.Interfaces.Document;
 using Dallanix.Data.Models;
 using System;
 using System.Collections.Generic;
@@ -31,7 +30,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(Data.Models.DocumentModels.IDocumentModel<BankTransfer, Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Logic.Models.DocumentSummary documentSummary, int previouseStatus)
         {
-            if (RuleEngine.CompileRule(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<Data.Models.DocumentModels.IDocumentModel<BankTransfer, Data.Models.Mongo.MongoDocument>>(rules).All(rule => rule(document)))
             {
                 // Convert.ToInt64 turns a null id into zero rather than throwing, so a missing
                 // target simply finds no account and falls back to the system account.

@@ -1,5 +1,4 @@
 using Dallanix.Data;
-using Dallanix.Data.Interfaces.Document;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Logic.GeneralLedger;
@@ -34,7 +33,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<BankTransfer, Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            if (RuleEngine.CompileRule(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<BankTransfer, Data.Models.Mongo.MongoDocument>>(rules).All(rule => rule(document)))
             {
                 // Sets the journal type and date on the shared book service; later rules that run
                 // on the same service inherit these values.

@@ -1,9 +1,6 @@
 using AutoMapper;
 using Dallanix.Data;
 using Dallanix.Data.Handlers;
-using Dallanix.Data.Handlers.BookOfAccount;
-using Dallanix.Data.Handlers.ChartOfAccount;
-using Dallanix.Data.Handlers.FiscalYear;
 using Dallanix.Data.Interfaces;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Data.Models.SimpleModel;

@@ -30,7 +30,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(Data.Models.DocumentModels.IDocumentModel<CashInvoice, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            if (RuleEngine.CompileRule(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<Data.Models.DocumentModels.IDocumentModel<CashInvoice, MongoDocument>>(rules).All(rule => rule(document)))
             {
 
                 int chartofAccountId = 0;

@@ -35,7 +35,7 @@ namespace Dallanix.Logic.GeneralLedger
             // Requires the current status to equal previouseStatus as well as Create, so it fires
             // only when the status has not moved, e.g. 0 and 0 passes, 0 and 2 does not.
             rules.Add(new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, ((int)previouseStatus).ToString()));
-            if (RuleEngine.CompileRule(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<Data.Models.DocumentModels.IDocumentModel<Data.Models.CashInvoice, Data.Models.Mongo.MongoDocument>>(rules).All(rule => rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.CashSales;
                 _bookService.DocumentDate = document.Current.PublishedOn;

@@ -1,4 +1,3 @@
-using Dallanix.Data.Interfaces.Document;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;

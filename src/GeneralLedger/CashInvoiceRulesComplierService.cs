@@ -1,5 +1,4 @@
 using Dallanix.Data;
-using Dallanix.Data.Interfaces.Document;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;

@@ -33,7 +33,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(Data.Models.DocumentModels.IDocumentModel<Data.Models.CashInvoice, Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Logic.Models.DocumentSummary documentSummary, int previouseStatus)
         {
-            if (RuleEngine.CompileRule(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<Data.Models.DocumentModels.IDocumentModel<Data.Models.CashInvoice, Data.Models.Mongo.MongoDocument>>(rules).All(rule => rule(document)))
             {
                 // A null BankAccountId converts to zero, finds no account, and so falls back to
                 // the system account.

@@ -36,7 +36,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<CreditNote, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            if (RuleEngine.CompileRule(rules).All((rule) => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<CreditNote, MongoDocument>>(rules).All((rule) => rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.CreditNote;
                 // The cast throws if DatePayment is null.

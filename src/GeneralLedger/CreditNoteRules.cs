@@ -51,7 +51,7 @@ namespace Dallanix.Logic.GeneralLedger
         {
             // Every rule in the list must hold (they are ANDed), so this posts only for a paid,
             // non-deleted credit note refunded by cheque. Otherwise Compile writes nothing.
-            if (RuleEngine.CompileRule(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<CreditNote, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.CreditNoteWithPayment;
                 // DatePayment is read with .Value, so a paid credit note must carry a payment date
@@ -189,7 +189,7 @@ namespace Dallanix.Logic.GeneralLedger
         /// </summary>
         public void Compile(IDocumentModel<CreditNote, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            if (RuleEngine.CompileRule(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<CreditNote, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.CreditNoteWithPayment;
                 // DatePayment.Value throws if no payment date is set.
@@ -284,7 +284,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<CreditNote, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            if (RuleEngine.CompileRule(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<CreditNote, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.CreditNoteWithPayment;
                 // DatePayment.Value throws if no payment date is set.
@@ -342,7 +342,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<CreditNote, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            if (RuleEngine.CompileRule(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<CreditNote, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.CreditNoteWithPayment;
                 // DatePayment.Value throws if no payment date is set.
@@ -393,7 +393,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<CreditNote, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            var comRules = RuleEngine.CompileRule(rules);
+            var comRules = RuleEngine.CompileRule<IDocumentModel<CreditNote, MongoDocument>>(rules);
             // The previous status check is what tells an undone payment apart from a note that was
             // always New.
             if (previouseStatus == (int)Status.Paid && comRules.All(rule => rule(document)))
@@ -438,7 +438,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<CreditNote, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            if (RuleEngine.CompileRule(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<CreditNote, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 _bookService.Void(DocumentTypes.CreditNote, document.Current.Id);
             }
@@ -474,7 +474,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<CreditNote, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            if (RuleEngine.CompileRule(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<CreditNote, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 rowAffected += _bookService.Delete(DocumentTypes.CreditNote, document.Current.Id);
             }
@@ -515,7 +515,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<CreditNote, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            var comRules = RuleEngine.CompileRule(rules);
+            var comRules = RuleEngine.CompileRule<IDocumentModel<CreditNote, MongoDocument>>(rules);
             if (previouseStatus == (int)Status.Void && comRules.All(rule => rule(document)))
             {
                 // The document type must be set before Reset, so the restored entries are of the

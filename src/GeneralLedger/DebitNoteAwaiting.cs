@@ -39,7 +39,7 @@ namespace Dallanix.Logic.GeneralLedger
             // Requires the current status to equal the previous status, so the entry is booked
             // only when the status has not changed.
             compileRules.Add(new Rule("Current.Status", ExpressionType.Equal, ((int)previouseStatus).ToString()));
-            if (RuleEngine.CompileRule(compileRules).All((rule) => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<DebitNote, MongoDocument>>(compileRules).All((rule) => rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.DebitNote;
                 // The cast throws if PublishedOn is null.

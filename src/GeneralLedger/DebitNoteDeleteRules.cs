@@ -26,7 +26,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<DebitNote, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            if (RuleEngine.CompileRule(rules).All((rule) => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<DebitNote, MongoDocument>>(rules).All((rule) => rule(document)))
             {
                 // The delete uses the DeleteDebitNote document type, like void.
                 _bookService.Delete(DocumentTypes.DeleteDebitNote, document.Current.Id);

@@ -28,7 +28,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<DebitNote, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            var ruleExtenstion = RuleEngine.CompileRule(rules);
+            var ruleExtenstion = RuleEngine.CompileRule<IDocumentModel<DebitNote, MongoDocument>>(rules);
             // Runs only when the previous status was Void; any other transition skips the reset
             // even if the rules match.
             if (previouseStatus == (int)DebitNoteStatus.Void)

@@ -27,7 +27,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<DebitNote, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            if (RuleEngine.CompileRule(rules).All((rule) => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<DebitNote, MongoDocument>>(rules).All((rule) => rule(document)))
             {
                 // Uses the DeleteDebitNote type, which is the same type the rerun passes when it
                 // replays a void.

@@ -34,7 +34,7 @@ namespace Dallanix.Logic.GeneralLedger
             // Each call appends another status rule to the shared list, so a second Compile on the
             // same instance checks against every previous status passed so far.
             rules.Add(new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()));
-            var rulescompile = RuleEngine.CompileRule(rules);
+            var rulescompile = RuleEngine.CompileRule<IDocumentModel<ExpenseList, MongoDocument>>(rules);
 
             // The null check runs before the rules, which read SupplierInvoiceStatus.Value.
             if (document.Current.SupplierInvoiceStatus != null && rulescompile.All(rule => rule.Invoke(document)) && _currentProfile.Company.IsVat)

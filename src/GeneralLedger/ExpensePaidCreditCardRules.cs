@@ -37,7 +37,7 @@ namespace Dallanix.Logic.GeneralLedger
         }
         public void Compile(IDocumentModel<ExpenseList, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            if (RuleEngine.CompileRule(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<ExpenseList, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 // Starts as the system WT124 account, so a document with no card still credits
                 // WT124.

@@ -38,7 +38,7 @@ namespace Dallanix.Logic.GeneralLedger
         public void Compile(IDocumentModel<ExpenseList, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
             //check rule
-            if (RuleEngine.CompileRule(rules).All(rule => rule.Invoke(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<ExpenseList, MongoDocument>>(rules).All(rule => rule.Invoke(document)))
             {
                 // OtherChannelId is converted to long, so a value that cannot convert throws
                 // before any entry is added.

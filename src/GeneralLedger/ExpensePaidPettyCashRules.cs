@@ -36,7 +36,7 @@ namespace Dallanix.Logic.GeneralLedger
         }
         public void Compile(IDocumentModel<ExpenseList, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            if (RuleEngine.CompileRule(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<ExpenseList, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 // Converting the petty cash id to a number means one that matches no petty cash
                 // still reaches the WT156 fallback.

@@ -30,7 +30,7 @@ namespace Dallanix.Logic.GeneralLedger
         public void Compile(IDocumentModel<ExpenseList, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
             //check rule
-            if (RuleEngine.CompileRule(rules).All(rule => rule.Invoke(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<ExpenseList, MongoDocument>>(rules).All(rule => rule.Invoke(document)))
             {
                 // The GL document type and date must be set on the shared book service before
                 // AddRemainingCollection, which posts under them.

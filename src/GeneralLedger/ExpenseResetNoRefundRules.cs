@@ -27,7 +27,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<ExpenseList, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            var compiledRules = RuleEngine.CompileRule(rules);
+            var compiledRules = RuleEngine.CompileRule<IDocumentModel<ExpenseList, MongoDocument>>(rules);
             // previouseStatus is compared with a SupplierInvoiceStatus value here, not an
             // ExpenseStatus value, so the caller must pass the invoice's previous status.
             if (document.Current.SupplierInvoiceStatus != null && previouseStatus == ((int)SupplierInvoiceStatus.NOREFUND) && compiledRules.All(rule => rule.Invoke(document)))

@@ -28,7 +28,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<ExpenseList, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            var compiledRules = RuleEngine.CompileRule(rules);
+            var compiledRules = RuleEngine.CompileRule<IDocumentModel<ExpenseList, MongoDocument>>(rules);
             // The status change is read from previouseStatus, because the document only carries
             // its new status.
             if (previouseStatus == ((int)ExpenseStatus.PAID) || previouseStatus == ((int)ExpenseStatus.APPROVE_PAYMENT))

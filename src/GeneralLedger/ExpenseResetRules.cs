@@ -28,7 +28,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<ExpenseList, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            var compiledRules = RuleEngine.CompileRule(rules);
+            var compiledRules = RuleEngine.CompileRule<IDocumentModel<ExpenseList, MongoDocument>>(rules);
             // This applies only to VOID to DRAFT. Drafts reset from PAID or APPROVE_PAYMENT are
             // handled by ExpenseResetPaymentRules.
             if (previouseStatus == ((int)ExpenseStatus.VOID) && compiledRules.All(rule => rule.Invoke(document)))

@@ -30,7 +30,7 @@ namespace Dallanix.Logic.GeneralLedger
         
         public void Compile(IDocumentModel<ExpenseList, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            var compiledRules = RuleEngine.CompileRule(rules);
+            var compiledRules = RuleEngine.CompileRule<IDocumentModel<ExpenseList, MongoDocument>>(rules);
             // Both previous states hold payment entries, so both are reversed; any other previous
             // status posts nothing.
             if (previouseStatus == ((int)ExpenseStatus.PAID) || previouseStatus == ((int)ExpenseStatus.APPROVE_PAYMENT))

@@ -9,7 +9,6 @@ using Dallanix.Data.Models.Mongo;
 using Dallanix.CurrentProfile;
 
 using Dallanix.Data.Models;
-using Dallanix.Data.Interfaces.Document;
 
 namespace Dallanix.Logic.GeneralLedger
 {
@@ -39,7 +38,7 @@ namespace Dallanix.Logic.GeneralLedger
             // This rule is appended on every call and never removed, so the list grows with each
             // compile on the same instance and earlier status checks stay in force.
             rules.Add(new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, previouseStatus.ToString()));
-            var compliedRules = RuleEngine.CompileRule(rules);
+            var compliedRules = RuleEngine.CompileRule<IDocumentModel<Data.ExpenseList, MongoDocument>>(rules);
             // The Paid pass is skipped, so the expense is debited only on the pending entry.
             if (previouseStatus != (int)ExpenseStatus.Paid && compliedRules.All(rule => rule(document)))
             {
@@ -100,7 +99,7 @@ namespace Dallanix.Logic.GeneralLedger
             // This rule is appended on every call as well, so a later call with a different
             // previous status can never pass, because the status would have to equal both values.
             rules.Add(new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, previouseStatus.ToString()));
-            var compliedRules = RuleEngine.CompileRule(rules);
+            var compliedRules = RuleEngine.CompileRule<IDocumentModel<Data.ExpenseList, MongoDocument>>(rules);
             if (compliedRules.All(rule => rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.ExpenseCancel;
@@ -144,7 +143,7 @@ namespace Dallanix.Logic.GeneralLedger
             // This accumulates across calls, and StatusInt must be greater than every previous
             // status passed so far.
             rules.Add(new Rule("Current.StatusInt", System.Linq.Expressions.ExpressionType.GreaterThan, previouseStatus.ToString()));
-            var compliedRules = RuleEngine.CompileRule(rules);
+            var compliedRules = RuleEngine.CompileRule<IDocumentModel<Data.ExpenseList, MongoDocument>>(rules);
             if (compliedRules.All(rule => rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.ExpensePaid;
@@ -192,7 +191,7 @@ namespace Dallanix.Logic.GeneralLedger
         {
             // These rules are never extended, so this rule set does not depend on the previous
             // status.
-            var compliedRules = RuleEngine.CompileRule(rules);
+            var compliedRules = RuleEngine.CompileRule<IDocumentModel<Data.ExpenseList, MongoDocument>>(rules);
             if (compliedRules.All(rule => rule(document)))
             {
                 //credit with witholding tax

@@ -32,7 +32,7 @@ namespace Dallanix.Logic.GeneralLedger
        
         public void Compile(IDocumentModel<FixedAsset, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Logic.Models.DocumentSummary documentSummary,int previouseStatus)
         {
-            if (RuleEngine.CompileRule(rules).All((rule) =>
+            if (RuleEngine.CompileRule<IDocumentModel<FixedAsset, MongoDocument>>(rules).All((rule) =>
                     rule(document)))
             {
                 if (document.Current.Status >= FixedAssetStatus.Sell)

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using Dallanix.Logic.Extensions;
-using Dallanix.Data.Models.Settings;
 
 namespace Dallanix.Logic.GeneralLedger
 {

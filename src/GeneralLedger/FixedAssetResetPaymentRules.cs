@@ -27,7 +27,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<FixedAsset, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Logic.Models.DocumentSummary documentSummary, int previouseStatus)
         {
-            var Rules = RuleEngine.CompileRule(rules);
+            var Rules = RuleEngine.CompileRule<IDocumentModel<FixedAsset, MongoDocument>>(rules);
             
             // Only a move back from Sell or WriteOff voids anything. Any other previous status
             // leaves the ledger untouched.

@@ -141,7 +141,7 @@ namespace Dallanix.Logic.GeneralLedger
         }
         public void Compile(IDocumentModel<FixedAsset, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            var compiledRules = RuleEngine.CompileRule(rules);
+            var compiledRules = RuleEngine.CompileRule<IDocumentModel<FixedAsset, MongoDocument>>(rules);
             if (compiledRules.All((rule) => rule(document)) && (int)document.Current.Status >= (int)FixedAssetStatus.อนุมัติแล้ว)
             {
                 _bookService.GLdocumentType = DocumentTypes.FixedAsset;
@@ -179,7 +179,7 @@ namespace Dallanix.Logic.GeneralLedger
         }
         public void Compile(IDocumentModel<FixedAsset, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            var compiledRules = RuleEngine.CompileRule(rules);
+            var compiledRules = RuleEngine.CompileRule<IDocumentModel<FixedAsset, MongoDocument>>(rules);
             if (compiledRules.All((rule) => rule(document)) && (int)document.Current.Status >= (int)FixedAssetStatus.อนุมัติแล้ว)
             {
                 _bookService.GLdocumentType = DocumentTypes.FixedAsset;
@@ -211,7 +211,7 @@ namespace Dallanix.Logic.GeneralLedger
         }
         public void Compile(IDocumentModel<FixedAsset, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            var compiledRules = RuleEngine.CompileRule(rules);
+            var compiledRules = RuleEngine.CompileRule<IDocumentModel<FixedAsset, MongoDocument>>(rules);
             if (compiledRules.All((rule) => rule(document)) && (int)document.Current.Status >= (int)FixedAssetStatus.อนุมัติแล้ว)
             {
                 _bookService.GLdocumentType = DocumentTypes.FixedAsset;
@@ -244,7 +244,7 @@ namespace Dallanix.Logic.GeneralLedger
         }
         public void Compile(IDocumentModel<FixedAsset, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            var compiledRules = RuleEngine.CompileRule(rules);
+            var compiledRules = RuleEngine.CompileRule<IDocumentModel<FixedAsset, MongoDocument>>(rules);
             if (compiledRules.All((rule) => rule(document)) && (int)document.Current.Status >= (int)FixedAssetStatus.อนุมัติแล้ว)
             {
                 _bookService.GLdocumentType = DocumentTypes.FixedAsset;

@@ -1,12 +1,10 @@
 using Core.Extensions;
 using Dallanix.Data;
-using Dallanix.Data.Collections;
 using Dallanix.Data.Exceptions;
 using Dallanix.Data.Extensions;
 using Dallanix.Data.Handlers;
 using Dallanix.Data.Interfaces;
 using Dallanix.Data.Resources;
-using Dallanix.Data.Response;
 using Dallanix.Elasticsearch;
 using Dallanix.Logic.GeneralLedger.Interfaces;
 using System;
@@ -25,7 +23,7 @@ namespace Dallanix.Logic.GeneralLedger
             // Inline contacts are created before the balance check. They are created even when the
             // check then throws.
             IList<Contact> contacts = CreateInlineContact(JournalEntries, JournalEntries.Select((JournalEntry s) => s.DocumentType).FirstOrDefault<DocumentTypes>());
-            if (JournalEntryLogic.ValidateDebiCredit(JournalEntries))
+            if (this.ValidateDebiCredit(JournalEntries))
             {
                 foreach (JournalEntry jv in JournalEntries)
                 {
@@ -136,7 +134,7 @@ namespace Dallanix.Logic.GeneralLedger
                                     bookOfAccount.DescriptionForeign = bookOfAccount.Description;
                                 }
                                 bookOfAccount.CreatedOn = now;
-                                bookOfAccount.BookOfAccountStatus = jv.Status;
+                                bookOfAccount.BookOfAccountStatus = (BookOfAccountStatus)jv.Status;
                                 // Pending lines carry no posted or approved date. Others post on
                                 // the date-only document date.
                                 bookOfAccount.PostedDate = ((bookOfAccount.BookOfAccountStatus == BookOfAccountStatus.Pending) ? null : new DateTime?(jv.DocumentDate.Date));
@@ -174,7 +172,7 @@ namespace Dallanix.Logic.GeneralLedger
         public Tuple<bool, IList<JournalEntry>> UpdateSystemJournalEntry(IList<JournalEntry> JournalEntries, bool IsPurchaseVATExtra = false)
         {
             int count = 0;
-            if (JournalEntryLogic.ValidateDebiCredit(JournalEntries))
+            if (this.ValidateDebiCredit(JournalEntries))
             {
                 foreach (JournalEntry jv in JournalEntries)
                 {
@@ -270,7 +268,7 @@ namespace Dallanix.Logic.GeneralLedger
                                     this._bookOfAccountLogic.SetDebitCredit(charts[bookOfAccount.ChartOfAccountId], bookOfAccount);
                                     bookOfAccount.CompanyId = this._currentProfile.Company.Id;
                                     bookOfAccount.CreatedOn = now;
-                                    bookOfAccount.BookOfAccountStatus = jv.Status;
+                                    bookOfAccount.BookOfAccountStatus = (BookOfAccountStatus)jv.Status;
                                     bookOfAccount.PostedDate = ((bookOfAccount.BookOfAccountStatus == BookOfAccountStatus.Pending) ? null : new DateTime?(jv.DocumentDate.Date));
                                     bookOfAccount.ApprovedOn = ((bookOfAccount.BookOfAccountStatus == BookOfAccountStatus.Pending) ? null : new DateTime?(voidbackdate ? now : entry.CreatedOn));
                                     bookOfAccount.JournalEntryId = entry.Id;

@@ -2,12 +2,9 @@ using Core.Extensions;
 using Core.Util;
 using Dallanix.CurrentProfile;
 using Dallanix.Data;
-using Dallanix.Data.Common;
 using Dallanix.Data.Extensions;
 using Dallanix.Data.Handlers;
 using Dallanix.Data.Interfaces;
-using Dallanix.Data.Repositories;
-using Dallanix.Data.Repositories.Handlers;
 using Dallanix.Data.Resources;
 using Dallanix.Elasticsearch;
 using Dallanix.Logic.GeneralLedger.Interfaces;
@@ -135,7 +132,7 @@ namespace Dallanix.Logic.GeneralLedger
                                     _bookOfAccountLogic.SetDebitCredit(dictChartOfAccount[bookOfAccount.ChartOfAccountId], bookOfAccount);
                                     bookOfAccount.CompanyId = _currentProfile.Company.Id;
                                     bookOfAccount.CreatedOn = updateDate;
-                                    bookOfAccount.BookOfAccountStatus = jv.Status;
+                                    bookOfAccount.BookOfAccountStatus = (BookOfAccountStatus)jv.Status;
                                     // Draft lines carry no posted or approved date; any other
                                     // status posts on the entry's document date.
                                     bookOfAccount.PostedDate = (bookOfAccount.BookOfAccountStatus == BookOfAccountStatus.DRAFT) ? null : (DateTime?)jv.DocumentDate.Date;

@@ -3,19 +3,8 @@ using Dallanix.CurrentProfile;
 using Dallanix.Data;
 using Dallanix.Data.Extensions;
 using Dallanix.Data.Handlers;
-using Dallanix.Data.Handlers.Accounting;
 using Dallanix.Data.Handlers.Documents;
-using Dallanix.Data.Handlers.ECommerce.RakutenObjects.Extensions;
-using Dallanix.Data.Handlers.ECommerce.ShopeeObjects.Enums;
-using Dallanix.Data.Handlers.GeneralLedger;
-using Dallanix.Data.Handlers.Partners;
-using Dallanix.Data.Handlers.Runningnumbers;
-using Dallanix.Data.Handlers.System;
 using Dallanix.Data.Interfaces;
-using Dallanix.Data.Interfaces.Documents;
-using Dallanix.Data.Interfaces.GeneralLedger;
-using Dallanix.Data.Interfaces.Runningnumbers;
-using Dallanix.Data.Models.BusinessModel;
 using Dallanix.Data.Models.SimpleModel;
 using Dallanix.Logic.Extensions;
 using Dallanix.Logic.GeneralLedger.Interfaces;
@@ -182,7 +171,7 @@ namespace Dallanix.Logic.GeneralLedger
             var db = _journalEntryHandler.Context() as InvoicingEntities;
             // Canceled entries cannot be the starting point, and a missing or canceled id gives
             // null here.
-            var current = _journalEntryHandler.Find(c => c.Id == documentId && c.CompanyId == _currentProfile.Company.Id && c.Status != DocumentStatus.Canceled);
+            var current = _journalEntryHandler.Find(c => c.Id == documentId && c.CompanyId == _currentProfile.Company.Id && c.Status != JournalEntryStatus.DELETE);
             var documentTypes = new List<DocumentTypes>() { current.DocumentType };
             List<JournalEntry> lstResult = null;
             JournalEntry data = null;
@@ -264,7 +253,7 @@ namespace Dallanix.Logic.GeneralLedger
         /// </summary>
         public SimpleList<JournalEntry> FindBy(SimpleQuery _searchQuery)
         {
-            var predicate = this._journalEntryDataHandler.GetQuery(c => c.Status != DocumentStatus.Canceled && c.CompanyId == _currentProfile.Company.Id, c => c.Contact);
+            var predicate = this._journalEntryDataHandler.GetQuery(c => c.Status != JournalEntryStatus.DELETE && c.CompanyId == _currentProfile.Company.Id, c => c.Contact);
 
             if (_searchQuery != null)
             {

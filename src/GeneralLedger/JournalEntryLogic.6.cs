@@ -74,7 +74,7 @@ namespace Dallanix.Logic.GeneralLedger
                             _bookOfAccountLogic.SetDebitCredit(dicCOA[item.ChartOfAccountId], item);
                             item.CompanyId = jv.CompanyId;
                             item.CreatedOn = createdOn;
-                            item.BookOfAccountStatus = jv.Status;
+                            item.BookOfAccountStatus = (BookOfAccountStatus)jv.Status;
                             item.PostedDate = jv.DocumentDate.Date;
                             // ApprovedOn takes the reused entry's original creation time, not the
                             // time of this rerun.
@@ -177,7 +177,7 @@ namespace Dallanix.Logic.GeneralLedger
                         _bookOfAccountLogic.SetDebitCredit(dicCOA[item.ChartOfAccountId], item);
                         item.CompanyId = lastJV.CompanyId;
                         item.CreatedOn = createdOn;
-                        item.BookOfAccountStatus = lastJV.Status;
+                        item.BookOfAccountStatus = (BookOfAccountStatus)lastJV.Status;
                         item.PostedDate = lastJV.DocumentDate.Date;
                         item.ApprovedOn = lastJV.CreatedOn;
                         item.JournalEntryId = lastJV.Id;
@@ -284,7 +284,7 @@ namespace Dallanix.Logic.GeneralLedger
                         _bookOfAccountLogic.SetDebitCredit(dicCOA[item.ChartOfAccountId], item);
                         item.CompanyId = lastJV.CompanyId;
                         item.CreatedOn = createdOn;
-                        item.BookOfAccountStatus = lastJV.Status;
+                        item.BookOfAccountStatus = (BookOfAccountStatus)lastJV.Status;
                         item.PostedDate = lastJV.DocumentDate.Date;
                         item.ApprovedOn = lastJV.CreatedOn;
                         item.JournalEntryId = lastJV.Id;

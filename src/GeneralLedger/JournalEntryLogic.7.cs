@@ -1,6 +1,5 @@
 using AutoMapper;
 using Dallanix.Data;
-using Dallanix.Data.Enums;
 using Dallanix.Data.Interfaces;
 using Dallanix.Logic.GeneralLedger.Interfaces;
 using Core.Extensions;
@@ -8,7 +7,6 @@ using Dallanix.CurrentProfile;
 using MongoDB.Bson;
 using Dallanix.Data.Models;
 using Newtonsoft.Json;
-using Dallanix.Data.Constants;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

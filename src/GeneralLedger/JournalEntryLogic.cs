@@ -16,7 +16,6 @@ using System.IO;
 using Dallanix.APIClient.Models;
 using static Dallanix.Logic.GeneralLedger.JournalEntryLogic.DynamicQueryModel;
 using static Dallanix.Logic.GeneralLedger.JournalEntryLogic;
-using Dallanix.Data.Enums;
 using System.Data.Entity;
 using System.Data;
 using System.IO.Compression;
@@ -265,7 +264,7 @@ namespace Dallanix.Logic.GeneralLedger
                         {
                             bookOfAccount.DescriptionForeign = bookOfAccount.Description;
                         }
-                        bookOfAccount.BookOfAccountStatus = jv.Status;
+                        bookOfAccount.BookOfAccountStatus = (BookOfAccountStatus)jv.Status;
                         // Draft lines get no posted date or approval time; otherwise the posted
                         // date is the document date without its time part.
                         bookOfAccount.PostedDate = bookOfAccount.BookOfAccountStatus == BookOfAccountStatus.Draft ? (DateTime?)null : jv.DocumentDate.Date;

@@ -1,6 +1,5 @@
 using Dallanix.CurrentProfile;
 using Dallanix.Data;
-using Dallanix.Data.Enums;
 using Dallanix.Data.Interfaces;
 using Dallanix.Logic.GeneralLedger.Interfaces;
 using System;

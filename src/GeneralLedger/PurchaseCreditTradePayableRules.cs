@@ -36,7 +36,7 @@ namespace Dallanix.Logic.GeneralLedger
             // previouseStatus is also Submit.
             rules.Add(new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()));
             
-            if (RuleEngine.CompileRule(rules).All((rule) =>
+            if (RuleEngine.CompileRule<IDocumentModel<Purchase, MongoDocument>>(rules).All((rule) =>
                     rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.PurchaseAwait;

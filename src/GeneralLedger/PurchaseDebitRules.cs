@@ -37,7 +37,7 @@ namespace Dallanix.Logic.GeneralLedger
             // current status to equal the previous status passed in.
             rules.Add(new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()));
 
-            if (RuleEngine.CompileRule(rules).All((rule) =>
+            if (RuleEngine.CompileRule<IDocumentModel<Purchase, MongoDocument>>(rules).All((rule) =>
                     rule(document)))
             {
                 // Inventory items are redirected to the inventory stock account before grouping,

@@ -37,7 +37,7 @@ namespace Dallanix.Logic.GeneralLedger
             rules.Add(new Rule("Current.StatusInt", ExpressionType.GreaterThan, previouseStatus.ToString()));
 
 
-            if (RuleEngine.CompileRule(rules).All((rule) =>
+            if (RuleEngine.CompileRule<IDocumentModel<Purchase, MongoDocument>>(rules).All((rule) =>
                     rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.PurchasePaid;

@@ -74,7 +74,7 @@ namespace Dallanix.Logic.GeneralLedger
             {
                 new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString())
             };
-            var compiledRules = RuleEngine.CompileRule(currentRules);
+            var compiledRules = RuleEngine.CompileRule<IDocumentModel<Purchase, MongoDocument>>(currentRules);
             // The HasValue check runs first, so the compiled rule never reads Value on an empty
             // status.
             if (document.Current.SupplierInvoiceStatus.HasValue && compiledRules.All((rule) => rule(document)) && _currentProfile.Company.IsVat)
@@ -120,7 +120,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<Purchase, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            var compiledRules = RuleEngine.CompileRule(rules);
+            var compiledRules = RuleEngine.CompileRule<IDocumentModel<Purchase, MongoDocument>>(rules);
             // The previous status is compared against the NormalInvoiceStatus enum, while the
             // new-status rule uses SupplierInvoiceStatus.
             if (document.Current.SupplierInvoiceStatus.HasValue && previouseStatus == (int)NormalInvoiceStatus.ไม่สามารถเรียกเก็บเงินได้ && compiledRules.All((rule) => rule(document)))

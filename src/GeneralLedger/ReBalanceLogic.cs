@@ -1,7 +1,5 @@
 using Dallanix.CurrentProfile;
 using Dallanix.Data;
-using Dallanix.Data.Base;
-using Dallanix.Data.Context;
 using Dallanix.Data.Handlers;
 using Dallanix.Data.Interfaces;
 using Dallanix.Logic.Extensions;

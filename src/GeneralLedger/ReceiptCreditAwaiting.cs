@@ -36,7 +36,7 @@ namespace Dallanix.Logic.GeneralLedger
             // previouseStatus is also Awaiting.
             rules.Add(new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, ((int)previouseStatus).ToString()));
 
-            if (RuleEngine.CompileRule(rules).All(rule => rule.Invoke(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<Receipt, MongoDocument>>(rules).All(rule => rule.Invoke(document)))
             {
                 // Any one DownPayment reference is enough to choose account 101; without one, the
                 // credit goes to account 116.

@@ -36,7 +36,7 @@ namespace Dallanix.Logic.GeneralLedger
             _rules.Add(new Rule("Current.StatusInt", System.Linq.Expressions.ExpressionType.GreaterThan, ((int)previouseStatus).ToString()));
 
 
-            if (RuleEngine.CompileRule(_rules).All(rule => rule.Invoke(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<Receipt, MongoDocument>>(_rules).All(rule => rule.Invoke(document)))
             {
                 // If the ledger already holds account 130 entries for this receipt, the credit
                 // goes to 130; otherwise it goes to 149.

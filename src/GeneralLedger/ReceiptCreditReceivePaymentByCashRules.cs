@@ -32,7 +32,7 @@ namespace  Dallanix.Logic.GeneralLedger
         {
 
 
-            if (RuleEngine.CompileRule(rules).All(rule => rule.Invoke(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<Receipt, MongoDocument>>(rules).All(rule => rule.Invoke(document)))
             {
                 // With withholding, the debits are Collected plus PaymentWithHeld rather than
                 // Collected alone, each rounded separately. For example, Collected 970 and

@@ -33,7 +33,7 @@ namespace Dallanix.Logic.GeneralLedger
         {
 
 
-            if (RuleEngine.CompileRule(rules).All(rule => rule.Invoke(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<Receipt, MongoDocument>>(rules).All(rule => rule.Invoke(document)))
             {
                 // Only a positive PaymentWithHeld adds the second debit; zero or a negative value
                 // posts Collected alone.

@@ -36,7 +36,7 @@ namespace Dallanix.Logic.GeneralLedger
         {
 
 
-            if (RuleEngine.CompileRule(rules).All(rule => rule.Invoke(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<Receipt, MongoDocument>>(rules).All(rule => rule.Invoke(document)))
             {
                 // OtherChannelId is converted to a long before the lookup, since channels are
                 // matched by a numeric Id.

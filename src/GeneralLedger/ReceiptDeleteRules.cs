@@ -26,7 +26,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<Receipt, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            if (RuleEngine.CompileRule(rules).All(rule => rule.Invoke(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<Receipt, MongoDocument>>(rules).All(rule => rule.Invoke(document)))
             {
                 // The count of removed rows is added up across calls on this instance.
                 rowAffected += _bookService.Delete(DocumentTypes.Receipt, document.Current.Id);

@@ -33,7 +33,7 @@ namespace Dallanix.Logic.GeneralLedger
         {
             // Every rule must hold; an empty rule list would pass any document because All returns
             // true on an empty sequence.
-            var isValidate = RuleEngine.CompileRule(rules)
+            var isValidate = RuleEngine.CompileRule<IDocumentModel<Receipt, MongoDocument>>(rules)
                 .All(rule => rule.Invoke(document));
 
             if (isValidate)

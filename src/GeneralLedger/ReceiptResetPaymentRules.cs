@@ -26,7 +26,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<Receipt, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            var logic = RuleEngine.CompileRule(rules);
+            var logic = RuleEngine.CompileRule<IDocumentModel<Receipt, MongoDocument>>(rules);
             // The previous status must be Complete, so a receipt that was already Awaiting leaves
             // its entries untouched.
             if (previouseStatus == (int)Status.Complete

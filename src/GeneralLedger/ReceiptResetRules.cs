@@ -28,7 +28,7 @@ namespace Dallanix.Logic.GeneralLedger
         }
         public void Compile(IDocumentModel<Receipt, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            var isValidate = RuleEngine.CompileRule(rules)
+            var isValidate = RuleEngine.CompileRule<IDocumentModel<Receipt, MongoDocument>>(rules)
                 .All(rule => rule.Invoke(document));
 
             // The reset depends on the previous status, not the current one, so it runs only on

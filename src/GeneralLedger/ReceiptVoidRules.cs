@@ -31,7 +31,7 @@ namespace Dallanix.Logic.GeneralLedger
         {
 
             // Requiring IsDelete false leaves deleted receipts to the delete rules.
-            if (RuleEngine.CompileRule(rules).All(rule => rule.Invoke(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<Receipt, MongoDocument>>(rules).All(rule => rule.Invoke(document)))
             {
                 // Entries are voided by document type and id, not removed.
                 _bookService.Void(DocumentTypes.Receipt, document.Current.Id);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Dallanix.CurrentProfile;
 using Dallanix.Data;
-using Dallanix.Data.Interfaces.Document;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;

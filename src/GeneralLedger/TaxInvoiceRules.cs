@@ -38,7 +38,7 @@ namespace Dallanix.Logic.GeneralLedger
             // Adds a rule that the current status equals previouseStatus, so the debit is booked
             // only when the status has not changed in this compile.
             var compileRules = new List<Rule>(_rules) { new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, previouseStatus.ToString()) };
-            var isValidate = RuleEngine.CompileRule(compileRules)
+            var isValidate = RuleEngine.CompileRule<IDocumentModel<Invoice, MongoDocument>>(compileRules)
                 .All(rule => rule.Invoke(document));
 
             if (isValidate)
@@ -82,7 +82,7 @@ namespace Dallanix.Logic.GeneralLedger
             // Same unchanged-status check as the cash-on-hand rule: the debit is booked only when
             // the current status equals previouseStatus.
             var compileRules = new List<Rule>(rules) { new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, previouseStatus.ToString()) };
-            var isValidate = RuleEngine.CompileRule(compileRules)
+            var isValidate = RuleEngine.CompileRule<IDocumentModel<Invoice, MongoDocument>>(compileRules)
                 .All(rule => rule.Invoke(document));
             // Skipped entirely when the book service's IsBLAccountingRule flag is set.
             if (isValidate && !_bookService.IsBLAccountingRule)
@@ -117,7 +117,7 @@ namespace Dallanix.Logic.GeneralLedger
         }
         public void Compile(IDocumentModel<Invoice, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            var isValidate = RuleEngine.CompileRule(rules)
+            var isValidate = RuleEngine.CompileRule<IDocumentModel<Invoice, MongoDocument>>(rules)
                 .All(rule => rule.Invoke(document));
 
             if (isValidate)
@@ -153,7 +153,7 @@ namespace Dallanix.Logic.GeneralLedger
         }
         public void Compile(IDocumentModel<Invoice, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            var isValidate = RuleEngine.CompileRule(rules)
+            var isValidate = RuleEngine.CompileRule<IDocumentModel<Invoice, MongoDocument>>(rules)
                 .All(rule => rule.Invoke(document));
 
             if (isValidate)
@@ -204,7 +204,7 @@ namespace Dallanix.Logic.GeneralLedger
         }
         public void Compile(IDocumentModel<Invoice, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            var isValidate = RuleEngine.CompileRule(rules)
+            var isValidate = RuleEngine.CompileRule<IDocumentModel<Invoice, MongoDocument>>(rules)
                 .All(rule => rule.Invoke(document));
 
             if (isValidate)

@@ -1,6 +1,5 @@
 #region Using Directives
 using Dallanix.Data;
-using Dallanix.Data.Default;
 using Dallanix.Data.Extensions;
 using Dallanix.Data.Handlers;
 using Dallanix.Logic.GeneralLedger.Logics.AccountingReportLogics;

@@ -19,7 +19,6 @@ using Dallanix.Data.Extensions;
 
 using Dallanix.Data.Handlers;
 using Dallanix.Data.Models.Mongo;
-using Dallanix.Data.Lambda;
 using PagedList;
 
 namespace Dallanix.Logic.Helpers

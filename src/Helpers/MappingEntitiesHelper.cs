@@ -9,7 +9,7 @@ namespace Dallanix.Logic.Helpers
         /// same name on destination when the value fits that property's type, and returns destination.
         /// Properties with no counterpart are left as they are.
         /// </summary>
-        public static TDestination MappingData<TSource, TDestination>(TSource source, TDestination destination)
+        public static TDestination MappingData<TSource, TDestination>(this TSource source, TDestination destination)
         {
             if (source == null || destination == null)
             {

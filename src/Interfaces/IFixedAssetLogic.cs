@@ -9,9 +9,7 @@ using Dallanix.Logic.Models;
 using Dallanix.APIClient;
 using Dallanix.APIClient.Models;
 using Dallanix.Data.Models.Mongo;
-using Dallanix.Data.MongoDocumentModels;
 using Dallanix.Logic.Services;
-using Dallanix.Data.Repository;
 
 namespace Dallanix.Logic.Interfaces
 {

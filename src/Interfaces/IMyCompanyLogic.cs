@@ -1,6 +1,4 @@
 using Dallanix.Data;
-using Dallanix.Data.MongoDocumentModels;
-using Dallanix.Data.Repository;
 using Dallanix.Logic.Models;
 
 namespace Dallanix.Logic.Interfaces

@@ -1,6 +1,5 @@
 using Dallanix.Data;
 using Dallanix.Data.Models;
-using Dallanix.Data.Repository;
 using Dallanix.Logic.Models;
 
 namespace Dallanix.Logic.Interfaces

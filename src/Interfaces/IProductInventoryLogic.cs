@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Dallanix.Data;
-using Dallanix.Data.MongoDocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Models;
 using Dallanix.Logic.Services;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Dallanix.Data;
-using Dallanix.Data.Elastic;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Data.Models.SimpleModel;

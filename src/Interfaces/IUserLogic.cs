@@ -2,7 +2,6 @@ using Dallanix.Data;
 using Dallanix.Data.Models;
 using System.Collections.Generic;
 using Dallanix.Logic.Models;
-using Dallanix.Data.Repository;
 
 namespace Dallanix.Logic.Interfaces
 {

@@ -1,6 +1,5 @@
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
-using Dallanix.Data.Interfaces.Document;
 
 namespace Dallanix.Logic.Logics
 {

@@ -13,12 +13,10 @@ using Dallanix.Data;
 using Dallanix.Logic.Exceptions;
 using Dallanix.Logic.Models;
 using Dallanix.Logic.Helpers;
-using Dallanix.Data.BankingChannel;
+using Dallanix.Data.Model;
 using Dallanix.Logic.Interfaces;
 using System.Linq.Expressions;
-using Dallanix.Data.MongoDocumentModels;
 using Dallanix.Data.Handlers;
-using Dallanix.Data.Helpers.Permissions;
 using Dallanix.WebSocket;
 
 namespace Dallanix.Logic.Logics

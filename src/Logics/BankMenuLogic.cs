@@ -4,8 +4,6 @@ using AutoMapper;
 using Dallanix.Data;
 using Dallanix.Data.Handlers;
 using Dallanix.Data.Models;
-using Dallanix.Data.Models.BankConnection;
-using Dallanix.Data.MongoDocumentModels;
 using Dallanix.Elasticsearch.Models;
 using Dallanix.Logic.Builders;
 using Dallanix.Logic.Extensions;

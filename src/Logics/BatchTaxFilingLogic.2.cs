@@ -2,16 +2,12 @@
 
 using Elastic.Apm.Api;
 using Dallanix.Data;
-using Dallanix.Data.Elasticsearch.Models;
 using Dallanix.Data.Exceptions;
-using Dallanix.Data.Extentions;
 using Dallanix.Data.Handlers.Documents;
 using Dallanix.Data.Interfaces;
-using Dallanix.Data.Items;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
-using Dallanix.Data.Utility;
 using Dallanix.Logic.Extensions;
 using Dallanix.Logic.GeneralLedger.Rules;
 using Dallanix.Logic.Models;

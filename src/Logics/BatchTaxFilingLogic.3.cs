@@ -6,15 +6,12 @@ using System.Security.Cryptography;
 using Dallanix.Data;
 using Dallanix.Data.Handlers;
 using Dallanix.Data.Interfaces;
-using Dallanix.Data.Models.UnifiedDocument;
 using Dallanix.Logic.Logics;
 using MongoDB.Driver;
 using Dallanix.Data.Models;
-using Dallanix.Data.Models.MasterData;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Models;
 using MongoDB.Driver.Linq;
-using Dallanix.Data.Bases;
 
 namespace Dallanix.Logic.Logics
 {

@@ -6,7 +6,7 @@ using System.Text;
 using System.Linq.Expressions;
 using Dallanix.Logic.Models;
 using Dallanix.CurrentProfile;
-
+using Dallanix.Data.Model;
 using Dallanix.Logic.Exceptions;
 using Dallanix.Data.Exceptions;
 using Dallanix.Logic.Helpers;

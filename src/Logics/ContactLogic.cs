@@ -1,16 +1,12 @@
 using System.Transactions;
 using Dallanix.CurrentProfile;
 using Dallanix.Data;
-using Dallanix.Data.MongoDocumentModels;
-using Dallanix.Data.MongoDocumentModels.MainModels;
 using Dallanix.Data.Exceptions;
 using MongoDB.Driver;
 using MongoDB.Bson;
 using System.Linq.Expressions;
-using Dallanix.Data.MongoDocumentModels.MongoModels;
 using Dallanix.Logic.Helpers;
 using Dallanix.WebSocket;
-using Dallanix.Data.MongoDocumentModels.MongoModels.MainModels;
 
 namespace Dallanix.Logic.Logics
 {

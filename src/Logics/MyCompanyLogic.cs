@@ -13,7 +13,6 @@ using Dallanix.Data.Handlers;
 using Dallanix.Logic.Models;
 using Dallanix.Logic.Interfaces.Service;
 using Core.Util;
-using Dallanix.Data.MongoDocumentModels;
 
 namespace Dallanix.Logic.Logics
 {

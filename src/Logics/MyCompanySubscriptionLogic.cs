@@ -5,7 +5,6 @@ using Dallanix.CurrentProfile;
 using Dallanix.Data;
 using Dallanix.Data.Handlers;
 using Dallanix.Data.Models;
-using Dallanix.Data.Resources.ElasticHotLog;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Models;
 using Dallanix.Logic.Services;

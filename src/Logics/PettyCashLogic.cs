@@ -2,13 +2,11 @@ using Dallanix.Data;
 using Dallanix.Data.Exceptions;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.Mongo;
-using Dallanix.Data.Models.Sql;
 using Dallanix.Data.Resources;
 using Dallanix.Logic.Exceptions;
 using Dallanix.Logic.Helpers;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Models;
-using Dallanix.Logic.Models.BankingChannel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -69,7 +67,7 @@ namespace Dallanix.Logic.Logics
             // funds of every status, still ordered newest id first.
             var result = mainQuery
                 .AddCondition(() => bankingChannelsStatus.HasValue,
-                b => b.Status == (int?)bankingChannelsStatus)
+                b => b.Status == bankingChannelsStatus)
                 .ToList()
                 .Select(b => new PettyCashResult()
                 {

@@ -1,8 +1,6 @@
 using Dallanix.Data;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
-using Dallanix.Data.Models.DocumentModels.BankingChannel;
-using Dallanix.Data.Models.EntityInformation;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.GeneralLedger;
 using Dallanix.Logic.Helpers;

@@ -28,6 +28,8 @@ namespace Dallanix.Logic.Models
 
         Bank = BankAccount,
 
-        OtherChannels = OtherChannel
+        OtherChannels = OtherChannel,
+
+        Other = OtherChannel
     }
 }

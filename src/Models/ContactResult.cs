@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Web;
 using Dallanix.Data;
+using Dallanix.Data.Model;
 
 namespace Dallanix.Logic.Models
 {

@@ -3,7 +3,6 @@ using AutoMapper;
 using Dallanix.Data;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.Mongo;
-using Dallanix.Data.Repositories;
 
 namespace Dallanix.Logic.Models
 {

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Transactions;
 using Dallanix.Logic.Interfaces;
-using Dallanix.Data.Core;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Models;
 using Dallanix.Logic.Extensions;

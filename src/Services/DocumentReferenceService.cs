@@ -4,7 +4,6 @@ using Dallanix.Data.Extensions;
 using Dallanix.Data.Interfaces;
 using Dallanix.Data.Interfaces.MongoDocument;
 using Dallanix.Data.Models.DocumentModels;
-using Dallanix.Data.Models.DocumentModels.Json;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Extensions;
 using Dallanix.Logic.Interfaces;

@@ -6,7 +6,6 @@ using Dallanix.CurrentProfile;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
-using Dallanix.Data.Models.Search;
 using Dallanix.Logic.Extensions;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Models;

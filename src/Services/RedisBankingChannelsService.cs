@@ -1,3 +1,4 @@
+using Dallanix.APIClient;
 using Dallanix.Data.Models;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Models;

@@ -1,5 +1,5 @@
 using Dallanix.CurrentProfile;
-using Dallanix.Data.Entities;
+using Dallanix.APIClient;
 using System;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using StackExchange.Redis;

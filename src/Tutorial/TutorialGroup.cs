@@ -1,5 +1,4 @@
 using Core;
-using Dallanix.Data.Enumerate;
 using Dallanix.Data.Handlers;
 using Dallanix.Data.Models.Mongo;
 using MongoDB.Driver;

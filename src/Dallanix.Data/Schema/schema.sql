@@ -77,6 +77,10 @@ CREATE TABLE "BankAccount" (
     "ModifiedOn" DATETIME NOT NULL
 );
 
+CREATE TABLE "BankLocation" (
+    "Id" INTEGER PRIMARY KEY AUTOINCREMENT
+);
+
 CREATE TABLE "BankTransfer" (
     "Id" INTEGER PRIMARY KEY AUTOINCREMENT,
     "CompanyId" INTEGER NOT NULL,
@@ -114,7 +118,7 @@ CREATE TABLE "BatchTaxFiling" (
     "IsVatInclusive" BIT NOT NULL,
     "IsInlineDiscount" BIT NOT NULL,
     "IsInlineVat" BIT NOT NULL,
-    "VatRate" NUMERIC,
+    "VatRate" INTEGER NOT NULL,
     "VATValue" NUMERIC,
     "VatAmount" NUMERIC,
     "VatableAmount" NUMERIC NOT NULL,
@@ -189,7 +193,7 @@ CREATE TABLE "BillingNote" (
     "IsVatInclusive" BIT NOT NULL,
     "IsInlineDiscount" BIT NOT NULL,
     "IsInlineVat" BIT NOT NULL,
-    "VatRate" NUMERIC,
+    "VatRate" INTEGER NOT NULL,
     "VATValue" NUMERIC,
     "VatAmount" NUMERIC,
     "VatableAmount" NUMERIC NOT NULL,
@@ -234,7 +238,7 @@ CREATE TABLE "CashInvoice" (
     "IsVatInclusive" BIT NOT NULL,
     "IsInlineDiscount" BIT NOT NULL,
     "IsInlineVat" BIT NOT NULL,
-    "VatRate" NUMERIC,
+    "VatRate" INTEGER NOT NULL,
     "VATValue" NUMERIC,
     "VatAmount" NUMERIC,
     "VatableAmount" NUMERIC NOT NULL,
@@ -508,6 +512,10 @@ CREATE TABLE "CompanySubscription" (
     "ModifiedOn" DATETIME NOT NULL
 );
 
+CREATE TABLE "CompanyTag" (
+    "Id" INTEGER PRIMARY KEY AUTOINCREMENT
+);
+
 CREATE TABLE "CompanyUser" (
     "CompanyId" INTEGER NOT NULL,
     "UserId" INTEGER NOT NULL,
@@ -524,6 +532,11 @@ CREATE TABLE "CompanyUser" (
     "Modifiedon" DATETIME NOT NULL,
     "Modifiedby" INTEGER NOT NULL,
     PRIMARY KEY ("CompanyId", "UserId")
+);
+
+CREATE TABLE "CompanyUserPermission" (
+    "Id" INTEGER PRIMARY KEY AUTOINCREMENT,
+    "CompanyId" INTEGER NOT NULL
 );
 
 CREATE TABLE "Contact" (
@@ -628,7 +641,7 @@ CREATE TABLE "CreditNote" (
     "IsVatInclusive" BIT NOT NULL,
     "IsInlineDiscount" BIT NOT NULL,
     "IsInlineVat" BIT NOT NULL,
-    "VatRate" NUMERIC,
+    "VatRate" INTEGER NOT NULL,
     "VATValue" NUMERIC,
     "VatAmount" NUMERIC,
     "VatableAmount" NUMERIC NOT NULL,
@@ -700,7 +713,7 @@ CREATE TABLE "DebitNote" (
     "IsVatInclusive" BIT NOT NULL,
     "IsInlineDiscount" BIT NOT NULL,
     "IsInlineVat" BIT NOT NULL,
-    "VatRate" NUMERIC,
+    "VatRate" INTEGER NOT NULL,
     "VATValue" NUMERIC,
     "VatAmount" NUMERIC,
     "VatableAmount" NUMERIC NOT NULL,
@@ -754,16 +767,16 @@ CREATE TABLE "DepreciationDetail" (
     "UnitName" TEXT,
     "AssetPurchasePrice" NUMERIC NOT NULL,
     "DepreciableAsset" BIT NOT NULL,
-    "ResidualValue" NUMERIC,
-    "DepreciableAmount" NUMERIC,
-    "TaxLife" NUMERIC,
-    "AnnualDepreciationPercent" NUMERIC,
+    "ResidualValue" NUMERIC NOT NULL,
+    "DepreciableAmount" NUMERIC NOT NULL,
+    "TaxLife" NUMERIC NOT NULL,
+    "AnnualDepreciationPercent" NUMERIC NOT NULL,
     "DepreciationBroughtForward" BIT NOT NULL,
-    "AccumulatedDepreciationBroughtForward" NUMERIC,
+    "AccumulatedDepreciationBroughtForward" NUMERIC NOT NULL,
     "DepreciationCalculationStartDate" DATETIME,
     "AnnualDepreciationAmount" NUMERIC NOT NULL,
-    "AccumulatedDepreciationAmount" NUMERIC,
-    "TotalDepreciationAmount" NUMERIC,
+    "AccumulatedDepreciationAmount" NUMERIC NOT NULL,
+    "TotalDepreciationAmount" NUMERIC NOT NULL,
     "TaxAmount" NUMERIC NOT NULL,
     "TotalDepreciationAmountBroughtForward" NUMERIC NOT NULL,
     "TaxAmountBroughtForward" NUMERIC NOT NULL,
@@ -807,16 +820,16 @@ CREATE TABLE "DepreciationDetailHistory" (
     "UnitName" TEXT,
     "AssetPurchasePrice" NUMERIC NOT NULL,
     "DepreciableAsset" BIT NOT NULL,
-    "ResidualValue" NUMERIC,
-    "DepreciableAmount" NUMERIC,
-    "TaxLife" NUMERIC,
-    "AnnualDepreciationPercent" NUMERIC,
+    "ResidualValue" NUMERIC NOT NULL,
+    "DepreciableAmount" NUMERIC NOT NULL,
+    "TaxLife" NUMERIC NOT NULL,
+    "AnnualDepreciationPercent" NUMERIC NOT NULL,
     "DepreciationBroughtForward" BIT NOT NULL,
-    "AccumulatedDepreciationBroughtForward" NUMERIC,
+    "AccumulatedDepreciationBroughtForward" NUMERIC NOT NULL,
     "DepreciationCalculationStartDate" DATETIME,
     "AnnualDepreciationAmount" NUMERIC NOT NULL,
-    "AccumulatedDepreciationAmount" NUMERIC,
-    "TotalDepreciationAmount" NUMERIC,
+    "AccumulatedDepreciationAmount" NUMERIC NOT NULL,
+    "TotalDepreciationAmount" NUMERIC NOT NULL,
     "TaxAmount" NUMERIC NOT NULL,
     "SellDate" DATETIME,
     "ExpenseId" INTEGER,
@@ -880,6 +893,10 @@ CREATE TABLE "DocumentSerialTicket" (
     "RunningNumber" INTEGER NOT NULL
 );
 
+CREATE TABLE "Employee" (
+    "Id" INTEGER PRIMARY KEY AUTOINCREMENT
+);
+
 CREATE TABLE "ExpenseCategory" (
     "Id" INTEGER PRIMARY KEY AUTOINCREMENT,
     "Name" TEXT,
@@ -918,7 +935,7 @@ CREATE TABLE "ExpenseList" (
     "IsVatInclusive" BIT NOT NULL,
     "IsInlineDiscount" BIT NOT NULL,
     "IsInlineVat" BIT NOT NULL,
-    "VatRate" NUMERIC,
+    "VatRate" INTEGER NOT NULL,
     "VATValue" NUMERIC,
     "VatAmount" NUMERIC,
     "VatableAmount" NUMERIC NOT NULL,
@@ -1010,16 +1027,16 @@ CREATE TABLE "FixedAsset" (
     "AssetPurchasePriceWithVat" NUMERIC NOT NULL,
     "AssetPurchasePriceWithoutVat" NUMERIC NOT NULL,
     "DepreciableAsset" BIT NOT NULL,
-    "ResidualValue" NUMERIC,
-    "DepreciableAmount" NUMERIC,
-    "TaxLife" NUMERIC,
-    "AnnualDepreciationPercent" NUMERIC,
+    "ResidualValue" NUMERIC NOT NULL,
+    "DepreciableAmount" NUMERIC NOT NULL,
+    "TaxLife" NUMERIC NOT NULL,
+    "AnnualDepreciationPercent" NUMERIC NOT NULL,
     "DepreciationBroughtForward" BIT NOT NULL,
-    "AccumulatedDepreciationBroughtForward" NUMERIC,
+    "AccumulatedDepreciationBroughtForward" NUMERIC NOT NULL,
     "DepreciationCalculationStartDate" DATETIME,
     "AnnualDepreciationAmount" NUMERIC NOT NULL,
-    "AccumulatedDepreciationAmount" NUMERIC,
-    "TotalDepreciationAmount" NUMERIC,
+    "AccumulatedDepreciationAmount" NUMERIC NOT NULL,
+    "TotalDepreciationAmount" NUMERIC NOT NULL,
     "TaxAmount" NUMERIC NOT NULL,
     "Days" INTEGER NOT NULL,
     "SellDate" DATETIME,
@@ -1084,7 +1101,7 @@ CREATE TABLE "Invoice" (
     "IsVatInclusive" BIT NOT NULL,
     "IsInlineDiscount" BIT NOT NULL,
     "IsInlineVat" BIT NOT NULL,
-    "VatRate" NUMERIC,
+    "VatRate" INTEGER NOT NULL,
     "VATValue" NUMERIC,
     "VatAmount" NUMERIC,
     "VatableAmount" NUMERIC NOT NULL,
@@ -1457,7 +1474,7 @@ CREATE TABLE "Purchase" (
     "IsVatInclusive" BIT NOT NULL,
     "IsInlineDiscount" BIT NOT NULL,
     "IsInlineVat" BIT NOT NULL,
-    "VatRate" NUMERIC,
+    "VatRate" INTEGER NOT NULL,
     "VATValue" NUMERIC,
     "VatAmount" NUMERIC,
     "VatableAmount" NUMERIC NOT NULL,
@@ -1525,7 +1542,7 @@ CREATE TABLE "PurchaseOrder" (
     "IsVatInclusive" BIT NOT NULL,
     "IsInlineDiscount" BIT NOT NULL,
     "IsInlineVat" BIT NOT NULL,
-    "VatRate" NUMERIC,
+    "VatRate" INTEGER NOT NULL,
     "VATValue" NUMERIC,
     "VatAmount" NUMERIC,
     "VatableAmount" NUMERIC NOT NULL,
@@ -1570,7 +1587,7 @@ CREATE TABLE "Quotation" (
     "IsVatInclusive" BIT NOT NULL,
     "IsInlineDiscount" BIT NOT NULL,
     "IsInlineVat" BIT NOT NULL,
-    "VatRate" NUMERIC,
+    "VatRate" INTEGER NOT NULL,
     "VATValue" NUMERIC,
     "VatAmount" NUMERIC,
     "VatableAmount" NUMERIC NOT NULL,
@@ -1628,7 +1645,7 @@ CREATE TABLE "Receipt" (
     "IsVatInclusive" BIT NOT NULL,
     "IsInlineDiscount" BIT NOT NULL,
     "IsInlineVat" BIT NOT NULL,
-    "VatRate" NUMERIC,
+    "VatRate" INTEGER NOT NULL,
     "VATValue" NUMERIC,
     "VatAmount" NUMERIC,
     "VatableAmount" NUMERIC NOT NULL,
@@ -1693,7 +1710,7 @@ CREATE TABLE "ReceivableInvoice" (
     "IsVatInclusive" BIT NOT NULL,
     "IsInlineDiscount" BIT NOT NULL,
     "IsInlineVat" BIT NOT NULL,
-    "VatRate" NUMERIC,
+    "VatRate" INTEGER NOT NULL,
     "VATValue" NUMERIC,
     "VatAmount" NUMERIC,
     "VatableAmount" NUMERIC NOT NULL,
@@ -1710,7 +1727,8 @@ CREATE TABLE "ReceivableInvoice" (
     "Approved" BIT NOT NULL,
     "GalleryId" INTEGER,
     "RuleCompileStatus" INTEGER NOT NULL,
-    "Status" INTEGER NOT NULL
+    "Status" INTEGER NOT NULL,
+    "CreateBy" INTEGER
 );
 
 CREATE TABLE "Role" (
@@ -1814,7 +1832,7 @@ CREATE TABLE "WithholdingTax" (
     "IsVatInclusive" BIT NOT NULL,
     "IsInlineDiscount" BIT NOT NULL,
     "IsInlineVat" BIT NOT NULL,
-    "VatRate" NUMERIC,
+    "VatRate" INTEGER NOT NULL,
     "VATValue" NUMERIC,
     "VatAmount" NUMERIC,
     "VatableAmount" NUMERIC NOT NULL,

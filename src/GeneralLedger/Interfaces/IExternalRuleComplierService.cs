@@ -1,7 +1,6 @@
 using Dallanix.Data;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Mongo;
-using Dallanix.Data.Shared;
 
 namespace Dallanix.Logic.GeneralLedger.Interfaces
 {

@@ -1,5 +1,4 @@
 using Dallanix.Data;
-using Dallanix.Data.Common.Helper;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Extensions;
@@ -36,7 +35,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
         {
             // Every rule must hold: status is Paid, Value above zero and the payment method is
             // cash; otherwise nothing is booked.
-            var allow = RuleEngine.CompileRule(rules).All(rule => rule(document));
+            var allow = RuleEngine.CompileRule<IDocumentModel<BatchTaxFiling, MongoDocument>>(rules).All(rule => rule(document));
 
             if (allow)
             {

@@ -41,7 +41,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
         }
         public void Compile(IDocumentModel<BatchTaxFiling, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary = null, int previouseStatus = 0)
         {
-            if (rules.CompileRule(x => x(document)).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<BatchTaxFiling, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 _bookService.IsPurchaseVATExtra = true;
                 _bookService.DocumentDate = document.Current.DatePayment.Value;

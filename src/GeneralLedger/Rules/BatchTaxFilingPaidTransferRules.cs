@@ -1,5 +1,4 @@
 using Dallanix.Data;
-using Dallanix.Data.Common.Helper;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Extensions;
@@ -41,7 +40,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
 
         public void Compile(IDocumentModel<BatchTaxFiling, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            var allow = RuleEngine.CompileRule(rules).All(rule => rule(document));
+            var allow = RuleEngine.CompileRule<IDocumentModel<BatchTaxFiling, MongoDocument>>(rules).All(rule => rule(document));
 
             if (allow)
             {

@@ -6,7 +6,6 @@ using Dallanix.Data.Models;
 using Dallanix.Logic.Extensions;
 using Dallanix.Logic.Models;
 using Dallanix.Data.Models.DocumentModels;
-using Dallanix.Data.Models.Products;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.GeneralLedger.Interfaces;
 

@@ -3,7 +3,6 @@ using Dallanix.Data.Models;
 using Dallanix.Logic.Extensions;
 using Dallanix.Logic.Models;
 using Dallanix.Data.Models.DocumentModels;
-using Dallanix.Data.Models.Products;
 using Dallanix.Logic.Service;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Data.Models.Mongo;

@@ -33,7 +33,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
             // different statuses the list can never be satisfied; the same applies to every rule
             // class that adds here.
             rules.Add(new Rule($"{RuleParam.Current}.{RuleParam.Status}", ExpressionType.Equal, previouseStatus.ToString()));
-            if (rules.CompileRule(x => x(document)).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<BillingNote, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.BillingNote;
                 _bookService.DocumentDate = document.Current.PublishedOn;

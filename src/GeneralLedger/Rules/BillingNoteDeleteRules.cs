@@ -37,7 +37,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
         {
             // The chart-of-accounts map, mode, summary and previous status are not used here. The
             // decision rests only on the document's own flags.
-            if (RuleEngine.CompileRule(rules).All(rule => rule.Invoke(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<BillingNote, Data.Models.Mongo.MongoDocument>>(rules).All(rule => rule.Invoke(document)))
             {
                 _bookService.Delete(DocumentTypes.BillingNote, document.Current.Id);
             }

@@ -38,7 +38,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                 }
             }
             _rules.Add(new Rule($"{RuleParam.Current}.{RuleParam.Status}",ExpressionType.Equal,previouseStatus.ToString()));
-            if (_rules.CompileRule(x => x(document)).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<BillingNote, MongoDocument>>(_rules).All(rule => rule(document)))
             {
                 // With VAT-inclusive prices the deposit is booked net of VAT, so VAT is credited
                 // separately and not twice.

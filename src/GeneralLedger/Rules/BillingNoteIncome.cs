@@ -40,7 +40,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                 }
             }
             _rules.Add(new Rule($"{RuleParam.Current}.{RuleParam.Status}",ExpressionType.Equal,previouseStatus.ToString()));
-            if (_rules.CompileRule(x => x(document)).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<BillingNote, MongoDocument>>(_rules).All(rule => rule(document)))
             {   
                 // Lines are grouped by each product's sell account, so one credit is posted per
                 // income account holding the VAT-exclusive sum.

@@ -36,7 +36,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
             , Logic.Models.DocumentSummary documentSummary
             , int previouseStatus)
         {
-            var _rules = RuleEngine.CompileRule(rules);
+            var _rules = RuleEngine.CompileRule<IDocumentModel<BillingNote, Data.Models.Mongo.MongoDocument>>(rules);
             // previouseStatus is the status before this save. An edit to a note that was already
             // active has a previous status other than Void, so it never resets.
             if (previouseStatus == (int)BillingNoteStatus.Void

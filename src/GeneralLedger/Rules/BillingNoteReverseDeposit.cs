@@ -36,7 +36,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                 }
             }
             _rules.Add(new Rule($"{RuleParam.Current}.{RuleParam.Status}",ExpressionType.Equal,previouseStatus.ToString()));
-            if (_rules.CompileRule(x => x(document)).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<BillingNote, MongoDocument>>(_rules).All(rule => rule(document)))
             {
                 // DepositAmount must have a value whenever the note is a deposit reduction, or
                 // .Value throws.

@@ -1,8 +1,5 @@
 using Dallanix.Data;
-using Dallanix.Data.Enum;
 using Dallanix.Data.Extensions;
-using Dallanix.Data.Helpers;
-using Dallanix.Data.Interfaces.Document;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Extensions;

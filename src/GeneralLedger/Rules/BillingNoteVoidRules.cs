@@ -28,7 +28,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
         }
         public void Compile(IDocumentModel<BillingNote, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary = null, int previouseStatus = 0)
         {
-            if (rules.CompileRule(x => x(document)).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<BillingNote, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 _bookService.Void(DocumentTypes.BillingNote, document.Current.Id);
             }

@@ -1,4 +1,3 @@
-using Dallanix.Data.Interfaces.Document;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
@@ -31,7 +30,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
         public void Compile(IDocumentModel<Depreciation, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
             // This applies only to documents that are not deleted.
-            if (RuleEngine.CompileRule(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<Depreciation, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 documentSummary.DocumentProducItemSummary.Where(c => c.ProductItem.ExpenseSystemCode.HasValue)
                     .GroupBy(c => new { c.ProductItem.ExpenseCategoryId, c.ProductItem.ExpenseDebitId, ExpenseSystemCode = (int)c.ProductItem.ExpenseSystemCode.Value })

@@ -1,4 +1,3 @@
-using Dallanix.Data.Interfaces.Document;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
@@ -33,7 +32,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
         {
 
             // This applies only to documents that are not deleted.
-            if (RuleEngine.CompileRule(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<Depreciation, MongoDocument>>(rules).All(rule => rule(document)))
             {
 
                 // Lines that have a system code are left to DepreciationDebitRules, so no line is

@@ -1,4 +1,3 @@
-using Dallanix.Data.Interfaces.Document;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
@@ -32,7 +31,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
         {
            
             // This applies only to documents that are not deleted.
-            if (RuleEngine.CompileRule(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<Depreciation, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 // Lines are grouped by category, debit id and system code, so each distinct
                 // combination gives one debit.

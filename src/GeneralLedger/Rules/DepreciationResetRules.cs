@@ -28,7 +28,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
 
         public void Compile(IDocumentModel<Dallanix.Data.Models.Depreciation, Dallanix.Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            if (RuleEngine.CompileRule(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<Dallanix.Data.Models.Depreciation, Dallanix.Data.Models.Mongo.MongoDocument>>(rules).All(rule => rule(document)))
             {
                 // Entries are found by document type and this record's Id, so only this record's
                 // postings go.

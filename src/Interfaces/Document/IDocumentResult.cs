@@ -1,7 +1,6 @@
 using Dallanix.Data;
 using Dallanix.Data.Interfaces.MongoDocument;
 using Dallanix.Data.Mongo;
-using Dallanix.Data.MongoDocumentModels;
 using Dallanix.Logic.Models;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.IO;
 using System.Threading.Tasks;
 using Dallanix.Data;
 using Dallanix.Data.Handlers.Documents;
-using Dallanix.Data.Models.DatabaseModel;
 using Dallanix.Data.Mongo;
 using Dallanix.Logic.Models;
 using Nancy;

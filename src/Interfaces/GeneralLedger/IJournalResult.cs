@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Dallanix.Data;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.SimpleModel;
-using Dallanix.Data.MongoDocumentModels;
-using Dallanix.Data.Services;
 
 namespace Dallanix.Logic.Interfaces.GeneralLedger
 {

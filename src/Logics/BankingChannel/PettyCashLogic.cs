@@ -1,8 +1,6 @@
 using Dallanix.Data;
 using Dallanix.Data.Handlers;
-using Dallanix.Data.InternalModels;
 using Dallanix.Data.Models;
-using Dallanix.Data.Models.Payroll;
 using Dallanix.Logic.Exceptions;
 using Dallanix.Logic.Extensions;
 using Dallanix.Logic.Helpers;

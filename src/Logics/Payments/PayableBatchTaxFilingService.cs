@@ -87,7 +87,7 @@ namespace Dallanix.Logic.Logics.Payments
                     throw new Exception("Payment not support.");
             }
 
-            if (_dataHandler.Save(Data.Models.CreateUpdateMode.Modify, document) <= 0) {
+            if (_dataHandler.Save(CreateUpdateMode.Modify, document) <= 0) {
                 return null;
             }
 

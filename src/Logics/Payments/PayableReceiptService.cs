@@ -83,7 +83,7 @@ namespace Dallanix.Logic.Logics.Payments
                     throw new Exception("Payment not support.");
             }
 
-            bool isSaveSuccess = _receiptHandler.Save(Data.Models.CreateUpdateMode.Modify, (Receipt)document) > 0;
+            bool isSaveSuccess = _receiptHandler.Save(CreateUpdateMode.Modify, (Receipt)document) > 0;
 
             if (isSaveSuccess)
             {
@@ -91,11 +91,11 @@ namespace Dallanix.Logic.Logics.Payments
                 // is reported as Add.
                 if (status == ReceiptStatus.Paid)
                 {
-                    _documentLogic.OnChangeStatusSuccess(document, (int)status, Data.Models.CreateUpdateMode.Modify, null);
+                    _documentLogic.OnChangeStatusSuccess(document, (int)status, CreateUpdateMode.Modify, null);
                     return isSaveSuccess;
                 }
 
-                _documentLogic.OnChangeStatusSuccess(document, (int)status, Data.Models.CreateUpdateMode.Add, null);
+                _documentLogic.OnChangeStatusSuccess(document, (int)status, CreateUpdateMode.Add, null);
             }
 
             return isSaveSuccess;

@@ -3,15 +3,10 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using Dallanix.Data;
-using Dallanix.Data.Constants;
 using Dallanix.Data.Enumeration;
 using Dallanix.Data.Extensions;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.Mongo;
-using Dallanix.Data.Models.Setting;
-using Dallanix.Data.Models.Setting.Enum;
-using Dallanix.Data.Repositories;
-using Dallanix.Data.Repositories.Mongo;
 using Dallanix.Logic.Helpers;
 using Dallanix.Logic.Interfaces;
 

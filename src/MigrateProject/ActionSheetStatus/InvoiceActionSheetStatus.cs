@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using Dallanix.Data;
-using Dallanix.Data.Constants;
 using Dallanix.Data.Extensions;
 using Dallanix.Logic.Helpers;
 using Dallanix.Logic.Services;

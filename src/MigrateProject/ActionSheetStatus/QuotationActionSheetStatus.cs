@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using Dallanix.Data.Constants;
-using Dallanix.Data.Repositories;
 using Dallanix.Data;
 using Dallanix.Logic.Helpers;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Data.Extensions;
 using Dallanix.Data.Models;
-using Dallanix.Data.Repositories.Mongo;
 using Dallanix.Data.Models.Mongo;
 
 namespace Dallanix.Logic.MigrateProject.ActionSheetStatus

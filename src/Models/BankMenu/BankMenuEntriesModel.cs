@@ -1,7 +1,5 @@
 using AutoMapper;
 using Elastic.Apm.Api;
-using Dallanix.Data.Mongo.Bsons;
-using Dallanix.Data.MongoDocumentModels;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Services;
 using System.Collections.Generic;

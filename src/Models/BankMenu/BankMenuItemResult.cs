@@ -1,4 +1,3 @@
-using Dallanix.Data.Mongo.Bsons;
 using System.Collections.Generic;
 
 namespace Dallanix.Logic.Models.BankMenu

@@ -1,4 +1,3 @@
-using Dallanix.Data.Entities;
 using Dallanix.Logic.Services;
 using Newtonsoft.Json;
 using System.Collections.Generic;

@@ -38,7 +38,7 @@ namespace Dallanix.Logic.Services.Document
             {
                 return _documentReferenceService.Add(id, documentSerial,
                     documentType: typeof(T).GetDocumentType(),
-                    documentReferences, referenceType: documentReferences.Select(s => s.Type).FirstOrDefault());
+                    documentReferences, documentReferenceType: documentReferences.Select(s => s.Type).FirstOrDefault());
             }
             return true;
         }

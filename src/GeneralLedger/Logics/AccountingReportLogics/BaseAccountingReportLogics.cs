@@ -7,7 +7,6 @@ using System.Linq;
 using Dallanix.Logic.GeneralLedger.Logics.AccountingReportLogics.Interfaces;
 using MongoDB.Driver;
 using Dallanix.Data.Handlers;
-using Dallanix.Data.Enum;
 using System.Linq.Expressions;
 using Elastic.Apm.Api;
 

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Text;
 using Nancy;
 using Dallanix.Data.Models.Mongo;
-using Dallanix.Data.MongoResCurrent;
 
 namespace Dallanix.Logic.GeneralLedger.Logics.ExportExcelLogics
 {

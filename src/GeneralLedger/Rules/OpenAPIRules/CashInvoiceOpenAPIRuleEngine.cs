@@ -52,7 +52,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules.OpenAPIRules
             , CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
             // The rule list is empty, so every document is posted.
-            if (RuleEngine.CompileRule(rules).All(rule => rule.Invoke(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<CashInvoice, MongoDocument>>(rules).All(rule => rule.Invoke(document)))
             {
                 // Failures are logged and swallowed. Lines already added before the error stay in
                 // the book service, and the status remains SetCompleted.

@@ -61,7 +61,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules.OpenAPIRules
         public void Compile(IDocumentModel<Purchase, Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> systemChartOfAccounts
             , CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            if (RuleEngine.CompileRule(rules).All(rule => rule.Invoke(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<Purchase, Data.Models.Mongo.MongoDocument>>(rules).All(rule => rule.Invoke(document)))
             {
                 // ContactGroup decides which withholding-tax account is credited when the purchase
                 // is paid.
