@@ -13,7 +13,6 @@ using Dallanix.Data.Mongo;
 using Dallanix.Logic.Models;
 using MongoDB.Bson;
 using MongoDB.Driver;
-using static Dallanix.Logic.Constants.DocumentConstants;
 using Dallanix.Logic.Interfaces;
 using Core.Interface;
 using Core;

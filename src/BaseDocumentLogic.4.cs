@@ -34,7 +34,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Text.RegularExpressions;
-using CurrencySetting = Dallanix.Data.CurrencySetting;
 
 namespace Dallanix.Logic
 {
@@ -394,7 +393,7 @@ namespace Dallanix.Logic
                 // Revenue documents create or find customers; every other type creates or finds
                 // vendors.
                 var contactType = _documentType.GetFinancialAction() == FinancialActions.Revenue ? ContactTypes.Customer : ContactTypes.Vendor;
-                var result = _contactService.HandleContact(document.CurrentJson.ContactName, contactType, document.CurrentJson.ContactId, (MongoDocument)document.CurrentJson);
+                var result = _contactService.HandleContact(document.CurrentJson.ContactName, contactType, document.CurrentJson.ContactId, (MongoDocument)(IMongoDocument)document.CurrentJson);
 
                 document.CurrentJson.ContactId = result.Id;
                 document.CurrentJson.ContactGroup = result.ContactGroup;

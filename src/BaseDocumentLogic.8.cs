@@ -85,7 +85,7 @@ namespace Dallanix.Logic
         /// </summary>
         private IDocumentResult _ProjectToGridObject(IDocumentModel<IDocument, IMongoDocument> s,
            List<DocumentReference> docRefToMe, List<DocumentReference> docRefByMe, List<Dallanix.Data.Bank> banks, List<Data.BankAccount> bankAccounts, List<long> deletableDocumentSerails,
-           IProfile _currentProfile, List<DocumentReference> otherRefs, List<PartialReference> partialRefs, IMongoDocument qtMongoDoc, IList<ChartOfAccount> chartOfAccounts,
+           ICurrentProfile _currentProfile, List<DocumentReference> otherRefs, List<PartialReference> partialRefs, IMongoDocument qtMongoDoc, IList<ChartOfAccount> chartOfAccounts,
            List<SupplierInvoice> suplierInVoiceRefToMe, List<BatchTaxFiling> batchTaxFilingRefToMe,
           List<PettyCash> pettyCashes, List<Cheque> cheques, List<CreditCard> creditCards, List<OtherChannels> otherChannels) =>
            s.ToGridRecord(docRefToMe, docRefByMe, banks, bankAccounts, deletableDocumentSerails, _currentProfile, otherRefs, partialRefs, qtMongoDoc, chartOfAccounts,
@@ -132,7 +132,7 @@ namespace Dallanix.Logic
         /// <summary>
         /// attach to each document the documents that refer to it
         /// </summary>
-        private void _MigrateQuotationFromBilling(List<IDocumentModel<IDocument, IMongoDocument>> _docs, List<DocumentReference> refToMe)
+        private void _MigrateQuotationFromBilling(List<IDocumentModel<IDocument, IMongoDocument>> _docs, List<DocumentReference> refToMe, DocumentQuery _searchQuery)
         {
             // Only references whose referenced document is a quotation are loaded, and each id is
             // loaded once.

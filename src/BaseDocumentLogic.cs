@@ -20,7 +20,6 @@ using Dallanix.Logic.GeneralLedger.Interfaces;
 using Dallanix.Logic.Extensions;
 using Dallanix.Logic.Exceptions;
 using Dallanix.Data.Models.DocumentModels;
-using static Dallanix.Logic.Helpers.ProductIndexHelper;
 using Dallanix.WebSocket;
 using Dallanix.Elasticsearch.Interfaces;
 using Dallanix.Elasticsearch;
@@ -228,7 +227,7 @@ namespace Dallanix.Logic
                     // Sums the Mongo copies of the matched keys grouped by company, keeping only
                     // the first group; with no match the total stays 0, e.g. amounts 100 and 250
                     // for one company give 350.
-                    var sumhere = _mongoHandler.GetQList(docsId).GroupBy(c => c.Company.Id).Select(c => new { amount = c.Sum(v => v.Document.Amount) }).FirstOrDefault();
+                    var sumhere = _mongoHandler.FindDocuments(docsId).GroupBy(c => c.CompanyId).Select(c => new { amount = c.Sum(v => v.Total) }).FirstOrDefault();
 
                     if (sumhere != null)
                     {
@@ -273,7 +272,7 @@ namespace Dallanix.Logic
                     // The SQL rows are merged with their Mongo copies before being shaped for the
                     // list screen.
                     eslist = GetMongoDocument(eslist);
-                    // Unlike the SQL path, this passes false for createLog.
+                    // Unlike the SQL path, this passes false for _isDB.
                     return PrepareDocument(eslist, _searchQuery, false, _queryableDoc, isPartialQT);
                 }
             }
@@ -343,8 +342,8 @@ namespace Dallanix.Logic
             , bool useReadUncommit = false)
         {
             IDocumentList _documentsList = this.FindBy(_searchQuery, _queryableDoc, useReadUncommit);
-            // The SQL path asks PrepareDocument to write a log, which the full-text path skips.
-            return PrepareDocument(_documentsList, _searchQuery, createLog: true, _queryableDoc, isPartialQT);
+            // The SQL path marks the result as read from the database, which the full-text path does not.
+            return PrepareDocument(_documentsList, _searchQuery, _isDB: true, _queryableDoc, isPartialQT);
         }
         #endregion
 

@@ -17,7 +17,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using CommonResources = Dallanix.Logic.CommonResources;
 
 namespace Dallanix.Logic
 {
@@ -159,7 +158,7 @@ namespace Dallanix.Logic
                 // inside the deduplication window are still treated as one.
                 sendMessageRequest.MessageDeduplicationId = _currentProfile.Company.Id.ToString() + documentModel.Id +
                                                             rnd.ToString();
-                s_client.SendMessage(sendMessageRequest);
+                s_client.SendMessageAsync(sendMessageRequest).GetAwaiter().GetResult();
             }
 
             ApmHelper.StopSpan(docESSpan);

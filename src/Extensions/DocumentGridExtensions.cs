@@ -462,7 +462,7 @@ namespace Dallanix.Logic.Extensions
                 if (documentGrid.DocumentType == DocumentTypes.BillingNote)
                 {
                     ((DocumentResult)documentGrid).IsComplieAccountingRule =
-                        ((BillingNote)document).IsComplieAccountingRule;
+                        ((BillingNote)(IDocument)document).IsComplieAccountingRule;
                 }
 
                 // A reason text is shown only for the adjust and taxation-result codes of credit
@@ -597,7 +597,7 @@ namespace Dallanix.Logic.Extensions
                     payableGrid.Outstanding = payableDocument.Outstanding;
                     payableGrid.ChequeNumber = payableDocument.CheckNumber == null ? null : payableDocument.CheckNumber;
                     payableGrid.CheckDatePaid = payableDocument.CheckDatePaid == null ? (DateTime?)null : payableDocument.CheckDatePaid;
-                    payableGrid.Tax = document.Tax == null ? null : document.Tax.ToString();
+                    payableGrid.Tax = payableDocument.Tax == null ? null : payableDocument.Tax.ToString();
                     payableGrid.PaymentRemarks = document.Remarks;
                     // CheckDatePaid is assigned again with the same value as above.
                     payableGrid.CheckDatePaid = payableDocument.CheckDatePaid;
@@ -908,7 +908,7 @@ namespace Dallanix.Logic.Extensions
 
             // Sets StatusString and Actions. _handleDeleteDocument reads StatusString, so this
             // call must come first.
-            _handleActionSheet(ref documentGrid, currentProfile, document, mongoDocument, document.ReferencedByMe, document.ReferencedToMe);
+            _handleActionSheet(ref documentGrid, currentProfile, document, mongoDocument, document.ReferencedByMe?.ToList(), document.ReferencedToMe?.ToList());
             // Can be overridden afterwards by the batch tax filing check at the end.
             _handleDeleteDocument(ref documentGrid, document, deletableIds);
             _convertStringToProtectedString(ref documentGrid);

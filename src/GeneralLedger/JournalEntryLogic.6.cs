@@ -136,7 +136,7 @@ namespace Dallanix.Logic.GeneralLedger
                                                     && (j.Status == JournalEntryStatus.Save || j.Status == JournalEntryStatus.VoidedEditing)
                                                     && j.ReferenceId == documentId
                                                     && j.ReferenceDocumentType == jvSupplierInvoice.ReferenceDocumentType
-                                                    && j.DocumentType == DocumentTypeConstant.SUPPLIER_INVOICE)
+                                                    && j.DocumentType == DocumentTypes.SupplierInvoice)
                                         .OrderBy(j => j.Id).ToList();
 
             // The awaiting entry is excluded so it cannot be reused or voided as a supplier

@@ -35,7 +35,7 @@ namespace Dallanix.Logic.GeneralLedger
             rules = new List<Rule>()
             {
                 new Rule("Current.Status", ExpressionType.Equal, ((int)PaymentStatus.Paid).ToString()),
-                new Rule("Current.MethodPayment.Value", ExpressionType.Equal, ((int)ReceiptMethodPaymentType.ByOtherChannel).ToString()),
+                new Rule("Current.MethodPayment.Value", ExpressionType.Equal, ((int)PaymentMethod.OtherChannel).ToString()),
                 new Rule("Current.IsDelete", ExpressionType.Equal, "false"),
             };
         }

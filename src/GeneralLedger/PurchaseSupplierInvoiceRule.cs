@@ -121,9 +121,7 @@ namespace Dallanix.Logic.GeneralLedger
         public void Compile(IDocumentModel<Purchase, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
             var compiledRules = RuleEngine.CompileRule<IDocumentModel<Purchase, MongoDocument>>(rules);
-            // The previous status is compared against the NormalInvoiceStatus enum, while the
-            // new-status rule uses SupplierInvoiceStatus.
-            if (document.Current.SupplierInvoiceStatus.HasValue && previouseStatus == (int)NormalInvoiceStatus.ไม่สามารถเรียกเก็บเงินได้ && compiledRules.All((rule) => rule(document)))
+            if (document.Current.SupplierInvoiceStatus.HasValue && previouseStatus == (int)SupplierInvoiceStatus.ไม่สามารถเรียกเก็บเงินได้ && compiledRules.All((rule) => rule(document)))
             {
                 rowAffected += _bookService.VoidPayment(DocumentTypes.PurchasesCredit, DocumentTypes.PurchasesDebit, document.Current.Id);
             }

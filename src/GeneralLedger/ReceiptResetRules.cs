@@ -33,7 +33,7 @@ namespace Dallanix.Logic.GeneralLedger
 
             // The reset depends on the previous status, not the current one, so it runs only on
             // the transition out of Partial.
-            if (previouseStatus == (int)DocumentStatuses.Partial && isValidate)
+            if (previouseStatus == (int)ReceiptStatus.PARTIAL && isValidate)
             {
                 _bookService.GLdocumentType = DocumentTypes.JournalDocumentType;
                 _bookService.Reset(document);

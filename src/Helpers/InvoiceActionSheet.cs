@@ -40,7 +40,7 @@ namespace Dallanix.Logic.Helpers
             var _isBatch = _mongoDocument.CreditType != CreditTypes.CashOrBankingService && _mongoDocument.CreditType != CreditTypes.CreditCard;
             // A null PartialPaymentMethod reads as the enum's default value. It counts as partial
             // payment only when that value is above None.
-            var _isPartialPayment = (_mongoDocument.PartialPaymentMethod.GetValueOrDefault() > PartialPaymentMethods.None);
+            var _isPartialPayment = (_mongoDocument.PartialPaymentMethod.GetValueOrDefault() > PartialPaymentMethod.NONE);
             var _referencedTo_Has_DepositDoc = false;
             var _referencedTo_Has_ReceiptDoc = false;
             var _referencedTo_Has_CreditNoteDoc = false;

@@ -251,7 +251,7 @@ namespace Dallanix.Logic.Logics
                         null);
             mail.Subject = Dallanix.Data.Resources.EmailAccountingHub.AddMemberSubject;
             mail.To = user.Email;
-            string.Format(Dallanix.Data.Resources.EmailAccountingHub.AddMember,
+            mail.Body = string.Format(Dallanix.Data.Resources.EmailAccountingHub.AddMember,
                 name,
                 _currentProfile.Company.NameLocal,
                 user.Email, path, path);

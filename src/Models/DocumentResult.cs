@@ -204,6 +204,7 @@ namespace Dallanix.Logic.Models
         public decimal PartialOriginalDiscount { get; set; }
         public decimal PartialOriginalDiscountPercentage { get; set; }
         public decimal PartialOriginalTotalAfterDiscount { get; set; }
+        public decimal TotalAfterDiscount { get; set; }
         public decimal PartialOriginalGrandTotal { get; set; }
         /// <summary>
         /// Same flag as on TaxDocumentResult.

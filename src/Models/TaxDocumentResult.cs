@@ -162,5 +162,11 @@ namespace Dallanix.Logic.Models
         /// Document is deposit or not
         /// </summary>
         public bool? IsDeposit { get; set; }
+        public bool IsReCalculate { get; set; }
+        public decimal TotalAfterDiscount { get; set; }
+        public string ProvidentFundNumber { get; set; }
+        public decimal? ProvidentFundAmount { get; set; }
+        public string TaxPayment { get; set; }
+        public string TaxPaymentOthers { get; set; }
     }
 }

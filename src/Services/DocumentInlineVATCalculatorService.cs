@@ -7,6 +7,7 @@ using Dallanix.Logic.Extensions;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Models;
 using Dallanix.Data.Models.Mongo;
+using Dallanix.Data.Models;
 
 namespace Dallanix.Logic.Services
 {

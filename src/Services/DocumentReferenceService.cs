@@ -605,7 +605,7 @@ namespace Dallanix.Logic.Services
                         }
                         break;
                     case DocumentTypes.CashInvoice:
-                        List<MongoDB.Bson.ObjectId> cashInvoiceMongoIds = ((Dallanix.Data.InvoicingEntities)context).CashInvoice.AsNoTracking().Where(c => ids.Contains(c.Id) && !c.IsDelete && c.Status != InvoiceStatus.Void).ToList()
+                        List<MongoDB.Bson.ObjectId> cashInvoiceMongoIds = ((Dallanix.Data.InvoicingEntities)context).CashInvoice.AsNoTracking().Where(c => ids.Contains(c.Id) && !c.IsDelete && c.Status != CashInvoiceStatus.Void).ToList()
                                 .Select(d => new MongoDB.Bson.ObjectId(d.DocumentId)).ToList();
                         var cashInvoiceMongoDocs = _mongoDataHandler.FindDocuments(cashInvoiceMongoIds);
                         if (cashInvoiceMongoDocs != null && cashInvoiceMongoDocs.Count() > 0)

@@ -145,7 +145,7 @@ namespace Dallanix.Logic.GeneralLedger.Logics
 
             // Only approved general journal entries dated inside the range, inclusive at both
             // ends, take part.
-            var journalIds = _journalEntryHandler.FindList(c => c.CompanyId == _currentProfile.Company.Id && c.DocumentType == JournalEntryType.GENERAL_JOURNAL 
+            var journalIds = _journalEntryHandler.FindList(c => c.CompanyId == _currentProfile.Company.Id && c.DocumentType == DocumentTypes.GeneralJournal 
             && c.Status == JournalEntryStatus.APPROVED && c.DocumentDate >= beginDate && c.DocumentDate <= endDate)
                 .Select(s => s.Id)
                 .ToList();

@@ -51,6 +51,8 @@ namespace Dallanix.Logic.Interfaces.Document
         bool OverDue { get; set; }
         long? DocumentSerialNoPrefix { get; set; }
         bool IsAssetExpenseItem { get; set; }
+        bool IsReCalculate { get; set; }
+        decimal TotalAfterDiscount { get; set; }
         /// <summary>
         /// Nullable, so a document can have no deposit value set.
         /// </summary>
