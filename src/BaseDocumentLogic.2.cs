@@ -58,8 +58,7 @@ namespace Dallanix.Logic
                 docRefByMe = _documentReferenceService.GetDocs(DocumentIds.ToArray(), _documentType).ToList().ToTokenInputJson().ToList();
             }
 
-            // This loads every bank with no company filter. The result is not used further down in
-            // this method.
+            // This loads every bank with no company filter, for the bank names of the grid rows.
             var banks = context.Bank.ToList();
             var bankAccountsForRec = context.BankAccount.Where(b => b.CompanyId == _currentProfile.Company.Id).ToList();
             // docRefToMe holds references that point at the listed documents. Only those coming
@@ -97,9 +96,8 @@ namespace Dallanix.Logic
 
                 _documentListModel.List.ToList().ForEach(w =>
                 {
-                    // Takes only the IV references whose ReferenceId is this receipt's Mongo
-                    // numerical id (Json.Id).
-                    var BillRef = docRefToMe.Where(s => s.DocumentType == DocumentTypes.IV && s.ReferenceId == w.Json.Id).ToList();
+                    // Takes only the IV references whose ReferenceId is this receipt's id.
+                    var BillRef = docRefToMe.Where(s => s.DocumentType == DocumentTypes.IV && s.ReferenceId == w.Current.Id).ToList();
                     var refbillsModel = refDocModel.Where(r => BillRef.Select(s => s.DocumentId).Contains(r.Current.Id)).ToList();
                     var billsTax = new List<TaxIvItem>();
                     refbillsModel.ForEach(s =>
@@ -111,7 +109,7 @@ namespace Dallanix.Logic
                                 // BillRef is already filtered to this receipt, so this inner
                                 // filter keeps every entry. One TaxIvItem is added per reference,
                                 // and a bill referenced twice adds its tax lines twice.
-                                BillRef.Where(br => br.ReferenceId == w.Json.Id).ToList().ForEach(br =>
+                                BillRef.Where(br => br.ReferenceId == w.Current.Id).ToList().ForEach(br =>
                                 {
                                     // Tax lines with zero or negative Amount are skipped. The
                                     // line's Amount seeds both remainAmount and baseRemainAmount.
@@ -190,7 +188,7 @@ namespace Dallanix.Logic
             // These are the document types allowed in the referring-by-me and other-reference
             // lists.
             var listForDocumentType = new List<DocumentTypes>() { DocumentTypes.QT, DocumentTypes.RK, DocumentTypes.BQ, DocumentTypes.DO, DocumentTypes.DR, DocumentTypes.IV, DocumentTypes.PO, DocumentTypes.RC, DocumentTypes.CB, DocumentTypes.BL, DocumentTypes.RE, DocumentTypes.CI, DocumentTypes.WT };
-            var inVoiceRefByMe = _documentReferenceService.GetReferringByMe(docRefByMe, _documentListModel, _documentType).Where(c => listForDocumentType.Contains(c.DocumentType)).ToList();
+            var inVoiceRefByMe = _documentReferenceService.GetReferringByMeWithStatus(docRefByMe, _documentListModel, _documentType).Where(c => listForDocumentType.Contains(c.DocumentType)).ToList();
             //Bill OtherRef that has no status.
             otherRefs = _documentReferenceService.GetReferring(otherRefs, _documentListModel, _documentType, listForDocumentType);
             // These types also get supplier-invoice and batch tax filing references resolved.
@@ -253,10 +251,10 @@ namespace Dallanix.Logic
                         {
                             if (invoiceReference != null)
                             {
-                                // The invoice body is read fresh from Mongo by NumericalId instead
-                                // of using the page's CurrentJson. Changes made to the page copy
-                                // are not seen here.
-                                var currentInvoiceJson = ((IMongoDataHandler<Invoice, IMongoDBContext>)new MongoDataHandler<Invoice, IMongoDBContext>(_mongoHandler.Context(), _documentType.GetMongoCollectionName())).Find(invoiceReference.Current.NumericalId);
+                                // The invoice body is read fresh from Mongo by its numerical id (the
+                                // SQL id) instead of using the page's CurrentJson. Changes made to
+                                // the page copy are not seen here.
+                                var currentInvoiceJson = ((IMongoDataHandler<Invoice, IMongoDBContext>)new MongoDataHandler<Invoice, IMongoDBContext>(_mongoHandler.Context(), _documentType.GetMongoCollectionName())).Find(invoiceReference.Current.Id);
                                 bool isVatInclusive = currentInvoiceJson.IsVatInclusive;
                                 foreach (var product in currentInvoiceJson.ProductItems)
                                 {
@@ -321,7 +319,7 @@ namespace Dallanix.Logic
                                 // before saving. A second pass would then find TaxIvItems null.
                                 currentInvoiceJson.BillTaxItems = currentInvoiceJson.TaxIvItems;
                                 currentInvoiceJson.TaxIvItems = null;
-                                ((IMongoDataHandler<Invoice, IMongoDBContext>)new MongoDataHandler<Invoice, IMongoDBContext>(_mongoHandler.Context(), _documentType.GetMongoCollectionName())).Update(invoiceReference.Current.NumericalId, currentInvoiceJson);
+                                ((IMongoDataHandler<Invoice, IMongoDBContext>)new MongoDataHandler<Invoice, IMongoDBContext>(_mongoHandler.Context(), _documentType.GetMongoCollectionName())).Update(invoiceReference.Current.Id, currentInvoiceJson);
                                 // The page entry is updated so that the result shows the
                                 // recalculated body.
                                 invoiceReference.CurrentJson = currentInvoiceJson;
@@ -348,10 +346,10 @@ namespace Dallanix.Logic
                 if (listDocumentTypesForGetRef.Contains(_documentType))
                 {
                     var supplierInVoiceRefByMe = _documentReferenceService.GetReferring(docRefByMeFilterByDocumentId, _documentListModel, _documentType, new List<DocumentTypes>() { DocumentTypes.WT });
-                    // Each WT reference is resolved to its SQL SupplierInvoice by Mongo
-                    // DocumentId, with one query per reference. References with no SQL row are
+                    // Each WT reference is resolved to its SQL SupplierInvoice by the referring
+                    // document's id, with one query per reference. References with no SQL row are
                     // dropped.
-                    suplierInVoiceRefToMe = supplierInVoiceRefByMe.Select(c => context.SupplierInvoice.AsNoTracking().FirstOrDefault(s => s.DocumentId == ObjectId.Parse(c.Json.DocumentId))).Where(c => c != null).ToList();
+                    suplierInVoiceRefToMe = supplierInVoiceRefByMe.Select(c => context.SupplierInvoice.AsNoTracking().FirstOrDefault(s => s.Id == c.DocumentId)).Where(c => c != null).ToList();
                 }
             }
             // These are empty placeholders passed to DocumentResult. They are never filled in this
@@ -382,19 +380,19 @@ namespace Dallanix.Logic
                     {
                         // First throws if the document's body is missing from _mongoList. Every IV
                         // and WT document on the page must be among the partial-payment bodies.
-                        var billingnote = _mongoList.First(s => s.Id == doc.Current.NumericalId).As<Invoice>();
+                        var billingnote = _mongoList.First(s => s.Id.ToString() == doc.Current.DocumentId).As<MongoDocument>();
                         foreach (var product in billingnote.ProductItems)
                         {
-                            product.quotationOverPaidAmount = _mongoList.Where(s => s.Id == product.quotationId).As<QuotationDocument>().OverPaidAmount;
+                            product.quotationOverPaidAmount = _mongoList.Where(s => s.Id.ToString() == product.quotationId).As<QuotationDocument>().OverPaidAmount;
                         }
                         doc.CurrentJson = billingnote;
                     }
                     else if (doc.Current.DocumentType == DocumentTypes.WT)
                     {
-                        var supplierInvoice = _mongoList.First(s => s.Id == doc.Current.NumericalId).As<SupplierInvoice>();
+                        var supplierInvoice = _mongoList.First(s => s.Id.ToString() == doc.Current.DocumentId).As<MongoDocument>();
                         foreach (var product in supplierInvoice.ProductItems)
                         {
-                            product.quotationOverPaidAmount = _mongoList.Where(s => s.Id == product.quotationId).As<QuotationDocument>().OverPaidAmount;
+                            product.quotationOverPaidAmount = _mongoList.Where(s => s.Id.ToString() == product.quotationId).As<QuotationDocument>().OverPaidAmount;
                         }
                         doc.CurrentJson = supplierInvoice;
                     }
@@ -500,8 +498,8 @@ namespace Dallanix.Logic
             {
                 // Transactions are joined to the page by root document. A root with several
                 // transactions yields several views.
-                paymentProcessDetail = _documentTransactionRepository.FindByRootDocuments(_documentListModel.List.Select(c => c.Json.NumericalId).ToArray())
-                  .Join(_documentListModel.List, t => t.RootDocumentId, d => d.Json.NumericalId, (t, d) =>
+                paymentProcessDetail = _documentTransactionRepository.FindByRootDocuments(_documentListModel.List.Select(c => c.Current.Id).ToArray())
+                  .Join(_documentListModel.List, t => t.RootDocumentId, d => d.Current.Id, (t, d) =>
                   {
                       return new DocumentTransactionView
                       {
@@ -569,7 +567,7 @@ namespace Dallanix.Logic
 
                 if (docRefByMeForCheque.Count() > 0)
                 {
-                    var docRefByMeDocumentIds = docRefByMeForCheque.Select(d => new ObjectId(d.DocumentId)).ToArray();
+                    var docRefByMeDocumentIds = docRefByMeForCheque.Select(d => d.DocumentId).ToArray();
                     var chequePayments = _chequePaymentService.Find(docRefByMeDocumentIds).ToList();
                     var chequeDocRefMeIds = refToMeForCheque.Select(c => c.Id).ToArray();
                     var chequePaidRelationWiths = _chequePaidRelationWithRepository.FindByChequePaidRelationId(chequeDocRefMeIds).Where(c=> c.ChequePaymentId != null ).ToList();
@@ -636,7 +634,8 @@ namespace Dallanix.Logic
                 CurrentPage = _documentListModel.CurrentPage,
                 Total = _documentListModel.Total,
                 TotalValue = _documentListModel.TotalValue,
-                List = _documentListModel.List.Select(s => new DocumentResult(
+                List = _documentListModel.List.Select(s => _toDocumentResult(
+                    banks,
                     s.CurrentJson,
                     s.Current,
                     isPartialQT,
@@ -645,7 +644,7 @@ namespace Dallanix.Logic
                     docRefToMe,
                     otherRefs,
                     suplierInVoiceRefToMe,
-                    context.ProductItem.Where(c => _searchQuery.WithholdingTaxItemIds.Contains(c.ProductItemId) && c.DocumentId == s.Current.DocumentId).ToList(),
+                    context.ProductItem.Where(c => _searchQuery.WithholdingTaxItemIds.Contains(c.ProductItemId) && c.DocumentId == s.Current.Id).ToList(),
                     qtMongoDoc,
                     qtSqlDoc,
                     bankAccounts,
@@ -655,7 +654,7 @@ namespace Dallanix.Logic
                     cheques,
                     creditCards,
                     otherChannels,
-                    _currentProfile.Company.InvoiceCompanyConfiguration,
+                    _currentProfile.Company.CompanyPreferences,
                     partialRefs,
                     payAmtBox,
                     batchTaxFilingRefToMe,

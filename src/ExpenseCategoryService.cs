@@ -14,6 +14,7 @@ using System.Data.Entity.Infrastructure;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
+using static Dallanix.Data.Models.Constants;
 
 namespace Dallanix.Logic
 {

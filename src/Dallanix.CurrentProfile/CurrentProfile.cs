@@ -132,6 +132,14 @@ namespace Dallanix.CurrentProfile
             return GetPermissions()[permission];
         }
 
+        /// <summary>
+        /// Payroll permissions follow the advance Payroll permission.
+        /// </summary>
+        public bool HasPermission(ModulePermissionPayroll permission)
+        {
+            return HasPermission(ModulePermissionAdvance.Payroll);
+        }
+
         private CompanyUser CompanyUser
         {
             get

@@ -1,12 +1,17 @@
 namespace Dallanix.Data
 {
+    /// <summary>
+    /// Shares the document status numbering (Draft 0, Awaiting 1, Approved 2, WaitingForPayment 3,
+    /// Partial 30, Paid 40, Void 80, Cancelled 90, Deleted 100); other spellings of a state share
+    /// its value.
+    /// </summary>
     public enum BillingNoteStatus
     {
-        Draft,
+        Draft = 0,
+        Waiting = 1,
+        Approved = 2,
+        WaitingPayment = 3,
         Created,
-        Waiting,
-        Approved,
-        WaitingPayment,
         BillReturn,
         Close,
         Completed,
@@ -17,17 +22,17 @@ namespace Dallanix.Data
         IsPartialCredit,
         IsPartialPaid,
         New,
-        Paid,
-        Partial,
+        Partial = 30,
         PartialApproved,
         PartialPaid,
+        Paid = 40,
         Unpaid,
         VoidedAndInvoice,
-        Void,
-        Voided,
-        Cancel,
-        Canceled,
-        Cancelled,
-        Deleted
+        Void = 80,
+        Voided = Void,
+        Cancelled = 90,
+        Cancel = Cancelled,
+        Canceled = Cancelled,
+        Deleted = 100
     }
 }

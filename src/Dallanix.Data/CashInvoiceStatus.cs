@@ -1,25 +1,30 @@
 namespace Dallanix.Data
 {
+    /// <summary>
+    /// Shares the document status numbering (Draft 0, Awaiting 1, Approved 2, WaitingForPayment 3,
+    /// Partial 30, Paid 40, Void 80, Cancelled 90, Deleted 100); other spellings of a state share
+    /// its value.
+    /// </summary>
     public enum CashInvoiceStatus
     {
-        Draft,
-        Savedraft,
-        Create,
-        Created,
-        Awaiting,
-        WaitingApproval,
-        Approved,
+        Draft = 0,
+        Savedraft = Draft,
+        Awaiting = 1,
+        WaitingApproval = Awaiting,
+        Approved = 2,
+        Create = 3,
+        Created = Create,
         Active,
         Disapproved,
-        Paid,
-        Partial,
-        PartiallyPaid,
         Post,
         PostTax,
         Received,
         Rejected,
         Valid,
-        Void,
-        Deleted
+        Partial = 30,
+        PartiallyPaid = Partial,
+        Paid = 40,
+        Void = 80,
+        Deleted = 100
     }
 }

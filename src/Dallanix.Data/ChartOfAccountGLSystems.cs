@@ -5,11 +5,11 @@ namespace Dallanix.Data
     /// </summary>
     public enum ChartOfAccountGLSystems
     {
-        DiscountOut,
-        ExchangeRateIncome,
-        InterestExpense,
         Cash = 100,
         TaxDeductAtSourcePaid = 106,
-        HandlingFee = 114
+        DiscountOut = 107,
+        InterestExpense = 108,
+        HandlingFee = 114,
+        ExchangeRateIncome = 115
     }
 }

@@ -5,8 +5,8 @@ namespace Dallanix.Data
     /// </summary>
     public enum ConfigSystemCoa
     {
-        BankAccountCurrent,
-        BankAccountSaving,
-        BankAccountFixed
+        BankAccountCurrent = 111,
+        BankAccountSaving = 112,
+        BankAccountFixed = 144
     }
 }

@@ -29,6 +29,8 @@ namespace Dallanix.Data
         public bool RefIsMigrate { get; set; }
         public long ReferenceTo { get; set; }
         public decimal PartialPaymentTotalAmount { get; set; }
+        public decimal OverPaid { get; set; }
+        public decimal Applied { get; set; }
         public bool IsCompileRule { get; set; }
         public DocumentReferenceStatus Status { get; set; }
         public string Reference { get; set; }

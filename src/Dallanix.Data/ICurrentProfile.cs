@@ -25,5 +25,7 @@ namespace Dallanix.Data
         Dictionary<ModulePermissionAdvance, bool> GetPermissions();
 
         bool HasPermission(ModulePermissionAdvance permission);
+
+        bool HasPermission(ModulePermissionPayroll permission);
     }
 }

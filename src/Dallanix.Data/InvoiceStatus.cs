@@ -1,18 +1,23 @@
 namespace Dallanix.Data
 {
+    /// <summary>
+    /// Shares the document status numbering (Draft 0, Awaiting 1, Approved 2, WaitingForPayment 3,
+    /// Partial 30, Paid 40, Void 80, Cancelled 90, Deleted 100); other spellings of a state share
+    /// its value.
+    /// </summary>
     public enum InvoiceStatus
     {
-        Draft,
-        Awaiting,
-        Waiting,
+        Draft = 0,
+        Awaiting = 1,
+        Waiting = Awaiting,
+        Approved = 2,
+        WaitingForPayment = 3,
+        WaitingPayment = WaitingForPayment,
         Pending,
-        Approved,
         Published,
-        WaitingForPayment,
-        WaitingPayment,
         BillingNoteCreated,
         CLOSED,
-        Close,
+        Close = CLOSED,
         Completed,
         CreditNoteReceived,
         Delivered,
@@ -25,13 +30,13 @@ namespace Dallanix.Data
         OPEN,
         Outstanding,
         Overdue,
-        PAID,
-        PARTIAL,
-        Paid,
-        Partaial,
-        Partial,
+        Partial = 30,
+        PARTIAL = Partial,
+        Partaial = Partial,
         PartialPaid,
         PartialReceipt,
+        Paid = 40,
+        PAID = Paid,
         PaymentCanceled,
         Receipt,
         RejectByApprover,
@@ -39,11 +44,11 @@ namespace Dallanix.Data
         Unknown,
         WaitWithheldTax,
         WaitingReceipt,
-        Void,
-        Voided,
-        VOIDED,
-        Canceled,
-        Cancelled,
-        Deleted
+        Void = 80,
+        Voided = Void,
+        VOIDED = Void,
+        Cancelled = 90,
+        Canceled = Cancelled,
+        Deleted = 100
     }
 }

@@ -10,6 +10,6 @@ namespace Dallanix.Data
         public const int InputTaxAwait = 119;
         public const int TradePayable = 131;
         public const int InventoryStock = 146;
-        public const int DisposalIncome = 0;
+        public const int DisposalIncome = 147;
     }
 }

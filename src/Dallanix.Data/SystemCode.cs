@@ -6,9 +6,9 @@ namespace Dallanix.Data
     /// </summary>
     public enum SystemCode
     {
-        CostOfSale,
         SalesRevenue = 102,
         SalesServicesRevenue = 103,
+        CostOfSale = 103,
         CostOfSalesCogs = 1008
     }
 }

@@ -10,6 +10,7 @@ using Dallanix.Data.Models.Mongo;
 using Dallanix.Data.Mongo;
 using Dallanix.Data.Resources;
 using Dallanix.Logic.Extensions;
+using Dallanix.Logic.Models;
 using Dallanix.Logic.GeneralLedger;
 using Dallanix.Logic.GeneralLedger.Interfaces;
 using Dallanix.Logic.Interfaces;

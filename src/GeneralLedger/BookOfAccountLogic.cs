@@ -170,7 +170,7 @@ namespace Dallanix.Logic.GeneralLedger
         public SimpleList<BookOfAccount> FindBookOfAccountByChartOfAccount(long chartOfAccountId, long companyId, DateTime startDate, DateTime endDate, string filter = "", int? pageNumber = null, int? pageSize = null, bool includedVoid = false, List<SortBookOfAccount> sortBy = null)
         {
             var mongoDatabase = this._bookOfAccountMongoHandler.Context().Database;
-            var collectionTitle = MongoDBCollection.BookOfAccounts.ToString();
+            var collectionTitle = MongoDBCollection.BookOfAccount.ToString();
             var bookOfAccountCollection = mongoDatabase.GetCollection<Data.BookOfAccount>(collectionTitle);
 
             var documentBuilder = new MongoDB.Driver.FilterDefinitionBuilder<Data.BookOfAccount>();
@@ -246,7 +246,7 @@ namespace Dallanix.Logic.GeneralLedger
             List<Data.BookOfAccount> updates = new List<Data.BookOfAccount>();
             if (chartOfAccount != null)
             {
-                var collectionTitle = MongoDBCollection.BookOfAccounts.ToString();
+                var collectionTitle = MongoDBCollection.BookOfAccount.ToString();
 
                 var bookOfAccountCollection = this._bookOfAccountMongoHandler.Context().Database.GetCollection<Data.BookOfAccount>(
                     collectionTitle);
@@ -343,7 +343,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         private void ReBalance(List<Data.BookOfAccount> bookOfAccounts)
         {
-            var collectionTitle = MongoDBCollection.BookOfAccounts.ToString();
+            var collectionTitle = MongoDBCollection.BookOfAccount.ToString();
 
             var bookOfAccountCollection = this._bookOfAccountMongoHandler.Context().Database.GetCollection<BookOfAccount>(
                 collectionTitle);
@@ -357,7 +357,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public Data.BookOfAccount FindBalance(long companyId, DateTime fiscalYearEnd, long chartOfAccountId)
         {
-            var collectionTitle = MongoDBCollection.BookOfAccounts.ToString();
+            var collectionTitle = MongoDBCollection.BookOfAccount.ToString();
 
             var bookOfAccountCollection = this._bookOfAccountMongoHandler.Context().Database.GetCollection<Data.BookOfAccount>(
                 collectionTitle);

@@ -29,7 +29,7 @@ namespace Dallanix.Logic.GeneralLedger
     public JournalEntry GetConversionBalance()
     {
         // Returns the newest active conversion entry by highest Id, or null when none exists.
-        return _journalEntryLogic.GetJournalEntryList(status: JournalEntryStatus.Active, documentType: DocumentTypes.Conversion).OrderByDescending(o => o.Id).FirstOrDefault();
+        return _journalEntryLogic.GetJournalEntryList(status: JournalEntryStatus.Active, id: null, documentTypes: DocumentTypes.Conversion).OrderByDescending(o => o.Id).FirstOrDefault();
     }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace Dallanix.Logic.GeneralLedger
     {
         private JournalEntryLogic _journalEntryLogic;
         public DebitNoteRulesComplierService(JournalEntryLogic journalEntryLogic
-                                        , Dallanix.ICurrentProfile currentProfile
+                                        , ICurrentProfile currentProfile
                                         , IDataHandler<SystemChartOfAccount> systemChartOfAccountHandler
                                         , IBookOfAccountService<DebitNote, Dallanix.Data.Models.Mongo.MongoDocument> bookService
                                         , IDataHandler<BankAccount> bankAccountHandler

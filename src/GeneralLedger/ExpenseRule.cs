@@ -3,6 +3,7 @@ using System.Linq;
 using Dallanix.Data;
 using Dallanix.Logic.Models;
 using Dallanix.Logic.Extensions;
+using Dallanix.Logic.Interfaces;
 
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;

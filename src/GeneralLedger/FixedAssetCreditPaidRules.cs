@@ -32,7 +32,7 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<FixedAsset, Dallanix.Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            if (RuleEngine.CompileRule(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<FixedAsset, Dallanix.Data.Models.Mongo.MongoDocument>>(rules).All(rule => rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.FixedAsset;
                 // The entry is dated by the sale, not by save time; a null SellDate throws here.

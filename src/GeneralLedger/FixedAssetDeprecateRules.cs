@@ -3,6 +3,7 @@ using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Extensions;
+using Dallanix.Logic.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -34,7 +34,7 @@ namespace Dallanix.Logic.GeneralLedger
         public void Compile(IDocumentModel<FixedAsset, Dallanix.Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
             // Every rule must hold; one failing rule skips all posting.
-            if (RuleEngine.CompileRule(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<FixedAsset, Dallanix.Data.Models.Mongo.MongoDocument>>(rules).All(rule => rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.FixedAsset;
                 // SellDate must be set once the status is SELLING, because Value throws on a null

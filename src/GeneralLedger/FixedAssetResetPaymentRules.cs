@@ -6,6 +6,7 @@ using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using System.Linq.Expressions;
 using Dallanix.Logic.Extensions;
+using Dallanix.Logic.Models;
 
 namespace Dallanix.Logic.GeneralLedger
 {

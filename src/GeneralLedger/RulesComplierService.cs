@@ -267,8 +267,8 @@ namespace Dallanix.Logic.GeneralLedger {
             var myReference = _documentReferenceService.GetReferringByMe(document.Current as IDocument);
 
             document.Current.DocumentReferences = new List<DocumentReference>();
-            document.Current.DocumentReferences.AddRange(myReference);
-            document.Current.DocumentReferences.AddRange(reference);
+            ((List<DocumentReference>)document.Current.DocumentReferences).AddRange(myReference);
+            ((List<DocumentReference>)document.Current.DocumentReferences).AddRange(reference);
         }
 
         protected bool RerunAwait(IDocumentModel<T, TJson> document, DocumentTypes documentType) {

@@ -71,6 +71,23 @@ namespace Dallanix.Logic.Interfaces
 
         IList<DocumentReference> GetReferring(List<long> refDocumentIds, DocumentTypes documentType, DocumentTypes referenceDocumentType, List<DocumentReferenceTypes> types, bool isCache = false);
 
+        /// <summary>
+        /// The links whose referring document type is one of documentTypes, with the statuses of
+        /// the documents on both sides filled in.
+        /// </summary>
+        List<DocumentReference> GetReferring(List<DocumentReference> references, IDocumentList _documentListModel, DocumentTypes _documentType, List<DocumentTypes> documentTypes);
+
+        /// <summary>
+        /// The links pointing at the listed billing notes, with the statuses of the payments made
+        /// on them filled in.
+        /// </summary>
+        List<DocumentReference> GetPaymentReferring(List<DocumentReference> docRefToMe, IDocumentList _documentListModel);
+
+        /// <summary>
+        /// The amount paid through the given payment links.
+        /// </summary>
+        decimal GetTotalPaymentAmount(IDocumentList _documentListModel, List<DocumentReference> paymentReferings);
+
         IList<DocumentReference> GetPartialReferring(long referenceId, DocumentTypes referenceDocumentType);
 
         IList<DocumentReference> GetBatchPartialReferring(long referenceId, DocumentTypes referenceDocumentType);

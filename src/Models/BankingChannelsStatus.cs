@@ -3,10 +3,10 @@ namespace Dallanix.Logic.Models
     public enum BankingChannelsStatus
     {
         Activated,
-        Active,
+        Active = Activated,
+        Enable = Activated,
+        Enabled = Activated,
         Cancel,
-        Enable,
-        Enabled,
         WaitApprove
     }
 }

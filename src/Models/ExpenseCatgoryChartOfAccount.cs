@@ -15,6 +15,10 @@ namespace Dallanix.Logic.Models
         [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
         public List<ExpenseCatgoryChartOfAccount> SubCategories { get; set; }
 
+        public ChartOfAccountCategory DebitCategory { get; set; }
+
+        public ChartOfAccountCategory CreditCategory { get; set; }
+
         public long DebitCategoryCode { get; set; }
 
         /// <summary>

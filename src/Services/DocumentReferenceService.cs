@@ -563,6 +563,26 @@ namespace Dallanix.Logic.Services
         {
             return _getRefDocs(refDocumentIds.ToArray(), referenceDocumentType, new DocumentTypes[] { documentType }, types.ToArray(), isCache);
         }
+        public List<DocumentReference> GetReferring(
+            List<DocumentReference> references,
+            IDocumentList _documentListModel,
+            DocumentTypes _documentType,
+            List<DocumentTypes> documentTypes)
+        {
+            var result = references.Where(c => documentTypes.Contains(c.DocumentType)).ToList();
+            GetReferringByMeWithStatus(result, _documentListModel, _documentType);
+            return GetReferringToMeWithStatus(result, _documentListModel, _documentType);
+        }
+
+        public List<DocumentReference> GetPaymentReferring(List<DocumentReference> docRefToMe, IDocumentList _documentListModel)
+        {
+            return GetReferringToMeWithStatus(docRefToMe, _documentListModel, DocumentTypes.BillingNote);
+        }
+
+        public decimal GetTotalPaymentAmount(IDocumentList _documentListModel, List<DocumentReference> paymentReferings)
+        {
+            return GetPartialTotalPaid(paymentReferings);
+        }
         /// <summary>
         /// Returns links of type CopyItemsTaxAssesment pointing at one document, from any referring
         /// document type.

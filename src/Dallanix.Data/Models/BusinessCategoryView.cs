@@ -15,11 +15,9 @@ namespace Dallanix.Data.Models
         public string DebitCode { get; set; }
         public string DebitNameLocal { get; set; }
         public string DebitNameForeign { get; set; }
-        public ChartOfAccountCategory DebitCategory { get; set; }
         public long CreditId { get; set; }
         public string CreditCode { get; set; }
         public string CreditNameLocal { get; set; }
         public string CreditNameForeign { get; set; }
-        public ChartOfAccountCategory CreditCategory { get; set; }
     }
 }

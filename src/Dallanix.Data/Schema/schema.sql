@@ -877,6 +877,8 @@ CREATE TABLE "DocumentReference" (
     "RefIsMigrate" BIT NOT NULL,
     "ReferenceTo" INTEGER NOT NULL,
     "PartialPaymentTotalAmount" NUMERIC NOT NULL,
+    "OverPaid" NUMERIC NOT NULL,
+    "Applied" NUMERIC NOT NULL,
     "IsCompileRule" BIT NOT NULL,
     "Status" INTEGER NOT NULL,
     "Reference" TEXT,
@@ -888,7 +890,7 @@ CREATE TABLE "DocumentSerialTicket" (
     "CompanyId" INTEGER NOT NULL,
     "DocumentType" INTEGER NOT NULL,
     "RunningNumberType" INTEGER NOT NULL,
-    "RunningNumberYear" INTEGER NOT NULL,
+    "RunningNumberYear" INTEGER,
     "RunningNumberMonth" INTEGER,
     "RunningNumber" INTEGER NOT NULL
 );
@@ -1332,6 +1334,8 @@ CREATE TABLE "ProductInventory" (
 CREATE TABLE "ProductItem" (
     "Id" INTEGER PRIMARY KEY AUTOINCREMENT,
     "ProductItemId" INTEGER NOT NULL,
+    "quotationId" TEXT,
+    "quotationOverPaidAmount" NUMERIC,
     "No" INTEGER NOT NULL,
     "Name" TEXT,
     "Description" TEXT,
@@ -1350,7 +1354,7 @@ CREATE TABLE "ProductItem" (
     "DiscountPerItemValue" NUMERIC NOT NULL,
     "ProductDiscountTypes" INTEGER NOT NULL,
     "InlineVatValue" NUMERIC NOT NULL,
-    "VatRate" NUMERIC NOT NULL,
+    "VatRate" INTEGER NOT NULL,
     "IsVat" BIT NOT NULL,
     "OutOfScopeVat" BIT NOT NULL,
     "UnitId" INTEGER NOT NULL,

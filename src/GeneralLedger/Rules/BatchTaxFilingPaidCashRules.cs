@@ -45,9 +45,8 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                 _bookService.DocumentDate = document.Current.DatePayment.Value;
                 _bookService.GLdocumentType = DocumentTypes.GL;
 
-                // The credit uses Collected, not Value; a null Collected books zero, rounded to
-                // two places.
-                _bookService.AddCredit(document, _systemChartOfAccounts[100], document.Current.Collected.GetValueOrDefault().ToRounding(2));
+                // The credit uses Collected, not Value, rounded to two places.
+                _bookService.AddCredit(document, _systemChartOfAccounts[100], document.Current.Collected.ToRounding(2));
             }
         }
     }

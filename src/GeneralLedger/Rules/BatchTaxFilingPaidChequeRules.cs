@@ -66,7 +66,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                 }
                 // This credit is added before DocumentDate and the other book settings are
                 // assigned below, and those are only set when a charge exists.
-                _bookService.AddCredit(document, chequeCOA, document.Current.Collected.GetValueOrDefault().ToRounding(2));
+                _bookService.AddCredit(document, chequeCOA, document.Current.Collected.ToRounding(2));
 
                 // A zero or null charge posts no fee lines.
                 if (document.Current.Charge != null && document.Current.Charge != 0)

@@ -67,9 +67,8 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                 _bookService.DocumentDate = document.Current.DatePayment.Value;
                 _bookService.GLdocumentType = DocumentTypes.GL;
 
-                // Collected is credited, with null treated as zero and the amount rounded to two
-                // places.
-                _bookService.AddCredit(document, chequeCOA, document.Current.Collected.GetValueOrDefault().ToRounding(2));
+                // Collected is credited, rounded to two places.
+                _bookService.AddCredit(document, chequeCOA, document.Current.Collected.ToRounding(2));
             }
         }
     }

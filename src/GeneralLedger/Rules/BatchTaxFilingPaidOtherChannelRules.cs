@@ -58,8 +58,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                 {
                     accountCode = _systemChartOfAccounts[159];
                 }
-                // A null Collected posts a zero credit rather than skipping the line.
-                _bookService.AddCredit(document, accountCode, document.Current.Collected.GetValueOrDefault(0).ToRounding(2));
+                _bookService.AddCredit(document, accountCode, document.Current.Collected.ToRounding(2));
                 // The charge is posted as a matching debit and credit, so it adds equal amounts to
                 // both sides and leaves the entry balanced.
                 if (document.Current.Charge != null && document.Current.Charge != 0)

@@ -54,7 +54,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                 // Falls back to the system petty cash account when the fund or its chart account
                 // is missing.
                 long pettyCashChartId = pettyCash != null ? pettyCash.ChartOfAccount != null ? pettyCash.ChartOfAccount.Id : _systemChartOfAccounts[156] : _systemChartOfAccounts[156];
-                _bookService.AddCredit(document, pettyCashChartId, document.Current.Collected.GetValueOrDefault().ToRounding(2));
+                _bookService.AddCredit(document, pettyCashChartId, document.Current.Collected.ToRounding(2));
 
                 if (document.Current.Charge != null && document.Current.Charge != 0)
                 {

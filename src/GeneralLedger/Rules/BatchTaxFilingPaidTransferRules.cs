@@ -54,7 +54,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                 // Uses the bank's own chart account when the bank and its account exist, else the
                 // system bank account.
                 long bankId = bank != null ? bank.ChartOfAccount != null ? bank.ChartOfAccount.Id : _systemChartOfAccounts[111] : _systemChartOfAccounts[111];
-                _bookService.AddCredit(document, bankId, document.Current.Collected.GetValueOrDefault().ToRounding(2));
+                _bookService.AddCredit(document, bankId, document.Current.Collected.ToRounding(2));
 
                 // Skips the fee lines when Charge is null or zero; the charge is booked as given,
                 // without rounding.

@@ -60,9 +60,9 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                     // that only the issue-time postings are produced; the real status is put back
                     // afterwards.
                     document.Current.Status = BillingNoteStatus.Waiting;
-                    // The status passed as current becomes previouseStatus, which each rule
-                    // requires to equal the note's status, so the rules fire against Waiting.
-                    this.Complie(document.Current.CompanyId, document, CreateUpdateMode.Update, documentType, current: document.Current.StatusInt);
+                    // The current status is passed as previousStatus, which each rule requires
+                    // to equal the note's status, so the rules fire against Waiting.
+                    this.Complie(document.Current.CompanyId, document, CreateUpdateMode.Update, documentType, previousStatus: document.Current.StatusInt);
                     _journalEntryLogic.RerunAwaitJournalEntry(document.Current.Id, _bookService.ReComplie(document), false);
                 }
                 else if (stat == BillingNoteStatus.Void)

@@ -17,7 +17,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
             IBookOfAccountService<TDocument, TMongoDocument> bookService,
             IDocumentReferenceService documentReferenceService,
             IDocumentDataHandler<TDocument> documentDataHandler)
-            : base(currentProfile: currentProfile, systemChartOfAccountHandler: systemChartOfAccountHandler, documentReferenceService: documentReferenceService, documentDataHandler: documentDataHandler, bookService)
+            : base(currentProfile: currentProfile, systemChartOfAccountHandler: systemChartOfAccountHandler, documentReferenceService: documentReferenceService, dataHandler: documentDataHandler, bookService)
         {
 
         }

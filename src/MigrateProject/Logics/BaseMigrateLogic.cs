@@ -44,7 +44,7 @@ namespace Dallanix.Logic.MigrateProject.Logics
         protected IDataHandler<DocumentSerialTicket> _docSerialTicketHandler;
         protected IBookOfAccountService<Data.Invoice, MongoDocument> _boaService;
         protected BookOfAccountMongoHandler _bookOfAccountMongoHandler;
-        protected IDataHandler<Models.CompanyMigrations> _companyMigrationsHandler;
+        protected IDataHandler<Data.Models.CompanyMigrations> _companyMigrationsHandler;
         protected IDataHandler<CompanySubscription> _companySubscriptionHandler;
         protected IDataHandler<WithholdingTax> _wtHandler;
 
@@ -69,7 +69,7 @@ namespace Dallanix.Logic.MigrateProject.Logics
             , IBookOfAccountService<Data.Invoice, MongoDocument> invoiceBoaService
             , IDataHandler<SystemChartOfAccount> systemChartOfAccountHandler
             , BookOfAccountMongoHandler bookOfAccountMongoHandler
-            , IDataHandler<Models.CompanyMigrations> companyMigrationsHandler
+            , IDataHandler<Data.Models.CompanyMigrations> companyMigrationsHandler
             , IDataHandler<ProductList> productHandler
             , IDataHandler<CompanyProduct> companyProductHandler
             , SettingMongoDataHandler settingGlobalHandler
@@ -158,7 +158,7 @@ namespace Dallanix.Logic.MigrateProject.Logics
 
             _systemChartOfAccountHandler = new DataHandler<Data.SystemChartOfAccount>(_context);
             _bookOfAccountMongoHandler = new BookOfAccountMongoHandler(glMongoDbContext);
-            _companyMigrationsHandler = new DataHandler<CompanyMigrations>(_context);
+            _companyMigrationsHandler = new DataHandler<Data.Models.CompanyMigrations>(_context);
             _productHandler = new DataHandler<ProductList>(_context);
             _companyProductHandler = new DataHandler<CompanyProduct>(_context);
             // Settings share the document database context, not the GL one.

@@ -17,6 +17,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Data.SqlClient;
+using System.Data.SQLite;
 using System.Linq;
 using AutoMapper;
 
@@ -65,9 +66,9 @@ namespace Dallanix.Logic.MigrateProject.Logics
         /// </summary>
         public void GenerateChartOfAccounts()
         {
-            var parameters = new SqlParameter[]
+            var parameters = new SQLiteParameter[]
             {
-                new SqlParameter
+                new SQLiteParameter
                 {
                     ParameterName = "@companyId",
                     Value = _currentProfile.Company.Id,
@@ -1085,7 +1086,7 @@ namespace Dallanix.Logic.MigrateProject.Logics
                     // account throws here.
                     book.ChartOfAccountId = allChartOfAccounts[book.ChartOfAccountId].Id;
                     book.RowNumber = rowNumber++;
-                    book.BookOfAccountStatus = journal.Status;
+                    book.BookOfAccountStatus = (BookOfAccountStatus)journal.Status;
                     book.BookOfAccountIndex = _helpers.CreateBookOfAccountIndex(journal, book);
 
                     var value = book.Value;

@@ -19,7 +19,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using static Dallanix.Logic.MigrateProject.Models.DocumentMigrateModel;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using MongoDB.Driver;
 

@@ -6,6 +6,7 @@ using Dallanix.Data.Models;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.GeneralLedger;
 using Dallanix.Logic.MigrateProject.Models;
+using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Transactions;

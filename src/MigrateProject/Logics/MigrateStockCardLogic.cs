@@ -63,7 +63,9 @@ namespace Dallanix.Logic.MigrateProject.Logics
                 companyMigrationsHandler,
                 productHandler,
                 companyProductHandler,
-                settingGlobalHandler)
+                settingGlobalHandler,
+                null,
+                null)
         {
 
         }

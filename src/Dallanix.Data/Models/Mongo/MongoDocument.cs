@@ -12,6 +12,25 @@ namespace Dallanix.Data.Models.Mongo
     public partial class MongoDocument : BaseMongoDocument
     {
         public List<TaxIvItem> BillTaxItems { get; set; }
+        public string BillTaxItemId { get; set; }
+        public int TaxType { get; set; }
+        public decimal BeforeDiscount { get; set; }
+        public decimal BeforeDiscountInChartOfAccount { get; set; }
+        public decimal BillDiscount { get; set; }
+        public decimal BillDiscountPercent { get; set; }
+        public decimal BillDiscountRateBase { get; set; }
+        public decimal BillDiscountInChartOfAccount { get; set; }
+        public decimal BillWhtPercent { get; set; }
+        public decimal BillWhtRateBase { get; set; }
+        public decimal BillWhtAmount { get; set; }
+        public decimal BillWhtAmountInChartOfAccount { get; set; }
+        public decimal NetAmount { get; set; }
+        public decimal TotalVatAmount { get; set; }
+        public decimal TotalAmount { get; set; }
+        public decimal TotalAmountExcludingVat { get; set; }
+        public decimal TotalAmountPercent { get; set; }
+        public decimal TotalAmountValue { get; set; }
+        public decimal Amount { get; set; }
         public long? CategoryId { get; set; }
         public string CategoryName { get; set; }
         public int CreditDays { get; set; }
@@ -31,6 +50,7 @@ namespace Dallanix.Data.Models.Mongo
         public string IssueReasonCode { get; set; }
         public string IssueReasonText { get; set; }
         public string IssueReasonTextForeign { get; set; }
+        public decimal? OverPaidAmount { get; set; }
         public decimal? PartialAmount { get; set; }
         public decimal? PartialManualAmount { get; set; }
         public DateTime? PartialManualDate { get; set; }

@@ -9,6 +9,8 @@ namespace Dallanix.Data.Models.Mongo
     {
         public long? Id { get; set; }
         public long ProductItemId { get; set; }
+        public string quotationId { get; set; }
+        public decimal? quotationOverPaidAmount { get; set; }
         public int No { get; set; }
         public string Name { get; set; }
         public string Description { get; set; }
@@ -27,7 +29,7 @@ namespace Dallanix.Data.Models.Mongo
         public decimal DiscountPerItemValue { get; set; }
         public ProductDiscountTypes ProductDiscountTypes { get; set; }
         public decimal InlineVatValue { get; set; }
-        public decimal VatRate { get; set; }
+        public int VatRate { get; set; }
         public bool IsVat { get; set; }
         public bool OutOfScopeVat { get; set; }
         public int UnitId { get; set; }

@@ -11,6 +11,7 @@ namespace Dallanix.Data.Models.Mongo
     public partial class TaxDocument : BaseMongoDocument
     {
         public string Income { get; set; }
+        public List<TaxDocumentDetail> TaxDocumentDetails { get; set; }
         public decimal? SocialSecurityAmount { get; set; }
         public string textOther { get; set; }
         public decimal TotalTaxWithheld { get; set; }

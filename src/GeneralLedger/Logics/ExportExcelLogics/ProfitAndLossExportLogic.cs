@@ -73,7 +73,7 @@ namespace Dallanix.Logic.GeneralLedger.Logics.ExportExcelLogics
         public override List<ProfitAndLossReportCompare> MakeData()
         {
             // Asks for one level more than _maxDepth. With the default of 2, that is depth 3.
-            var _report = _profitAndLossLogic.GetReportWithCompare(_filterBy, _queryValue, _useCompare, _queryCompare, depth: _maxDepth + 1, showZero: _showZero);
+            var _report = _profitAndLossLogic.GetReportWithCompare(_filterBy, _queryValue, _useCompare, _queryCompare, maxDepth: _maxDepth + 1, showZero: _showZero);
             var _result = new List<ProfitAndLossReportCompare>()
             {
                 _report

@@ -6,7 +6,6 @@ using Dallanix.Logic.GeneralLedger.Models;
 using Nancy;
 using OfficeOpenXml;
 using OfficeOpenXml.Style;
-using static Dallanix.Logic.GeneralLedger.Logics.TrialBalanceLogic;
 
 namespace Dallanix.Logic.GeneralLedger.Logics.ExportExcelLogics
 {

@@ -59,15 +59,13 @@ namespace Dallanix.Logic.GeneralLedger.Rules.OpenAPIRules
                 try
                 {
                     var description = _bookService.getDescription(mode, document.Current, document.CurrentJson
-                        , params2: DocumentTypes.Invoice
-                        , params3: DocumentTypes.CashInvoice
-                        , params1: CultureType.TH
-                        , mergeType: GeneralLedger.MergeClause.And);
+                        , ReferenDocumentType: DocumentTypes.Invoice
+                        , documentTypes: DocumentTypes.CashInvoice
+                        , cultureTyp: CultureType.TH);
                     var jsdescripiont = _bookService.getDescription(mode, document.Current, document.CurrentJson
-                         , params2: DocumentTypes.Invoice
-                         , params3: DocumentTypes.CashInvoice
-                         , params1: CultureType.EN
-                         , mergeType: GeneralLedger.MergeClause.And);
+                         , ReferenDocumentType: DocumentTypes.Invoice
+                         , documentTypes: DocumentTypes.CashInvoice
+                         , cultureTyp: CultureType.EN);
                     document.Current.RuleCompileStatus = RuleCompileStatus.SetCompleted;
 
                     decimal Value = document.Current.Value.ToRounding(2);

@@ -92,15 +92,13 @@ namespace Dallanix.Logic.GeneralLedger.Rules.OpenAPIRules
                 // Thai and English descriptions are built separately. Every posted line carries
                 // both.
                 var description = _bookService.getDescription(mode, document.Current, document.CurrentJson
-                      , params2: DocumentTypes.Purchase
-                      , params3: journalType
-                      , params1: CultureType.TH
-                      , mergeType: GeneralLedger.MergeClause.And);
+                      , ReferenDocumentType: DocumentTypes.Purchase
+                      , documentTypes: journalType
+                      , cultureTyp: CultureType.TH);
                 var jsdescripiont = _bookService.getDescription(mode, document.Current, document.CurrentJson
-                        , params2: DocumentTypes.Purchase
-                        , params3: journalType
-                        , params1: CultureType.EN
-                        , mergeType: GeneralLedger.MergeClause.And);
+                        , ReferenDocumentType: DocumentTypes.Purchase
+                        , documentTypes: journalType
+                        , cultureTyp: CultureType.EN);
 
                 // The status is marked completed before any lines are added. An exception further
                 // down does not clear it.

@@ -1,0 +1,7 @@
+namespace Dallanix.Data
+{
+    public enum LogType
+    {
+        Audit
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dallanix.Data
+{
+    public partial class TransactionJournal
+    {
+    }
+}

@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using System.Linq;
+using Dallanix.Data;
+using Dallanix.Data.Mongo;
+
+namespace Dallanix.Logic.Helpers
+{
+    /// <summary>
+    /// Conversions used while a document list page is built.
+    /// </summary>
+    public static class DocumentListHelper
+    {
+        /// <summary>
+        /// The references as the token input of the list shows them: a reference without display
+        /// text gets the serials of its two documents.
+        /// </summary>
+        public static IEnumerable<DocumentReference> ToTokenInputJson(this List<DocumentReference> references)
+        {
+            foreach (var reference in references)
+            {
+                if (string.IsNullOrEmpty(reference.Document))
+                {
+                    reference.Document = reference.DocumentSerial;
+                }
+                if (string.IsNullOrEmpty(reference.Reference))
+                {
+                    reference.Reference = reference.ReferenceDocumentSerial;
+                }
+            }
+            return references;
+        }
+
+        /// <summary>
+        /// The Mongo collection that holds the bodies of the document type: withholding tax
+        /// bodies are kept apart from the others.
+        /// </summary>
+        public static string GetMongoCollectionName(this DocumentTypes documentType)
+        {
+            return documentType == DocumentTypes.WithHoldingTax ? "TaxDocumentCollection" : "DocumentCollection";
+        }
+
+        /// <summary>
+        /// A copy of the document body as TResult.
+        /// </summary>
+        public static TResult As<TResult>(this IMongoDocument document) where TResult : new()
+        {
+            return document.CloneAndUpCast<TResult>();
+        }
+
+        /// <summary>
+        /// A copy of the first of the document bodies as TResult; an empty TResult when there is
+        /// none.
+        /// </summary>
+        public static TResult As<TResult>(this IEnumerable<IMongoDocument> documents) where TResult : new()
+        {
+            return documents.FirstOrDefault().CloneAndUpCast<TResult>();
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dallanix.Logic.Models
+{
+    public enum AccountCycle
+    {
+    }
+}
