@@ -48,7 +48,7 @@ namespace Dallanix.Host
                 {
                     failed++;
                     var error = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
-                    Console.WriteLine(JsonConvert.SerializeObject(new { ok = false, error = error.GetType().Name + ": " + error.Message }));
+                    Console.WriteLine(JsonConvert.SerializeObject(new { ok = false, error = error.GetType().Name + ": " + error.Message, trace = error.ToString() }));
                 }
             }
             return failed == 0 ? 0 : 1;
@@ -76,7 +76,7 @@ namespace Dallanix.Host
                     throw new MissingMethodException(serviceType.Name, (string)request["method"]);
                 }
                 var parameters = method.GetParameters();
-                var values = parameters.Select((p, i) => i < arguments.Count ? arguments[i].ToObject(p.ParameterType) : p.DefaultValue).ToArray();
+                var values = parameters.Select((p, i) => i < arguments.Count ? arguments[i].ToObject(Bindable(p.ParameterType)) : p.DefaultValue).ToArray();
                 var result = method.Invoke(service, values);
                 if (result is Task task)
                 {
@@ -86,6 +86,35 @@ namespace Dallanix.Host
                 }
                 return result;
             }
+        }
+
+        /// <summary>
+        /// Model binding of an interface-typed argument: the one class of the logic assembly that
+        /// implements it (closing an open generic class such as DocumentModel&lt;,&gt; where needed).
+        /// </summary>
+        private static Type Bindable(Type type)
+        {
+            if (!type.IsInterface || typeof(System.Collections.IEnumerable).IsAssignableFrom(type))
+            {
+                return type;
+            }
+            foreach (var candidate in typeof(Bootstrapper).Assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract))
+            {
+                if (type.IsGenericType && candidate.IsGenericTypeDefinition
+                    && candidate.GetGenericArguments().Length == type.GetGenericArguments().Length)
+                {
+                    var closed = candidate.MakeGenericType(type.GetGenericArguments());
+                    if (type.IsAssignableFrom(closed))
+                    {
+                        return closed;
+                    }
+                }
+                else if (!candidate.IsGenericTypeDefinition && type.IsAssignableFrom(candidate))
+                {
+                    return candidate;
+                }
+            }
+            return type;
         }
 
         private static Type FindType(string name)

@@ -11,23 +11,27 @@ namespace Dallanix.Logic.Helpers
     public static class DocumentListHelper
     {
         /// <summary>
-        /// The references as the token input of the list shows them: a reference without display
-        /// text gets the serials of its two documents.
+        /// Copies of the references as the token input of the list shows them: a reference without
+        /// display text gets the serials of its two documents. The stored references are left as
+        /// they are.
         /// </summary>
         public static IEnumerable<DocumentReference> ToTokenInputJson(this List<DocumentReference> references)
         {
+            var properties = typeof(DocumentReference).GetProperties().Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0).ToList();
             foreach (var reference in references)
             {
-                if (string.IsNullOrEmpty(reference.Document))
+                var token = new DocumentReference();
+                properties.ForEach(p => p.SetValue(token, p.GetValue(reference)));
+                if (string.IsNullOrEmpty(token.Document))
                 {
-                    reference.Document = reference.DocumentSerial;
+                    token.Document = token.DocumentSerial;
                 }
-                if (string.IsNullOrEmpty(reference.Reference))
+                if (string.IsNullOrEmpty(token.Reference))
                 {
-                    reference.Reference = reference.ReferenceDocumentSerial;
+                    token.Reference = token.ReferenceDocumentSerial;
                 }
+                yield return token;
             }
-            return references;
         }
 
         /// <summary>

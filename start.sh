@@ -1,0 +1,36 @@
+#!/usr/bin/env bash
+# The start: Redis, the MongoDB stand-in, a new SQLite database with the schema laid on it, then the host
+# serving the requests of a file (one JSON object a line; default host/example.jsonl) in one process.
+# Usage: ./start.sh [REQUESTS] [SIGNUP_SQL]
+set -euo pipefail
+cd "$(dirname "$0")"
+requests=${1:-host/example.jsonl}
+signup=${2:-host/example-signup.sql}
+dotnet build host/Host.csproj -v q -nologo >/dev/null
+dotnet build stubs/MongoServer/MongoServer.csproj -v q -nologo >/dev/null
+out=host/bin/Debug/net10.0
+
+command -v redis-server >/dev/null || { apt-get update -qq && apt-get install -y -qq redis-server >/dev/null; }
+redis-cli -p 6379 ping >/dev/null 2>&1 || redis-server --port 6379 --bind 127.0.0.1 --save '' --appendonly no --daemonize yes
+
+work=$(mktemp -d)
+dotnet stubs/MongoServer/bin/Debug/net10.0/MongoServer.dll 0 > "$work/mongo.log" &
+mongo=$!
+trap 'kill $mongo 2>/dev/null; rm -rf "$work"' EXIT
+until grep -q listening "$work/mongo.log"; do sleep 0.2; done
+export MongodbConnectionString="mongodb://127.0.0.1:$(grep -o '[0-9]*$' "$work/mongo.log")"
+export GLMongodbConnectionString="$MongodbConnectionString"
+
+# A new database file: the schema, its views and reference data, then the sign-up service's rows (the first
+# user and company; sign-in and sign-up are a service that is not rebuilt).
+python3 - "$work/dallanix.sqlite" "$out/Dallanix.Data/Schema" "$signup" <<'PY'
+import sqlite3, sys, os
+db = sqlite3.connect(sys.argv[1])
+for name in ("schema.sql", "views.sql", "seed.sql"):
+    db.executescript(open(os.path.join(sys.argv[2], name), encoding="utf-8").read())
+if os.path.exists(sys.argv[3]):
+    db.executescript(open(sys.argv[3], encoding="utf-8").read())
+db.commit()
+PY
+export InvoicingEntities="Data Source=$work/dallanix.sqlite;Foreign Keys=True"
+dotnet "$out/Dallanix.Host.dll" "$requests"
