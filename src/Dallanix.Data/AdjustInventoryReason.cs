@@ -2,8 +2,8 @@ namespace Dallanix.Data
 {
     public enum AdjustInventoryReason
     {
-        InventoryIncrease,
         None,
+        InventoryIncrease,
         Other
     }
 }

@@ -2,13 +2,13 @@ namespace Dallanix.Data
 {
     public enum ContactGroups
     {
+        None,
         CORPORATE,
         Corporation,
         Customer,
         INDIVIDUAL,
         Individual,
         Juristic,
-        None,
         Others,
         Personal,
         Seller,

@@ -2,6 +2,7 @@ namespace Dallanix.Data
 {
     public enum CreateUpdateMode
     {
+        None,
         ALL,
         APPROVE,
         Accept,
@@ -34,7 +35,6 @@ namespace Dallanix.Data
         Modified,
         Modify,
         New,
-        None,
         Pass,
         Patch,
         PreSave,

@@ -2,13 +2,13 @@ namespace Dallanix.Data
 {
     public enum DeductionType
     {
+        None,
         AmountValue,
         Baht,
         DiscountPaid,
         HandlingFee,
         InterestToPay,
         NoDeduction,
-        None,
         Normal,
         TaxWithholding,
         Unknown

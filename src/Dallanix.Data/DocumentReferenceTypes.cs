@@ -2,6 +2,7 @@ namespace Dallanix.Data
 {
     public enum DocumentReferenceTypes
     {
+        Normal,
         Attach,
         AutoUpgradeDocument,
         Batch,
@@ -42,7 +43,6 @@ namespace Dallanix.Data
         IsCombind,
         MakesPayment,
         NORMAL,
-        Normal,
         Others,
         PARTIAL_PAYMENT,
         PARTIAL_PAYMENT_2,

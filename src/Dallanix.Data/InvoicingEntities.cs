@@ -21,6 +21,9 @@ namespace Dallanix.Data
         public InvoicingEntities()
             : base(new SQLiteConnection(Core.Util.ConfigurationManager.GetAppSetting("InvoicingEntities")), true)
         {
+            // The logic tells documents apart by their exact type (GetType() == typeof(Quotation)) and
+            // loads navigations explicitly, so entities are plain objects, not lazy-loading proxies.
+            Configuration.ProxyCreationEnabled = false;
         }
 
         protected override void OnModelCreating(DbModelBuilder modelBuilder)

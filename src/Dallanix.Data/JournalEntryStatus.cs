@@ -1,20 +1,24 @@
 namespace Dallanix.Data
 {
+    /// <summary>
+    /// A journal's status. Its lines copy it into BookOfAccountStatus by number, so the two enums share
+    /// their numbers.
+    /// </summary>
     public enum JournalEntryStatus
     {
-        APPROVED,
-        Active,
-        ApprovePost,
-        Approved,
-        DELETE,
-        Delete,
-        Deleted,
-        NO_PERMISSION,
-        None,
-        Pending,
-        Released,
-        Save,
-        Void,
-        VoidedEditing
+        None = 0,
+        Save = None,
+        Pending = 2,
+        Approved = 3,
+        APPROVED = Approved,
+        ApprovePost = Approved,
+        Active = Approved,
+        Void = 4,
+        VoidedEditing = 5,
+        Released = 6,
+        Delete = 7,
+        DELETE = Delete,
+        Deleted = Delete,
+        NO_PERMISSION = 8
     }
 }

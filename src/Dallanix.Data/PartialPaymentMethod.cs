@@ -2,6 +2,7 @@ namespace Dallanix.Data
 {
     public enum PartialPaymentMethod
     {
+        NONE,
         AMOUNT,
         AfterTotal,
         Auto,
@@ -13,7 +14,6 @@ namespace Dallanix.Data
         Full,
         INVOICE_CLOSED,
         Manual,
-        NONE,
         NoPartialPayment,
         Normal,
         NotCollectRemaining,

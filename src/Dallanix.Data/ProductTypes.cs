@@ -2,6 +2,7 @@ namespace Dallanix.Data
 {
     public enum ProductTypes
     {
+        None,
         BUNDLED,
         BatchNo,
         EDSA,
@@ -13,7 +14,6 @@ namespace Dallanix.Data
         InventoryWithoutSerial,
         Item,
         Material,
-        None,
         Noninventory,
         OBSOLATE,
         Pack,

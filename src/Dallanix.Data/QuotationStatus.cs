@@ -2,6 +2,7 @@ namespace Dallanix.Data
 {
     public enum QuotationStatus
     {
+        Open,
         Approved,
         Accepted,
         BillComplete,
@@ -20,7 +21,6 @@ namespace Dallanix.Data
         IsIsDepositInvoice,
         IsPartialIsDepositInvoice,
         IsReceipt,
-        Open,
         PartialsPaid,
         PartialsRemaining,
         ReceiptCompleted,

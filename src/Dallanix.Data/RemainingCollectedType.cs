@@ -2,6 +2,7 @@ namespace Dallanix.Data
 {
     public enum RemainingCollectedType
     {
+        Unknow,
         CarryForward,
         Discount,
         ExchangeRate,
@@ -10,7 +11,6 @@ namespace Dallanix.Data
         REFUNDED,
         Refund,
         SmartWHTOnline,
-        TaxWithholding,
-        Unknow
+        TaxWithholding
     }
 }

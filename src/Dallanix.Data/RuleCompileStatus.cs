@@ -2,6 +2,7 @@ namespace Dallanix.Data
 {
     public enum RuleCompileStatus
     {
+        None,
         Available,
         COMPILED,
         CompileFailed,
@@ -22,7 +23,6 @@ namespace Dallanix.Data
         Intialized,
         Mismatch,
         NOCONTACT_TYPE,
-        None,
         OK,
         Paid,
         Pending,

@@ -2,11 +2,11 @@ namespace Dallanix.Data
 {
     public enum SupplierInvoiceStatus
     {
+        None,
         Conflict,
         Hilight,
         Match,
         NOREFUND,
-        None,
         NotFiled,
         Open,
         PayAndFiled,

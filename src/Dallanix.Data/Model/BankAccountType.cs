@@ -2,9 +2,9 @@ namespace Dallanix.Data.Model
 {
     public enum BankAccountType
     {
+        None,
         Current,
         FixedDeposit,
-        None,
         Saving,
         Savings
     }

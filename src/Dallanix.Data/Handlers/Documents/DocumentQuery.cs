@@ -7,6 +7,11 @@ namespace Dallanix.Data.Handlers.Documents
     /// </summary>
     public class DocumentQuery : SimpleQuery
     {
+        public DocumentQuery()
+        {
+            WithholdingTaxItemIds = new List<long>();
+        }
+
         public int DocumentStatus { get; set; }
 
         public List<CustomDocumentModel> CustomDocumentModels { get; set; }
