@@ -340,7 +340,7 @@ namespace Dallanix.Logic
             container.Register<IUpgradeDocumentService<PurchaseOrder, WithholdingTax, MongoDocument, TaxDocument>, UpgradeDocumentService<PurchaseOrder, WithholdingTax, MongoDocument, TaxDocument>>();
 
             container.Register<IUpgradeDocumentService<Purchase, PurchaseOrder, MongoDocument, MongoDocument>, UpgradeDocumentService<Purchase, PurchaseOrder, MongoDocument, MongoDocument>>();
-            container.Register<IUpgradeDocumentService<Purchase, WithholdingTax, MongoDocument, MongoDocument>, UpgradeDocumentService<Purchase, WithholdingTax, MongoDocument, MongoDocument>>();
+            container.Register<IUpgradeDocumentService<Purchase, WithholdingTax, MongoDocument, TaxDocument>, UpgradeDocumentService<Purchase, WithholdingTax, MongoDocument, TaxDocument>>();
 
             container.Register<IUpgradeDocumentService<CreditNote, Invoice, MongoDocument, MongoDocument>, UpgradeDocumentService<CreditNote, Invoice, MongoDocument, MongoDocument>>();
 

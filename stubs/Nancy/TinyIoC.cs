@@ -71,6 +71,12 @@ namespace Nancy.TinyIoc
             _parent = parent;
         }
 
+        /// <summary>The types registered in this container itself (not its parent).</summary>
+        public IEnumerable<Type> RegisteredTypes
+        {
+            get { return _registrations.Keys.ToList(); }
+        }
+
         public TinyIoCContainer GetChildContainer()
         {
             return new TinyIoCContainer(this);

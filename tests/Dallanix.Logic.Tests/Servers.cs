@@ -2,6 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Data.SQLite;
+using Dallanix.Logic.MigrateProject.Logics;
+using Nancy;
+using Nancy.TinyIoc;
 using Xunit;
 
 namespace Dallanix.Logic.Tests
@@ -32,19 +35,49 @@ namespace Dallanix.Logic.Tests
             using (var connection = new SQLiteConnection("Data Source=" + DatabaseFile))
             {
                 connection.Open();
-                foreach (var script in new[] { "schema.sql", "views.sql", "seed.sql" })
+                foreach (var script in new[] { "Dallanix.Data/Schema/schema.sql", "Dallanix.Data/Schema/views.sql", "Dallanix.Data/Schema/seed.sql", "example-signup.sql" })
                 {
-                    var path = Path.Combine(AppContext.BaseDirectory, "Dallanix.Data", "Schema", script);
-                    if (File.Exists(path))
+                    using (var command = new SQLiteCommand(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, script)), connection))
                     {
-                        using (var command = new SQLiteCommand(File.ReadAllText(path), connection))
-                        {
-                            command.ExecuteNonQuery();
-                        }
+                        command.ExecuteNonQuery();
                     }
                 }
             }
             Environment.SetEnvironmentVariable("InvoicingEntities", "Data Source=" + DatabaseFile + ";Foreign Keys=True");
+
+            _bootstrapper = new Bootstrapper();
+            _bootstrapper.Initialise();
+            // The company's chart of accounts comes from the code's own logic, as a new company's does.
+            using (var container = Request())
+            {
+                container.Resolve<MigrateAccountingLogic>().GenerateChartOfAccounts();
+            }
+        }
+
+        private readonly Bootstrapper _bootstrapper;
+
+        /// <summary>
+        /// The container of one request by the example's owner (user 1) in the example company (1), as
+        /// Nancy builds it.
+        /// </summary>
+        public TinyIoCContainer Request()
+        {
+            var context = new NancyContext { CurrentUser = new Owner() };
+            context.Request.Headers["CompanyId"] = "1";
+            return _bootstrapper.GetRequestContainer(context);
+        }
+
+        private class Owner : IUserIdentity
+        {
+            public string UserName
+            {
+                get { return "owner@example.com"; }
+            }
+
+            public System.Collections.Generic.IEnumerable<string> Claims
+            {
+                get { return new string[0]; }
+            }
         }
 
         public string DatabaseFile { get; private set; }
