@@ -48,7 +48,7 @@ namespace Dallanix.Host
                 {
                     failed++;
                     var error = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
-                    Console.WriteLine(JsonConvert.SerializeObject(new { ok = false, error = error.GetType().Name + ": " + error.Message, trace = error.ToString() }));
+                    Console.WriteLine(JsonConvert.SerializeObject(new { ok = false, error = error.GetType().Name + ": " + error.Message }));
                 }
             }
             return failed == 0 ? 0 : 1;

@@ -276,7 +276,7 @@ namespace Dallanix.Logic
 
             // A new running number is taken only when a document is created, whether from the UI
             // or the API; updates keep their number.
-            if (_mode == CreateUpdateMode.Add || _mode == CreateUpdateMode.ApiCreate)
+            if (_mode == CreateUpdateMode.Create || _mode == CreateUpdateMode.ApiCreate)
             {
                 document = _handleUpdateDocumentSerial(document);
             }
@@ -292,7 +292,7 @@ namespace Dallanix.Logic
                 }
             }
 
-            if (_mode == CreateUpdateMode.Add || _mode == CreateUpdateMode.Update)
+            if (_mode == CreateUpdateMode.Create || _mode == CreateUpdateMode.Update)
             {
                 // ApiCreate does not run the success hook; only Add and Update do.
                 OnCreateUpdateSuccess(_mode, document);
@@ -307,7 +307,7 @@ namespace Dallanix.Logic
 
             // New documents go into the search index directly and only when the handler accepts
             // it; updates go through a message instead, and callers can turn that off.
-            if (_mode == CreateUpdateMode.Add || _mode == CreateUpdateMode.ApiCreate)
+            if (_mode == CreateUpdateMode.Create || _mode == CreateUpdateMode.ApiCreate)
             {
                 if (_documentESHandler.IsTakeEs())
                 {
@@ -333,7 +333,7 @@ namespace Dallanix.Logic
 
             if(document.Current.Gallery != null)
             {
-                if (mode == CreateUpdateMode.Add || mode == CreateUpdateMode.ApiCreate)
+                if (mode == CreateUpdateMode.Create || mode == CreateUpdateMode.ApiCreate)
                 {
                     if(document.Current.Gallery.Media != null)
                     {

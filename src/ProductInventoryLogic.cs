@@ -416,7 +416,7 @@ namespace Dallanix.Logic
 
             var type = _documentInventoryTypes[_docType];
             return source.ProductItems
-                .Where(item => item.Type == ProductTypes.Item && item.Id.HasValue)
+                .Where(item => item.Type == ProductTypes.Stock && item.Id.HasValue)
                 .Select(item => new MongoProductInventory
                 {
                     CompanyId = _currentProfile.Company.Id,

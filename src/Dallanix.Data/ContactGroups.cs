@@ -3,16 +3,18 @@ namespace Dallanix.Data
     public enum ContactGroups
     {
         None,
-        CORPORATE,
-        Corporation,
         Customer,
-        INDIVIDUAL,
-        Individual,
         Juristic,
         Others,
         Personal,
         Seller,
         Suppiler,
-        Supplier
+        Supplier,
+
+        // Other spellings the files use for the same values.
+        Corporation = Juristic,
+        CORPORATE = Juristic,
+        Individual = Personal,
+        INDIVIDUAL = Personal
     }
 }

@@ -6,7 +6,6 @@ namespace Dallanix.Data
         ALL,
         APPROVE,
         Accept,
-        Add,
         AddAttachment,
         AddModify,
         AddOnly,
@@ -15,17 +14,14 @@ namespace Dallanix.Data
         ApiCreate,
         Auto,
         CHANGESTATUS,
-        CREATE,
         CancelDocument,
         CancelRemove,
         Cancelled,
         Change,
         Create,
         CreateOrUpdate,
-        DELETE,
         DRAFT,
         Delete,
-        Edit,
         Full,
         FullUpdate,
         Import,
@@ -42,7 +38,6 @@ namespace Dallanix.Data
         Reject,
         Save,
         StockTake,
-        UPDATE,
         Update,
         UpdateOnly,
         UpdateWithAutomation,
@@ -52,8 +47,15 @@ namespace Dallanix.Data
         VALIDATED,
         Void,
         VoidWithHeldApprove,
-        create,
         insert,
-        update
+
+        // Other spellings the files use for the same values.
+        Add = Create,
+        CREATE = Create,
+        create = Create,
+        Edit = Update,
+        UPDATE = Update,
+        update = Update,
+        DELETE = Delete
     }
 }

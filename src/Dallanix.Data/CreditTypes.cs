@@ -2,20 +2,22 @@ namespace Dallanix.Data
 {
     public enum CreditTypes
     {
+        Credit,
         BankTransfer,
         BankTransferSME,
         Cash,
         CashOrBankingService,
         ChequeDue,
         ChequeIsNotDue,
-        Credit,
         CreditCard,
         CreditOver60Days,
         Days,
         DebitCard,
         Installment,
         NotCredit,
-        cash,
-        credit
+
+        // Other spellings the files use for the same values.
+        cash = Cash,
+        credit = Credit
     }
 }

@@ -18,7 +18,6 @@ namespace Dallanix.Data
         BillPayment,
         BillVouchure,
         BillingNote,
-        Bl,
         BlankCombineDocument,
         BrokenReceipt,
         CB,
@@ -137,7 +136,6 @@ namespace Dallanix.Data
         PurchasesHistoryPayment,
         PurchasesPayment,
         QUOTATION,
-        Qt,
         Quotation,
         QuotationPendingReceipt,
         QuotationRequest,
@@ -175,7 +173,6 @@ namespace Dallanix.Data
         UV,
         Unknown,
         VoidReceipt,
-        Wh,
         WithholdingTax,
         WithholdingTaxCertificate,
         WithholdingTaxPaymentVoucher,
@@ -190,6 +187,9 @@ namespace Dallanix.Data
         RE = Receipt,
         RECEIPT = Receipt,
         WT = WithholdingTax,
-        WithHoldingTax = WithholdingTax
+        WithHoldingTax = WithholdingTax,
+        Wh = WithholdingTax,
+        Qt = Quotation,
+        Bl = BillingNote
     }
 }

@@ -2,9 +2,9 @@ namespace Dallanix.Data
 {
     public enum FinancialTransactionType
     {
-        CREDIT,
         Credit,
-        DEBIT,
-        Debit
+        Debit,
+        CREDIT = Credit,
+        DEBIT = Debit
     }
 }

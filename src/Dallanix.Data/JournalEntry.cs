@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using MongoDB.Bson.Serialization.Attributes;
 
 namespace Dallanix.Data
 {
@@ -41,6 +42,7 @@ namespace Dallanix.Data
         public string VoidDescription { get; set; }
 
         public virtual Contact Contact { get; set; }
+        [BsonIgnore]
         public List<BookOfAccount> BookOfAccounts { get; set; }
     }
 }

@@ -12,15 +12,17 @@ namespace Dallanix.Data
         Inventory,
         InventoryItem,
         InventoryWithoutSerial,
-        Item,
         Material,
         Noninventory,
         OBSOLATE,
         Pack,
-        Product,
         Service,
-        Services,
         Stock,
-        service
+
+        // Other names the files use for the same kinds of product.
+        Item = Stock,
+        Product = Stock,
+        Services = Service,
+        service = Service
     }
 }

@@ -5,6 +5,6 @@ namespace Dallanix.Data
     /// </summary>
     public enum SystemCOA
     {
-        PettyCash = 111
+        PettyCash = 156
     }
 }

@@ -1,3 +1,5 @@
+using MongoDB.Bson.Serialization.Attributes;
+
 namespace Dallanix.Data
 {
     /// <summary>
@@ -11,6 +13,7 @@ namespace Dallanix.Data
         public long ChartOfAccountId { get; set; }
         public long? ChartOfAccountIdCredit { get; set; }
 
+        [BsonIgnore]
         public virtual ChartOfAccount ChartOfAccount { get; set; }
     }
 }

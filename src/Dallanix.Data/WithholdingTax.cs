@@ -6,7 +6,7 @@ using Dallanix.Data.Mongo;
 
 namespace Dallanix.Data
 {
-    public partial class WithholdingTax : IDocument, IBatchTaxFilingItem, IGLDocument
+    public partial class WithholdingTax : IDocument, IGLDocument
     {
         public long Id { get; set; }
         public long CompanyId { get; set; }

@@ -141,8 +141,8 @@ namespace Dallanix.Logic.GeneralLedger
         }
 
         /// <summary>
-        /// Returns false only if reading or converting a line value throws. The sums are computed
-        /// per entry but are not compared.
+        /// Returns false when an entry's debits and credits differ, or when reading or converting a
+        /// line value throws.
         /// </summary>
         public bool ValidateDebiCredit(IList<JournalEntry> journalEntrys)
         {
@@ -152,6 +152,10 @@ namespace Dallanix.Logic.GeneralLedger
                 {
                     var debit = sale.BookOfAccounts.Where(b => b.DebitCredit == FinancialTransactionType.DEBIT).Sum(b => Convert.ToDecimal(b.Value));
                     var credit = sale.BookOfAccounts.Where(b => b.DebitCredit == FinancialTransactionType.CREDIT).Sum(b => Convert.ToDecimal(b.Value));
+                    if (debit != credit)
+                    {
+                        return false;
+                    }
                 }
                 return true;
             }

@@ -558,8 +558,8 @@ namespace Dallanix.Logic.GeneralLedger
                                    Code = r.ChartOfAccount.Code,
                                    NameLocal = r.ChartOfAccount.Name,
                                    Value = value,
-                                   CreditValue = debitValue,
-                                   DebitValue = creditValue,
+                                   CreditValue = creditValue,
+                                   DebitValue = debitValue,
                                    Category = r.ChartOfAccount.Category,
                                    IsFolder = r.ChartOfAccount.IsControlAccount,
                                    ParentId = null,
@@ -1041,18 +1041,17 @@ namespace Dallanix.Logic.GeneralLedger
             creditValue = default;
             debitValue = default;
 
-            // For credit-normal categories, a Debit entry goes to creditValue, and for other
-            // categories a Credit entry goes to debitValue. These outputs feed the CreditValue2
-            // and DebitValue2 fields of the drill-down rows.
+            // A Debit entry goes to debitValue and a Credit entry to creditValue. These outputs
+            // feed the DebitValue2 and CreditValue2 fields of the drill-down rows.
             if (_creditCategories.Contains(chartOfAccountCategory))
             {
-                if (s.DebitCredit == FinancialTransactionType.Debit) creditValue = s.Value;
-                else debitValue = s.Value;
+                if (s.DebitCredit == FinancialTransactionType.Debit) debitValue = s.Value;
+                else creditValue = s.Value;
             }
             else
             {
-                if (s.DebitCredit == FinancialTransactionType.Credit) debitValue = s.Value;
-                else creditValue = s.Value;
+                if (s.DebitCredit == FinancialTransactionType.Credit) creditValue = s.Value;
+                else debitValue = s.Value;
             }
 
             // A negative amount is moved to the other side as a positive amount. The two checks

@@ -75,7 +75,7 @@ namespace Dallanix.Logic.Services
             // The period's length is counted from the day after one year before its end, so a leap
             // year gives 366 days.
             var lastPeriodBeginDate = endPeriod.AddYears(-1);
-            var lastPeriodEndDate = lastPeriodBeginDate.AddDays(1);
+            var lastPeriodEndDate = lastPeriodBeginDate.AddDays(1).Date;
             var daysInYear = (decimal)((int)(endPeriod - lastPeriodEndDate).TotalDays + 1);
 
             if (depreciationDetail.SellDate.HasValue && depreciationDetail.SellDate.Value < beginDate)

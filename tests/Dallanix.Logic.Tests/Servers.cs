@@ -45,6 +45,12 @@ namespace Dallanix.Logic.Tests
             }
             Environment.SetEnvironmentVariable("InvoicingEntities", "Data Source=" + DatabaseFile + ";Foreign Keys=True");
 
+            // The caches of company 1 from an earlier run would not match this run's new database.
+            using (var redis = StackExchange.Redis.ConnectionMultiplexer.Connect("127.0.0.1:6379,allowAdmin=true"))
+            {
+                redis.GetServer("127.0.0.1", 6379).FlushDatabase();
+            }
+
             _bootstrapper = new Bootstrapper();
             _bootstrapper.Initialise();
             // The company's chart of accounts comes from the code's own logic, as a new company's does.

@@ -63,12 +63,14 @@ namespace Dallanix.Data.Handlers
         }
 
         /// <summary>
-        /// Writes the lines back with the new status; a postedDate also becomes their PostedDate.
+        /// Writes the lines back with the new status and the journal entry as it now stands; a
+        /// postedDate also becomes their PostedDate.
         /// </summary>
         public void UpdateBookOfAccountStatus(JournalEntry journalEntry, List<BookOfAccount> bookOfAccounts, BookOfAccountStatus status, DateTime? postedDate = null)
         {
             foreach (var bookOfAccount in bookOfAccounts)
             {
+                bookOfAccount.JournalEntry = journalEntry;
                 bookOfAccount.BookOfAccountStatus = status;
                 if (postedDate.HasValue)
                 {

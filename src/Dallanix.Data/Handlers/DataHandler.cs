@@ -113,7 +113,6 @@ namespace Dallanix.Data.Handlers
             switch (mode)
             {
                 case CreateUpdateMode.Delete:
-                case CreateUpdateMode.DELETE:
                     var entry = _context.Entry(entity);
                     if (entry.State == EntityState.Detached)
                     {
@@ -121,12 +120,9 @@ namespace Dallanix.Data.Handlers
                     }
                     _context.Set<T>().Remove(entity);
                     break;
-                case CreateUpdateMode.Add:
                 case CreateUpdateMode.Added:
                 case CreateUpdateMode.AddOnly:
                 case CreateUpdateMode.Create:
-                case CreateUpdateMode.CREATE:
-                case CreateUpdateMode.create:
                 case CreateUpdateMode.Insert:
                 case CreateUpdateMode.insert:
                 case CreateUpdateMode.InsertAll:

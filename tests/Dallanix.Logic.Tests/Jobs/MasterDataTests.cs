@@ -1,8 +1,13 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using Dallanix.Data;
 using Core.Helpers;
 using Dallanix.Data.Models;
+using Dallanix.Data.Models.Mongo;
+using Dallanix.Logic.Exceptions;
 using Dallanix.Logic.Interfaces;
+using Dallanix.Logic.Models;
 using Xunit;
 
 namespace Dallanix.Logic.Tests.Jobs
@@ -33,6 +38,79 @@ namespace Dallanix.Logic.Tests.Jobs
                 var listed = contacts.FindBy(new SimpleQuery { CurrentPage = 1, PageSize = 50 }).Query;
 
                 Assert.Contains(listed, c => c.Id == created.Id && c.NameLocal == "Listed Customer" && c.CompanyId == 1);
+            }
+        }
+    
+
+        [Fact]
+        public void ACreatedProductIsFoundById()
+        {
+            using (var container = _servers.Request())
+            {
+                var products = container.Resolve<IProductService>();
+                var created = products.CreateUpdate(CreateUpdateMode.Add, new ProductList { Type = ProductTypes.Service, ProductCode = "SKU-FIND", Name = "Found service", UnitPrice = 250m }, null);
+
+                var found = products.FindResultBy(created.Id).List.Single();
+
+                Assert.Equal("SKU-FIND", found.Code);
+                Assert.Equal(250m, found.SellPrice);
+            }
+        }
+
+        [Fact]
+        public void AProductCodeInUseIsRefusedToAnotherProduct()
+        {
+            using (var container = _servers.Request())
+            {
+                var products = container.Resolve<IProductService>();
+                var first = products.CreateUpdate(CreateUpdateMode.Add, new ProductList { Type = ProductTypes.Service, ProductCode = "SKU-DUP", Name = "First" }, null);
+                var second = products.CreateUpdate(CreateUpdateMode.Add, new ProductList { Type = ProductTypes.Service, ProductCode = "SKU-DUP-2", Name = "Second" }, null);
+
+                Assert.Throws<FlowAdvanceException>(() => products.CreateUpdate(CreateUpdateMode.Add, new ProductList { Type = ProductTypes.Service, ProductCode = " SKU-DUP ", Name = "Again" }, null));
+                second.ProductCode = "SKU-DUP";
+                Assert.Throws<FlowAdvanceException>(() => products.CreateUpdate(CreateUpdateMode.Update, second, null));
+                first.Name = "First renamed";
+                Assert.Equal("First renamed", products.CreateUpdate(CreateUpdateMode.Update, first, null).Name);
+            }
+        }
+
+        [Fact]
+        public void TheExpenseCategoriesListTheCompanysAccounts()
+        {
+            using (var container = _servers.Request())
+            {
+                var categories = container.Resolve<IExpenseCategoryService>().GetBusinessCategoryView();
+
+                Assert.Contains(categories, c => c.SystemCode == 1012 && c.CategoryNameForeign == "Office equipment" && c.DebitCode == "12611" && c.CreditCode == "21100");
+            }
+        }
+
+        [Fact]
+        public void StockRemainingFollowsTheSalesOfAStockProduct()
+        {
+            using (var container = _servers.Request())
+            {
+                var products = container.Resolve<IProductService>();
+                var inventory = container.Resolve<IProductInventoryLogic>();
+                var product = products.CreateUpdate(CreateUpdateMode.Add, new ProductList { Type = ProductTypes.Stock, ProductCode = "SKU-STOCK", Name = "Stocked goods" }, null);
+                inventory.UpdateDeleteBroughtForward(CreateUpdateMode.Add, new StockCard { ProductId = product.Id, Date = new DateTime(2024, 1, 1), Quantity = 10, UnitPrice = 50 });
+
+                // A sale as an invoice's save passes it: the invoice's stock lines become SellOut rows.
+                var invoice = new Invoice { Id = 990001, DocumentSerial = "IV-STOCK", PublishedOn = new DateTime(2024, 2, 1) };
+                Func<decimal, MongoDocument> sale = quantity => new MongoDocument
+                {
+                    ProductItems = new List<ProductItem> { new ProductItem { Id = product.Id, Name = product.Name, Type = ProductTypes.Stock, Quantity = quantity, PricePerUnit = 80 } }
+                };
+                inventory.CreateUpdateProductInventory(CreateUpdateMode.Create, inventory.GetInventoryChange(CreateUpdateMode.Create, invoice, DocumentTypes.Invoice, null, sale(3)).ToArray());
+                Assert.Equal(7m, products.FindResultBy(product.Id).List.Single().RemainingStock);
+
+                // Saving the invoice again replaces its rows instead of adding to them.
+                inventory.CreateUpdateProductInventory(CreateUpdateMode.Update, inventory.GetInventoryChange(CreateUpdateMode.Update, invoice, DocumentTypes.Invoice, sale(3), sale(4)).ToArray());
+                Assert.Equal(6m, inventory.GetRemainingStock(product.Id).Single().Remaining);
+
+                // Taking out more than is left is refused for a product that may not be oversold.
+                Assert.Throws<FlowAdvanceException>(() => inventory.Adjust(new MongoProductInventory { ProductId = product.Id, Type = InventoryType.AdjustmentOut, Quantity = 7, PublishedOn = new DateTime(2024, 3, 1) }));
+                Assert.Equal(6m, inventory.GetRemainingStock(product.Id).Single().Remaining);
             }
         }
     }

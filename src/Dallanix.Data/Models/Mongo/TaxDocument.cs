@@ -8,7 +8,7 @@ namespace Dallanix.Data.Models.Mongo
     /// The Mongo body of a withholding tax certificate.
     /// </summary>
     [BsonIgnoreExtraElements]
-    public partial class TaxDocument : BaseMongoDocument
+    public partial class TaxDocument : MongoDocument
     {
         public string Income { get; set; }
         public List<TaxDocumentDetail> TaxDocumentDetails { get; set; }

@@ -1,7 +1,0 @@
-namespace Dallanix.Logic.GeneralLedger
-{
-    public enum MergeClause
-    {
-        And
-    }
-}

@@ -1,0 +1,208 @@
+using System;
+using System.Linq;
+using Core.Helpers;
+using Dallanix.Data;
+using Dallanix.Data.Model;
+using Dallanix.Data.Models;
+using Dallanix.Logic.Exceptions;
+using Dallanix.Logic.Logics;
+using Dallanix.Logic.Models;
+using Dallanix.Logic.Services;
+using Nancy.TinyIoc;
+using Xunit;
+
+namespace Dallanix.Logic.Tests.Jobs
+{
+    [Collection("servers")]
+    public class BankingTests
+    {
+        private readonly Servers _servers;
+
+        public BankingTests(Servers servers)
+        {
+            _servers = servers;
+        }
+
+        /// <summary>
+        /// Opens a bank account channel the way the banking screen does: under the folder of its
+        /// account type, with the next free code there.
+        /// </summary>
+        private static ChartOfAccountTreeResult OpenBankAccount(TinyIoCContainer container, string number)
+        {
+            var logic = container.Resolve<BankAccountLogic>();
+            var coa = new ChartOfAccount
+            {
+                BankAccount = new BankAccount { BankId = 1, AccountName = "Operating", AccountNumber = number, AccountType = (int)BankAccountType.Saving, Branch = "Silom" }
+            };
+            coa.ParentId = logic.FindCharOfAccountFolder(coa);
+            coa.Code = logic.GetAvailableChartOfAccountCode(coa.ParentId.Value);
+            return logic.CreateChartOfAccount(coa);
+        }
+
+        private static ChartOfAccountTreeResult OpenPettyCash(TinyIoCContainer container, string name)
+        {
+            var logic = container.Resolve<PettyCashLogic>();
+            var coa = new ChartOfAccount { PettyCash = new PettyCash { Name = name, CashHolderId = 1, CashLimit = 5000 } };
+            coa.ParentId = logic.FindCharOfAccountFolder(coa);
+            coa.Code = logic.GetAvailableChartOfAccountCode(coa.ParentId.Value);
+            return logic.CreateChartOfAccount(coa);
+        }
+
+        private static ChartOfAccountTreeResult OpenCheque(TinyIoCContainer container, long bankAccountId)
+        {
+            var logic = container.Resolve<ChequeLogic>();
+            var coa = new ChartOfAccount { Cheque = new Cheque { BankAccountId = bankAccountId } };
+            coa.ParentId = logic.FindCharOfAccountFolder(coa);
+            coa.Code = logic.GetAvailableChartOfAccountCode(coa.ParentId.Value);
+            return logic.CreateChartOfAccount(coa);
+        }
+
+        /// <summary>
+        /// Each call is one request, as the host makes it: a channel's creation ends its request's
+        /// database context.
+        /// </summary>
+        private T InRequest<T>(Func<TinyIoCContainer, T> call)
+        {
+            using (var container = _servers.Request())
+            {
+                return call(container);
+            }
+        }
+
+        private static string FolderCode(TinyIoCContainer container, ChartOfAccountId systemCode)
+        {
+            var folderId = container.Resolve<IDataHandler<SystemChartOfAccount>>()
+                .Find(c => c.CompanyId == 1 && c.SystemCode == (int)systemCode).ChartOfAccountId;
+            return container.Resolve<IDataHandler<ChartOfAccount>>().Find(c => c.Id == folderId).Code;
+        }
+
+        [Fact]
+        public void ABankAccountOpenedGetsItsLedgerAccountUnderTheBankFolderAndIsListed()
+        {
+            ChartOfAccountTreeResult node;
+            using (var container = _servers.Request())
+            {
+                node = OpenBankAccount(container, "111-2-33333-1");
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.StartsWith(FolderCode(container, ChartOfAccountId.SavingAccount) + ".", node.Code);
+                Assert.Equal("Kasikornbank 111-2-33333-1", node.NameForeign);
+                var listed = container.Resolve<BankingChannelsService>().FindResultBy(new SimpleQuery()).List;
+                Assert.Contains(listed, c => c.ChartOfAccountId == node.Id && c.BankingChannelType == BankingChannelType.BankAccount
+                    && ((BankAccountResult)c.Detail).AccountNumber == "111-2-33333-1" && ((BankAccountResult)c.Detail).Status == BankingChannelsStatus.WaitApprove);
+            }
+        }
+
+        [Fact]
+        public void APettyCashOpenedStartsEmptyUnderThePettyCashFolderAndIsListed()
+        {
+            ChartOfAccountTreeResult node;
+            using (var container = _servers.Request())
+            {
+                node = OpenPettyCash(container, "Front desk");
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.StartsWith(FolderCode(container, ChartOfAccountId.PettyCash) + ".", node.Code);
+                var listed = container.Resolve<PettyCashLogic>().GetPettyCashList();
+                Assert.Contains(listed, p => p.ChartOfAccountId == node.Id && p.Name == "Front desk" && p.RemainingBalance == 0 && p.Status == BankingChannelsStatus.Active);
+            }
+        }
+
+        [Fact]
+        public void ATransferBetweenTwoChannelsIsRecorded()
+        {
+            long from;
+            long to;
+            using (var container = _servers.Request())
+            {
+                from = OpenBankAccount(container, "222-0-00001-1").BankAccount.Id;
+            }
+            using (var container = _servers.Request())
+            {
+                to = OpenBankAccount(container, "222-0-00002-2").BankAccount.Id;
+            }
+            using (var container = _servers.Request())
+            {
+                var result = container.Resolve<TransferLogic>().Transfer(new BankTransferResult
+                {
+                    Amount = 1250,
+                    DocumentDate = DateTime.Today,
+                    MethodPayment = PaymentMethod.BankTransfer,
+                    FromBankingChannelId = from,
+                    ToBankingChannelId = (int)to,
+                    BankTransferType = BankTransferType.GetImpress
+                });
+
+                var stored = container.Resolve<IDataHandler<BankTransfer>>().Find(t => t.Id == result.Id);
+                Assert.Equal(BankTransferType.Transfer, stored.BankTransferType);
+                Assert.Equal(1, stored.CompanyId);
+                Assert.Equal(1250, stored.Amount);
+                Assert.Equal(from, stored.FromBankingChannelId);
+                Assert.Equal((int)to, stored.ToBankingChannelId);
+            }
+        }
+
+        [Fact]
+        public void AnAccountCodeOrABankAccountAlreadyTakenIsRefused()
+        {
+            var taken = InRequest(c => OpenBankAccount(c, "333-0-00001-1"));
+
+            var duplicate = Assert.Throws<Exception>(() => InRequest(c =>
+            {
+                var logic = c.Resolve<BankAccountLogic>();
+                var coa = new ChartOfAccount { Code = taken.Code, BankAccount = new BankAccount { BankId = 1, AccountNumber = "333-0-00002-2", AccountType = (int)BankAccountType.Saving } };
+                coa.ParentId = logic.FindCharOfAccountFolder(coa);
+                return logic.CreateChartOfAccount(coa);
+            }));
+            Assert.Equal("ERROR.COA_CODE_DUPLICATE", duplicate.Message);
+            Assert.DoesNotContain(InRequest(c => c.Resolve<BankAccountLogic>().GetBankList()), b => b.AccountNumber == "333-0-00002-2");
+            Assert.NotEqual(taken.Code, InRequest(c => OpenBankAccount(c, "333-0-00003-3")).Code);
+
+            InRequest(c => OpenCheque(c, taken.BankAccount.Id));
+            Assert.Throws<FlowAdvanceException>(() => InRequest(c => OpenCheque(c, taken.BankAccount.Id)));
+        }
+
+        [Fact]
+        public void AChannelInUseIsKeptAndAnUnusedOneIsRemoved()
+        {
+            var used = InRequest(c => OpenBankAccount(c, "444-0-00001-1"));
+            InRequest(c => OpenCheque(c, used.BankAccount.Id));
+            var unused = InRequest(c => OpenBankAccount(c, "444-0-00002-2"));
+            InRequest(c => c.Resolve<BankingChannelsService>().FindResultBy(new SimpleQuery()));
+
+            var refused = Assert.Throws<FlowAdvanceException>(() => InRequest(c => c.Resolve<BankAccountLogic>().RemoveChartOfAccount(used.Id)));
+            Assert.Equal((int)ExceptionCode.CoaAlreadyUsedInACheque, refused.Code);
+            Assert.True(InRequest(c => c.Resolve<BankAccountLogic>().RemoveChartOfAccount(unused.Id)));
+
+            var listed = InRequest(c => c.Resolve<BankingChannelsService>().FindResultBy(new SimpleQuery()).List);
+            Assert.Contains(listed, l => l.ChartOfAccountId == used.Id);
+            Assert.DoesNotContain(listed, l => l.ChartOfAccountId == unused.Id);
+            Assert.True(InRequest(c => c.Resolve<IDataHandler<ChartOfAccount>>().Find(a => a.Id == unused.Id).IsDelete));
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task AnActivatedBankAccountJoinsTheActivatedChannelsAlsoWhenServedFromTheCache()
+        {
+            var node = InRequest(c => OpenBankAccount(c, "555-0-00001-1"));
+            var typeFilter = new SimpleQuery { Filter = new System.Collections.Generic.List<FilterOptions>() };
+
+            using (var container = _servers.Request())
+            {
+                var before = await container.Resolve<BankingChannelsService>().GetBankingEachChannelsList(typeFilter);
+                Assert.DoesNotContain(before.BankAccounts, b => b.ChartOfAccountId == node.Id);
+            }
+            Assert.True(InRequest(c => c.Resolve<BankAccountLogic>().ChangeStatus(node.BankAccount.Id, BankingChannelsStatus.Activated)));
+
+            using (var container = _servers.Request())
+            {
+                var after = await container.Resolve<BankingChannelsService>().GetBankingEachChannelsList(typeFilter);
+                Assert.Contains(after.BankAccounts, b => b.ChartOfAccountId == node.Id);
+            }
+            InRequest(c => c.Resolve<BankingChannelsService>().FindResultBy(new SimpleQuery()));
+            var cached = InRequest(c => c.Resolve<BankingChannelsService>().FindResultBy(new SimpleQuery()).List);
+            Assert.Contains(cached, l => l.ChartOfAccountId == node.Id && ((BankAccountResult)l.Detail).Status == BankingChannelsStatus.Activated);
+        }
+    }
+}

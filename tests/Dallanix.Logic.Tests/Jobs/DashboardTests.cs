@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Dallanix.Data;
+using Dallanix.Data.Models;
+using Dallanix.Data.Models.DocumentModels;
+using Dallanix.Data.Models.Mongo;
+using Dallanix.Logic.Interfaces;
+using Dallanix.Logic.Logics.Charts;
+using Xunit;
+
+namespace Dallanix.Logic.Tests.Jobs
+{
+    [Collection("servers")]
+    public class DashboardTests
+    {
+        private readonly Servers _servers;
+
+        public DashboardTests(Servers servers)
+        {
+            _servers = servers;
+        }
+
+        private DocumentTotalMonthlyModel ThisMonth(FilterChart filter, bool isVat)
+        {
+            using (var container = _servers.Request())
+            {
+                return container.Resolve<IChartLogic>().GetChartData(filter, isVat)
+                    .Single(m => m.Year == DateTime.Today.Year && m.Month == DateTime.Today.Month);
+            }
+        }
+
+        [Fact]
+        public void AnInvoiceIssuedThisMonthAddsItsValueAndVatToTheMonthOnTheChart()
+        {
+            var before = ThisMonth(FilterChart.ThisYear, true);
+            using (var container = _servers.Request())
+            {
+                var customer = container.Resolve<IContactService>().CreateUpdate(CreateUpdateMode.Create, new Contact
+                {
+                    ContactType = ContactTypes.Customer,
+                    NameLocal = "Chart Customer",
+                    CompanyTaxId = "0105500000021"
+                }).Id;
+                var invoice = new DocumentModel<Invoice, MongoDocument>
+                {
+                    Current = new Invoice
+                    {
+                        ContactId = customer,
+                        PublishedOn = DateTime.Today,
+                        DocumentDate = DateTime.Today,
+                        DueDate = DateTime.Today.AddDays(30),
+                        SubTotal = 2000, TotalAfterDiscount = 2000, VatableAmount = 2000, VATValue = 140, Value = 2140
+                    },
+                    CurrentJson = new MongoDocument
+                    {
+                        ContactId = customer,
+                        PublishedOn = DateTime.Today,
+                        Total = 2140,
+                        VATRate = 7,
+                        ProductItems = new List<ProductItem> { new ProductItem { Name = "Audit", Quantity = 1, PricePerUnit = 2000, Total = 2000, VatRate = 7, IsVat = true } }
+                    }
+                };
+                Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<Invoice, MongoDocument>>>().CreateUpdate(CreateUpdateMode.Create, invoice));
+            }
+
+            var after = ThisMonth(FilterChart.ThisYear, true);
+            Assert.Equal(2140, after.TotalInvoice - before.TotalInvoice);
+            Assert.Equal(140, after.VatInvoice - before.VatInvoice);
+            Assert.Equal(0, ThisMonth(FilterChart.ThisYear, false).VatInvoice);
+        }
+
+        [Fact]
+        public void TheChartSpansWholeMonthsEndingWithThisOne()
+        {
+            using (var container = _servers.Request())
+            {
+                var chart = container.Resolve<IChartLogic>();
+                var thisMonth = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+
+                Assert.Equal(new[] { thisMonth }, chart.GetChartData(FilterChart.ThirtyDay, false).Select(m => new DateTime(m.Year, m.Month, 1)));
+                Assert.Equal(new[] { thisMonth.AddMonths(-2), thisMonth.AddMonths(-1), thisMonth },
+                    chart.GetChartData(FilterChart.NinetyDay, false).Select(m => new DateTime(m.Year, m.Month, 1)));
+                Assert.Equal(Enumerable.Range(1, 12), chart.GetChartData(FilterChart.ThisYear, false).Select(m => m.Month));
+            }
+        }
+    }
+}

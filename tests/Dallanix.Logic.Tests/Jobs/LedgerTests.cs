@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Core.Helpers;
+using Dallanix.Data;
+using Dallanix.Logic.GeneralLedger;
+using Dallanix.Logic.GeneralLedger.Logics;
+using Dallanix.Logic.GeneralLedger.Models;
+using Nancy.TinyIoc;
+using Xunit;
+
+namespace Dallanix.Logic.Tests.Jobs
+{
+    [Collection("servers")]
+    public class LedgerTests
+    {
+        private readonly Servers _servers;
+
+        public LedgerTests(Servers servers)
+        {
+            _servers = servers;
+        }
+
+        private static long Account(TinyIoCContainer container, string code)
+        {
+            return container.Resolve<ChartOfAccountLogic>().GetLeafNodes().Single(c => c.Code == code).Id;
+        }
+
+        /// <summary>
+        /// A journal voucher debiting cash on hand (11110) and crediting other revenue (43000),
+        /// created pending and then approved.
+        /// </summary>
+        private static JournalEntry Posted(TinyIoCContainer container, DateTime date, decimal amount)
+        {
+            var journals = container.Resolve<JournalEntryLogic>();
+            var entry = new JournalEntry
+            {
+                DocumentType = DocumentTypes.JournalVoucher,
+                DocumentDate = date,
+                Status = JournalEntryStatus.Pending,
+                Description = "Ledger test",
+                BookOfAccounts = new List<BookOfAccount>
+                {
+                    new BookOfAccount { RowNumber = 1, ChartOfAccountId = Account(container, "11110"), DebitCredit = FinancialTransactionType.Debit, Value = amount, Description = "debit" },
+                    new BookOfAccount { RowNumber = 2, ChartOfAccountId = Account(container, "43000"), DebitCredit = FinancialTransactionType.Credit, Value = amount, Description = "credit" }
+                }
+            };
+            Assert.True(journals.CreateUpdate(new List<JournalEntry> { entry }).Item1);
+            Assert.True(journals.Approve(entry.Id));
+            return entry;
+        }
+
+        private static IEnumerable<AccountingReportModel> Flatten(IEnumerable<AccountingReportModel> nodes)
+        {
+            return nodes.SelectMany(n => new[] { n }.Concat(Flatten(n.Children ?? new List<AccountingReportModel>())));
+        }
+
+        [Fact]
+        public void AnApprovedJournalEntryIsPostedToTheBookTheTrialBalanceAndTheProfitAndLoss()
+        {
+            var date = new DateTime(2017, 8, 14);
+            using (var container = _servers.Request())
+            {
+                var chart = container.Resolve<ChartOfAccountLogic>().GetGridData("en", new SimpleQuery { CurrentPage = 1, PageSize = 500, Filter = new List<FilterOptions>(), Range = DataRange.SpecificMonth, Year = 2017, Month = 8 }).List;
+                var cash = chart.Single(c => c.Code == "11110" && c.Category == ChartOfAccountCategory.Asset);
+                Assert.Contains(chart, c => c.Code == "43000" && c.Category == ChartOfAccountCategory.Revenue);
+
+                var entry = Posted(container, date, 1234.56m);
+
+                var ledger = container.Resolve<BookOfAccountLogic>().GetBookOfAccountTransactionList((int)cash.Id, "en", DataRange.CustomDate, date.AddDays(-1), date.AddDays(1), null, "", 1, 50);
+                Assert.Contains(ledger.List, l => l.JournalEntryId == entry.Id && l.DebitCredit == FinancialTransactionType.Debit && l.Value == 1234.56m && l.BookOfAccountStatus == BookOfAccountStatus.Approved);
+            }
+
+            using (var container = _servers.Request())
+            {
+                var trialBalance = container.Resolve<TrialBalanceLogic>().GetReport(FilterBy.Month, "2017-08");
+                Assert.Contains(trialBalance.Assets, a => a.Code == "11110" && a.DebitValue2 == 1234.56m && a.CreditValue2 == 0m);
+                Assert.Contains(trialBalance.Revenue, r => r.Code == "43000" && r.CreditValue2 == 1234.56m && r.DebitValue2 == 0m);
+
+                var profitAndLoss = container.Resolve<ProfitAndLossLogic>().GetReport(FilterBy.Month, "2017-08", 6);
+                Assert.Contains(Flatten(profitAndLoss.Revenue), r => r.Code == "43000" && r.Value == 1234.56m);
+            }
+        }
+
+        [Fact]
+        public void AVoidedEntryIsReversedAndLeavesTheTrialBalance()
+        {
+            var date = new DateTime(2017, 9, 5);
+            using (var container = _servers.Request())
+            {
+                var entry = Posted(container, date, 77.70m);
+                Assert.False(container.Resolve<JournalEntryLogic>().Approve(entry.Id));
+                Assert.True(container.Resolve<JournalEntryLogic>().VoidJournalEntry(entry.Id));
+
+                var cash = Account(container, "11110");
+                var lines = container.Resolve<BookOfAccountLogic>().GetBookOfAccountTransactionList((int)cash, "en", DataRange.CustomDate, date, date, null, "", 1, 50, true).List;
+                Assert.Contains(lines, l => l.JournalEntryId == entry.Id && l.DebitCredit == FinancialTransactionType.Debit && l.BookOfAccountStatus == BookOfAccountStatus.Void);
+                Assert.Contains(lines, l => l.JournalEntryId != entry.Id && l.DebitCredit == FinancialTransactionType.Credit && l.Value == 77.70m && l.BookOfAccountStatus == BookOfAccountStatus.Void);
+
+                var trialBalance = container.Resolve<TrialBalanceLogic>().GetReport(FilterBy.Month, "2017-09");
+                Assert.Contains(trialBalance.Assets, a => a.Code == "11110" && a.DebitValue2 == 0m && a.CreditValue2 == 0m);
+            }
+        }
+
+        [Fact]
+        public void TheFiscalPeriodFollowsThePeriodSetting()
+        {
+            using (var container = _servers.Request())
+            {
+                var periodSettings = container.Resolve<PeriodSettingLogic>();
+                try
+                {
+                    // A year ending on the last day of June; the company opened on 1 August 2017.
+                    Assert.True(periodSettings.CreateUpdate(new PeriodSetting { OpeningCompanyDate = new DateTime(2017, 8, 1), FisaclYearDayEnd = 0, FisaclYearMonthEnd = 6, FisaclYearEnd = 2018 }));
+                    var fiscalYears = container.Resolve<FiscalYearLogic>();
+                    var first = fiscalYears.GetFiscalYear(new DateTime(2018, 3, 1));
+                    Assert.Equal(new DateTime(2017, 8, 1), first.BeginPeriod);
+                    Assert.Equal(new DateTime(2018, 6, 30, 23, 59, 59), first.EndPeriod);
+                    var next = fiscalYears.GetFiscalYear(2019);
+                    Assert.Equal(new DateTime(2018, 7, 1), next.BeginPeriod);
+                    Assert.Equal(new DateTime(2019, 6, 30, 23, 59, 59), next.EndPeriod);
+
+                    Posted(container, new DateTime(2018, 6, 30), 55.5m);
+                    Posted(container, new DateTime(2018, 7, 1), 1000m);
+                    var profitAndLoss = container.Resolve<ProfitAndLossLogic>().GetReport(FilterBy.FiscalPeriod, "2019", 6);
+                    Assert.Contains(Flatten(profitAndLoss.Revenue), r => r.Code == "43000" && r.Value == 1000m);
+                }
+                finally
+                {
+                    // Back to calendar years for the other tests.
+                    periodSettings.CreateUpdate(new PeriodSetting { OpeningCompanyDate = new DateTime(2000, 1, 1), FisaclYearDayEnd = 0, FisaclYearMonthEnd = 12, FisaclYearEnd = 2018 });
+                }
+            }
+        }
+    }
+}

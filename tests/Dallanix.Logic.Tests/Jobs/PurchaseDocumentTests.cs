@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Core.Interface;
+using Dallanix.Data;
+using Dallanix.Data.Handlers.Documents;
+using Dallanix.Data.Interfaces.MongoDocument;
+using Dallanix.Data.Models;
+using Dallanix.Data.Models.DocumentModels;
+using Dallanix.Data.Models.Mongo;
+using Dallanix.Logic.Interfaces;
+using Dallanix.Logic.Models;
+using MongoDB.Bson;
+using MongoDB.Driver;
+using Xunit;
+
+namespace Dallanix.Logic.Tests.Jobs
+{
+    [Collection("servers")]
+    public class PurchaseDocumentTests
+    {
+        private readonly Servers _servers;
+
+        public PurchaseDocumentTests(Servers servers)
+        {
+            _servers = servers;
+        }
+
+        private long Supplier(string name, ContactGroups group)
+        {
+            using (var container = _servers.Request())
+            {
+                return container.Resolve<IContactService>().CreateUpdate(CreateUpdateMode.Create, new Contact
+                {
+                    ContactType = ContactTypes.Vendor,
+                    ContactGroup = group,
+                    NameLocal = name,
+                    CompanyTaxId = "0105500000011"
+                }).Id;
+            }
+        }
+
+        [Fact]
+        public void APurchaseOrderForASupplierIsListed()
+        {
+            var supplier = Supplier("PO Supplier", ContactGroups.Juristic);
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<IDocumentLogic<IDocumentModel<PurchaseOrder, MongoDocument>>>();
+                var order = new DocumentModel<PurchaseOrder, MongoDocument>
+                {
+                    Current = new PurchaseOrder(),
+                    CurrentJson = new MongoDocument { ContactId = supplier, PublishedOn = DateTime.Today, Total = 1070, ProductItems = new List<ProductItem>() }
+                };
+                Assert.True(logic.CreateUpdate(CreateUpdateMode.Create, order));
+
+                var listed = logic.FindResultBy(new DocumentQuery { CurrentPage = 1, PageSize = 50 }).List;
+
+                Assert.Contains(listed, d => d.RecordId == order.Current.Id && d.ContactId == supplier && d.Total == 1070);
+            }
+        }
+
+        [Fact]
+        public void AWithholdingTaxCertificateIsStoredWithItsTaxDocument()
+        {
+            var supplier = Supplier("WHT Supplier", ContactGroups.Personal);
+            long id;
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<IDocumentLogic<IDocumentModel<WithholdingTax, TaxDocument>>>();
+                var certificate = new DocumentModel<WithholdingTax, TaxDocument>
+                {
+                    Current = new WithholdingTax(),
+                    CurrentJson = new TaxDocument
+                    {
+                        ContactId = supplier,
+                        PublishedOn = DateTime.Today,
+                        Total = 1000,
+                        TotalTaxWithheld = 30,
+                        WithholdingTaxItems = new List<WithholdingTaxItem>
+                        {
+                            new WithholdingTaxItem { TaxAmount = 1000, TaxRate = 3, Withheld = 30, Total = 970 }
+                        }
+                    }
+                };
+                Assert.True(logic.CreateUpdate(CreateUpdateMode.Create, certificate));
+                id = certificate.Current.Id;
+            }
+
+            using (var container = _servers.Request())
+            {
+                var stored = container.Resolve<IDataHandler<WithholdingTax>>().Find(w => w.Id == id);
+                var body = container.Resolve<IMongoDataHandler<TaxDocument, IMongoDBContext>>().FindDocument(new ObjectId(stored.DocumentId));
+
+                Assert.Equal(supplier, stored.ContactId);
+                Assert.False(stored.IsDelete);
+                Assert.Equal(WithholdingTaxStatus.Invoiced, stored.Status);
+                Assert.Equal(30, body.TotalTaxWithheld);
+                Assert.Equal(970, body.WithholdingTaxItems.Single().Total);
+            }
+        }
+
+        private long Purchase(long supplier, decimal total)
+        {
+            using (var container = _servers.Request())
+            {
+                var purchase = new DocumentModel<Purchase, MongoDocument>
+                {
+                    Current = new Purchase { Status = PurchaseStatus.WaitingForPayment },
+                    CurrentJson = new MongoDocument { ContactId = supplier, PublishedOn = DateTime.Today, Total = total, ProductItems = new List<ProductItem>() }
+                };
+                container.Resolve<IDocumentLogic<IDocumentModel<Purchase, MongoDocument>>>().CreateUpdate(CreateUpdateMode.Create, purchase);
+                return purchase.Current.Id;
+            }
+        }
+
+        private bool PayInCash(long purchase, decimal collected, decimal withheld)
+        {
+            using (var container = _servers.Request())
+            {
+                return container.Resolve<IPayableDocumentService<Purchase>>().UpdateReceivePayment(new PaymentModel
+                {
+                    PaymentMethod = PaymentMethod.Cash,
+                    DateNow = DateTime.Now,
+                    AmountCollected = collected,
+                    AmountWithheld = withheld,
+                    WithholdingTax = withheld > 0 ? 3 : (decimal?)null
+                }, purchase);
+            }
+        }
+
+        [Fact]
+        public void APurchasePaidInCashIsPaid()
+        {
+            var purchase = Purchase(Supplier("Purchase Supplier", ContactGroups.Juristic), 535);
+
+            Assert.True(PayInCash(purchase, 535, 0));
+
+            using (var container = _servers.Request())
+            {
+                var stored = container.Resolve<IDataHandler<Purchase>>().Find(p => p.Id == purchase);
+                Assert.Equal(PurchaseStatus.Paid, stored.Status);
+                Assert.Equal(PaymentMethod.Cash, stored.MethodPayment);
+                Assert.Equal(535, stored.Collected);
+            }
+        }
+        /// <summary>
+        /// The lines of the system journal entries that the rules posted for a document, as
+        /// (system account code, debit or credit, value).
+        /// </summary>
+        private List<Tuple<int, FinancialTransactionType, decimal>> Postings(long documentId, DocumentTypes documentType)
+        {
+            using (var container = _servers.Request())
+            {
+                var entries = container.Resolve<IDataHandler<JournalEntry>>()
+                    .FindList(j => j.ReferenceId == documentId && j.ReferenceDocumentType == documentType && j.IsSystemDocument).Select(j => j.Id).ToList();
+                var systemCodes = container.Resolve<IDataHandler<SystemChartOfAccount>>().FindList(c => c.CompanyId == 1)
+                    .GroupBy(c => c.ChartOfAccountId).ToDictionary(g => g.Key, g => g.First().SystemCode);
+                return container.Resolve<IMongoDataHandler<BookOfAccount, IGLMongoDBContext>>()
+                    .FindDocument(Builders<BookOfAccount>.Filter.In(b => b.JournalEntryId, entries))
+                    .Select(b => Tuple.Create(systemCodes[b.ChartOfAccountId], b.DebitCredit, b.Value)).ToList();
+            }
+        }
+
+        [Fact]
+        public void TheTaxWithheldFromAPurchasePaymentIsCreditedByTheSuppliersGroup()
+        {
+            foreach (var group in new[] { Tuple.Create(ContactGroups.Juristic, 121), Tuple.Create(ContactGroups.Personal, 122) })
+            {
+                var purchase = Purchase(Supplier("Withheld " + group.Item1, group.Item1), 1000);
+
+                Assert.True(PayInCash(purchase, 970, 30));
+
+                using (var container = _servers.Request())
+                {
+                    var stored = container.Resolve<IDataHandler<Purchase>>().Find(p => p.Id == purchase);
+                    Assert.Equal(30, stored.PaymentWithHeld);
+                    Assert.Equal(3, stored.Tax);
+                }
+                var lines = Postings(purchase, DocumentTypes.Purchase);
+                Assert.Contains(Tuple.Create(group.Item2, FinancialTransactionType.Credit, 30m), lines);
+                Assert.Contains(Tuple.Create(100, FinancialTransactionType.Credit, 970m), lines);
+            }
+        }
+
+        [Fact]
+        public void APurchaseIsNotPaidByAnUnsupportedMethodNorPaidTwice()
+        {
+            var purchase = Purchase(Supplier("Refused Supplier", ContactGroups.Juristic), 200);
+
+            using (var container = _servers.Request())
+            {
+                var payable = container.Resolve<IPayableDocumentService<Purchase>>();
+                var cheque = Assert.Throws<Exception>(() => payable.UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.Cheque, DateNow = DateTime.Now, AmountCollected = 200 }, purchase));
+                Assert.Equal("Payment not support.", cheque.Message);
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.Equal(PurchaseStatus.WaitingForPayment, container.Resolve<IDataHandler<Purchase>>().Find(p => p.Id == purchase).Status);
+            }
+
+            Assert.True(PayInCash(purchase, 200, 0));
+            var again = Assert.Throws<Exception>(() => PayInCash(purchase, 200, 0));
+            Assert.Equal("This document status is unable to do payment.", again.Message);
+        }
+    }
+}
