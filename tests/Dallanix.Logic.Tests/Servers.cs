@@ -63,22 +63,19 @@ namespace Dallanix.Logic.Tests
         private readonly Bootstrapper _bootstrapper;
 
         /// <summary>
-        /// The container of one request by the example's owner (user 1) in the example company (1), as
-        /// Nancy builds it.
+        /// The container of one request in the example company (1) by the named user (by default the
+        /// example's owner, user 1), as Nancy builds it.
         /// </summary>
-        public TinyIoCContainer Request()
+        public TinyIoCContainer Request(string userName = "owner@example.com")
         {
-            var context = new NancyContext { CurrentUser = new Owner() };
+            var context = new NancyContext { CurrentUser = new User { UserName = userName } };
             context.Request.Headers["CompanyId"] = "1";
             return _bootstrapper.GetRequestContainer(context);
         }
 
-        private class Owner : IUserIdentity
+        private class User : IUserIdentity
         {
-            public string UserName
-            {
-                get { return "owner@example.com"; }
-            }
+            public string UserName { get; set; }
 
             public System.Collections.Generic.IEnumerable<string> Claims
             {
