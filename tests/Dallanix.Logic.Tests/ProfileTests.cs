@@ -30,7 +30,7 @@ namespace Dallanix.Logic.Tests
                 container.Resolve<IDataHandler<User>>().Save(CreateUpdateMode.Create, new[] { user });
                 container.Resolve<IDataHandler<CompanyUser>>().Save(CreateUpdateMode.Create, new[]
                 {
-                    new CompanyUser { CompanyId = 1, UserId = user.Id, Permission = new string(permission), PackageId = 1, PackageStatus = PackageStatus.PAID }
+                    new CompanyUser { CompanyId = 1, UserId = user.Id, Permission = new string(permission), PackageId = 1, PackageStatus = PackageStatus.WAIT_CONFIRMED }
                 });
             }
             long ownersQuotation;
