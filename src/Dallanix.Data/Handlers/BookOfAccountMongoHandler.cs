@@ -41,7 +41,9 @@ namespace Dallanix.Data.Handlers
 
         public bool SaveBookOfAccount(params BookOfAccount[] bookOfAccounts)
         {
-            return SaveDocument(bookOfAccounts).Count() == bookOfAccounts.Length;
+            var saved = SaveDocument(bookOfAccounts).Count() == bookOfAccounts.Length;
+            ReBalance(bookOfAccounts);
+            return saved;
         }
 
         /// <summary>
@@ -58,8 +60,10 @@ namespace Dallanix.Data.Handlers
         /// </summary>
         public void UpdateBookOfAccount(long companyId, long journalEntryId, params BookOfAccount[] bookOfAccounts)
         {
+            var replaced = FindBookOfAccount(companyId, journalEntryId);
             GetCollection().DeleteMany(OfJournalEntries(companyId, new[] { journalEntryId }));
             SaveDocument(bookOfAccounts);
+            ReBalance(replaced.Concat(bookOfAccounts));
         }
 
         /// <summary>
@@ -68,6 +72,7 @@ namespace Dallanix.Data.Handlers
         /// </summary>
         public void UpdateBookOfAccountStatus(JournalEntry journalEntry, List<BookOfAccount> bookOfAccounts, BookOfAccountStatus status, DateTime? postedDate = null)
         {
+            var before = bookOfAccounts.Select(b => new BookOfAccount { CompanyId = b.CompanyId, ChartOfAccountId = b.ChartOfAccountId, PostedDate = b.PostedDate }).ToList();
             foreach (var bookOfAccount in bookOfAccounts)
             {
                 bookOfAccount.JournalEntry = journalEntry;
@@ -79,6 +84,7 @@ namespace Dallanix.Data.Handlers
                 bookOfAccount.ModifiedOn = DateTime.Now;
                 ReplaceDocument(bookOfAccount.Id, bookOfAccount);
             }
+            ReBalance(before.Concat(bookOfAccounts));
         }
 
         public void ResetStatus(JournalEntry journalEntry, List<BookOfAccount> bookOfAccounts, BookOfAccountStatus status)
@@ -90,11 +96,68 @@ namespace Dallanix.Data.Handlers
         {
             var update = Builders<BookOfAccount>.Update.Set(b => b.BookOfAccountStatus, BookOfAccountStatus.Void).Set(b => b.ModifiedOn, DateTime.Now);
             GetCollection().UpdateMany(OfJournalEntries(companyId, new[] { journalEntryId }), update);
+            ReBalance(FindBookOfAccount(companyId, journalEntryId));
         }
 
         public void DeleteBookOfAccount(long companyId, params long[] journalEntryId)
         {
+            var deleted = FindBookOfAccount(companyId, journalEntryId);
             GetCollection().DeleteMany(OfJournalEntries(companyId, journalEntryId));
+            ReBalance(deleted);
+        }
+
+        /// <summary>
+        /// Rewrites the running Balance of the accounts of the changed lines, from the earliest
+        /// posted date among them on, by the rule of ReBalanceLogic: the approved and voided lines
+        /// of an account in posting order (posted date, approval time, journal entry, row), each
+        /// adding its value on the account's own side (debit for asset and expense accounts,
+        /// credit for all others) and subtracting it on the other side, carried on from the
+        /// balance of the last line posted before that date.
+        /// </summary>
+        private void ReBalance(IEnumerable<BookOfAccount> changed)
+        {
+            var accounts = changed.Where(b => b.PostedDate.HasValue)
+                .GroupBy(b => new { b.CompanyId, b.ChartOfAccountId })
+                .Select(g => new { g.Key.CompanyId, g.Key.ChartOfAccountId, From = g.Min(b => b.PostedDate.Value) })
+                .ToList();
+            if (accounts.Count == 0)
+            {
+                return;
+            }
+            var ids = accounts.Select(a => a.ChartOfAccountId).Distinct().ToList();
+            List<ChartOfAccount> charts;
+            using (var context = new InvoicingEntities())
+            {
+                charts = context.ChartOfAccount.Where(c => ids.Contains(c.Id) && c.IsDelete == false && c.IsFolder == false).ToList();
+            }
+            var filter = Builders<BookOfAccount>.Filter;
+            foreach (var account in accounts)
+            {
+                var chart = charts.FirstOrDefault(c => c.Id == account.ChartOfAccountId && c.CompanyId == account.CompanyId);
+                if (chart == null)
+                {
+                    continue;
+                }
+                var debitSide = chart.Category == ChartOfAccountCategory.Asset || chart.Category == ChartOfAccountCategory.Expense;
+                var lines = filter.Eq(b => b.CompanyId, account.CompanyId)
+                    & filter.Eq(b => b.ChartOfAccountId, account.ChartOfAccountId)
+                    & filter.Gte(b => b.BookOfAccountStatus, BookOfAccountStatus.Posted);
+                var previous = GetCollection().Find(lines & filter.Lt(b => b.PostedDate, account.From))
+                    .SortByDescending(b => b.PostedDate).ThenByDescending(b => b.ApprovedOn).ThenByDescending(b => b.JournalEntryId).ThenByDescending(b => b.RowNumber)
+                    .Limit(1).FirstOrDefault();
+                var balance = previous == null ? 0m : previous.Balance;
+                var following = GetCollection().Find(lines & filter.Gte(b => b.PostedDate, account.From)).ToList()
+                    .OrderBy(b => b.PostedDate).ThenBy(b => b.ApprovedOn).ThenBy(b => b.JournalEntryId).ThenBy(b => b.RowNumber);
+                foreach (var line in following)
+                {
+                    var value = Math.Round(line.Value, 2, MidpointRounding.AwayFromZero);
+                    balance = Math.Round(balance, 2, MidpointRounding.AwayFromZero) + ((line.DebitCredit == FinancialTransactionType.Debit) == debitSide ? value : -value);
+                    if (balance != Math.Round(line.Balance, 2, MidpointRounding.AwayFromZero))
+                    {
+                        GetCollection().UpdateOne(filter.Eq(b => b.Id, line.Id), Builders<BookOfAccount>.Update.Set(b => b.Balance, balance));
+                    }
+                }
+            }
         }
 
         /// <summary>

@@ -27,10 +27,10 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         /// <summary>
-        /// A journal voucher debiting cash on hand (11110) and crediting other revenue (43000),
-        /// created pending and then approved.
+        /// A journal voucher debiting cash on hand (11110) and crediting other revenue (43000, or
+        /// the given account), created pending and then approved.
         /// </summary>
-        private static JournalEntry Posted(TinyIoCContainer container, DateTime date, decimal amount)
+        private static JournalEntry Posted(TinyIoCContainer container, DateTime date, decimal amount, string credit = "43000")
         {
             var journals = container.Resolve<JournalEntryLogic>();
             var entry = new JournalEntry
@@ -42,7 +42,7 @@ namespace Dallanix.Logic.Tests.Jobs
                 BookOfAccounts = new List<BookOfAccount>
                 {
                     new BookOfAccount { RowNumber = 1, ChartOfAccountId = Account(container, "11110"), DebitCredit = FinancialTransactionType.Debit, Value = amount, Description = "debit" },
-                    new BookOfAccount { RowNumber = 2, ChartOfAccountId = Account(container, "43000"), DebitCredit = FinancialTransactionType.Credit, Value = amount, Description = "credit" }
+                    new BookOfAccount { RowNumber = 2, ChartOfAccountId = Account(container, credit), DebitCredit = FinancialTransactionType.Credit, Value = amount, Description = "credit" }
                 }
             };
             Assert.True(journals.CreateUpdate(new List<JournalEntry> { entry }).Item1);
@@ -79,6 +79,25 @@ namespace Dallanix.Logic.Tests.Jobs
 
                 var profitAndLoss = container.Resolve<ProfitAndLossLogic>().GetReport(FilterBy.Month, "2017-08", 6);
                 Assert.Contains(Flatten(profitAndLoss.Revenue), r => r.Code == "43000" && r.Value == 1234.56m);
+            }
+        }
+
+        [Fact]
+        public void APostedEntryMovesTheBalanceSheetAtTheMonthEnd()
+        {
+            using (var container = _servers.Request())
+            {
+                // Cash on hand and deposits received, as of 30 November 2017.
+                Func<decimal[]> balances = () =>
+                {
+                    var sheet = container.Resolve<BalanceSheetLogic>().GetReport(FilterBy.Month, "2017-11", 6);
+                    return new[] { Flatten(sheet.Assets).Single(a => a.Code == "11110").Value, Flatten(sheet.Liabilities).Single(l => l.Code == "21500").Value };
+                };
+                var before = balances();
+
+                Posted(container, new DateTime(2017, 11, 20), 300.25m, "21500");
+
+                Assert.Equal(new[] { before[0] + 300.25m, before[1] + 300.25m }, balances());
             }
         }
 
