@@ -68,7 +68,6 @@ namespace Dallanix.Data
         EXPENSE,
         ElectricVoucherPayment,
         ElectricVoucherReceipt,
-        Ex,
         Expense,
         ExpenseCancel,
         ExpenseJournal,
@@ -190,6 +189,7 @@ namespace Dallanix.Data
         WithHoldingTax = WithholdingTax,
         Wh = WithholdingTax,
         Qt = Quotation,
-        Bl = BillingNote
+        Bl = BillingNote,
+        Ex = Expense
     }
 }

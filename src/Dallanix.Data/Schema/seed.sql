@@ -148,7 +148,8 @@ INSERT INTO "ChartOfAccountTemplate" ("Code", "NameLocal", "NameForeign", "Categ
 -- system chart of accounts above (FindSharedCategories groups them under 1007, 1046, 1011, 1020,
 -- 1023 and 1033).
 INSERT INTO "ExpenseCategory" ("Name", "NameForeign", "SystemCode", "ChartOfAccountId", "DepreciationChartOfAccountId", "AccumulatedDepreciationChartOfAccountId", "TaxLife", "DepreciableAsset", "IsShare", "IsGLSystem", "IsDelete") VALUES
-('สินค้า วัตถุดิบ และบรรจุภัณฑ์', 'Goods, materials and packaging', 1007, NULL, NULL, NULL, NULL, NULL, 1, 1, 0),
+('GoodsMaterialsPackaging', 'Goods, materials and packaging', 1007, NULL, NULL, NULL, NULL, NULL, 1, 1, 0),
+('NoGroup', 'No group', NULL, NULL, NULL, NULL, NULL, NULL, 1, 0, 0),
 ('ต้นทุนขาย', 'Cost of goods sold', 1008, NULL, NULL, NULL, NULL, NULL, 1, 1, 0),
 ('ซื้อสินค้า', 'Purchases of goods', 1009, NULL, NULL, NULL, NULL, NULL, 1, 1, 0),
 ('วัสดุสิ้นเปลืองและบรรจุภัณฑ์', 'Supplies and packaging', 1010, NULL, NULL, NULL, NULL, NULL, 1, 1, 0),
