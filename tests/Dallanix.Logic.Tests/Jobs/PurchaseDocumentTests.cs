@@ -61,6 +61,26 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void AnExpenseIsFiledUnderTheSharedNoGroupCategoryAndListed()
+        {
+            var supplier = Supplier("Expense Supplier", ContactGroups.Juristic);
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<IExpenseLogic>() as IDocumentLogic<IDocumentModel<ExpenseList, MongoDocument>>;
+                var expense = new DocumentModel<ExpenseList, MongoDocument>
+                {
+                    Current = new ExpenseList(),
+                    CurrentJson = new MongoDocument { ContactId = supplier, PublishedOn = DateTime.Today, Total = 535, ProductItems = new List<ProductItem>() }
+                };
+                Assert.True(logic.CreateUpdate(CreateUpdateMode.Create, expense));
+
+                var noGroup = container.Resolve<IDataHandler<ExpenseCategory>>().Find(c => c.Name == "NoGroup" && c.IsShare);
+                Assert.Equal(noGroup.Id, expense.Current.ExpenseCategoryId);
+                Assert.Contains(logic.FindResultBy(new DocumentQuery { CurrentPage = 1, PageSize = 50 }).List, d => d.RecordId == expense.Current.Id);
+            }
+        }
+
+        [Fact]
         public void AWithholdingTaxCertificateIsStoredWithItsTaxDocument()
         {
             var supplier = Supplier("WHT Supplier", ContactGroups.Personal);
