@@ -102,6 +102,28 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void AnUnbalancedEntryIsRefused()
+        {
+            using (var container = _servers.Request())
+            {
+                var entry = new JournalEntry
+                {
+                    DocumentType = DocumentTypes.JournalVoucher,
+                    DocumentDate = new DateTime(2017, 3, 1),
+                    Status = JournalEntryStatus.Pending,
+                    BookOfAccounts = new List<BookOfAccount>
+                    {
+                        new BookOfAccount { RowNumber = 1, ChartOfAccountId = Account(container, "11110"), DebitCredit = FinancialTransactionType.Debit, Value = 100, Description = "debit" },
+                        new BookOfAccount { RowNumber = 2, ChartOfAccountId = Account(container, "43000"), DebitCredit = FinancialTransactionType.Credit, Value = 90, Description = "credit" }
+                    }
+                };
+
+                Assert.ThrowsAny<Exception>(() => container.Resolve<JournalEntryLogic>().CreateJournalEntry(new List<JournalEntry> { entry }));
+                Assert.Equal(0, entry.Id);
+            }
+        }
+
+        [Fact]
         public void AVoidedEntryIsReversedAndLeavesTheTrialBalance()
         {
             var date = new DateTime(2017, 9, 5);
