@@ -46,9 +46,10 @@ namespace Dallanix.Logic.Tests
             Environment.SetEnvironmentVariable("InvoicingEntities", "Data Source=" + DatabaseFile + ";Foreign Keys=True");
 
             // The caches of company 1 from an earlier run would not match this run's new database.
-            using (var redis = StackExchange.Redis.ConnectionMultiplexer.Connect("127.0.0.1:6379,allowAdmin=true"))
+            var endpoint = Core.Util.ConfigurationManager.GetAppSetting("RedisConnection");
+            using (var redis = StackExchange.Redis.ConnectionMultiplexer.Connect(endpoint + ",allowAdmin=true"))
             {
-                redis.GetServer("127.0.0.1", 6379).FlushDatabase();
+                redis.GetServer(endpoint).FlushDatabase();
             }
 
             _bootstrapper = new Bootstrapper();
