@@ -40,6 +40,12 @@ namespace Dallanix.Data
                     return "PU";
                 case DocumentTypes.WithholdingTax:
                     return "WT";
+                case DocumentTypes.ReceivableInvoice:
+                    return "RI";
+                case DocumentTypes.CreditNote:
+                    return "CN";
+                case DocumentTypes.DebitNote:
+                    return "DN";
                 case DocumentTypes.Expense:
                 case DocumentTypes.ExpenseList:
                 case DocumentTypes.EXP:
