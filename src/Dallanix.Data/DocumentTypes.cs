@@ -5,7 +5,6 @@ namespace Dallanix.Data
         ADJ,
         Adjust,
         BANK_TRANSFER,
-        BILLINGNOTE,
         BILLING_NOTE,
         BLC,
         BP,
@@ -86,7 +85,6 @@ namespace Dallanix.Data
         GoodsIssued,
         GoodsReceived,
         GoodsReceivedNote,
-        INVOICE,
         INVOICE2,
         INVOICE2RECEIVE,
         IO,
@@ -190,6 +188,8 @@ namespace Dallanix.Data
         Wh = WithholdingTax,
         Qt = Quotation,
         Bl = BillingNote,
-        Ex = Expense
+        Ex = Expense,
+        INVOICE = Invoice,
+        BILLINGNOTE = BillingNote
     }
 }
