@@ -100,7 +100,8 @@ namespace Dallanix.Logic.Tests.Jobs
         {
             var contactId = CreateCustomer("Invoice Customer");
             var invoice = Model(new Invoice { Status = InvoiceStatus.WaitingForPayment }, contactId, "Delivery");
-            invoice.CurrentJson.CreditType = CreditTypes.Credit;
+            // Paid on the invoice, not on credit (a credit invoice is paid through a receipt made from it).
+            invoice.CurrentJson.CreditType = CreditTypes.CashOrBankingService;
             using (var container = _servers.Request())
             {
                 Assert.True(container.Resolve<InvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, invoice));
@@ -124,14 +125,15 @@ namespace Dallanix.Logic.Tests.Jobs
                 var book = (Dallanix.Data.Handlers.BookOfAccountMongoHandler)container.Resolve<Dallanix.Data.Interfaces.IBookOfAccountMongoHandler>();
                 var sale = entries.Single(j => j.DocumentDate == Day);
                 var payment = entries.Single(j => j.DocumentDate == Day.AddDays(3));
-                Assert.Equal(new[] { "Credit 210", "Credit 3000", "Debit 3210" }, Lines(book, sale));
-                Assert.Equal(new[] { "Credit 3210", "Debit 3210" }, Lines(book, payment));
+                // The payment clears the debtor the sale booked (11810), with no rounding line.
+                Assert.Equal(new[] { "Credit 210 21200", "Credit 3000 42100", "Debit 3210 11810" }, Lines(book, sale));
+                Assert.Equal(new[] { "Credit 3210 11810", "Debit 3210 11100" }, Lines(book, payment));
             }
         }
 
         private static string[] Lines(Dallanix.Data.Handlers.BookOfAccountMongoHandler book, JournalEntry entry)
         {
-            return book.FindBookOfAccount(1, entry.Id).Select(l => l.DebitCredit + " " + l.Value.ToString("0.##")).OrderBy(l => l).ToArray();
+            return book.FindBookOfAccount(1, entry.Id).Select(l => l.DebitCredit + " " + l.Value.ToString("0.##") + " " + l.ChartOfAccount.Code).OrderBy(l => l).ToArray();
         }
     }
 }
