@@ -3,8 +3,10 @@
 -- new company starts on (30 days, not yet paid).
 INSERT INTO "User" ("Id", "UserName", "Email", "Firstname", "Lastname", "IsActive")
 VALUES (1, 'owner@example.com', 'owner@example.com', 'Malee', 'Suksan', 1);
-INSERT INTO "Company" ("Id", "NameLocal", "NameForeign", "CompanyTaxId", "CompanyType", "VATRate", "IsVat", "IsActive")
-VALUES (1, 'บริษัท ตัวอย่าง จำกัด', 'Example Co., Ltd.', '0105500000001', 1, 7, 1, 1);
+-- A company signed up on this service keeps its own books (IsAdvance); only a company restored to the
+-- old product is not advance (MigrateHelper.RestoreData). Products take their sales and cost accounts from it.
+INSERT INTO "Company" ("Id", "NameLocal", "NameForeign", "CompanyTaxId", "CompanyType", "VATRate", "IsVat", "IsActive", "IsAdvance")
+VALUES (1, 'บริษัท ตัวอย่าง จำกัด', 'Example Co., Ltd.', '0105500000001', 1, 7, 1, 1, 1);
 INSERT INTO "CompanyPreferences" ("CompanyId") VALUES (1);
 INSERT INTO "PackageList" ("Id", "PackageName", "Configuration") VALUES (1, 'FreeTrial', '{}');
 -- PackageStatus 4 is WAIT_CONFIRMED.
