@@ -104,9 +104,8 @@ namespace Dallanix.Data.Handlers
         }
 
         /// <summary>
-        /// Delete modes remove the row; add modes insert it; AddOrUpdate, CreateOrUpdate and Auto
-        /// insert an entity whose key is not set yet and update any other; every other mode
-        /// updates.
+        /// Delete modes remove the row; add modes insert it; every other mode inserts an entity
+        /// whose key is not set yet and updates any other.
         /// </summary>
         protected void SetState(CreateUpdateMode mode, T entity)
         {
@@ -132,14 +131,7 @@ namespace Dallanix.Data.Handlers
                 case CreateUpdateMode.AddOrUpdate:
                 case CreateUpdateMode.CreateOrUpdate:
                 case CreateUpdateMode.Auto:
-                    if (_context.Entry(entity).State == EntityState.Detached && !HasKey(entity))
-                    {
-                        _context.Set<T>().Add(entity);
-                    }
-                    else
-                    {
-                        SetModified(entity);
-                    }
+                    SetModified(entity);
                     break;
                 default:
                     SetModified(entity);
@@ -150,7 +142,11 @@ namespace Dallanix.Data.Handlers
         private void SetModified(T entity)
         {
             var entry = _context.Entry(entity);
-            if (entry.State != EntityState.Added)
+            if (entry.State == EntityState.Detached && !HasKey(entity))
+            {
+                _context.Set<T>().Add(entity);
+            }
+            else if (entry.State != EntityState.Added)
             {
                 entry.State = EntityState.Modified;
             }
