@@ -5,7 +5,6 @@ namespace Dallanix.Data
         ADJ,
         Adjust,
         BANK_TRANSFER,
-        BILLING_NOTE,
         BLC,
         BP,
         BQ,
@@ -55,7 +54,6 @@ namespace Dallanix.Data
         Depreciation,
         DepreciationJournal,
         DirectExpense,
-        Dn,
         DownPayment,
         DraftSendBillVouchure,
         DraftSendElectricVoucherPayment,
@@ -190,6 +188,8 @@ namespace Dallanix.Data
         Bl = BillingNote,
         Ex = Expense,
         INVOICE = Invoice,
-        BILLINGNOTE = BillingNote
+        BILLINGNOTE = BillingNote,
+        BILLING_NOTE = BillingNote,
+        Dn = BillingNote
     }
 }
