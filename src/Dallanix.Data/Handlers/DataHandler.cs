@@ -145,8 +145,21 @@ namespace Dallanix.Data.Handlers
             if (entry.State == EntityState.Detached && !HasKey(entity))
             {
                 _context.Set<T>().Add(entity);
+                return;
             }
-            else if (entry.State != EntityState.Added)
+            if (entry.State == EntityState.Detached)
+            {
+                // A copy of the row loaded earlier takes the values of the one saved, which stays
+                // apart with whatever it holds (a caller's body and its related rows).
+                var keys = KeyValues(entity);
+                var tracked = _context.Set<T>().Local.FirstOrDefault(t => KeyValues(t).SequenceEqual(keys));
+                if (tracked != null)
+                {
+                    entry = _context.Entry(tracked);
+                    entry.CurrentValues.SetValues(entity);
+                }
+            }
+            if (entry.State != EntityState.Added)
             {
                 entry.State = EntityState.Modified;
             }
@@ -154,17 +167,26 @@ namespace Dallanix.Data.Handlers
 
         private bool HasKey(T entity)
         {
-            var objectContext = ((IObjectContextAdapter)_context).ObjectContext;
-            var keyNames = objectContext.CreateObjectSet<T>().EntitySet.ElementType.KeyMembers.Select(k => k.Name);
-            foreach (var name in keyNames)
+            foreach (var value in KeyValues(entity))
             {
-                var value = typeof(T).GetProperty(name).GetValue(entity);
                 if (value == null || (value.GetType().IsValueType && value.Equals(Activator.CreateInstance(value.GetType()))))
                 {
                     return false;
                 }
             }
             return true;
+        }
+
+        private string[] _keyNames;
+
+        private object[] KeyValues(T entity)
+        {
+            if (_keyNames == null)
+            {
+                var objectContext = ((IObjectContextAdapter)_context).ObjectContext;
+                _keyNames = objectContext.CreateObjectSet<T>().EntitySet.ElementType.KeyMembers.Select(k => k.Name).ToArray();
+            }
+            return _keyNames.Select(name => typeof(T).GetProperty(name).GetValue(entity)).ToArray();
         }
 
         private static IQueryable<T> Include(IQueryable<T> query, Expression<Func<T, object>>[] navigationProperties)

@@ -3,9 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Core.Interface;
 using Dallanix.Data;
+using Dallanix.Data.Model;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Interfaces;
+using Dallanix.Logic.Logics;
+using Dallanix.Logic.Models;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Dallanix.Logic.Tests.Jobs
@@ -110,6 +114,37 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Equal(invoices.Select(i => i.Current.Id).OrderBy(id => id), links.Select(r => r.ReferenceId).OrderBy(id => id));
                 var ids = invoices.Select(i => i.Current.Id).ToList();
                 Assert.All(container.Resolve<IDataHandler<Invoice>>().FindList(i => ids.Contains(i.Id)), i => Assert.Equal(InvoiceStatus.CLOSED, i.Status));
+            }
+        }
+
+        [Fact]
+        public void ABankAccountEditedFromTheClientsBodyTakesTheNewDetailsOnItsLedgerAccount()
+        {
+            ChartOfAccountTreeResult node;
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<BankAccountLogic>();
+                var coa = new ChartOfAccount { BankAccount = new BankAccount { BankId = 1, AccountName = "Sales", AccountNumber = "777-0-00001-1", AccountType = (int)BankAccountType.Saving, Branch = "Silom" } };
+                coa.ParentId = logic.FindCharOfAccountFolder(coa);
+                coa.Code = logic.GetAvailableChartOfAccountCode(coa.ParentId.Value);
+                node = logic.CreateChartOfAccount(coa);
+            }
+            using (var container = _servers.Request())
+            {
+                // The body the client sends back: the account as listed, with the bank details changed.
+                var stored = container.Resolve<IDataHandler<ChartOfAccount>>().Find(a => a.Id == node.Id);
+                var body = JsonConvert.DeserializeObject<ChartOfAccount>(JsonConvert.SerializeObject(stored, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore }));
+                body.BankAccount = new BankAccount { Id = node.BankAccount.Id, BankId = 1, AccountName = "Sales", AccountNumber = "777-0-00009-9", AccountType = (int)BankAccountType.Saving, Branch = "Sathorn" };
+                var edited = container.Resolve<BankAccountLogic>().UpdateChartOfAccount(node.Id, body);
+                Assert.Equal(node.Code, edited.Code);
+            }
+            using (var container = _servers.Request())
+            {
+                var account = container.Resolve<IDataHandler<ChartOfAccount>>().Find(a => a.Id == node.Id);
+                var bank = container.Resolve<IDataHandler<BankAccount>>().Find(b => b.Id == node.BankAccount.Id);
+                Assert.Equal("Sathorn", bank.Branch);
+                Assert.Equal("777-0-00009-9", bank.AccountNumber);
+                Assert.EndsWith("777-0-00009-9", account.NameForeign);
             }
         }
     }
