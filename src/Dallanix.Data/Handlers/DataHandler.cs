@@ -104,7 +104,8 @@ namespace Dallanix.Data.Handlers
         }
 
         /// <summary>
-        /// Delete modes remove the row; add modes insert it; every other mode inserts an entity
+        /// Delete modes remove the row; add modes insert it; AddOrUpdate, CreateOrUpdate and Auto
+        /// also insert a row whose key is given but not stored; every other mode inserts an entity
         /// whose key is not set yet and updates any other.
         /// </summary>
         protected void SetState(CreateUpdateMode mode, T entity)
@@ -131,7 +132,15 @@ namespace Dallanix.Data.Handlers
                 case CreateUpdateMode.AddOrUpdate:
                 case CreateUpdateMode.CreateOrUpdate:
                 case CreateUpdateMode.Auto:
-                    SetModified(entity);
+                    // A row whose whole key is given but that is not stored yet is inserted.
+                    if (_context.Entry(entity).State == EntityState.Detached && HasKey(entity) && _context.Set<T>().Find(KeyValues(entity)) == null)
+                    {
+                        _context.Set<T>().Add(entity);
+                    }
+                    else
+                    {
+                        SetModified(entity);
+                    }
                     break;
                 default:
                     SetModified(entity);

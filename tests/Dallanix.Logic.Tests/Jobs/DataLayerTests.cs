@@ -147,5 +147,25 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.EndsWith("777-0-00009-9", account.NameForeign);
             }
         }
+
+        [Fact]
+        public void ANewExpenseCategoryNameIsFiledOnceUnderTheCompanyAndListed()
+        {
+            ExpenseCategory first;
+            ExpenseCategory again;
+            using (var container = _servers.Request())
+            {
+                first = container.Resolve<IExpenseCategoryService>().HandleCategory(" Courier ", 0);
+            }
+            using (var container = _servers.Request())
+            {
+                again = container.Resolve<IExpenseCategoryService>().HandleCategory("courier", 0);
+            }
+            Assert.Equal(first.Id, again.Id);
+            using (var container = _servers.Request())
+            {
+                Assert.Single(container.Resolve<IExpenseCategoryService>().FindCategories(null), c => c.Name == "Courier");
+            }
+        }
     }
 }
