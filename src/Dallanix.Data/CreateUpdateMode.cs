@@ -42,7 +42,6 @@ namespace Dallanix.Data
         UpdateOnly,
         UpdateWithAutomation,
         UpdateWithoutStartDeprecate,
-        Upgrade,
         UseAll,
         VALIDATED,
         Void,
@@ -56,6 +55,8 @@ namespace Dallanix.Data
         Edit = Update,
         UPDATE = Update,
         update = Update,
-        DELETE = Delete
+        DELETE = Delete,
+        // A document made from another (UpgradeDocumentService) is created like any new one.
+        Upgrade = Create
     }
 }

@@ -10,7 +10,6 @@ namespace Dallanix.Data
         Compiled,
         Compiling,
         CompleteFix,
-        Completed,
         Draft,
         ERROR,
         Error,
@@ -44,6 +43,10 @@ namespace Dallanix.Data
         UPDATE_TO_MONGO_UNLOCKED,
         UnReported,
         Updated,
-        มีค้างชำระ
+        มีค้างชำระ,
+
+        // Another spelling of the same value: a document whose rules have run (UpgradeDocumentService
+        // compiles a converted document only when its own save has not).
+        Completed = COMPILED
     }
 }

@@ -85,7 +85,9 @@ namespace Dallanix.Logic.Decorators
             _validateDocumentFromBlRule(referenceDocument, upgradableDocument);
 
             // The new document must be saved first so its Id and serial exist for the link built
-            // below.
+            // below. Its save runs the rules, which reload its references (none stored yet), so
+            // the link type the caller sent is read before.
+            var referenceType = upgradableDocument.Current.DocumentReferences.FirstOrDefault().Type;
             upgradableLogic.CreateUpdate(CreateUpdateMode.Upgrade, upgradableDocument, true);
             var relf = new DocumentReference()
             {
@@ -96,7 +98,7 @@ namespace Dallanix.Logic.Decorators
                 DocumentSerial = upgradableDocument.Current.DocumentSerial,
                 DocumentType = upgradableDocument.Current.GetDocumentType(),
                 CompanyId = _currentProfile.Company.Id,
-                Type = upgradableDocument.Current.DocumentReferences.FirstOrDefault().Type
+                Type = referenceType
             };
             _documentAttachmentService.AttachDocumentsAsReference<TUpgradeDocument>(relf.DocumentId, relf.DocumentSerial, new List<DocumentReference> { relf });
             var rf = new DocumentModel<TReferenceDocument, TReferenceMongo>();

@@ -4,6 +4,7 @@ using System.Linq;
 using Core.Interface;
 using Dallanix.Data;
 using Dallanix.Data.Model;
+using Dallanix.Data.Interfaces.MongoDocument;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Interfaces;
@@ -165,6 +166,37 @@ namespace Dallanix.Logic.Tests.Jobs
             using (var container = _servers.Request())
             {
                 Assert.Single(container.Resolve<IExpenseCategoryService>().FindCategories(null), c => c.Name == "Courier");
+            }
+        }
+
+        [Fact]
+        public void AQuotationConvertedToAnInvoiceGivesANumberedInvoiceLinkedToIt()
+        {
+            var contactId = CreateCustomer("Conversion Customer");
+            var quotation = Model(new Quotation(), contactId);
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<QuotationLogic>().CreateUpdate(CreateUpdateMode.Create, quotation));
+            }
+            var invoice = Model(new Invoice(), contactId);
+            invoice.Current.DocumentReferences = new List<DocumentReference> { new DocumentReference { ReferenceId = quotation.Current.Id, ReferenceDocumentType = DocumentTypes.Quotation, Type = DocumentReferenceTypes.Reference } };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().Upgrade(invoice));
+            }
+            using (var container = _servers.Request())
+            {
+                var stored = container.Resolve<IDataHandler<Invoice>>().Find(i => i.Id == invoice.Current.Id);
+                Assert.Equal(1, stored.CompanyId);
+                Assert.False(string.IsNullOrEmpty(stored.DocumentSerial));
+                Assert.NotEqual(quotation.Current.DocumentSerial, stored.DocumentSerial);
+                var detail = container.Resolve<IMongoDataHandler<MongoDocument, IMongoDBContext>>().FindDocument(new MongoDB.Bson.ObjectId(stored.DocumentId));
+                Assert.Equal(stored.DocumentSerial, detail.DocumentSerial);
+                var link = container.Resolve<IDataHandler<DocumentReference>>().Find(r => r.DocumentId == stored.Id && r.DocumentType == DocumentTypes.Invoice && !r.IsDelete);
+                Assert.Equal(quotation.Current.Id, link.ReferenceId);
+                Assert.Equal(quotation.Current.DocumentSerial, link.ReferenceDocumentSerial);
+                // Posted once: by its own save, not again after the link is made.
+                Assert.Single(container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == stored.Id && j.ReferenceDocumentType == DocumentTypes.Invoice && j.IsSystemDocument));
             }
         }
     }
