@@ -1,14 +1,16 @@
 -- What the sign-up service (not rebuilt here) leaves in a new database for the first user: the user, the
 -- company with its preferences row, the user's membership with every permission, and the free trial that a
--- new company starts on (30 days, not yet paid).
+-- new company starts on (30 days, not yet paid). The owner holds the Administrator role (seed.sql);
+-- journal vouchers are numbered JV, year, month and a four-digit counter.
 INSERT INTO "User" ("Id", "UserName", "Email", "Firstname", "Lastname", "IsActive")
 VALUES (1, 'owner@example.com', 'owner@example.com', 'Malee', 'Suksan', 1);
 INSERT INTO "Company" ("Id", "NameLocal", "NameForeign", "CompanyTaxId", "CompanyType", "VATRate", "IsVat", "IsActive")
 VALUES (1, 'บริษัท ตัวอย่าง จำกัด', 'Example Co., Ltd.', '0105500000001', 1, 7, 1, 1);
-INSERT INTO "CompanyPreferences" ("CompanyId") VALUES (1);
+INSERT INTO "CompanyPreferences" ("CompanyId", "GeneralLedgerRunningNumberType", "JournalVoucherPrefix")
+VALUES (1, 8 /* RunningNumberType.YearMonth */, 'JV');
 INSERT INTO "PackageList" ("Id", "PackageName", "Configuration") VALUES (1, 'FreeTrial', '{}');
 -- PackageStatus 4 is WAIT_CONFIRMED.
-INSERT INTO "CompanyUser" ("CompanyId", "UserId", "Permission", "PackageId", "PackageStatus")
-VALUES (1, 1, '11111111111111111111111111111111111111111111111111111111111111111111111111111111111111111111111', 1, 4);
+INSERT INTO "CompanyUser" ("CompanyId", "UserId", "RoleId", "Permission", "PackageId", "PackageStatus")
+VALUES (1, 1, 4, '11111111111111111111111111111111111111111111111111111111111111111111111111111111111111111111111', 1, 4);
 INSERT INTO "CompanySubscription" ("CompanyId", "PaidBy", "PackageId", "PackageStatus", "ExpirationDate", "Days")
 VALUES (1, 1, 1, 4, datetime('now', 'localtime', '+30 days'), 30);

@@ -187,3 +187,15 @@ INSERT INTO "ExpenseCategory" ("Name", "NameForeign", "SystemCode", "ChartOfAcco
 ('เครื่องคอมพิวเตอร์และเครื่องจักรตามสัญญาเช่า', 'Leased computers and machinery', 1044, NULL, NULL, NULL, NULL, NULL, 1, 1, 0),
 ('เครื่องจักรและโรงงาน', 'Plant and machinery', 1045, NULL, NULL, NULL, NULL, NULL, 1, 1, 0),
 ('อุปกรณ์อื่น', 'Other equipment', 1046, NULL, NULL, NULL, NULL, NULL, 1, 1, 0);
+
+-- The shared roles the code names by id: 4 Administrator (MigrateRolePermission makes the old owner
+-- roles 11 and 13 into it), 2 the role UserLogic gives a member it adds, and the roles of the older
+-- permission model (11 advanced default, 12 other, 13 accountant), whose PermissionAdvance is "0".
+-- MigrateRolePermission moves a user of an old role to the shared role with the same Permission and
+-- an advanced permission string (indexed by ModulePermissionAdvance, as CompanyUser.Permission).
+INSERT INTO "Role" ("Id", "Name", "IsShare", "Permission", "PermissionAdvance") VALUES
+(2, 'Member', 1, 12, '00000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000'),
+(4, 'Administrator', 1, 4, '11111111111111111111111111111111111111111111111111111111111111111111111111111111111111111111111'),
+(11, 'Advance', 1, 11, '0'),
+(12, 'Other', 1, 12, '0'),
+(13, 'Accountant', 1, 13, '0');

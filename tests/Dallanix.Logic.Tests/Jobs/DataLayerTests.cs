@@ -199,5 +199,16 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Single(container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == stored.Id && j.ReferenceDocumentType == DocumentTypes.Invoice && j.IsSystemDocument));
             }
         }
+
+        [Fact]
+        public void TheCompanysUsersAreListedWithTheirRole()
+        {
+            using (var container = _servers.Request())
+            {
+                var owner = container.Resolve<UserLogic>().GetList().Single(u => u.Email == "owner@example.com");
+                Assert.Equal("Administrator", owner.RoleName);
+                Assert.Contains(container.Resolve<UserLogic>().GetUserList(), u => u.Name == "Malee Suksan");
+            }
+        }
     }
 }
