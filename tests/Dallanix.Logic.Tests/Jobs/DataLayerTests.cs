@@ -4,6 +4,7 @@ using System.Linq;
 using Core.Interface;
 using Dallanix.Data;
 using Dallanix.Data.Model;
+using Dallanix.Data.Interfaces.MongoDocument;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Interfaces;
@@ -145,6 +146,68 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Equal("Sathorn", bank.Branch);
                 Assert.Equal("777-0-00009-9", bank.AccountNumber);
                 Assert.EndsWith("777-0-00009-9", account.NameForeign);
+            }
+        }
+
+        [Fact]
+        public void ANewExpenseCategoryNameIsFiledOnceUnderTheCompanyAndListed()
+        {
+            ExpenseCategory first;
+            ExpenseCategory again;
+            using (var container = _servers.Request())
+            {
+                first = container.Resolve<IExpenseCategoryService>().HandleCategory(" Courier ", 0);
+            }
+            using (var container = _servers.Request())
+            {
+                again = container.Resolve<IExpenseCategoryService>().HandleCategory("courier", 0);
+            }
+            Assert.Equal(first.Id, again.Id);
+            using (var container = _servers.Request())
+            {
+                Assert.Single(container.Resolve<IExpenseCategoryService>().FindCategories(null), c => c.Name == "Courier");
+            }
+        }
+
+        [Fact]
+        public void AQuotationConvertedToAnInvoiceGivesANumberedInvoiceLinkedToIt()
+        {
+            var contactId = CreateCustomer("Conversion Customer");
+            var quotation = Model(new Quotation(), contactId);
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<QuotationLogic>().CreateUpdate(CreateUpdateMode.Create, quotation));
+            }
+            var invoice = Model(new Invoice(), contactId);
+            invoice.Current.DocumentReferences = new List<DocumentReference> { new DocumentReference { ReferenceId = quotation.Current.Id, ReferenceDocumentType = DocumentTypes.Quotation, Type = DocumentReferenceTypes.Reference } };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().Upgrade(invoice));
+            }
+            using (var container = _servers.Request())
+            {
+                var stored = container.Resolve<IDataHandler<Invoice>>().Find(i => i.Id == invoice.Current.Id);
+                Assert.Equal(1, stored.CompanyId);
+                Assert.False(string.IsNullOrEmpty(stored.DocumentSerial));
+                Assert.NotEqual(quotation.Current.DocumentSerial, stored.DocumentSerial);
+                var detail = container.Resolve<IMongoDataHandler<MongoDocument, IMongoDBContext>>().FindDocument(new MongoDB.Bson.ObjectId(stored.DocumentId));
+                Assert.Equal(stored.DocumentSerial, detail.DocumentSerial);
+                var link = container.Resolve<IDataHandler<DocumentReference>>().Find(r => r.DocumentId == stored.Id && r.DocumentType == DocumentTypes.Invoice && !r.IsDelete);
+                Assert.Equal(quotation.Current.Id, link.ReferenceId);
+                Assert.Equal(quotation.Current.DocumentSerial, link.ReferenceDocumentSerial);
+                // Posted once: by its own save, not again after the link is made.
+                Assert.Single(container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == stored.Id && j.ReferenceDocumentType == DocumentTypes.Invoice && j.IsSystemDocument));
+            }
+        }
+
+        [Fact]
+        public void TheCompanysUsersAreListedWithTheirRole()
+        {
+            using (var container = _servers.Request())
+            {
+                var owner = container.Resolve<UserLogic>().GetList().Single(u => u.Email == "owner@example.com");
+                Assert.Equal("Administrator", owner.RoleName);
+                Assert.Contains(container.Resolve<UserLogic>().GetUserList(), u => u.Name == "Malee Suksan");
             }
         }
     }
