@@ -48,7 +48,6 @@ namespace Dallanix.Data
             modelBuilder.Entity<BatchTaxFiling>().Ignore(b => b.Items);
             modelBuilder.Entity<BatchTaxFiling>().Ignore(b => b.DocItems);
             modelBuilder.Entity<JournalEntry>().Ignore(j => j.BookOfAccounts);
-            modelBuilder.Entity<CreditCard>().Ignore(c => c.Type);
 
             // The banking channel of an account is found from the channel's ChartOfAccountId.
             modelBuilder.Entity<ChartOfAccount>().Ignore(c => c.BankAccount);

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 
 namespace Dallanix.Logic.Helpers
@@ -32,15 +33,37 @@ namespace Dallanix.Logic.Helpers
                     continue;
                 }
 
+                var value = sourceProperty.GetValue(source);
                 if (!destinationProperty.PropertyType.IsAssignableFrom(sourceProperty.PropertyType))
                 {
-                    continue;
+                    // A whole number fits a whole-number property of another width (a card's int
+                    // BankId in its result's long BankId) when it is in that property's range.
+                    var destinationType = WholeNumberType(destinationProperty.PropertyType);
+                    if (value == null || WholeNumberType(sourceProperty.PropertyType) == null || destinationType == null)
+                    {
+                        continue;
+                    }
+                    try
+                    {
+                        value = Convert.ChangeType(value, destinationType);
+                    }
+                    catch (OverflowException)
+                    {
+                        continue;
+                    }
                 }
 
-                destinationProperty.SetValue(destination, sourceProperty.GetValue(source));
+                destinationProperty.SetValue(destination, value);
             }
 
             return destination;
+        }
+
+        private static Type WholeNumberType(Type type)
+        {
+            type = Nullable.GetUnderlyingType(type) ?? type;
+            var code = Type.GetTypeCode(type);
+            return !type.IsEnum && code >= TypeCode.SByte && code <= TypeCode.UInt64 ? type : null;
         }
     }
 }

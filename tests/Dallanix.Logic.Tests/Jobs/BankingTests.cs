@@ -145,6 +145,27 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void ACreditCardOpenedKeepsItsTypeAndBank()
+        {
+            var node = InRequest(c =>
+            {
+                var logic = c.Resolve<CreditCardLogic>();
+                var coa = new ChartOfAccount { CreditCard = new CreditCard { BankId = 1, CardName = "Travel", CardNumber = "4111", Type = (CreditCardType)1, DueDate = 25, StatementDate = 10 } };
+                coa.ParentId = logic.FindCharOfAccountFolder(coa);
+                coa.Code = logic.GetAvailableChartOfAccountCode(coa.ParentId.Value);
+                return logic.CreateChartOfAccount(coa);
+            });
+
+            var listed = InRequest(c => c.Resolve<CreditCardLogic>().GetCreditCardList()).Single(l => l.ChartOfAccountId == node.Id);
+            var card = InRequest(c => c.Resolve<CreditCardLogic>().GetCreditCard((int)listed.Id));
+            Assert.Equal((CreditCardType)1, listed.Type);
+            Assert.Equal((CreditCardType)1, card.Type);
+            Assert.Equal(1, listed.BankId);
+            Assert.Equal(1, card.BankId);
+            Assert.Equal(listed.BankName, card.BankName);
+        }
+
+        [Fact]
         public void AnAccountCodeOrABankAccountAlreadyTakenIsRefused()
         {
             var taken = InRequest(c => OpenBankAccount(c, "333-0-00001-1"));
