@@ -60,13 +60,14 @@ namespace Dallanix.Logic.Services
         }
 
         /// <summary>
-        /// Takes the amount from the source petty cash for both impress transfer types, with no
+        /// Takes the amount from the source petty cash for a return-impress transfer, or for a
+        /// get-impress paid from petty cash (another source names a bank account or cash), with no
         /// floor at zero.
         /// </summary>
         public void ReduceBalance(BankTransferResult bankTransfer)
         {
             PettyCash pettyCash = new PettyCash();
-            if ((bankTransfer.BankTransferType == BankTransferType.GetImpress && bankTransfer.FromBankingChannelId != null)
+            if ((bankTransfer.BankTransferType == BankTransferType.GetImpress && bankTransfer.MethodPayment == PaymentMethod.PettyCash && bankTransfer.FromBankingChannelId != null)
                 || (bankTransfer.BankTransferType == BankTransferType.ReturnImpress && bankTransfer.FromBankingChannelId != null))
             {
                 pettyCash = FindBankingChannelById((long)bankTransfer.FromBankingChannelId);

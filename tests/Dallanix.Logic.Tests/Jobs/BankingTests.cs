@@ -165,6 +165,36 @@ namespace Dallanix.Logic.Tests.Jobs
             Assert.Equal(listed.BankName, card.BankName);
         }
 
+        private static System.Collections.Generic.IEnumerable<LedgerAccount> Ledger(TinyIoCContainer container, long chartOfAccountId, DateTime date)
+        {
+            return container.Resolve<Dallanix.Logic.GeneralLedger.BookOfAccountLogic>()
+                .GetBookOfAccountTransactionList((int)chartOfAccountId, "en", DataRange.CustomDate, date, date, null, "", 1, 50).List;
+        }
+
+        [Fact]
+        public void APettyCashToppedUpFromABankAccountRisesAndThePostingMovesTheMoney()
+        {
+            var bank = InRequest(c => OpenBankAccount(c, "666-0-00001-1"));
+            var pettyCash = InRequest(c => OpenPettyCash(c, "Top-up desk"));
+            var date = new DateTime(2026, 3, 2);
+
+            InRequest(c => c.Resolve<TopupLogic>().Topup(new BankTransferResult
+            {
+                Amount = 800,
+                DocumentDate = date,
+                MethodPayment = PaymentMethod.BankAccount,
+                FromBankingChannelId = bank.BankAccount.Id,
+                ToBankingChannelId = (int)pettyCash.PettyCash.Id
+            }));
+
+            using (var container = _servers.Request())
+            {
+                Assert.Equal(800, container.Resolve<PettyCashLogic>().GetPettyCashList().Single(p => p.ChartOfAccountId == pettyCash.Id).RemainingBalance);
+                Assert.Contains(Ledger(container, pettyCash.Id, date), l => l.DebitCredit == FinancialTransactionType.Debit && l.Value == 800);
+                Assert.Contains(Ledger(container, bank.Id, date), l => l.DebitCredit == FinancialTransactionType.Credit && l.Value == 800);
+            }
+        }
+
         [Fact]
         public void AnAccountCodeOrABankAccountAlreadyTakenIsRefused()
         {
