@@ -196,6 +196,32 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void AKBankStatementStreamIsImportedOnceAndACountMismatchIsRefused()
+        {
+            const string file = "H|KBANK|2026-03-02\n"
+                + "D|0011223344|||0001|Silom|20260302|09:30:00|20260302|DEP|Cash deposit||1500.00||+|11500.00|ATM01\n"
+                + "D|0011223344|||0001|Silom|20260302|14:05:00|20260302|WDL|Cheque paid|250.50||0000123|+|11249.50|TELLER\n"
+                + "T|2\n";
+            Func<string, APIClient.Models.StreamResponseModel> stream = text => new APIClient.Models.StreamResponseModel { Output = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(text)) };
+
+            using (var container = _servers.Request())
+            {
+                var adapter = container.Resolve<Adapters.KBankStatmentHistoryAPIAdapter>();
+                Assert.True(adapter.Import(stream(file), 1));
+                Assert.True(adapter.Import(stream(file), 1));
+                var refused = Assert.Throws<Data.Exceptions.FlowDataException>(() => adapter.Import(stream(file.Replace("T|2", "T|3")), 1));
+                Assert.Contains("Count mismatched", refused.Message);
+
+                var statement = container.Resolve<StatementMongoDataHandler>()
+                    .FindDocument(MongoDB.Driver.Builders<Data.Models.Mongo.MongoBankStatement>.Filter.Eq(m => m.AccountNumber, "0011223344")).Single();
+                Assert.Equal(new DateTime(2026, 3, 2), statement.StartDate);
+                Assert.Equal(2, statement.TotalRecords);
+                Assert.Equal(new[] { 1500m, 250.50m }, statement.Transactions.Select(t => t.Amount));
+                Assert.Equal(11249.50m, statement.Transactions[1].EndingAccountBal);
+            }
+        }
+
+        [Fact]
         public void AnAccountCodeOrABankAccountAlreadyTakenIsRefused()
         {
             var taken = InRequest(c => OpenBankAccount(c, "333-0-00001-1"));
