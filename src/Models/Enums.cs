@@ -11,17 +11,19 @@ namespace Dallanix.Logic.Models
         Deprecated = 7,
 
         None = 0,
-        Registered = 9,
         Sell = 11,
         DonatedOrDestroyed = 13,
         WriteOff = 15,
 
-        // Other spellings the files use for the same statuses.
+        // Other spellings the files use for the same statuses; a registered asset is an active one
+        // (the reset of a sold asset and the edit of its expense give back the same status).
+        Registered = Active,
         Depreciate = Registered,
         อนุมัติแล้ว = Registered,
         Selled = Sell,
         Sold = Sell,
-        จำหน่าย = Sell,
+        // Written off: the asset compiler builds no account lookups for it, which a sale's posting needs.
+        จำหน่าย = WriteOff,
         Donated_Broken_Lost = DonatedOrDestroyed
     }
 

@@ -69,6 +69,70 @@ namespace Dallanix.Logic.Tests.Jobs
             }
         }
 
+        /// <summary>
+        /// An office-equipment asset as the asset screen registers it: filed under the shared office
+        /// equipment category, debited to the company's office equipment account.
+        /// </summary>
+        private static FixedAssetResult OfficeEquipment(Nancy.TinyIoc.TinyIoCContainer container, string code, DateTime start)
+        {
+            var asset = Asset(container.Resolve<IFixedAssetCalculatorService>(), code, start, 100000m, 5);
+            asset.ExpenseCategoryId = container.Resolve<IDataHandler<ExpenseCategory>>().Find(c => c.IsShare && c.SystemCode == (int)ChartOfAccountId.OfficeEquipmentOtherThanIndividual).Id;
+            asset.ExpenseSystemCode = ChartOfAccountId.OfficeEquipmentOtherThanIndividual;
+            asset.ExpenseDebitId = SystemAccount(container, (int)ChartOfAccountId.OfficeEquipmentOtherThanIndividual);
+            return container.Resolve<IFixedAssetLogic>().CreateUpdateAsync(CreateUpdateMode.Add, asset).Result;
+        }
+
+        private static long SystemAccount(Nancy.TinyIoc.TinyIoCContainer container, int systemCode, bool credit = false)
+        {
+            var system = container.Resolve<IDataHandler<SystemChartOfAccount>>().Find(c => c.CompanyId == 1 && c.SystemCode == systemCode);
+            return credit ? system.ChartOfAccountIdCredit.Value : system.ChartOfAccountId;
+        }
+
+        private static System.Collections.Generic.List<LedgerAccount> Ledger(Nancy.TinyIoc.TinyIoCContainer container, long chartOfAccountId, DateTime date)
+        {
+            return container.Resolve<Dallanix.Logic.GeneralLedger.BookOfAccountLogic>()
+                .GetBookOfAccountTransactionList((int)chartOfAccountId, "en", DataRange.CustomDate, date, date, null, "", 1, 50).List.ToList();
+        }
+
+        [Fact]
+        public void ARegisteredAssetSoldIsMarkedSoldAndItsSaleIsPosted()
+        {
+            var sold = new DateTime(2021, 6, 30);
+            using (var container = _servers.Request())
+            {
+                var asset = OfficeEquipment(container, "FA-SELL", new DateTime(2019, 1, 1));
+                Assert.True(container.Resolve<IFixedAssetLogic>().AddPayment(asset.Id, new FixedAsset { SellDate = sold, SellPrice = 70000m, TotalDepreciationAmount = 50000m, TaxAmount = 50000m }).Result);
+
+                Assert.Equal(FixedAssetStatus.Sold, container.Resolve<IFixedAssetLogic>().FindAssetsById(asset.Id).Status);
+                // The asset leaves at its cost against its depreciation so far, the buyer owes the
+                // price and the gain over the book value is disposal income.
+                Assert.Contains(Ledger(container, asset.ExpenseDebitId.Value, sold), l => l.DebitCredit == FinancialTransactionType.Credit && l.Value == 100000m);
+                Assert.Contains(Ledger(container, SystemAccount(container, 4012, true), sold), l => l.DebitCredit == FinancialTransactionType.Debit && l.Value == 50000m);
+                Assert.Contains(Ledger(container, SystemAccount(container, MasterChartOfAccountIds.AccountReceivable), sold), l => l.DebitCredit == FinancialTransactionType.Debit && l.Value == 70000m);
+                Assert.Contains(Ledger(container, SystemAccount(container, MasterChartOfAccountIds.DisposalIncome), sold), l => l.DebitCredit == FinancialTransactionType.Credit && l.Value == 20000m);
+            }
+        }
+
+        [Fact]
+        public void ADepreciationRunPostsEachMonthsChargeAgainstAccumulatedDepreciation()
+        {
+            using (var container = _servers.Request())
+            {
+                OfficeEquipment(container, "FA-POST-2022", new DateTime(2022, 1, 1));
+                var run = container.Resolve<IDepreciationLogic>().CreateAsync(new SimpleQuery { Year = 2022 }).Result;
+
+                var stored = container.Resolve<IDataHandler<Depreciation>>().Find(d => d.Id == run.Id);
+                Assert.NotEqual(RuleCompileStatus.Failed, stored.RuleCompileStatus);
+                var year = container.Resolve<Dallanix.Logic.GeneralLedger.BookOfAccountLogic>();
+                var charged = year.GetBookOfAccountTransactionList((int)SystemAccount(container, 4012), "en", DataRange.CustomDate, new DateTime(2022, 1, 1), new DateTime(2022, 12, 31), null, "", 1, 50).List;
+                var accumulated = year.GetBookOfAccountTransactionList((int)SystemAccount(container, 4012, true), "en", DataRange.CustomDate, new DateTime(2022, 1, 1), new DateTime(2022, 12, 31), null, "", 1, 50).List;
+                Assert.Equal(12, charged.Count(l => l.DebitCredit == FinancialTransactionType.Debit));
+                Assert.Equal(new DateTime(2022, 1, 31), charged.Min(l => l.PostedDate).Value.Date);
+                Assert.Equal(19999.80m, charged.Sum(l => l.Value));
+                Assert.Equal(19999.80m, accumulated.Where(l => l.DebitCredit == FinancialTransactionType.Credit).Sum(l => l.Value));
+            }
+        }
+
         private DepreciationDetailResult Run(DateTime start, decimal taxLife, int toYear)
         {
             using (var container = _servers.Request())
