@@ -10,8 +10,12 @@ dotnet build host/Host.csproj -v q -nologo >/dev/null
 dotnet build stubs/MongoServer/MongoServer.csproj -v q -nologo >/dev/null
 out=host/bin/Debug/net10.0
 
+# Redis where the RedisConnection setting points (by default 127.0.0.1:6379); company 1's caches of an earlier start
+# would not match the new database laid below.
+redis=${RedisConnection:-127.0.0.1:6379}
 command -v redis-server >/dev/null || { apt-get update -qq && apt-get install -y -qq redis-server >/dev/null; }
-redis-cli -p 6379 ping >/dev/null 2>&1 || redis-server --port 6379 --bind 127.0.0.1 --save '' --appendonly no --daemonize yes
+redis-cli -p "${redis##*:}" ping >/dev/null 2>&1 || redis-server --port "${redis##*:}" --bind 127.0.0.1 --save '' --appendonly no --daemonize yes
+until redis-cli -p "${redis##*:}" flushdb >/dev/null 2>&1; do sleep 0.2; done
 
 work=$(mktemp -d)
 dotnet stubs/MongoServer/bin/Debug/net10.0/MongoServer.dll 0 > "$work/mongo.log" &
