@@ -14,17 +14,19 @@ namespace Dallanix.Data
         Approved = 2,
         Create = 3,
         Created = Create,
-        Active,
         Disapproved,
         Post,
         PostTax,
-        Received,
         Rejected,
         Valid,
         Partial = 30,
         PartiallyPaid = Partial,
         Paid = 40,
         Void = 80,
-        Deleted = 100
+        Deleted = 100,
+        // A cash sale made from a quotation, or brought back from a void, is live and unpaid like a
+        // created one; one whose payment is received is paid (PayableCashInvoiceService, the posting rules).
+        Active = Create,
+        Received = Paid
     }
 }
