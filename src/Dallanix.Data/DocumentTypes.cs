@@ -161,7 +161,6 @@ namespace Dallanix.Data
         SupplierInvoice,
         TPA,
         Tax,
-        TaxInvoice,
         ThaiQuotation,
         Ticket,
         Transactions,
@@ -190,6 +189,7 @@ namespace Dallanix.Data
         INVOICE = Invoice,
         BILLINGNOTE = BillingNote,
         BILLING_NOTE = BillingNote,
-        Dn = BillingNote
+        Dn = BillingNote,
+        TaxInvoice = Invoice
     }
 }
