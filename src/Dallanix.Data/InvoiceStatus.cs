@@ -37,7 +37,6 @@ namespace Dallanix.Data
         PartialReceipt,
         Paid = 40,
         PAID = Paid,
-        PaymentCanceled,
         Receipt,
         RejectByApprover,
         Selected,
@@ -47,6 +46,8 @@ namespace Dallanix.Data
         Void = 80,
         Voided = Void,
         VOIDED = Void,
+        // InvoiceLogic.ChangeStatus voids an invoice as PaymentCanceled; its rules void it as Void.
+        PaymentCanceled = Void,
         Cancelled = 90,
         Canceled = Cancelled,
         Deleted = 100

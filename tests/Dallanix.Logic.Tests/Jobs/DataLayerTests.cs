@@ -210,5 +210,42 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Contains(container.Resolve<UserLogic>().GetUserList(), u => u.Name == "Malee Suksan");
             }
         }
+
+        [Fact]
+        public void ADeletedInvoiceTakesItsLedgerEntryAway()
+        {
+            var invoice = CreateInvoice(CreateCustomer("Deleted Invoice Customer"));
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().Delete(new List<long> { invoice.Current.Id }));
+            }
+            using (var container = _servers.Request())
+            {
+                var entry = container.Resolve<IDataHandler<JournalEntry>>().Find(j => j.ReferenceId == invoice.Current.Id && j.ReferenceDocumentType == DocumentTypes.Invoice && j.IsSystemDocument);
+                Assert.Equal(JournalEntryStatus.DELETE, entry.Status);
+                var book = container.Resolve<Dallanix.Data.Interfaces.IBookOfAccountMongoHandler>();
+                Assert.All(((Dallanix.Data.Handlers.BookOfAccountMongoHandler)book).FindBookOfAccount(1, entry.Id), l => Assert.Equal(BookOfAccountStatus.Void, l.BookOfAccountStatus));
+            }
+        }
+
+        [Fact]
+        public void AVoidedInvoiceHasItsLedgerEntryReversed()
+        {
+            var invoice = CreateInvoice(CreateCustomer("Voided Invoice Customer"));
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().ChangeStatus(new Dictionary<long, Enum> { { invoice.Current.Id, InvoiceStatus.Void } }));
+            }
+            using (var container = _servers.Request())
+            {
+                var entries = container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == invoice.Current.Id && j.ReferenceDocumentType == DocumentTypes.Invoice && j.IsSystemDocument);
+                // The entry (three lines) is voided and a reversing copy (voided too) is posted beside it.
+                Assert.Equal(new[] { JournalEntryStatus.Void, JournalEntryStatus.Void }, entries.Select(j => j.Status));
+                var book = (Dallanix.Data.Handlers.BookOfAccountMongoHandler)container.Resolve<Dallanix.Data.Interfaces.IBookOfAccountMongoHandler>();
+                var lines = book.FindBookOfAccount(1, entries.Select(j => j.Id).ToArray());
+                Assert.Equal(lines.Where(l => l.DebitCredit == FinancialTransactionType.Debit).Sum(l => l.Value), lines.Where(l => l.DebitCredit == FinancialTransactionType.Credit).Sum(l => l.Value));
+                Assert.Equal(6, lines.Count());
+            }
+        }
     }
 }

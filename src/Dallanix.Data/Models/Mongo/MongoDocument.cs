@@ -59,7 +59,9 @@ namespace Dallanix.Data.Models.Mongo
         public decimal? PartialManualVatValue { get; set; }
         public PartialPaymentMethod? PartialPaymentMethod { get; set; }
         public decimal? PartialPercent { get; set; }
-        public List<ProductItem> ProductItems { get; set; }
+        // Starts empty: a body made in code without lines (the rules of a deleted document) is
+        // worked out as having none.
+        public List<ProductItem> ProductItems { get; set; } = new List<ProductItem>();
         public string Reference { get; set; }
         public long? ReferenceId { get; set; }
         public string ReferenceMongoId { get; set; }
