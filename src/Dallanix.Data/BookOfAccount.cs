@@ -21,7 +21,10 @@ namespace Dallanix.Data
         public string ChartOfAccountName { get; set; }
         public int RowNumber { get; set; }
         public FinancialTransactionType DebitCredit { get; set; }
+        // Money is stored as a number (not the driver's default text) so the server can add it up.
+        [BsonRepresentation(BsonType.Decimal128)]
         public decimal Value { get; set; }
+        [BsonRepresentation(BsonType.Decimal128)]
         public decimal Balance { get; set; }
         public decimal ExcludeVoidBalance { get; set; }
         public string Description { get; set; }

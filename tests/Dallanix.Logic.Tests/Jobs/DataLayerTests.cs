@@ -7,6 +7,9 @@ using Dallanix.Data.Model;
 using Dallanix.Data.Interfaces.MongoDocument;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
+using Dallanix.Logic.GeneralLedger;
+using Dallanix.Logic.GeneralLedger.Logics;
+using Dallanix.Logic.GeneralLedger.Models;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Logics;
 using Dallanix.Logic.Models;
@@ -245,6 +248,37 @@ namespace Dallanix.Logic.Tests.Jobs
                 var lines = book.FindBookOfAccount(1, entries.Select(j => j.Id).ToArray());
                 Assert.Equal(lines.Where(l => l.DebitCredit == FinancialTransactionType.Debit).Sum(l => l.Value), lines.Where(l => l.DebitCredit == FinancialTransactionType.Credit).Sum(l => l.Value));
                 Assert.Equal(6, lines.Count());
+            }
+        }
+
+        [Fact]
+        public void TheTrialBalanceWithDraftsAddsUpTheBookOnTheServer()
+        {
+            var date = new DateTime(2018, 3, 9);
+            using (var container = _servers.Request())
+            {
+                var journals = container.Resolve<JournalEntryLogic>();
+                var leaves = container.Resolve<ChartOfAccountLogic>().GetLeafNodes();
+                var entry = new JournalEntry
+                {
+                    DocumentType = DocumentTypes.JournalVoucher,
+                    DocumentDate = date,
+                    Status = JournalEntryStatus.Pending,
+                    Description = "Drafts test",
+                    BookOfAccounts = new List<BookOfAccount>
+                    {
+                        new BookOfAccount { RowNumber = 1, ChartOfAccountId = leaves.Single(c => c.Code == "11110").Id, DebitCredit = FinancialTransactionType.Debit, Value = 512.34m, Description = "debit" },
+                        new BookOfAccount { RowNumber = 2, ChartOfAccountId = leaves.Single(c => c.Code == "43000").Id, DebitCredit = FinancialTransactionType.Credit, Value = 512.34m, Description = "credit" }
+                    }
+                };
+                Assert.True(journals.CreateUpdate(new List<JournalEntry> { entry }).Item1);
+                Assert.True(journals.Approve(entry.Id));
+            }
+            using (var container = _servers.Request())
+            {
+                var report = container.Resolve<TrialBalanceLogic>().GetReport(FilterBy.Month, "2018-03", true, true);
+                Assert.Contains(report.Assets, a => a.Code == "11110" && a.DebitValue2 == 512.34m);
+                Assert.Contains(report.Revenue, r => r.Code == "43000" && r.CreditValue2 == 512.34m);
             }
         }
     }
