@@ -63,7 +63,7 @@ namespace Dallanix.Logic.Logics
                     // Collected amount is passed as 0.
                     if (current.MethodPayment == PaymentMethod.Cash)
                     {
-                        _bankTransferService.ReceivePaymentPettyCash(current.PettyCashId.GetValueOrDefault(),current.Collected.GetValueOrDefault());
+                        _bankTransferService.ReceivePaymentPettyCash(current.PettyCashId.GetValueOrDefault(),current.Collected);
                     }
 
                     // The purchase-tax documents still linked to this filing are loaded before
@@ -133,7 +133,7 @@ namespace Dallanix.Logic.Logics
         {
             return Task.Run(() =>
             {
-                return FindResultBy(_searchQuery);
+                return Search(_searchQuery);
             });
         }
 

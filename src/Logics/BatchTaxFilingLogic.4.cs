@@ -23,7 +23,7 @@ namespace Dallanix.Logic.Logics
         /// </summary>
         /// <param name="currentMonth"></param>
         /// <returns></returns>
-        public SupplierInvoicesPurchaseListResult GetSupplierInvoiceListPurchase(DateTime currentMonth)
+        public PurchaseTaxListResult GetSupplierInvoiceListPurchase(DateTime currentMonth)
         {
             _dataHandlerSupplierInvoice = _dataHandlerSupplierInvoice.ReplaceStudyMode(_currentProfile);
             _dataHandlerPurchaseTax = _dataHandlerPurchaseTax.ReplaceStudyMode(_currentProfile);
@@ -83,7 +83,7 @@ namespace Dallanix.Logic.Logics
             purchaseIds = purchases.Select(purchases1 => purchases1.Id).ToList();
             expenseIds = expenses.Select(expense1 => expense1.Id).ToList();
 
-            var result = new SupplierInvoicesPurchaseListResult();
+            var result = new PurchaseTaxListResult();
 
             var docBuys = purchases.Select(
                 doc =>
@@ -140,9 +140,9 @@ namespace Dallanix.Logic.Logics
                         modifiedDoc.VatValue = doc.IsInlineVat ? doc.InlineVatValue : doc.VATValue.Value;
                         modifiedDoc.Value = doc.Value;
                         modifiedDoc.DocumentType = doc.GetDocumentType();
-                        modifiedDoc.Status = doc.Status;
+                        modifiedDoc.Status = (int)doc.Status;
                         modifiedDoc.StatusString = doc.Status.ToCamelize();
-                        modifiedDoc.SupplierInvoices = suplierInvoices.ToGridRecord(doc.Id, doc.GetDocumentType(),
+                        modifiedDoc.SupplierInvoices = suplierInvoices.ToList().ToGridRecord(doc.Id, doc.GetDocumentType(),
                             (SupplierInvoiceStatus)doc.Status, doc.Value,
                             doc.IsInlineVat ? doc.InlineVatValue : doc.VATValue.Value, _currentProfile);
                     }
@@ -160,11 +160,11 @@ namespace Dallanix.Logic.Logics
                         // rather than doc.Value. Such rows still count toward TotalValue below.
                         modifiedDoc.Value = doc.InlineVatValue == 0 ? doc.VATValue.Value : doc.InlineVatValue;
                         modifiedDoc.DocumentType = doc.GetDocumentType();
-                        modifiedDoc.Status = doc.Status;
+                        modifiedDoc.Status = (int)doc.Status;
                         modifiedDoc.StatusString = doc.Status.ToCamelize();
                         // An empty list, not null, so the row is counted in the totals but dropped
                         // from List below.
-                        modifiedDoc.SupplierInvoices = new List<GridRecord>();
+                        modifiedDoc.SupplierInvoices = new List<SupplierInvoiceResult>();
                     }
 
                     return modifiedDoc;

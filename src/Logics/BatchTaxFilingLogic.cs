@@ -24,7 +24,6 @@ namespace Dallanix.Logic.Logics
     {
         #region "attributes"
 
-        private readonly ICurrentProfile _currentProfile;
         private readonly IDataHandler<Data.BatchTaxFiling> _dataHandler;
         private BankTransferService _bankTransferService;
 
@@ -51,7 +50,6 @@ namespace Dallanix.Logic.Logics
         private IDocumentLogic<IDocumentModel<DebitNote, MongoDocument>> _documentLogicDebitNote;
         private IDataHandler<PettyCash> _dataHandlerPettyCash;
 
-        protected IWebSocket _webSocket;
         #endregion
 
         public BatchTaxFilingLogic(
@@ -311,7 +309,7 @@ namespace Dallanix.Logic.Logics
                 // The ledger rule receives the saved entity and the buy-side serials under the
                 // BatchTaxFiling document type. It runs after the message has been queued, on both
                 // add and edit.
-                _batchTaxFilingRule.Notify(documentModel, mode, Data.Models.DocumentTypes.BatchTaxFiling);
+                _batchTaxFilingRule.Notify(documentModel, mode, DocumentTypes.BatchTaxFiling);
                 return model;
             });
         }

@@ -82,5 +82,9 @@ namespace Dallanix.Logic.Models
         public DocumentTypes DocumentType { get; set; }
         public string DocumentSerial { get; set; }
         public decimal VatValue { get; set; }
+        /// <summary>
+        /// Whether the item is ticked on the filing.
+        /// </summary>
+        public bool CheckAble { get; set; }
     }
 }
