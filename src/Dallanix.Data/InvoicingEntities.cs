@@ -26,6 +26,28 @@ namespace Dallanix.Data
             Configuration.ProxyCreationEnabled = false;
         }
 
+        /// <summary>
+        /// The contexts of one request share its connection, so a transaction taken on one data
+        /// handler's context also holds what the other handlers write (BatchTaxFilingLogic links
+        /// its documents so); on SQLite a second connection's write would wait on that transaction.
+        /// </summary>
+        public InvoicingEntities(Nancy.NancyContext request)
+            : base(RequestConnection(request), false)
+        {
+            Configuration.ProxyCreationEnabled = false;
+        }
+
+        private static SQLiteConnection RequestConnection(Nancy.NancyContext request)
+        {
+            object connection;
+            if (!request.Items.TryGetValue(typeof(InvoicingEntities).FullName, out connection))
+            {
+                connection = new SQLiteConnection(Core.Util.ConfigurationManager.GetAppSetting("InvoicingEntities"));
+                request.Items[typeof(InvoicingEntities).FullName] = connection;
+            }
+            return (SQLiteConnection)connection;
+        }
+
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
         {
             modelBuilder.Conventions.Remove<PluralizingTableNameConvention>();

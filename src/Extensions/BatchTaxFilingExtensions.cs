@@ -2,7 +2,7 @@ using Dallanix.Data;
 using Dallanix.Data.Interfaces;
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
+using SqlParameter = System.Data.SQLite.SQLiteParameter;
 using System.Linq;
 
 namespace Dallanix.Logic.Extensions
@@ -216,7 +216,7 @@ namespace Dallanix.Logic.Extensions
             switch (documentType)
             {
                 case DocumentTypes.ReceiveBill: return "[dbo].[Purchase]";
-                case DocumentTypes.PurchaseOrder: return "[dbo].[ExpenseList]";
+                case DocumentTypes.Expense: return "[dbo].[ExpenseList]";
                 case DocumentTypes.Invoice: return "[dbo].[Invoice]";
                 case DocumentTypes.CashInvoice: return "[dbo].[CashInvoice]";
                 case DocumentTypes.CreditNote: return "[dbo].[CreditNote]";

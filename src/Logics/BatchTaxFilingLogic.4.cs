@@ -237,7 +237,7 @@ namespace Dallanix.Logic.Logics
             else
             {
                 //search all batch within month year, get id
-                var deleteAbleTemp = query
+                var deleteAbleTemp = query.AsEnumerable()
                     .GroupBy(batch => new
                     {
                         Year = batch.ClaimDate.Year,

@@ -80,7 +80,7 @@ CREATE VIEW "PurchaseTaxDocumentView" AS
 SELECT
     p."Id",
     p."CompanyId",
-    113 /* DocumentTypes.Purchase */ AS "DocumentTypes",
+    108 /* DocumentTypes.Purchase */ AS "DocumentTypes",
     p."DocumentSerial",
     p."Status",
     p."Name",
@@ -91,7 +91,7 @@ SELECT
     p."PublishedOn",
     (SELECT MAX(s."DocumentDate") FROM "SupplierInvoice" s
         WHERE s."CompanyId" = p."CompanyId" AND s."ReferenceDocumentId" = p."Id"
-        AND s."ReferenceDocumentType" = 113 /* DocumentTypes.Purchase */ AND s."IsDelete" = 0) AS "TaxFlagDate",
+        AND s."ReferenceDocumentType" = 108 /* DocumentTypes.Purchase */ AND s."IsDelete" = 0) AS "TaxFlagDate",
     CASE WHEN p."BatchTaxFilingId" IS NULL THEN 0 ELSE 1 END AS "FilingVat",
     p."BatchTaxFilingId",
     p."IsInlineVat",
@@ -105,7 +105,7 @@ UNION ALL
 SELECT
     e."Id",
     e."CompanyId",
-    66 /* DocumentTypes.Expense */ AS "DocumentTypes",
+    62 /* DocumentTypes.Expense */ AS "DocumentTypes",
     e."DocumentSerial",
     e."Status",
     e."Name",
@@ -127,10 +127,10 @@ LEFT JOIN "Contact" c ON c."Id" = e."ContactId";
 
 -- Sales-side tax documents (output VAT) that can belong to a tax filing.
 CREATE VIEW "SaleCashReportView" AS
-SELECT "Id", "CompanyId", 89 /* DocumentTypes.Invoice */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "Invoice"
+SELECT "Id", "CompanyId", 85 /* DocumentTypes.Invoice */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "Invoice"
 UNION ALL
 SELECT "Id", "CompanyId", 21 /* DocumentTypes.CashInvoice */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "CashInvoice"
 UNION ALL
-SELECT "Id", "CompanyId", 29 /* DocumentTypes.CreditNote */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "CreditNote"
+SELECT "Id", "CompanyId", 28 /* DocumentTypes.CreditNote */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "CreditNote"
 UNION ALL
-SELECT "Id", "CompanyId", 40 /* DocumentTypes.DebitNote */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "DebitNote";
+SELECT "Id", "CompanyId", 38 /* DocumentTypes.DebitNote */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "DebitNote";
