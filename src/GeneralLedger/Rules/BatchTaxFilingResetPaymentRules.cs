@@ -12,7 +12,7 @@ using Dallanix.Logic.GeneralLedger.Interfaces;
 namespace Dallanix.Logic.GeneralLedger.Rules
 {
     /// <summary>
-    /// Voids the TPA payment lines of a filing that was Paid and now has status 1 while still not
+    /// Voids the payment lines (GL) of a filing that was Paid and now has status 1 while still not
     /// deleted.
     /// </summary>
     public class BatchTaxFilingResetPaymentRules : IRuleEngine<BatchTaxFiling, MongoDocument>
@@ -41,7 +41,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                 // This flag lives on the shared book service, so it stays set for every rule that
                 // runs later with it.
                 _bookService.IsPurchaseVATExtra = true;
-                rowAffected += _bookService.VoidPayment(DocumentTypes.TPA, DocumentTypes.BatchTaxFiling, document.Current.Id);
+                rowAffected += _bookService.VoidPayment(DocumentTypes.GL, DocumentTypes.BatchTaxFiling, document.Current.Id);
             }
         }
     }
