@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Core.Helpers;
+using Dallanix.Data;
+using Dallanix.Data.Handlers.Documents;
+using Dallanix.Data.Models;
+using Dallanix.Data.Models.DocumentModels;
+using Dallanix.Data.Models.Mongo;
+using Dallanix.Logic.Interfaces;
+using Dallanix.Logic.Logics;
+using Dallanix.Logic.Models;
+using Xunit;
+
+namespace Dallanix.Logic.Tests.Jobs
+{
+    [Collection("servers")]
+    public class BatchTaxFilingTests
+    {
+        private readonly Servers _servers;
+
+        public BatchTaxFilingTests(Servers servers)
+        {
+            _servers = servers;
+        }
+
+        [Fact]
+        public void AFilingCreatedOverAPurchaseIsListedWithItsVatAndLinksThePurchase()
+        {
+            long purchase;
+            using (var container = _servers.Request())
+            {
+                var supplier = container.Resolve<IContactService>().CreateUpdate(CreateUpdateMode.Create, new Contact
+                {
+                    ContactType = ContactTypes.Vendor,
+                    ContactGroup = ContactGroups.Juristic,
+                    NameLocal = "Filing Supplier"
+                }).Id;
+                var document = new DocumentModel<Purchase, MongoDocument>
+                {
+                    Current = new Purchase { Status = PurchaseStatus.WaitingForPayment, VatableAmount = 1000, VATValue = 70 },
+                    CurrentJson = new MongoDocument { ContactId = supplier, PublishedOn = new DateTime(2026, 10, 5), Total = 1070, ProductItems = new List<ProductItem>() }
+                };
+                container.Resolve<IDocumentLogic<IDocumentModel<Purchase, MongoDocument>>>().CreateUpdate(CreateUpdateMode.Create, document);
+                purchase = document.Current.Id;
+            }
+
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<BatchTaxFilingLogic>();
+                var filing = logic.CreateUpdateAsync(CreateUpdateMode.Add, new BatchTaxFilingResult
+                {
+                    ClaimDate = new DateTime(2026, 10, 31),
+                    TotalBuyValue = 1000,
+                    TotalBuyVatValue = 70,
+                    Value = -70,
+                    BuyItems = new List<BatchTaxFilingItem> { new BatchTaxFilingItem { DocumentId = purchase, DocumentType = DocumentTypes.Purchase } },
+                    SellItems = new List<BatchTaxFilingItem>()
+                }).Result;
+
+                var listed = logic.FindResultByAsync(new DocumentQuery
+                {
+                    Filter = new List<FilterOptions> { new FilterOptions { ColumnName = "Id", ColumnValue = filing.Id.ToString() } },
+                    SortBy = new List<SortOptions>()
+                }).Result.List.Single();
+
+                Assert.Equal(70, listed.TotalBuyVatValue);
+                Assert.Contains(listed.BuyItems, i => i.DocumentId == purchase && i.VatValue == 70);
+                Assert.Equal(filing.Id, container.Resolve<IDataHandler<Purchase>>().Find(p => p.Id == purchase).BatchTaxFilingId);
+            }
+        }
+    }
+}
