@@ -105,8 +105,8 @@ namespace Dallanix.Data.Handlers
 
         /// <summary>
         /// Delete modes remove the row; add modes insert it; AddOrUpdate, CreateOrUpdate and Auto
-        /// insert an entity whose key is not set yet and update any other; every other mode
-        /// updates.
+        /// also insert a row whose key is given but not stored; every other mode inserts an entity
+        /// whose key is not set yet and updates any other.
         /// </summary>
         protected void SetState(CreateUpdateMode mode, T entity)
         {
@@ -132,7 +132,8 @@ namespace Dallanix.Data.Handlers
                 case CreateUpdateMode.AddOrUpdate:
                 case CreateUpdateMode.CreateOrUpdate:
                 case CreateUpdateMode.Auto:
-                    if (_context.Entry(entity).State == EntityState.Detached && !HasKey(entity))
+                    // A row whose whole key is given but that is not stored yet is inserted.
+                    if (_context.Entry(entity).State == EntityState.Detached && HasKey(entity) && _context.Set<T>().Find(KeyValues(entity)) == null)
                     {
                         _context.Set<T>().Add(entity);
                     }
@@ -150,6 +151,23 @@ namespace Dallanix.Data.Handlers
         private void SetModified(T entity)
         {
             var entry = _context.Entry(entity);
+            if (entry.State == EntityState.Detached && !HasKey(entity))
+            {
+                _context.Set<T>().Add(entity);
+                return;
+            }
+            if (entry.State == EntityState.Detached)
+            {
+                // A copy of the row loaded earlier takes the values of the one saved, which stays
+                // apart with whatever it holds (a caller's body and its related rows).
+                var keys = KeyValues(entity);
+                var tracked = _context.Set<T>().Local.FirstOrDefault(t => KeyValues(t).SequenceEqual(keys));
+                if (tracked != null)
+                {
+                    entry = _context.Entry(tracked);
+                    entry.CurrentValues.SetValues(entity);
+                }
+            }
             if (entry.State != EntityState.Added)
             {
                 entry.State = EntityState.Modified;
@@ -158,17 +176,26 @@ namespace Dallanix.Data.Handlers
 
         private bool HasKey(T entity)
         {
-            var objectContext = ((IObjectContextAdapter)_context).ObjectContext;
-            var keyNames = objectContext.CreateObjectSet<T>().EntitySet.ElementType.KeyMembers.Select(k => k.Name);
-            foreach (var name in keyNames)
+            foreach (var value in KeyValues(entity))
             {
-                var value = typeof(T).GetProperty(name).GetValue(entity);
                 if (value == null || (value.GetType().IsValueType && value.Equals(Activator.CreateInstance(value.GetType()))))
                 {
                     return false;
                 }
             }
             return true;
+        }
+
+        private string[] _keyNames;
+
+        private object[] KeyValues(T entity)
+        {
+            if (_keyNames == null)
+            {
+                var objectContext = ((IObjectContextAdapter)_context).ObjectContext;
+                _keyNames = objectContext.CreateObjectSet<T>().EntitySet.ElementType.KeyMembers.Select(k => k.Name).ToArray();
+            }
+            return _keyNames.Select(name => typeof(T).GetProperty(name).GetValue(entity)).ToArray();
         }
 
         private static IQueryable<T> Include(IQueryable<T> query, Expression<Func<T, object>>[] navigationProperties)
