@@ -18,7 +18,6 @@ namespace Dallanix.Data
         Post,
         PostTax,
         Rejected,
-        Valid,
         Partial = 30,
         PartiallyPaid = Partial,
         Paid = 40,
@@ -27,6 +26,8 @@ namespace Dallanix.Data
         // A cash sale made from a quotation, or brought back from a void, is live and unpaid like a
         // created one; one whose payment is received is paid (PayableCashInvoiceService, the posting rules).
         Active = Create,
-        Received = Paid
+        Received = Paid,
+        // CashInvoiceLogic.ChangeStatus voids a cash invoice as Valid; its rules void it as Void.
+        Valid = Void
     }
 }
