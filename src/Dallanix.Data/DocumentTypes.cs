@@ -40,7 +40,6 @@ namespace Dallanix.Data
         DR,
         DebitNote,
         DebitNoteTax,
-        DeleteDebitNote,
         DeliveryNoteWithoutTax,
         DeliveryOrder,
         DeliveryOrderPendingReceipt,
@@ -191,6 +190,7 @@ namespace Dallanix.Data
         BILLINGNOTE = BillingNote,
         BILLING_NOTE = BillingNote,
         Dn = BillingNote,
-        TaxInvoice = Invoice
+        TaxInvoice = Invoice,
+        DeleteDebitNote = DebitNote
     }
 }

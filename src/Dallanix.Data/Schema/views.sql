@@ -80,7 +80,7 @@ CREATE VIEW "PurchaseTaxDocumentView" AS
 SELECT
     p."Id",
     p."CompanyId",
-    104 /* DocumentTypes.Purchase */ AS "DocumentTypes",
+    103 /* DocumentTypes.Purchase */ AS "DocumentTypes",
     p."DocumentSerial",
     p."Status",
     p."Name",
@@ -91,7 +91,7 @@ SELECT
     p."PublishedOn",
     (SELECT MAX(s."DocumentDate") FROM "SupplierInvoice" s
         WHERE s."CompanyId" = p."CompanyId" AND s."ReferenceDocumentId" = p."Id"
-        AND s."ReferenceDocumentType" = 104 /* DocumentTypes.Purchase */ AND s."IsDelete" = 0) AS "TaxFlagDate",
+        AND s."ReferenceDocumentType" = 103 /* DocumentTypes.Purchase */ AND s."IsDelete" = 0) AS "TaxFlagDate",
     CASE WHEN p."BatchTaxFilingId" IS NULL THEN 0 ELSE 1 END AS "FilingVat",
     p."BatchTaxFilingId",
     p."IsInlineVat",
@@ -105,7 +105,7 @@ UNION ALL
 SELECT
     e."Id",
     e."CompanyId",
-    59 /* DocumentTypes.Expense */ AS "DocumentTypes",
+    58 /* DocumentTypes.Expense */ AS "DocumentTypes",
     e."DocumentSerial",
     e."Status",
     e."Name",
@@ -127,7 +127,7 @@ LEFT JOIN "Contact" c ON c."Id" = e."ContactId";
 
 -- Sales-side tax documents (output VAT) that can belong to a tax filing.
 CREATE VIEW "SaleCashReportView" AS
-SELECT "Id", "CompanyId", 81 /* DocumentTypes.Invoice */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "Invoice"
+SELECT "Id", "CompanyId", 80 /* DocumentTypes.Invoice */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "Invoice"
 UNION ALL
 SELECT "Id", "CompanyId", 19 /* DocumentTypes.CashInvoice */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "CashInvoice"
 UNION ALL
