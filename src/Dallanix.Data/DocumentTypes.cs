@@ -29,7 +29,6 @@ namespace Dallanix.Data
         Conversion,
         ConversionBalance,
         CreditNote,
-        CreditNoteBilling,
         CreditNotePayment,
         CreditNoteTax,
         CreditNoteWithPayment,
@@ -191,6 +190,7 @@ namespace Dallanix.Data
         BILLING_NOTE = BillingNote,
         Dn = BillingNote,
         TaxInvoice = Invoice,
-        DeleteDebitNote = DebitNote
+        DeleteDebitNote = DebitNote,
+        CreditNoteBilling = CreditNote
     }
 }

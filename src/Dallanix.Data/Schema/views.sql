@@ -80,7 +80,7 @@ CREATE VIEW "PurchaseTaxDocumentView" AS
 SELECT
     p."Id",
     p."CompanyId",
-    103 /* DocumentTypes.Purchase */ AS "DocumentTypes",
+    102 /* DocumentTypes.Purchase */ AS "DocumentTypes",
     p."DocumentSerial",
     p."Status",
     p."Name",
@@ -91,7 +91,7 @@ SELECT
     p."PublishedOn",
     (SELECT MAX(s."DocumentDate") FROM "SupplierInvoice" s
         WHERE s."CompanyId" = p."CompanyId" AND s."ReferenceDocumentId" = p."Id"
-        AND s."ReferenceDocumentType" = 103 /* DocumentTypes.Purchase */ AND s."IsDelete" = 0) AS "TaxFlagDate",
+        AND s."ReferenceDocumentType" = 102 /* DocumentTypes.Purchase */ AND s."IsDelete" = 0) AS "TaxFlagDate",
     CASE WHEN p."BatchTaxFilingId" IS NULL THEN 0 ELSE 1 END AS "FilingVat",
     p."BatchTaxFilingId",
     p."IsInlineVat",
@@ -105,7 +105,7 @@ UNION ALL
 SELECT
     e."Id",
     e."CompanyId",
-    58 /* DocumentTypes.Expense */ AS "DocumentTypes",
+    57 /* DocumentTypes.Expense */ AS "DocumentTypes",
     e."DocumentSerial",
     e."Status",
     e."Name",
@@ -127,10 +127,10 @@ LEFT JOIN "Contact" c ON c."Id" = e."ContactId";
 
 -- Sales-side tax documents (output VAT) that can belong to a tax filing.
 CREATE VIEW "SaleCashReportView" AS
-SELECT "Id", "CompanyId", 80 /* DocumentTypes.Invoice */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "Invoice"
+SELECT "Id", "CompanyId", 79 /* DocumentTypes.Invoice */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "Invoice"
 UNION ALL
 SELECT "Id", "CompanyId", 19 /* DocumentTypes.CashInvoice */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "CashInvoice"
 UNION ALL
 SELECT "Id", "CompanyId", 26 /* DocumentTypes.CreditNote */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "CreditNote"
 UNION ALL
-SELECT "Id", "CompanyId", 36 /* DocumentTypes.DebitNote */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "DebitNote";
+SELECT "Id", "CompanyId", 35 /* DocumentTypes.DebitNote */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "DebitNote";
