@@ -7,12 +7,13 @@ namespace Dallanix.Data
     public enum JournalEntryStatus
     {
         None = 0,
-        Save = None,
         Pending = 2,
         Approved = 3,
         APPROVED = Approved,
         ApprovePost = Approved,
         Active = Approved,
+        // A system entry the rules saved and a rerun replaces (its lines are posted and approved).
+        Save = Approved,
         Void = 4,
         VoidedEditing = 5,
         Released = 6,
