@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.Linq;
 using Dallanix.Data.Handlers.Documents;
 using Dallanix.Data.Models.DocumentModels;
@@ -41,7 +43,7 @@ namespace Dallanix.Data.Handlers
                 var creator = createBy.Value;
                 documents = documents.Where(d => d.CreatedBy == creator);
             }
-            return query.Filter(documents);
+            return query.Filter(WithoutDeleted(documents, query));
         }
 
         public IQueryable<T> GetDocumentQueryable(Company company, long[] ids, DocumentQuery query)
@@ -49,7 +51,17 @@ namespace Dallanix.Data.Handlers
             var companyId = company.Id;
             var idList = ids.ToList();
             var documents = _context.Set<T>().Where(d => d.CompanyId == companyId && idList.Contains(d.Id));
-            return query.Filter(documents);
+            return query.Filter(WithoutDeleted(documents, query));
+        }
+
+        /// <summary>
+        /// A list leaves deleted documents out (as the search index does) unless its query filters
+        /// on IsDelete itself.
+        /// </summary>
+        private static IQueryable<T> WithoutDeleted(IQueryable<T> documents, DocumentQuery query)
+        {
+            var named = query.Filter != null && query.Filter.Any(f => string.Equals(f.ColumnName, "IsDelete", StringComparison.OrdinalIgnoreCase));
+            return named ? documents : documents.Where(d => !d.IsDelete);
         }
 
         public IDocumentList GetList(Company company, DocumentQuery query, long? createBy, int? currentPage, int? pageSize)
@@ -86,9 +98,10 @@ namespace Dallanix.Data.Handlers
             result.Query = documents;
             result.Total = documents.Count();
             result.CurrentPage = currentPage ?? 1;
+            // The attachments are loaded with the rows: the list shows them.
             var rows = currentPage.HasValue && pageSize.HasValue
-                ? documents.Skip((currentPage.Value - 1) * pageSize.Value).Take(pageSize.Value).ToList()
-                : documents.ToList();
+                ? documents.Skip((currentPage.Value - 1) * pageSize.Value).Take(pageSize.Value).Include("Gallery.Media").ToList()
+                : documents.Include("Gallery.Media").ToList();
             result.List = rows.Select(d => new DocumentModel<IDocument, IMongoDocument> { Current = d }).ToList();
             return result;
         }

@@ -4,6 +4,7 @@ using System.Linq;
 using Core.Interface;
 using Dallanix.Data;
 using Dallanix.Data.Model;
+using Dallanix.Data.Handlers.Documents;
 using Dallanix.Data.Interfaces.MongoDocument;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
@@ -279,6 +280,33 @@ namespace Dallanix.Logic.Tests.Jobs
                 var report = container.Resolve<TrialBalanceLogic>().GetReport(FilterBy.Month, "2018-03", true, true);
                 Assert.Contains(report.Assets, a => a.Code == "11110" && a.DebitValue2 == 512.34m);
                 Assert.Contains(report.Revenue, r => r.Code == "43000" && r.CreditValue2 == 512.34m);
+            }
+        }
+
+        [Fact]
+        public void AQuotationListShowsAttachmentsAndLeavesDeletedQuotationsOut()
+        {
+            var contactId = CreateCustomer("Attachment Customer");
+            var attached = Model(new Quotation(), contactId);
+            attached.Current.Gallery = new Gallery { Media = new List<Media> { new Media { Url = "scan.png", Description = "Signed scan" } } };
+            var deleted = Model(new Quotation(), contactId);
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<QuotationLogic>().CreateUpdate(CreateUpdateMode.Create, attached));
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<QuotationLogic>().CreateUpdate(CreateUpdateMode.Create, deleted));
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<QuotationLogic>().Delete(new List<long> { deleted.Current.Id }));
+            }
+            using (var container = _servers.Request())
+            {
+                var listed = container.Resolve<QuotationLogic>().FindResultBy(new DocumentQuery { CurrentPage = 1, PageSize = 100 }).List;
+                Assert.Equal("scan.png", Assert.Single(((DocumentResult)listed.Single(d => d.RecordId == attached.Current.Id)).Media).Url);
+                Assert.DoesNotContain(listed, d => d.RecordId == deleted.Current.Id);
             }
         }
     }
