@@ -71,6 +71,7 @@ namespace Dallanix.Logic
             // The base call comes first so Nancy's own registrations exist. A registration below
             // for the same type then replaces the default.
             base.ConfigureApplicationContainer(container);
+            AutoMapperConfig.Initialize();
 
             // The feature toggle and Redis cluster below are marked AsSingleton in the application
             // container. One instance of each serves all concurrent requests, so both must
