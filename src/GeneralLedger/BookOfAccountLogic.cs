@@ -88,6 +88,7 @@ namespace Dallanix.Logic.GeneralLedger
             }).ToList();
 
             _result.List = value;
+            this._handlerBeginningBalance(chartOfAccountId, culture, range, startDate, pageNumber, pageSize, _result, sortBy);
 
             return _result;
         }

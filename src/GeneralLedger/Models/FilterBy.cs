@@ -8,10 +8,8 @@ namespace Dallanix.Logic.GeneralLedger.Models
         Day,
         DayFull,
         FiscalPeriod,
-        FiscalYear,
         Month,
         MonthToDate,
-        PeriodYear,
         Quarter,
         QuarterToDate,
         Range,
@@ -19,6 +17,10 @@ namespace Dallanix.Logic.GeneralLedger.Models
         RangeHour,
         Week,
         Year,
-        YearToDate
+        YearToDate,
+
+        // Other names the files use for the calendar year (1 January to 31 December).
+        FiscalYear = Year,
+        PeriodYear = Year
     }
 }

@@ -5,8 +5,10 @@ using Core.Helpers;
 using Dallanix.Data;
 using Dallanix.Logic.GeneralLedger;
 using Dallanix.Logic.GeneralLedger.Logics;
+using Dallanix.Logic.GeneralLedger.Logics.ExportExcelLogics;
 using Dallanix.Logic.GeneralLedger.Models;
 using Nancy.TinyIoc;
+using OfficeOpenXml;
 using Xunit;
 
 namespace Dallanix.Logic.Tests.Jobs
@@ -170,6 +172,32 @@ namespace Dallanix.Logic.Tests.Jobs
                 {
                     // Back to calendar years for the other tests.
                     periodSettings.CreateUpdate(new PeriodSetting { OpeningCompanyDate = new DateTime(2000, 1, 1), FisaclYearDayEnd = 0, FisaclYearMonthEnd = 12, FisaclYearEnd = 2018 });
+                }
+            }
+        }
+
+        [Fact]
+        public void TheProfitAndLossWorkbookComparesTwoYearsAccountByAccount()
+        {
+            using (var container = _servers.Request())
+            {
+                Posted(container, new DateTime(2012, 6, 10), 321m);
+                Posted(container, new DateTime(2011, 3, 3), 123m);
+
+                var export = container.Resolve<ProfitAndLossExportLogic>();
+                export.SetQuery(FilterBy.Year, "2012", true, "2011");
+                var file = export.GetExcelFile("en");
+
+                using (var workbook = new ExcelPackage(file.Item1))
+                {
+                    // Columns F to H: the year, the year compared, the difference.
+                    var sheet = workbook.Workbook.Worksheets.Single();
+                    Func<string, object[]> row = name => Enumerable.Range(1, sheet.Dimension.End.Row)
+                        .Where(r => (sheet.Cells[r, 1].Value ?? sheet.Cells[r, 2].Value) as string == name)
+                        .Select(r => new[] { sheet.Cells[r, 6].Value, sheet.Cells[r, 7].Value, sheet.Cells[r, 8].Value }).Single();
+                    Assert.Equal("1 Jan - 31 Dec 2012", sheet.Cells[6, 6].Value);
+                    Assert.Equal(new object[] { 321d, 123d, 198d }, row("Other revenue"));
+                    Assert.Equal(new object[] { 321d, 123d, 198d }, row("Net Income (Losses)"));
                 }
             }
         }

@@ -122,7 +122,8 @@ namespace Dallanix.Logic.GeneralLedger.Logics.ExportExcelLogics
         {
             var chartOfAccount = _chartOfAccountLogic.GetChartOfAccount(_query.chartOfAccountId);
 
-            var list = new List<LedgerAccount>();
+            // The query holds no dates, so the book is exported over all the time.
+            var list = _bookOfAccountLogic.GetBookOfAccountTransactionList(_query.chartOfAccountId, _cultureType.ToString(), DataRange.AllTheTime, DateTime.MinValue, DateTime.MaxValue, null, _query.filter, _query.currentPage, _query.pageSize, _query.showVoid, _query.sorts).List.ToList();
             list.ForEach(item => item.ChartOfAccount = chartOfAccount);
             return list;
         }
