@@ -7,6 +7,9 @@ using Dallanix.Logic.GeneralLedger;
 using Dallanix.Logic.GeneralLedger.Logics;
 using Dallanix.Logic.GeneralLedger.Logics.ExportExcelLogics;
 using Dallanix.Logic.GeneralLedger.Models;
+using Dallanix.Logic.Exceptions;
+using Dallanix.Logic.Logics;
+using Dallanix.Logic.Models;
 using Nancy.TinyIoc;
 using OfficeOpenXml;
 using Xunit;
@@ -173,6 +176,44 @@ namespace Dallanix.Logic.Tests.Jobs
                     // Back to calendar years for the other tests.
                     periodSettings.CreateUpdate(new PeriodSetting { OpeningCompanyDate = new DateTime(2000, 1, 1), FisaclYearDayEnd = 0, FisaclYearMonthEnd = 12, FisaclYearEnd = 2018 });
                 }
+            }
+        }
+
+        [Fact]
+        public void AnUnusedAccountIsAddedEditedAndDeletedWhileAUsedOrDuplicateCodeIsRefused()
+        {
+            // One call a request, as the client makes them (adding an account disposes its request's context).
+            Func<Func<BankAccountLogic, object>, object> call = f =>
+            {
+                using (var container = _servers.Request())
+                {
+                    return f(container.Resolve<BankAccountLogic>());
+                }
+            };
+            long parentId, cash;
+            using (var container = _servers.Request())
+            {
+                parentId = container.Resolve<IDataHandler<ChartOfAccount>>().Find(c => c.CompanyId == 1 && c.Code == "53000").Id;
+                cash = Account(container, "11110");
+                Posted(container, new DateTime(2010, 1, 4), 1m);
+            }
+            var code = (string)call(a => a.GetAvailableChartOfAccountCode(parentId));
+            var added = (ChartOfAccountTreeResult)call(a => a.CreateChartOfAccount(new ChartOfAccount { ParentId = parentId, Code = code, NameLocal = "ค่าทดสอบ", NameForeign = "Test expense" }));
+            Assert.Equal(ChartOfAccountCategory.Expense, added.Category);
+            Assert.Equal("ERROR.COA_CODE_DUPLICATE", Assert.Throws<Exception>(() => call(a => a.CreateChartOfAccount(new ChartOfAccount { ParentId = parentId, Code = code, NameLocal = "ซ้ำ" }))).Message);
+
+            var account = (ChartOfAccount)call(a => a.FindCharOfAccountById(added.Id));
+            account.NameForeign = "Edited expense";
+            Assert.Equal("Edited expense", ((ChartOfAccountTreeResult)call(a => a.UpdateChartOfAccount(added.Id, account))).NameForeign);
+            account.Code = "53100";
+            Assert.Equal("ERROR.COA_CODE_DUPLICATE", Assert.Throws<Exception>(() => call(a => a.UpdateChartOfAccount(added.Id, account))).Message);
+
+            Assert.Throws<FlowAdvanceException>(() => call(a => a.RemoveChartOfAccount(cash)));
+            Assert.True((bool)call(a => a.RemoveChartOfAccount(added.Id)));
+            using (var container = _servers.Request())
+            {
+                Assert.DoesNotContain(container.Resolve<ChartOfAccountLogic>().GetLeafNodes(), c => c.Code == code);
+                Assert.Contains(container.Resolve<ChartOfAccountLogic>().GetLeafNodes(), c => c.Id == cash);
             }
         }
 
