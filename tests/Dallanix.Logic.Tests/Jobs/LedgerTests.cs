@@ -180,6 +180,22 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void ApprovedJournalVouchersAreNumberedInTheirMonth()
+        {
+            var date = new DateTime(2016, 2, 29);
+            using (var container = _servers.Request())
+            {
+                var first = Posted(container, date, 10m);
+                var second = Posted(container, date.AddDays(-1), 20m);
+
+                var journals = container.Resolve<JournalEntryLogic>();
+                Assert.Equal("JV2016020001", journals.GetJournalEntryList(null, first.Id, null).Single().DocumentSerial);
+                Assert.Equal("JV2016020002", journals.GetJournalEntryList(null, second.Id, null).Single().DocumentSerial);
+                Assert.Equal("JV2016020002", journals.GetLastDocumentSerial(DocumentTypes.JournalVoucher, date));
+            }
+        }
+
+        [Fact]
         public void AnUnusedAccountIsAddedEditedAndDeletedWhileAUsedOrDuplicateCodeIsRefused()
         {
             // One call a request, as the client makes them (adding an account disposes its request's context).
