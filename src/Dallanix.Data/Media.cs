@@ -17,6 +17,9 @@ namespace Dallanix.Data
         public bool IsDeleted { get; set; }
         public DateTime CreatedOn { get; set; }
 
+        // Not written out with the media (the gallery lists it): a listed document's attachments
+        // are sent to the client and the websocket queue without looping back.
+        [Newtonsoft.Json.JsonIgnore]
         public virtual Gallery Gallery { get; set; }
     }
 }

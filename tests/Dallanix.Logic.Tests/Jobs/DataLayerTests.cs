@@ -308,6 +308,11 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Equal("scan.png", Assert.Single(((DocumentResult)listed.Single(d => d.RecordId == attached.Current.Id)).Media).Url);
                 Assert.DoesNotContain(listed, d => d.RecordId == deleted.Current.Id);
             }
+            using (var container = _servers.Request())
+            {
+                // A status change sends the document as listed, attachments and all, to the websocket queue.
+                Assert.True(container.Resolve<QuotationLogic>().ChangeStatus(new Dictionary<long, Enum> { { attached.Current.Id, QuotationStatus.Approved } }));
+            }
         }
 
         /// <summary>
