@@ -8,9 +8,12 @@ using Dallanix.Data.Interfaces.MongoDocument;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
+using Dallanix.Logic.Exceptions;
 using Dallanix.Logic.Interfaces;
+using Dallanix.Logic.Logics.Documents;
 using Dallanix.Logic.Models;
 using MongoDB.Bson;
+using CashInvoice = Dallanix.Data.Models.CashInvoice;
 using Xunit;
 
 namespace Dallanix.Logic.Tests.Jobs
@@ -134,6 +137,298 @@ namespace Dallanix.Logic.Tests.Jobs
         private static string[] Lines(Dallanix.Data.Handlers.BookOfAccountMongoHandler book, JournalEntry entry)
         {
             return book.FindBookOfAccount(1, entry.Id).Select(l => l.DebitCredit + " " + l.Value.ToString("0.##") + " " + l.ChartOfAccount.Code).OrderBy(l => l).ToArray();
+        }
+
+        /// <summary>
+        /// The lines of each approved system entry of a document, oldest entry first.
+        /// </summary>
+        private string[][] Posted(long id, DocumentTypes type)
+        {
+            using (var container = _servers.Request())
+            {
+                var book = (Dallanix.Data.Handlers.BookOfAccountMongoHandler)container.Resolve<Dallanix.Data.Interfaces.IBookOfAccountMongoHandler>();
+                return container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == id && j.ReferenceDocumentType == type && j.IsSystemDocument && j.Status == JournalEntryStatus.Approved)
+                    .OrderBy(j => j.Id).ToList().Select(j => Lines(book, j)).ToArray();
+            }
+        }
+
+        private static DocumentModel<T, MongoDocument> From<T>(DocumentModel<T, MongoDocument> model, long referenceId, DocumentTypes referenceType) where T : class, IDocument
+        {
+            model.Current.DocumentReferences = new List<DocumentReference> { new DocumentReference { ReferenceId = referenceId, ReferenceDocumentType = referenceType, Type = DocumentReferenceTypes.Reference } };
+            return model;
+        }
+
+        private DocumentModel<Invoice, MongoDocument> CreateInvoice(long contactId)
+        {
+            var invoice = Model(new Invoice { Status = InvoiceStatus.WaitingForPayment }, contactId, "Service");
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, invoice));
+            }
+            return invoice;
+        }
+
+        /// <summary>
+        /// A batch document's body: one line for each invoice it covers.
+        /// </summary>
+        private static DocumentModel<T, MongoDocument> Batch<T>(T current, long contactId, params DocumentModel<Invoice, MongoDocument>[] invoices) where T : class, IDocument
+        {
+            var model = Model(current, contactId, "Batch");
+            model.Current.SubTotal = model.Current.TotalAfterDiscount = model.Current.VatableAmount = 3000 * invoices.Length;
+            model.Current.VATValue = model.Current.VatAmount = 210 * invoices.Length;
+            model.CurrentJson.Total = 3210 * invoices.Length;
+            model.CurrentJson.ProductItems = invoices.Select(i => new ProductItem
+            {
+                DocumentId = i.Current.Id,
+                DocumentSerial = i.Current.DocumentSerial,
+                DocumentType = DocumentTypes.Invoice,
+                DocumentGrandTotal = 3210,
+                DocumentVat = 210,
+                DocumentExemptAmount = 0,
+                DocumentVatableAmount = 3000,
+                DocumentTotalWithoutVat = 3000,
+                Total = 3210
+            }).ToList();
+            return model;
+        }
+
+        [Fact]
+        public void ABatchBillingNoteOverTwoInvoicesLinksBothAndTheirStatusFollows()
+        {
+            var contactId = CreateCustomer("Batch Billing Customer");
+            var invoices = new[] { CreateInvoice(contactId), CreateInvoice(contactId) };
+            var note = Batch(new BillingNote { IsBatchDocument = true }, contactId, invoices);
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<BillingNoteLogic>().CreateUpdateBatchDocument(CreateUpdateMode.Create, note));
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.StartsWith("BL202612", note.Current.DocumentSerial);
+                var links = container.Resolve<IDataHandler<DocumentReference>>().FindList(r => r.DocumentId == note.Current.Id && r.DocumentType == DocumentTypes.BillingNote && !r.IsDelete);
+                Assert.Equal(invoices.Select(i => i.Current.Id), links.Select(r => r.ReferenceId).OrderBy(id => id));
+                var ids = invoices.Select(i => i.Current.Id).ToList();
+                Assert.All(container.Resolve<IDataHandler<Invoice>>().FindList(i => ids.Contains(i.Id)), i => Assert.Equal(InvoiceStatus.Completed, i.Status));
+            }
+            // Billing notes post only when the company keeps them in its books (off for a new company).
+            Assert.Empty(Posted(note.Current.Id, DocumentTypes.BillingNote));
+        }
+
+        [Fact]
+        public void AQuotationConvertedToABillingNoteAndThatToAnInvoiceKeepsTheLinesAndTheSourcesFollow()
+        {
+            var contactId = CreateCustomer("Conversion Customer");
+            var quotation = Model(new Quotation(), contactId, "Design");
+            var note = From(Model(new BillingNote(), contactId, "Design"), 0, DocumentTypes.Quotation);
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<QuotationLogic>().CreateUpdate(CreateUpdateMode.Create, quotation));
+                note.Current.DocumentReferences.Single().ReferenceId = quotation.Current.Id;
+                Assert.True(container.Resolve<BillingNoteLogic>().Upgrade(note));
+            }
+            var invoice = From(Model(new Invoice(), contactId, "Design"), note.Current.Id, DocumentTypes.BillingNote);
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().Upgrade(invoice));
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.Equal(QuotationStatus.processed, container.Resolve<IDataHandler<Quotation>>().Find(q => q.Id == quotation.Current.Id).Status);
+                Assert.Equal(BillingNoteStatus.VoidedAndInvoice, container.Resolve<IDataHandler<BillingNote>>().Find(b => b.Id == note.Current.Id).Status);
+                var stored = container.Resolve<IDataHandler<Invoice>>().Find(i => i.Id == invoice.Current.Id);
+                Assert.StartsWith("IV202612", stored.DocumentSerial);
+                Assert.Equal("Design", container.Resolve<IMongoDataHandler<MongoDocument, IMongoDBContext>>().FindDocument(new ObjectId(stored.DocumentId)).ProductItems.Single().Name);
+                var link = container.Resolve<IDataHandler<DocumentReference>>().Find(r => r.DocumentId == stored.Id && r.DocumentType == DocumentTypes.Invoice && !r.IsDelete);
+                Assert.Equal(note.Current.DocumentSerial, link.ReferenceDocumentSerial);
+            }
+        }
+
+        [Fact]
+        public void AReceivableInvoiceIsNumberedWithItsOwnPrefixAndBecomesATaxInvoice()
+        {
+            var contactId = CreateCustomer("Receivable Customer");
+            var receivable = Model(new ReceivableInvoice(), contactId, "Rent");
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<ReceivableInvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, receivable));
+            }
+            Assert.StartsWith("RI202612", receivable.Current.DocumentSerial);
+            // Its compiler has no rules: a receivable invoice posts nothing until it becomes a tax invoice.
+            Assert.Empty(Posted(receivable.Current.Id, DocumentTypes.ReceivableInvoice));
+            var invoice = From(Model(new Invoice(), contactId, "Rent"), receivable.Current.Id, DocumentTypes.ReceivableInvoice);
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().Upgrade(invoice));
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.Equal(ReceivableInvoiceStatus.Upgraded, container.Resolve<IDataHandler<ReceivableInvoice>>().Find(r => r.Id == receivable.Current.Id).Status);
+            }
+            Assert.Equal(new[] { "Credit 210 21200", "Credit 3000 42100", "Debit 3210 11810" }, Posted(invoice.Current.Id, DocumentTypes.Invoice).Single());
+        }
+
+        [Fact]
+        public void ACashInvoiceMadeFromAQuotationIsPostedPaidAndAnotherVoided()
+        {
+            var contactId = CreateCustomer("Cash Customer");
+            var quotation = Model(new Quotation(), contactId, "Goods");
+            var fromQuotation = Model(new CashInvoice(), contactId, "Goods");
+            var voided = Model(new CashInvoice { Status = CashInvoiceStatus.Create }, contactId, "Goods");
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<QuotationLogic>().CreateUpdate(CreateUpdateMode.Create, quotation));
+                Assert.True(container.Resolve<CashInvoiceLogic>().Upgrade(From(fromQuotation, quotation.Current.Id, DocumentTypes.Quotation)));
+                Assert.True(container.Resolve<CashInvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, voided));
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<CashInvoice>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = Day.AddDays(1), AmountCollected = 3210 }, fromQuotation.Current.Id));
+                Assert.True(container.Resolve<CashInvoiceLogic>().ChangeStatus(new Dictionary<long, Enum> { { voided.Current.Id, CashInvoiceStatus.Valid } }));
+            }
+            Assert.StartsWith("CI202612", fromQuotation.Current.DocumentSerial);
+            Assert.Equal(new[]
+            {
+                new[] { "Credit 210 21200", "Credit 3000 42100", "Debit 3210 11810" },
+                new[] { "Credit 3210 11810", "Debit 3210 11100" }
+            }, Posted(fromQuotation.Current.Id, DocumentTypes.CashInvoice));
+            Assert.Empty(Posted(voided.Current.Id, DocumentTypes.CashInvoice));
+        }
+
+        [Fact]
+        public void ABatchReceiptOverTwoInvoicesPaidInCashClearsTheirDebtors()
+        {
+            var contactId = CreateCustomer("Batch Receipt Customer");
+            var receipt = Batch(new Receipt { IsBatchDocument = true }, contactId, CreateInvoice(contactId), CreateInvoice(contactId));
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<ReceiptLogic>().CreateUpdateBatchDocument(CreateUpdateMode.Create, receipt));
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<Receipt>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = Day.AddDays(5), AmountCollected = 6420 }, receipt.Current.Id));
+            }
+            Assert.Equal(new[] { "Credit 6420 11810", "Debit 6420 11100" }, Posted(receipt.Current.Id, DocumentTypes.Receipt).Single());
+        }
+
+        [Fact]
+        public void AReceiptMadeFromAnInvoiceLinksItAndItsPaymentClearsTheDebtor()
+        {
+            var contactId = CreateCustomer("Receipt Customer");
+            var invoice = CreateInvoice(contactId);
+            var receipt = From(Model(new Receipt(), contactId, "Service"), invoice.Current.Id, DocumentTypes.Invoice);
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<ReceiptLogic>().Upgrade(receipt));
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.StartsWith("RE202612", receipt.Current.DocumentSerial);
+                Assert.Equal(InvoiceStatus.CreditNoteReceived, container.Resolve<IDataHandler<Invoice>>().Find(i => i.Id == invoice.Current.Id).Status);
+                Assert.True(container.Resolve<IPayableDocumentService<Receipt>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = Day.AddDays(2), AmountCollected = 3210 }, receipt.Current.Id));
+            }
+            Assert.Equal(new[] { "Credit 3210 11810", "Debit 3210 11100" }, Posted(receipt.Current.Id, DocumentTypes.Receipt).Single());
+        }
+
+        [Fact]
+        public void AnAwaitingReceiptEditedIsPostedOnceAndDeletedIsNoLongerPosted()
+        {
+            var receipt = Model(new Receipt { Status = ReceiptStatus.Awaiting }, CreateCustomer("Awaiting Customer"), "Advance");
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<ReceiptLogic>().CreateUpdate(CreateUpdateMode.Create, receipt));
+            }
+            using (var container = _servers.Request())
+            {
+                var stored = container.Resolve<IDataHandler<Receipt>>().Find(r => r.Id == receipt.Current.Id);
+                stored.SubTotal = stored.TotalAfterDiscount = stored.VatableAmount = 4500;
+                stored.VATValue = stored.VatAmount = 315;
+                var detail = container.Resolve<IMongoDataHandler<MongoDocument, IMongoDBContext>>().FindDocument(new ObjectId(stored.DocumentId));
+                detail.ProductItems.Single().Quantity = 3;
+                detail.ProductItems.Single().Total = 4500;
+                detail.Total = 4815;
+                Assert.True(container.Resolve<ReceiptLogic>().CreateUpdate(CreateUpdateMode.Update, new DocumentModel<Receipt, MongoDocument> { Current = stored, CurrentJson = detail }));
+            }
+            Assert.Equal(new[] { "Credit 4815 43000", "Debit 4815 11810" }, Posted(receipt.Current.Id, DocumentTypes.Receipt).Single());
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<ReceiptLogic>().Delete(new List<long> { receipt.Current.Id }));
+            }
+            Assert.Empty(Posted(receipt.Current.Id, DocumentTypes.Receipt));
+        }
+
+        [Fact]
+        public void ACreditNoteAgainstAnInvoiceIsLinkedAndPostedAndOneDatedBeforeItIsRefused()
+        {
+            var contactId = CreateCustomer("Credit Note Customer");
+            var invoice = CreateInvoice(contactId);
+            Func<DateTime, DocumentModel<CreditNote, MongoDocument>> note = day =>
+            {
+                var model = From(Model(new CreditNote(), contactId, "Service"), invoice.Current.Id, DocumentTypes.Invoice);
+                model.CurrentJson.IssueReasonCode = IssueReasonCreditNote.Adjust.ToString();
+                model.CurrentJson.PublishedOn = day;
+                using (var container = _servers.Request())
+                {
+                    // The invoice's line, as the client sends it back.
+                    model.CurrentJson.ProductItems.Single().Id = container.Resolve<IMongoDataHandler<MongoDocument, IMongoDBContext>>().FindDocument(new ObjectId(invoice.Current.DocumentId)).ProductItems.Single().Id;
+                }
+                return model;
+            };
+            var early = note(Day.AddDays(-1));
+            using (var container = _servers.Request())
+            {
+                Assert.Throws<FlowAdvanceException>(() => container.Resolve<CreditNoteLogic>().Upgrade(early));
+            }
+            var credit = note(Day);
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<CreditNoteLogic>().Upgrade(credit));
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.StartsWith("CN202612", credit.Current.DocumentSerial);
+                Assert.Equal(invoice.Current.Id, container.Resolve<IDataHandler<DocumentReference>>().Find(r => r.DocumentId == credit.Current.Id && r.DocumentType == DocumentTypes.CreditNote && !r.IsDelete).ReferenceId);
+                Assert.Equal(InvoiceStatus.BillingNoteCreated, container.Resolve<IDataHandler<Invoice>>().Find(i => i.Id == invoice.Current.Id).Status);
+            }
+            Assert.Equal(new[] { "Credit 3210 11800", "Debit 210 21200", "Debit 3000 44000" }, Posted(credit.Current.Id, DocumentTypes.CreditNote).Single());
+        }
+
+        [Fact]
+        public void AVoidedDebitNoteIsNoLongerPosted()
+        {
+            var contactId = CreateCustomer("Debit Note Customer");
+            var debit = Model(new DebitNote(), contactId, "Extra");
+            debit.CurrentJson.IssueReasonCode = IssueReasonDebitNote.Adjust.ToString();
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<DebitNoteLogic>().CreateUpdate(CreateUpdateMode.Create, debit));
+            }
+            Assert.StartsWith("DN202612", debit.Current.DocumentSerial);
+            Assert.Single(Posted(debit.Current.Id, DocumentTypes.DebitNote));
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<DebitNoteLogic>().ChangeStatus(new Dictionary<long, Enum> { { debit.Current.Id, DebitNoteStatus.Void } }));
+            }
+            Assert.Empty(Posted(debit.Current.Id, DocumentTypes.DebitNote));
+        }
+
+        [Fact]
+        public void AnInvoiceWithAStockProductLineIsPostedToSalesRevenue()
+        {
+            var contactId = CreateCustomer("Stock Customer");
+            long productId;
+            using (var container = _servers.Request())
+            {
+                productId = container.Resolve<IProductService>().CreateUpdate(CreateUpdateMode.Add, new ProductList { Type = ProductTypes.Stock, ProductCode = "SKU-SALE", Name = "Boxed goods" }, null).Id;
+                container.Resolve<IProductInventoryLogic>().UpdateDeleteBroughtForward(CreateUpdateMode.Add, new StockCard { ProductId = productId, Date = new DateTime(2026, 1, 1), Quantity = 10, UnitPrice = 500 });
+            }
+            var invoice = Model(new Invoice { Status = InvoiceStatus.WaitingForPayment }, contactId, "Boxed goods");
+            invoice.CurrentJson.ProductItems.Single().Id = productId;
+            invoice.CurrentJson.ProductItems.Single().Type = ProductTypes.Stock;
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, invoice));
+            }
+            Assert.Equal(new[] { "Credit 210 21200", "Credit 3000 41100", "Debit 3210 11810" }, Posted(invoice.Current.Id, DocumentTypes.Invoice).Single());
         }
     }
 }
