@@ -6,7 +6,7 @@ using Dallanix.Data.Mongo;
 
 namespace Dallanix.Data
 {
-    public partial class PurchaseOrder : IDocument, IGLDocument
+    public partial class PurchaseOrder : IDocument
     {
         public long Id { get; set; }
         public long CompanyId { get; set; }
