@@ -14,7 +14,7 @@ namespace Dallanix.Data
         Completed,
         PartiallyDelivered,
         Rejected,
-        Submit,
+        Submit = WaitingForPayment,
         PartialPaid = 30,
         PartiallyPaid = PartialPaid,
         Paid = 40,

@@ -314,7 +314,7 @@ namespace Dallanix.Logic.Logics
                     doc.IsDelete = true;
                 }
 
-                return _dataHandler.Save(CreateUpdateMode.Edit, doc) > 0;
+                return doc != null && _dataHandler.Save(CreateUpdateMode.Edit, doc) > 0;
             });
         }
 

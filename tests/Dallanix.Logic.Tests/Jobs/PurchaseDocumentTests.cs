@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Core.Helpers;
 using Core.Interface;
 using Dallanix.Data;
 using Dallanix.Data.Handlers.Documents;
@@ -9,6 +10,7 @@ using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Interfaces;
+using Dallanix.Logic.Interfaces.Document;
 using Dallanix.Logic.Models;
 using MongoDB.Bson;
 using MongoDB.Driver;
@@ -222,6 +224,83 @@ namespace Dallanix.Logic.Tests.Jobs
             Assert.True(PayInCash(purchase, 200, 0));
             var again = Assert.Throws<Exception>(() => PayInCash(purchase, 200, 0));
             Assert.Equal("This document status is unable to do payment.", again.Message);
+        }
+
+        private static readonly DateTime Day = new DateTime(2026, 11, 20);
+
+        private long Account(string code)
+        {
+            using (var container = _servers.Request())
+            {
+                return container.Resolve<IDataHandler<ChartOfAccount>>().Find(c => c.CompanyId == 1 && c.Code == code && !c.IsDelete).Id;
+            }
+        }
+
+        /// <summary>
+        /// A body of 1,000 on one line with 7% VAT added, dated Day; the line (named apart from other
+        /// tests' lines, as a name already used takes that product's accounts) is booked on the given account.
+        /// </summary>
+        private static MongoDocument Body(long supplier, string name, ProductItem line)
+        {
+            line.Name = name;
+            line.Quantity = 1;
+            line.PricePerUnit = 1000;
+            line.Total = 1000;
+            line.VatRate = 7;
+            line.IsVat = true;
+            return new MongoDocument { ContactId = supplier, PublishedOn = Day, IsVat = true, VATRate = 7, VatableAmount = 1000, Total = 1070, ProductItems = new List<ProductItem> { line } };
+        }
+
+        private static T Totals<T>(T current) where T : IDocument
+        {
+            current.SubTotal = 1000;
+            current.TotalAfterDiscount = 1000;
+            current.VatableAmount = 1000;
+            current.VATValue = 70;
+            current.VatAmount = 70;
+            return current;
+        }
+
+        [Fact]
+        public void ASupplierInvoiceIsMatchedToAPurchasePostedOnItsDate()
+        {
+            var supplier = Supplier("Invoiced Supplier", ContactGroups.Juristic);
+            var purchase = new DocumentModel<Purchase, MongoDocument>
+            {
+                Current = Totals(new Purchase { Status = PurchaseStatus.WaitingForPayment }),
+                CurrentJson = Body(supplier, "Copier paper", new ProductItem { BuyChartOfAccountId = Account("53100") })
+            };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<Purchase, MongoDocument>>>().CreateUpdate(CreateUpdateMode.Create, purchase));
+                Assert.Equal(Day, container.Resolve<IDataHandler<JournalEntry>>().Find(j => j.ReferenceId == purchase.Current.Id && j.ReferenceDocumentType == DocumentTypes.Purchase).DocumentDate);
+            }
+            Assert.Equal(new[] { Tuple.Create(118, FinancialTransactionType.Debit, 70m), Tuple.Create(131, FinancialTransactionType.Credit, 1070m), Tuple.Create(1011, FinancialTransactionType.Debit, 1000m) },
+                Postings(purchase.Current.Id, DocumentTypes.Purchase).OrderBy(l => l.Item1));
+
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<ISupplierInvoiceLogic>();
+                var invoice = logic.CreateUpdateAsync(CreateUpdateMode.Create, new SupplierInvoice { ReferenceDocumentType = DocumentTypes.Purchase, ReferenceDocumentId = purchase.Current.Id, DocumentSerial = "IV-1", DocumentDate = Day }).Result;
+                Assert.Equal(70, invoice.VatValue);
+                logic.CreateUpdateAsync(CreateUpdateMode.Update, new SupplierInvoice { Id = invoice.Id, DocumentSerial = "IV-2", DocumentDate = Day }).Wait();
+                var query = new DocumentQuery
+                {
+                    Filter = new List<FilterOptions>
+                    {
+                        new FilterOptions { ColumnName = "Id", ColumnValue = purchase.Current.Id.ToString(), ColumnPredicateOperator = PredicateOperator.Equal },
+                        new FilterOptions { ColumnName = "DocumentTypes", ColumnValue = ((int)DocumentTypes.Purchase).ToString(), ColumnPredicateOperator = PredicateOperator.Equal }
+                    }
+                };
+                Assert.Equal("IV-2", logic.FindResultByAsync(query).Result.List.Single().SupplierInvoices.Single().DocumentSerial);
+                Assert.Equal(SupplierInvoiceStatus.Match, container.Resolve<IDataHandler<Purchase>>().Find(p => p.Id == purchase.Current.Id).SupplierInvoiceStatus);
+
+                Assert.False(logic.DeleteAsync(invoice.Id + 1000).Result);
+                Assert.True(logic.DeleteAsync(invoice.Id).Result);
+                Assert.Equal(SupplierInvoiceStatus.Waiting, container.Resolve<IDataHandler<Purchase>>().Find(p => p.Id == purchase.Current.Id).SupplierInvoiceStatus);
+                Assert.True(logic.ChangeStatusAsync(purchase.Current.Id, DocumentTypes.Purchase, SupplierInvoiceStatus.Match).Result);
+                Assert.Empty(logic.FindResultByAsync(query).Result.List.Single().SupplierInvoices);
+            }
         }
     }
 }
