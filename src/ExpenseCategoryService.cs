@@ -333,7 +333,7 @@ namespace Dallanix.Logic
 
         public bool IsCategoryNameExists(string _name)
         {
-            if (_categorytHandler.Find(exp => (exp.Name == _name.ToString().ToLower().Trim() && !exp.IsDelete && (exp.CompanyExpenseCategory.Select(a => a.CompanyId).Contains(_currentProfile.Company.Id) || exp.IsShare))) != null)
+            if (_categorytHandler.Find(exp => (exp.Name.ToLower().Trim() == _name.ToString().ToLower().Trim() && !exp.IsDelete && (exp.CompanyExpenseCategory.Select(a => a.CompanyId).Contains(_currentProfile.Company.Id) || exp.IsShare))) != null)
             {
                 return true;
             }

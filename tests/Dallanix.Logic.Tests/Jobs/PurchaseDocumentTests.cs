@@ -4,6 +4,7 @@ using System.Linq;
 using Core.Helpers;
 using Core.Interface;
 using Dallanix.Data;
+using Dallanix.Data.Model;
 using Dallanix.Data.Handlers.Documents;
 using Dallanix.Data.Interfaces.MongoDocument;
 using Dallanix.Data.Models;
@@ -11,6 +12,7 @@ using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Interfaces.Document;
+using Dallanix.Logic.Logics;
 using Dallanix.Logic.Models;
 using MongoDB.Bson;
 using MongoDB.Driver;
@@ -78,6 +80,7 @@ namespace Dallanix.Logic.Tests.Jobs
 
                 var noGroup = container.Resolve<IDataHandler<ExpenseCategory>>().Find(c => c.Name == "NoGroup" && c.IsShare);
                 Assert.Equal(noGroup.Id, expense.Current.ExpenseCategoryId);
+                Assert.True(container.Resolve<IExpenseCategoryService>().IsCategoryNameExists("NoGroup"));
                 Assert.Contains(logic.FindResultBy(new DocumentQuery { CurrentPage = 1, PageSize = 50 }).List, d => d.RecordId == expense.Current.Id);
             }
         }
@@ -168,7 +171,7 @@ namespace Dallanix.Logic.Tests.Jobs
         }
         /// <summary>
         /// The lines of the system journal entries that the rules posted for a document, as
-        /// (system account code, debit or credit, value).
+        /// (system account code, 0 for an account without one, debit or credit, value).
         /// </summary>
         private List<Tuple<int, FinancialTransactionType, decimal>> Postings(long documentId, DocumentTypes documentType)
         {
@@ -180,7 +183,7 @@ namespace Dallanix.Logic.Tests.Jobs
                     .GroupBy(c => c.ChartOfAccountId).ToDictionary(g => g.Key, g => g.First().SystemCode);
                 return container.Resolve<IMongoDataHandler<BookOfAccount, IGLMongoDBContext>>()
                     .FindDocument(Builders<BookOfAccount>.Filter.In(b => b.JournalEntryId, entries))
-                    .Select(b => Tuple.Create(systemCodes[b.ChartOfAccountId], b.DebitCredit, b.Value)).ToList();
+                    .Select(b => Tuple.Create(systemCodes.ContainsKey(b.ChartOfAccountId) ? systemCodes[b.ChartOfAccountId] : 0, b.DebitCredit, b.Value)).ToList();
             }
         }
 
@@ -301,6 +304,69 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.True(logic.ChangeStatusAsync(purchase.Current.Id, DocumentTypes.Purchase, SupplierInvoiceStatus.Match).Result);
                 Assert.Empty(logic.FindResultByAsync(query).Result.List.Single().SupplierInvoices);
             }
+        }
+
+        [Fact]
+        public void AnExpenseIsPostedWhenCreated()
+        {
+            var supplier = Supplier("Posted Expense Supplier", ContactGroups.Juristic);
+            var expense = new DocumentModel<ExpenseList, MongoDocument>
+            {
+                Current = Totals(new ExpenseList { Status = ExpenseStatus.WaitingForPayment }),
+                CurrentJson = Body(supplier, "Office cleaning", new ProductItem { ExpenseDebitId = Account("53100") })
+            };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, expense));
+            }
+            Assert.Equal(new[] { Tuple.Create(118, FinancialTransactionType.Debit, 70m), Tuple.Create(131, FinancialTransactionType.Credit, 1070m), Tuple.Create(1011, FinancialTransactionType.Debit, 1000m) },
+                Postings(expense.Current.Id, DocumentTypes.Expense).OrderBy(l => l.Item1));
+        }
+
+        [Fact]
+        public void AnExpensePaidByTransferWithTaxWithheldIsPaid()
+        {
+            var supplier = Supplier("Transfer Expense Supplier", ContactGroups.Juristic);
+            var expense = new DocumentModel<ExpenseList, MongoDocument>
+            {
+                Current = Totals(new ExpenseList { Status = ExpenseStatus.WaitingForPayment }),
+                CurrentJson = Body(supplier, "Window cleaning", new ProductItem { ExpenseDebitId = Account("53100") })
+            };
+            long bankAccount;
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, expense));
+                var logic = container.Resolve<BankAccountLogic>();
+                var coa = new ChartOfAccount { BankAccount = new BankAccount { BankId = 1, AccountName = "Payments", AccountNumber = "555-0-00001-1", AccountType = (int)BankAccountType.Saving } };
+                coa.ParentId = logic.FindCharOfAccountFolder(coa);
+                coa.Code = logic.GetAvailableChartOfAccountCode(coa.ParentId.Value);
+                bankAccount = logic.CreateChartOfAccount(coa).BankAccount.Id;
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<ExpenseList>>().UpdateReceivePayment(new PaymentModel
+                {
+                    PaymentMethod = PaymentMethod.Transfer,
+                    DateNow = Day.AddDays(5),
+                    AmountCollected = 1040,
+                    AmountWithheld = 30,
+                    WithholdingTax = 3,
+                    BankAccountId = bankAccount,
+                    TransferBankAccountId = (int)bankAccount
+                }, expense.Current.Id));
+            }
+            using (var container = _servers.Request())
+            {
+                var stored = container.Resolve<IDataHandler<ExpenseList>>().Find(e => e.Id == expense.Current.Id);
+                Assert.Equal(ExpenseStatus.Paid, stored.Status);
+                Assert.Equal(PaymentMethod.Transfer, stored.MethodPayment);
+                Assert.Equal(30, stored.PaymentWithHeld);
+            }
+            var lines = Postings(expense.Current.Id, DocumentTypes.Expense);
+            Assert.Equal(lines.Where(l => l.Item2 == FinancialTransactionType.Debit).Sum(l => l.Item3), lines.Where(l => l.Item2 == FinancialTransactionType.Credit).Sum(l => l.Item3));
+            Assert.Contains(Tuple.Create(131, FinancialTransactionType.Debit, 1070m), lines);
+            Assert.Contains(Tuple.Create(121, FinancialTransactionType.Credit, 30m), lines);
+            Assert.Contains(Tuple.Create(0, FinancialTransactionType.Credit, 1040m), lines);
         }
     }
 }
