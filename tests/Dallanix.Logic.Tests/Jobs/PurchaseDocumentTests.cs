@@ -368,5 +368,41 @@ namespace Dallanix.Logic.Tests.Jobs
             Assert.Contains(Tuple.Create(121, FinancialTransactionType.Credit, 30m), lines);
             Assert.Contains(Tuple.Create(0, FinancialTransactionType.Credit, 1040m), lines);
         }
+
+        [Fact]
+        public void AnEditedAndApprovedPurchaseOrderBecomesAPurchase()
+        {
+            var supplier = Supplier("Ordered Supplier", ContactGroups.Juristic);
+            var order = new DocumentModel<PurchaseOrder, MongoDocument> { Current = Totals(new PurchaseOrder()), CurrentJson = Body(supplier, "Toner", new ProductItem { Type = ProductTypes.Noninventory }) };
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<IDocumentLogic<IDocumentModel<PurchaseOrder, MongoDocument>>>();
+                Assert.True(logic.CreateUpdate(CreateUpdateMode.Create, order));
+                order.CurrentJson.Remarks = "Deliver to the back door";
+                Assert.True(logic.CreateUpdate(CreateUpdateMode.Update, order));
+                Assert.True(logic.ChangeStatus(new Dictionary<long, Enum> { { order.Current.Id, PurchaseOrderStatus.Approved } }));
+            }
+            // PurchaseLogic.Upgrade converts when the reference is given as a supplier invoice; the link it
+            // makes names the purchase order.
+            var purchase = new DocumentModel<Purchase, MongoDocument>
+            {
+                Current = Totals(new Purchase { DocumentReferences = new List<DocumentReference> { new DocumentReference { ReferenceId = order.Current.Id, ReferenceDocumentType = DocumentTypes.SupplierInvoice } } }),
+                CurrentJson = Body(supplier, "Toner", new ProductItem { Type = ProductTypes.Noninventory })
+            };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<Purchase, MongoDocument>>>().Upgrade(purchase));
+            }
+            using (var container = _servers.Request())
+            {
+                var stored = container.Resolve<IDataHandler<Purchase>>().Find(p => p.Id == purchase.Current.Id);
+                Assert.StartsWith("PU202611", stored.DocumentSerial);
+                Assert.Equal(PurchaseOrderStatus.Complete, container.Resolve<IDataHandler<PurchaseOrder>>().Find(o => o.Id == order.Current.Id).Status);
+                Assert.Contains(container.Resolve<IDataHandler<DocumentReference>>().FindList(r => r.DocumentId == stored.Id && r.DocumentType == DocumentTypes.Purchase),
+                    r => r.ReferenceId == order.Current.Id && r.ReferenceDocumentType == DocumentTypes.PurchaseOrder);
+            }
+            Assert.Equal(new[] { Tuple.Create(118, FinancialTransactionType.Debit, 70m), Tuple.Create(131, FinancialTransactionType.Credit, 1070m), Tuple.Create(1008, FinancialTransactionType.Debit, 1000m) },
+                Postings(purchase.Current.Id, DocumentTypes.Purchase).OrderBy(l => l.Item1));
+        }
     }
 }
