@@ -25,7 +25,7 @@ namespace Dallanix.Logic.GeneralLedger
                                                   IDocumentDataHandler<WithholdingTax> documentDataHandler)
           : base(currentProfile, systemChartOfAccountHandler, documentReferenceService, documentDataHandler, bookService)
         {
-
+            Attach(new WithholdingTaxRules(bookService, contactService));
         }
 
         /// <summary>
@@ -35,7 +35,6 @@ namespace Dallanix.Logic.GeneralLedger
         {
             private IBookOfAccountService<WithholdingTax, TaxDocument> _bookService;
             private IContactService _contactService;
-            private int rowAffected;
 
             public WithholdingTaxRules(IBookOfAccountService<WithholdingTax,TaxDocument> bookService, IContactService contactService)
             {
@@ -83,8 +82,6 @@ namespace Dallanix.Logic.GeneralLedger
                     });
                     _bookService.GLdocumentType = DocumentTypes.WithholdingTax;
                     _bookService.DocumentDate = document.Current.PublishedOn;
-                    // The count adds up over the life of this instance.
-                    rowAffected += _bookService.Save(document, mode);
                 }
             }
 

@@ -86,7 +86,7 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
-        public void AWithholdingTaxCertificateIsStoredWithItsTaxDocument()
+        public void AWithholdingTaxCertificateIsStoredWithItsTaxDocumentAndPosted()
         {
             var supplier = Supplier("WHT Supplier", ContactGroups.Personal);
             long id;
@@ -120,9 +120,12 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Equal(supplier, stored.ContactId);
                 Assert.False(stored.IsDelete);
                 Assert.Equal(WithholdingTaxStatus.Invoiced, stored.Status);
+                Assert.Equal(RuleCompileStatus.COMPILED, stored.RuleCompileStatus);
                 Assert.Equal(30, body.TotalTaxWithheld);
                 Assert.Equal(970, body.WithholdingTaxItems.Single().Total);
             }
+            Assert.Equal(new[] { Tuple.Create(100, FinancialTransactionType.Credit, 970m), Tuple.Create(117, FinancialTransactionType.Debit, 1000m), Tuple.Create(122, FinancialTransactionType.Credit, 30m) },
+                Postings(id, DocumentTypes.WithholdingTax).OrderBy(l => l.Item1));
         }
 
         private long Purchase(long supplier, decimal total)
@@ -403,6 +406,43 @@ namespace Dallanix.Logic.Tests.Jobs
             }
             Assert.Equal(new[] { Tuple.Create(118, FinancialTransactionType.Debit, 70m), Tuple.Create(131, FinancialTransactionType.Credit, 1070m), Tuple.Create(1008, FinancialTransactionType.Debit, 1000m) },
                 Postings(purchase.Current.Id, DocumentTypes.Purchase).OrderBy(l => l.Item1));
+        }
+
+        [Fact]
+        public void ACertificateMadeFromAnExpenseIsLinkedToIt()
+        {
+            var supplier = Supplier("Certified Expense Supplier", ContactGroups.Personal);
+            var expense = new DocumentModel<ExpenseList, MongoDocument>
+            {
+                Current = Totals(new ExpenseList { Status = ExpenseStatus.WaitingForPayment }),
+                CurrentJson = Body(supplier, "Translation", new ProductItem { ExpenseDebitId = Account("53100") })
+            };
+            var certificate = new DocumentModel<WithholdingTax, TaxDocument>
+            {
+                Current = new WithholdingTax(),
+                CurrentJson = new TaxDocument
+                {
+                    ContactId = supplier,
+                    PublishedOn = Day,
+                    Total = 1000,
+                    TotalTaxWithheld = 30,
+                    WithholdingTaxItems = new List<WithholdingTaxItem> { new WithholdingTaxItem { TaxAmount = 1000, TaxRate = 3, Withheld = 30, Total = 970 } }
+                }
+            };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, expense));
+                certificate.Current.DocumentReferences = new List<DocumentReference> { new DocumentReference { ReferenceId = expense.Current.Id, ReferenceDocumentType = DocumentTypes.Expense } };
+                Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<WithholdingTax, TaxDocument>>>().Upgrade(certificate));
+            }
+            using (var container = _servers.Request())
+            {
+                var stored = container.Resolve<IDataHandler<WithholdingTax>>().Find(w => w.Id == certificate.Current.Id);
+                Assert.False(string.IsNullOrEmpty(stored.DocumentSerial));
+                Assert.Contains(container.Resolve<IDataHandler<DocumentReference>>().FindList(r => r.DocumentId == stored.Id && r.DocumentType == DocumentTypes.WithholdingTax),
+                    r => r.ReferenceId == expense.Current.Id && r.ReferenceDocumentType == DocumentTypes.Expense);
+            }
+            Assert.Contains(Tuple.Create(122, FinancialTransactionType.Credit, 30m), Postings(certificate.Current.Id, DocumentTypes.WithholdingTax));
         }
     }
 }
