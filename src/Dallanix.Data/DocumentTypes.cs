@@ -113,7 +113,6 @@ namespace Dallanix.Data
         Purchase,
         PurchaseAwait,
         PurchaseCreditNote,
-        PurchaseDocument,
         PurchaseInvoice,
         PurchaseInvoiceCreditNote,
         PurchaseJournal,
@@ -127,7 +126,6 @@ namespace Dallanix.Data
         PurchasesBilling,
         PurchasesCredit,
         PurchasesDebit,
-        PurchasesHistoryPayment,
         PurchasesPayment,
         QUOTATION,
         Quotation,
@@ -191,6 +189,9 @@ namespace Dallanix.Data
         Tax = Invoice,
         CashSale = CashInvoice,
         CreditTaxInvoice = CreditNote,
-        DebitTaxInvoice = DebitNote
+        DebitTaxInvoice = DebitNote,
+        // The names the purchase rules give the entries of a purchase they void, delete or rerun.
+        PurchaseDocument = Purchase,
+        PurchasesHistoryPayment = Purchase
     }
 }

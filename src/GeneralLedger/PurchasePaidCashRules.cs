@@ -27,6 +27,7 @@ namespace Dallanix.Logic.GeneralLedger
             rules = new List<Rule>{
                 new Rule("Current.Status",ExpressionType.Equal,((int)DocumentPurchaseStatus.Paid).ToString()),
                 new Rule("Current.MethodPayment.Value",ExpressionType.Equal,((int)DocumentMethodPayment.Cash).ToString()),
+                new Rule("Current.IsDelete",ExpressionType.Equal,"false"),
             };
         }
 

@@ -35,6 +35,7 @@ namespace Dallanix.Logic.GeneralLedger
                 new Rule("Current.MethodPayment.Value",ExpressionType.NotEqual,((int)DocumentMethodPayment.Cheque).ToString()),
                 new Rule("Current.MethodPayment.Value",ExpressionType.NotEqual,((int)DocumentMethodPayment.PetyNCash).ToString()),
                 new Rule("Current.MethodPayment.Value",ExpressionType.NotEqual,((int)DocumentMethodPayment.Other).ToString()),
+                new Rule("Current.IsDelete",ExpressionType.Equal,"false"),
             };
         }
 

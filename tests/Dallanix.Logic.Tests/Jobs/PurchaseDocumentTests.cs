@@ -158,7 +158,7 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
-        public void APurchasePaidInCashIsPaid()
+        public void APurchasePaidInCashIsPaidAndItsEntriesGoWhenItIsDeleted()
         {
             var purchase = Purchase(Supplier("Purchase Supplier", ContactGroups.Juristic), 535);
 
@@ -170,6 +170,13 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Equal(PurchaseStatus.Paid, stored.Status);
                 Assert.Equal(PaymentMethod.Cash, stored.MethodPayment);
                 Assert.Equal(535, stored.Collected);
+                Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<Purchase, MongoDocument>>>().Delete(new List<long> { purchase }));
+            }
+            using (var container = _servers.Request())
+            {
+                var entries = container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == purchase && j.ReferenceDocumentType == DocumentTypes.Purchase && j.IsSystemDocument);
+                Assert.NotEmpty(entries);
+                Assert.All(entries, j => Assert.Equal(JournalEntryStatus.DELETE, j.Status));
             }
         }
         /// <summary>
