@@ -4,6 +4,7 @@ using System.Linq;
 using Core.Interface;
 using Dallanix.Data;
 using Dallanix.Data.Model;
+using Dallanix.Data.Handlers.Documents;
 using Dallanix.Data.Interfaces.MongoDocument;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
@@ -280,6 +281,53 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Contains(report.Assets, a => a.Code == "11110" && a.DebitValue2 == 512.34m);
                 Assert.Contains(report.Revenue, r => r.Code == "43000" && r.CreditValue2 == 512.34m);
             }
+        }
+
+        [Fact]
+        public void AQuotationListShowsAttachmentsAndLeavesDeletedQuotationsOut()
+        {
+            var contactId = CreateCustomer("Attachment Customer");
+            var attached = Model(new Quotation(), contactId);
+            attached.Current.Gallery = new Gallery { Media = new List<Media> { new Media { Url = "scan.png", Description = "Signed scan" } } };
+            var deleted = Model(new Quotation(), contactId);
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<QuotationLogic>().CreateUpdate(CreateUpdateMode.Create, attached));
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<QuotationLogic>().CreateUpdate(CreateUpdateMode.Create, deleted));
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<QuotationLogic>().Delete(new List<long> { deleted.Current.Id }));
+            }
+            using (var container = _servers.Request())
+            {
+                var listed = container.Resolve<QuotationLogic>().FindResultBy(new DocumentQuery { CurrentPage = 1, PageSize = 100 }).List;
+                Assert.Equal("scan.png", Assert.Single(((DocumentResult)listed.Single(d => d.RecordId == attached.Current.Id)).Media).Url);
+                Assert.DoesNotContain(listed, d => d.RecordId == deleted.Current.Id);
+            }
+            using (var container = _servers.Request())
+            {
+                // A status change sends the document as listed, attachments and all, to the websocket queue.
+                Assert.True(container.Resolve<QuotationLogic>().ChangeStatus(new Dictionary<long, Enum> { { attached.Current.Id, QuotationStatus.Approved } }));
+            }
+        }
+
+        /// <summary>
+        /// The static maps that Mapper.Map calls of the logic need once the application has started
+        /// (the stock-card migration maps through them after a stored procedure that cannot run here).
+        /// </summary>
+        [Fact]
+        public void TheApplicationStartSetsUpTheStaticMapsTheLogicMapsThrough()
+        {
+            var cards = new[] { new Dallanix.Logic.MigrateProject.Models.InventoryStockCard { Id = 7, ProductId = 3, InventoryType = InventoryType.Delivery, Quantity = 2 } };
+            var rows = AutoMapper.Mapper.Map<Dallanix.Logic.MigrateProject.Models.InventoryStockCard[], MongoProductInventory[]>(cards);
+            Assert.Equal(InventoryType.Delivery, rows.Single().Type);
+            Assert.Equal(MongoDB.Bson.ObjectId.Empty, rows.Single().Id);
+            Assert.Equal(2, rows.Single().Quantity);
+            Assert.Equal(150m, AutoMapper.Mapper.Map<TaxIvAmount, InvoiceTaxAmount>(new TaxIvAmount { NetAmount = 150m }).NetAmount);
         }
     }
 }
