@@ -11,7 +11,8 @@ using Dallanix.Logic.Extensions;
 namespace Dallanix.Logic.GeneralLedger
 {
     /// <summary>
-    /// Compiler service for withholding tax documents; all wiring goes to the base class.
+    /// Compiler service for withholding tax documents: a certificate is posted through its nested
+    /// WithholdingTaxRules, and the base class saves the lines.
     /// </summary>
     public class WithholdingTaxRulesComplierService : RulesComplierService<WithholdingTax, TaxDocument>
     {
@@ -45,7 +46,7 @@ namespace Dallanix.Logic.GeneralLedger
             public void Compile(IDocumentModel<WithholdingTax, TaxDocument> document,
             IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
             {
-                // A linked bill payment stops all posting here, and Save is not called at all.
+                // A linked bill payment stops all posting here.
                 var relatedPaymentExpenses = document.Current.DocumentReferences.Where(r => r.ReferenceDocumentType == DocumentTypes.BillPayment).FirstOrDefault();
                 if (relatedPaymentExpenses == null)
                 {
