@@ -107,7 +107,6 @@ namespace Dallanix.Data
         Purchase,
         PurchaseAwait,
         PurchaseCreditNote,
-        PurchaseDocument,
         PurchaseInvoice,
         PurchaseInvoiceCreditNote,
         PurchaseJournal,
@@ -121,7 +120,6 @@ namespace Dallanix.Data
         PurchasesBilling,
         PurchasesCredit,
         PurchasesDebit,
-        PurchasesHistoryPayment,
         PurchasesPayment,
         QUOTATION,
         Quotation,
@@ -191,6 +189,9 @@ namespace Dallanix.Data
         Dn = BillingNote,
         TaxInvoice = Invoice,
         DeleteDebitNote = DebitNote,
-        CreditNoteBilling = CreditNote
+        CreditNoteBilling = CreditNote,
+        // The names the purchase rules give the entries of a purchase they void, delete or rerun.
+        PurchaseDocument = Purchase,
+        PurchasesHistoryPayment = Purchase
     }
 }
