@@ -58,9 +58,19 @@ namespace Dallanix.Data.Handlers
 
         public int Save(CreateUpdateMode mode, IEnumerable<T> entities)
         {
-            foreach (var entity in entities)
+            var saved = entities.ToList();
+            foreach (var entity in saved)
             {
                 SetState(mode, entity);
+            }
+            // A related row that came with an added entity (one another handler's context loaded or
+            // stored) and has its whole key set is a stored row: it is linked, not inserted again.
+            foreach (var entry in ((IObjectContextAdapter)_context).ObjectContext.ObjectStateManager.GetObjectStateEntries(EntityState.Added))
+            {
+                if (!entry.IsRelationship && !saved.Any(e => ReferenceEquals(e, entry.Entity)) && entry.EntitySet.ElementType.KeyMembers.All(k => IsSet(entry.CurrentValues[k.Name])))
+                {
+                    entry.ChangeState(EntityState.Unchanged);
+                }
             }
             return _context.SaveChanges();
         }
@@ -176,14 +186,12 @@ namespace Dallanix.Data.Handlers
 
         private bool HasKey(T entity)
         {
-            foreach (var value in KeyValues(entity))
-            {
-                if (value == null || (value.GetType().IsValueType && value.Equals(Activator.CreateInstance(value.GetType()))))
-                {
-                    return false;
-                }
-            }
-            return true;
+            return KeyValues(entity).All(IsSet);
+        }
+
+        private static bool IsSet(object value)
+        {
+            return value != null && !(value is DBNull) && !(value.GetType().IsValueType && value.Equals(Activator.CreateInstance(value.GetType())));
         }
 
         private string[] _keyNames;

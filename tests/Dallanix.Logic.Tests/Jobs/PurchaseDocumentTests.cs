@@ -13,6 +13,7 @@ using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Interfaces.Document;
 using Dallanix.Logic.Logics;
+using Dallanix.Logic.Logics.Documents;
 using Dallanix.Logic.Models;
 using MongoDB.Bson;
 using MongoDB.Driver;
@@ -82,6 +83,26 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Equal(noGroup.Id, expense.Current.ExpenseCategoryId);
                 Assert.True(container.Resolve<IExpenseCategoryService>().IsCategoryNameExists("NoGroup"));
                 Assert.Contains(logic.FindResultBy(new DocumentQuery { CurrentPage = 1, PageSize = 50 }).List, d => d.RecordId == expense.Current.Id);
+            }
+        }
+
+        [Fact]
+        public void ExpensesSavedUnderOneCategoryNameMakeOneCategory()
+        {
+            var supplier = Supplier("Category Supplier", ContactGroups.Juristic);
+            using (var container = _servers.Request())
+            {
+                var company = container.Resolve<ICurrentProfile>().Company.Id;
+                var bodies = container.Resolve<IMongoDataHandler<MongoDocument, IMongoDBContext>>();
+                Assert.True(container.Resolve<ExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, new[] { "Gardening", " gardening ", "Catering" }
+                    .Select(name => new ExpenseList { CompanyId = company, ContactId = supplier, ExpenseCategory = new ExpenseCategory { Name = name },
+                        DocumentId = bodies.SaveDocument(new MongoDocument { ContactId = supplier, ProductItems = new List<ProductItem>() }).Single().ToString() }).ToList()));
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.Equal(2, container.Resolve<IDataHandler<ExpenseCategory>>().FindList(c => c.Name == "Gardening" || c.Name == "Catering").Count);
+                var gardening = container.Resolve<IExpenseCategoryService>().FindCategories(null).Single(c => c.Name == "Gardening");
+                Assert.Equal(2, container.Resolve<IExpenseLogic>().FindByCategoryId(gardening.Id, null).Count);
             }
         }
 
