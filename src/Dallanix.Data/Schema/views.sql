@@ -73,16 +73,17 @@ FROM "ProductList" p
 INNER JOIN "CompanyProduct" cp ON cp."ProductId" = p."Id"
 WHERE p."IsDelete" = 0;
 
--- Purchase-side tax documents (input VAT): purchases and expenses. Status is the document's own
--- status value. A purchase counts as filed once it belongs to a tax filing, and its tax date is
--- the date of its latest supplier tax invoice.
+-- Purchase-side tax documents (input VAT): purchases and expenses. Status is the document's
+-- supplier invoice status (None until one is matched), which the supplier invoice list and the
+-- batch tax filing read. A purchase counts as filed once it belongs to a tax filing, and its tax
+-- date is the date of its latest supplier tax invoice.
 CREATE VIEW "PurchaseTaxDocumentView" AS
 SELECT
     p."Id",
     p."CompanyId",
     102 /* DocumentTypes.Purchase */ AS "DocumentTypes",
     p."DocumentSerial",
-    p."Status",
+    COALESCE(p."SupplierInvoiceStatus", 0 /* SupplierInvoiceStatus.None */) AS "Status",
     p."Name",
     c."NameLocal",
     c."Branch",
@@ -107,7 +108,7 @@ SELECT
     e."CompanyId",
     57 /* DocumentTypes.Expense */ AS "DocumentTypes",
     e."DocumentSerial",
-    e."Status",
+    COALESCE(e."SupplierInvoiceStatus", 0 /* SupplierInvoiceStatus.None */) AS "Status",
     e."Name",
     COALESCE(e."VendorName", c."NameLocal") AS "NameLocal",
     COALESCE(e."Branch", c."Branch") AS "Branch",

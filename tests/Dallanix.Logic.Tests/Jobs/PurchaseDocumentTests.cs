@@ -338,6 +338,32 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void APurchaseIsListedWithItsSupplierInvoiceStatusAndFiledOnceMatched()
+        {
+            var supplier = Supplier("Tax List Supplier", ContactGroups.Juristic);
+            var purchases = new[] { "Binders", "Staples" }.Select(name => new DocumentModel<Purchase, MongoDocument>
+            {
+                Current = Totals(new Purchase { Status = PurchaseStatus.WaitingForPayment }),
+                CurrentJson = Body(supplier, name, new ProductItem { BuyChartOfAccountId = Account("53100") })
+            }).ToList();
+            using (var container = _servers.Request())
+            {
+                purchases.ForEach(p => Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<Purchase, MongoDocument>>>().CreateUpdate(CreateUpdateMode.Create, p)));
+                var logic = container.Resolve<ISupplierInvoiceLogic>();
+                logic.CreateUpdateAsync(CreateUpdateMode.Create, new SupplierInvoice { ReferenceDocumentType = DocumentTypes.Purchase, ReferenceDocumentId = purchases[0].Current.Id, DocumentSerial = "IV-9", DocumentDate = Day, Status = SupplierInvoiceStatus.Open }).Wait();
+                Func<long, int> listed = id => logic.FindResultByAsync(new DocumentQuery { Filter = new List<FilterOptions>
+                {
+                    new FilterOptions { ColumnName = "Id", ColumnValue = id.ToString(), ColumnPredicateOperator = PredicateOperator.Equal },
+                    new FilterOptions { ColumnName = "DocumentTypes", ColumnValue = ((int)DocumentTypes.Purchase).ToString(), ColumnPredicateOperator = PredicateOperator.Equal }
+                } }).Result.List.Single().Status;
+
+                Assert.Equal((int)SupplierInvoiceStatus.Match, listed(purchases[0].Current.Id));
+                Assert.Equal((int)SupplierInvoiceStatus.None, listed(purchases[1].Current.Id));
+                Assert.Contains(container.Resolve<BatchTaxFilingLogic>().GetSupplierInvoiceListPurchase(new DateTime(2026, 12, 1)).List, d => d.RecordId == purchases[0].Current.Id && d.VatValue == 70);
+            }
+        }
+
+        [Fact]
         public void AnExpenseIsPostedWhenCreated()
         {
             var supplier = Supplier("Posted Expense Supplier", ContactGroups.Juristic);
