@@ -303,6 +303,12 @@ namespace Dallanix.Logic
             if (mongoProductInventoryList != null && mongoProductInventoryList.Count > 0)
             {
                 _handleUpdateInventory(_mode, document, mongoProductInventoryList.ToArray());
+                // The SQL stock rows and stock on hand of a new document, under the type of its
+                // Mongo rows.
+                if (_mode == CreateUpdateMode.Create)
+                {
+                    _inventoryAdapter.ProcessInventory(_mode, new DocumentModel<IDocument, MongoDocument> { Current = document.Current, CurrentJson = document.CurrentJson as MongoDocument }, mongoProductInventoryList[0].Type);
+                }
             }
 
             // New documents go into the search index directly and only when the handler accepts

@@ -54,9 +54,9 @@ namespace Dallanix.Logic.Adapters
                         changes_stocks = origin_product_items.GetChangedStockItem(_document.CurrentJson.ProductItems, (_origindoc.DocumentDate == _document.CurrentJson.DocumentDate)).ToList();
                     }
                     break;
-                // A new document yields an empty change list, yet both service calls below still
-                // run with it.
+                // Every stock line of a new document is a change.
                 case CreateUpdateMode.Add:
+                    changes_stocks = _document.CurrentJson.ProductItems.ToStockChangeItem().ToList();
                     break;
             }
 

@@ -165,6 +165,8 @@ namespace Dallanix.Logic.Autokey
                     Tags = gallery.Tags,
                     Guid = gallery.Guid,
                     ModifiedOn = gallery.ModifiedOn,
+                    PlatformId = gallery.PlatformId,
+                    AutoKeyHistoryId = gallery.AutoKeyHistoryId,
                     Children = children.Where(p => p.ParentId == gallery.Id).OrderBy(a => a.No.HasValue ? a.No.Value : 0).ToList()
 
                 };

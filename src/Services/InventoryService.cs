@@ -174,10 +174,10 @@ namespace Dallanix.Logic.Services
                                                            .WhereIf(inventoryId.HasValue,q=>q.Id!= inventoryId.Value)
                                                            .Where(i => productIds.Contains(i.ProductId))
                                                            .GroupBy(i => i.ProductId)
-                                                           .Select(g => new CompanyProductStockOnHand
+                                                           .Select(g => new
                                                            {
                                                                ProductId = g.Key,
-                                                               Quantity = g.Sum(i => (i.Type == InventoryType.Ami || i.Type == InventoryType.ProductTransfer || i.Type == InventoryType.Closing ? i.Quantity : 0)) - g.Sum(i => (i.Type == InventoryType.CreditNote || i.Type == InventoryType.Adjust ? i.Quantity : 0))
+                                                               Quantity = g.Sum(i => (i.Type == InventoryType.BroughtForward || i.Type == InventoryType.AdjustmentIn || i.Type == InventoryType.BuyIn || i.Type == InventoryType.ExportReturn ? i.Quantity : 0)) - g.Sum(i => (i.Type == InventoryType.SellOut || i.Type == InventoryType.PurchaseReturned || i.Type == InventoryType.Adjust ? i.Quantity : 0))
                                                            });
 
             return stockOnHands.ToDictionary(g => g.ProductId, g => g.Quantity);

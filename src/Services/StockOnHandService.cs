@@ -45,7 +45,7 @@ namespace Dallanix.Logic.Services
 
         // One query loads all existing rows for the requested products instead of one query per
         // product.
-        IList<CompanyProductStockOnHand> stockOnHandList = this._stockOnHandDataHandler.FindList(s => s.CompanyId == this._currentProfile.Company.Id && productQuantities.Select(p => p.Key).Contains(s.ProductId), new Expression<Func<CompanyProductStockOnHand, object>>[0]);
+        IList<CompanyProductStockOnHand> stockOnHandList = this._stockOnHandDataHandler.FindList(s => s.CompanyId == this._currentProfile.Company.Id && productQuantities.Keys.Contains(s.ProductId), new Expression<Func<CompanyProductStockOnHand, object>>[0]);
 
         productQuantities.ToList().ForEach(delegate (KeyValuePair<long, decimal> product)
         {

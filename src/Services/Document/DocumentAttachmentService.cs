@@ -116,8 +116,7 @@ namespace Dallanix.Logic.Services.Document
                 entity.MediaType = (int)uploadedFileInfo.MediaType;
                 entity.CreatedOn = System.DateTime.Now;
                 entity.IsDeleted = false;
-                entity.Path = _currentProfile.MediaFolder + _currentProfile.Company.Id.ToString() +
-                              "/documents/images/" + uploadedFileInfo.FileName;
+                entity.Path = _currentProfile.MediaFolder + uploadedFileInfo.FilePath;
                 entity.OrderNumber = orderNumber;
                 result.Add(entity);
             }
@@ -147,6 +146,10 @@ namespace Dallanix.Logic.Services.Document
                     SubPaths = { { "", new FileUploadHelper.UploadConfiguration() } },
                     ThumbPath = ""
                 };
+            if (ConfigurationManager.GetAppSetting("Environment").ToString() == "Development" || ConfigurationManager.GetAppSetting("Environment").ToString() == "stage")
+            {
+                _fileUploadSettings.PathPrefix = "media-test/" + _fileUploadSettings.PathPrefix;
+            }
             FileUploadHelper.DeletFile(_fileUploadSettings, fileName);
 
             return true;

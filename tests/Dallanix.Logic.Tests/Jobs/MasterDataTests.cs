@@ -4,6 +4,7 @@ using System.Linq;
 using Dallanix.Data;
 using Core.Helpers;
 using Dallanix.Data.Models;
+using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Exceptions;
 using Dallanix.Logic.Interfaces;
@@ -111,6 +112,33 @@ namespace Dallanix.Logic.Tests.Jobs
                 // Taking out more than is left is refused for a product that may not be oversold.
                 Assert.Throws<FlowAdvanceException>(() => inventory.Adjust(new MongoProductInventory { ProductId = product.Id, Type = InventoryType.AdjustmentOut, Quantity = 7, PublishedOn = new DateTime(2024, 3, 1) }));
                 Assert.Equal(6m, inventory.GetRemainingStock(product.Id).Single().Remaining);
+            }
+        }
+
+        [Fact]
+        public void APurchaseOfAStockProductIsOnHandOnTheSqlSide()
+        {
+            using (var container = _servers.Request())
+            {
+                var product = container.Resolve<IProductService>().CreateUpdate(CreateUpdateMode.Add, new ProductList { Type = ProductTypes.Stock, ProductCode = "SKU-SQL", Name = "Stock bought" }, null);
+                var supplier = container.Resolve<IContactService>().CreateUpdate(CreateUpdateMode.Create, new Contact { ContactType = ContactTypes.Vendor, NameLocal = "Stock Supplier", CompanyTaxId = "0105500000021" });
+                var purchase = new DocumentModel<Purchase, MongoDocument>
+                {
+                    Current = new Purchase { Status = PurchaseStatus.WaitingForPayment },
+                    CurrentJson = new MongoDocument
+                    {
+                        ContactId = supplier.Id, PublishedOn = DateTime.Today, Total = 600,
+                        ProductItems = new List<ProductItem> { new ProductItem { Id = product.Id, No = 1, Name = product.Name, Type = ProductTypes.Stock, Quantity = 12, PricePerUnit = 50, Total = 600 } }
+                    }
+                };
+
+                Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<Purchase, MongoDocument>>>().CreateUpdate(CreateUpdateMode.Create, purchase));
+
+                Assert.Equal(12m, container.Resolve<IStockOnHandService>().FindStockOnHand(product.Id).Single().Quantity);
+                var card = container.Resolve<IProductService>().GetStockCard(new List<long> { product.Id }).Single();
+                Assert.Equal(InventoryType.BuyIn, card.InventoryType);
+                Assert.Equal(purchase.Current.Id, card.DocumentId);
+                Assert.Equal(12m, card.Remaining);
             }
         }
     }
