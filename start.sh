@@ -8,6 +8,7 @@ requests=${1:-host/example.jsonl}
 signup=${2:-host/example-signup.sql}
 dotnet build host/Host.csproj -v q -nologo >/dev/null
 dotnet build stubs/MongoServer/MongoServer.csproj -v q -nologo >/dev/null
+dotnet build stubs/RdVatService/RdVatService.csproj -v q -nologo >/dev/null
 out=host/bin/Debug/net10.0
 
 command -v redis-server >/dev/null || { apt-get update -qq && apt-get install -y -qq redis-server >/dev/null; }
@@ -16,10 +17,15 @@ redis-cli -p 6379 ping >/dev/null 2>&1 || redis-server --port 6379 --bind 127.0.
 work=$(mktemp -d)
 dotnet stubs/MongoServer/bin/Debug/net10.0/MongoServer.dll 0 > "$work/mongo.log" &
 mongo=$!
-trap 'kill $mongo 2>/dev/null; rm -rf "$work"' EXIT
+# The Revenue Department VAT service's stand-in, for the tax-id lookup.
+dotnet stubs/RdVatService/bin/Debug/net10.0/RdVatService.dll 0 > "$work/rdvat.log" &
+rdvat=$!
+trap 'kill $mongo $rdvat 2>/dev/null; rm -rf "$work"' EXIT
 until grep -q listening "$work/mongo.log"; do sleep 0.2; done
 export MongodbConnectionString="mongodb://127.0.0.1:$(grep -o '[0-9]*$' "$work/mongo.log")"
 export GLMongodbConnectionString="$MongodbConnectionString"
+until grep -q listening "$work/rdvat.log"; do sleep 0.2; done
+export RdWebServiceUrl="http://127.0.0.1:$(grep -o '[0-9]*$' "$work/rdvat.log")/serviceRD3/vatserviceRD3.asmx"
 
 # A new database file: the schema, its views and reference data, then the sign-up service's rows (the first
 # user and company; sign-in and sign-up are a service that is not rebuilt).

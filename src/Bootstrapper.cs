@@ -298,6 +298,9 @@ namespace Dallanix.Logic
             container.Register<ICategoryService<ProductUnit>, ProductUnitService>();
             container.Register<ICompanyService, CompanyService>();
             container.Register<IContactService, ContactService>();
+            // The Revenue Department lookup keeps its answers per signed-in user, so it is made from the
+            // request's profile.
+            container.Register<APIHandlers.RdWebServiceHandler>((c, p) => new APIHandlers.RdWebServiceHandler(c.Resolve<ICurrentProfile>().Company, c.Resolve<ICurrentProfile>().User, c.Resolve<Core.Interface.IMongoDBContext>()));
             container.Register<IProductService, ProductService>();
             // Payable services exist only for these six document types. Quotations, billing notes,
             // purchase orders and debit notes cannot resolve one.

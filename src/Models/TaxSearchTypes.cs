@@ -1,6 +1,11 @@
 namespace Dallanix.Logic.Models
 {
-    public class TaxSearchTypes
+    /// <summary>
+    /// What a Revenue Department company search looks by: the two searches of RdWebServiceHandler.
+    /// </summary>
+    public enum TaxSearchTypes
     {
+        TaxID,
+        CompanyName
     }
 }
