@@ -4,11 +4,13 @@ using System.Linq;
 using Dallanix.Data;
 using Core.Helpers;
 using Dallanix.Data.Models;
+using Dallanix.Data.Handlers.Documents;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Exceptions;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Models;
+using Nancy;
 using Xunit;
 
 namespace Dallanix.Logic.Tests.Jobs
@@ -139,6 +141,23 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Equal(InventoryType.BuyIn, card.InventoryType);
                 Assert.Equal(purchase.Current.Id, card.DocumentId);
                 Assert.Equal(12m, card.Remaining);
+            }
+        }
+
+        [Fact]
+        public void AGalleryMadeOnTheWebIsListedWithItsPlatform()
+        {
+            using (var container = _servers.Request())
+            {
+                System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.HttpRequest("Mozilla/5.0 (X11; Linux x86_64)"));
+                var galleries = container.Resolve<Dallanix.Logic.Autokey.HistoryGalleryLogic>();
+                var gallery = new AutoKeyHistoryGallery { CompanyId = 1, Name = "Receipts", IsParent = true, PlatformId = Platform.Web, CreatedOn = DateTime.Now, ModifiedOn = DateTime.Now };
+                galleries.Create(gallery);
+
+                var listed = galleries.FindResultBy(new SimpleQuery { CurrentPage = 1, PageSize = 50 }).List.Single(g => g.Id == gallery.Id);
+
+                Assert.Equal(Platform.Web, listed.PlatformId);
+                Assert.Null(listed.AutoKeyHistoryId);
             }
         }
     }
