@@ -1,6 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using Core.Helpers;
 using Dallanix.Data;
+using Dallanix.Data.Models.DocumentModels;
+using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Interfaces;
 using Xunit;
 
@@ -51,6 +56,30 @@ namespace Dallanix.Logic.Tests.Jobs
 
                 Assert.Contains(listed, u => u.id == 1 && u.UserName == "owner@example.com");
                 Assert.Contains(listed, u => u.UserName == "member@example.com" && u.Name == "Somchai Jaidee");
+            }
+        }
+
+        [Fact]
+        public void TheOutstandingInvoicesOfAMonthAreListed()
+        {
+            using (var container = _servers.Request())
+            {
+                var customer = container.Resolve<IContactService>().CreateUpdate(CreateUpdateMode.Create, new Contact { ContactType = ContactTypes.Customer, NameLocal = "Outstanding Customer", CompanyTaxId = "0105500000041" });
+                var logic = container.Resolve<InvoiceLogic>();
+                Func<DateTime, DocumentModel<Invoice, MongoDocument>> invoice = day => new DocumentModel<Invoice, MongoDocument>
+                {
+                    Current = new Invoice { Status = InvoiceStatus.Approved, DueDate = day.AddDays(30), Value = 1070 },
+                    CurrentJson = new MongoDocument { ContactId = customer.Id, PublishedOn = day, DueDate = day.AddDays(30), Total = 1070, ProductItems = new List<ProductItem>() }
+                };
+                var march = invoice(new DateTime(2025, 3, 10));
+                var april = invoice(new DateTime(2025, 4, 2));
+                Assert.True(logic.CreateUpdate(CreateUpdateMode.Create, march));
+                Assert.True(logic.CreateUpdate(CreateUpdateMode.Create, april));
+
+                var listed = container.Resolve<IOutstandingDocumentLogic>().GetOutstandingInvoicesAsync(new SimpleQuery { Range = DataRange.MonthToDate, Year = 2025, Month = 3 }, CancellationToken.None).Result.List;
+
+                Assert.Contains(listed, d => d.RecordId == march.Current.Id && d.DocumentType == DocumentTypes.Invoice);
+                Assert.DoesNotContain(listed, d => d.RecordId == april.Current.Id);
             }
         }
     }
