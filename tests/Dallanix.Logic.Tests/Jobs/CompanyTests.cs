@@ -82,5 +82,21 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.DoesNotContain(listed, d => d.RecordId == april.Current.Id);
             }
         }
+
+        [Fact]
+        public void ACompanyLogoIsStoredInItsThreeSizesAndDeleted()
+        {
+            using (var container = _servers.Request())
+            {
+                var files = container.Resolve<Dallanix.Logic.Interfaces.Service.IFileManagementService>();
+                var logo = files.UploadCompanyLogo(new[] { new Nancy.HttpFile { Name = "Logo.PNG", Value = new System.IO.MemoryStream(new byte[] { 0x89, 0x50, 0x4E, 0x47 }) } }).Single();
+                var stored = new[] { logo.FilePath, logo.ThumbPath, logo.FilePath.Replace("/images/", "/images/previews/") };
+
+                Assert.EndsWith("/1/images/" + logo.FileName, logo.FilePath);
+                Assert.All(stored, path => Assert.True(System.IO.File.Exists(path)));
+                files.DeleteCompanyLogo(logo.FileName);
+                Assert.All(stored, path => Assert.False(System.IO.File.Exists(path)));
+            }
+        }
     }
 }
