@@ -145,6 +145,83 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void ACreditCardOpenedKeepsItsTypeAndBank()
+        {
+            var node = InRequest(c =>
+            {
+                var logic = c.Resolve<CreditCardLogic>();
+                var coa = new ChartOfAccount { CreditCard = new CreditCard { BankId = 1, CardName = "Travel", CardNumber = "4111", Type = (CreditCardType)1, DueDate = 25, StatementDate = 10 } };
+                coa.ParentId = logic.FindCharOfAccountFolder(coa);
+                coa.Code = logic.GetAvailableChartOfAccountCode(coa.ParentId.Value);
+                return logic.CreateChartOfAccount(coa);
+            });
+
+            var listed = InRequest(c => c.Resolve<CreditCardLogic>().GetCreditCardList()).Single(l => l.ChartOfAccountId == node.Id);
+            var card = InRequest(c => c.Resolve<CreditCardLogic>().GetCreditCard((int)listed.Id));
+            Assert.Equal((CreditCardType)1, listed.Type);
+            Assert.Equal((CreditCardType)1, card.Type);
+            Assert.Equal(1, listed.BankId);
+            Assert.Equal(1, card.BankId);
+            Assert.Equal(listed.BankName, card.BankName);
+        }
+
+        private static System.Collections.Generic.IEnumerable<LedgerAccount> Ledger(TinyIoCContainer container, long chartOfAccountId, DateTime date)
+        {
+            return container.Resolve<Dallanix.Logic.GeneralLedger.BookOfAccountLogic>()
+                .GetBookOfAccountTransactionList((int)chartOfAccountId, "en", DataRange.CustomDate, date, date, null, "", 1, 50).List;
+        }
+
+        [Fact]
+        public void APettyCashToppedUpFromABankAccountRisesAndThePostingMovesTheMoney()
+        {
+            var bank = InRequest(c => OpenBankAccount(c, "666-0-00001-1"));
+            var pettyCash = InRequest(c => OpenPettyCash(c, "Top-up desk"));
+            var date = new DateTime(2026, 3, 2);
+
+            InRequest(c => c.Resolve<TopupLogic>().Topup(new BankTransferResult
+            {
+                Amount = 800,
+                DocumentDate = date,
+                MethodPayment = PaymentMethod.BankAccount,
+                FromBankingChannelId = bank.BankAccount.Id,
+                ToBankingChannelId = (int)pettyCash.PettyCash.Id
+            }));
+
+            using (var container = _servers.Request())
+            {
+                Assert.Equal(800, container.Resolve<PettyCashLogic>().GetPettyCashList().Single(p => p.ChartOfAccountId == pettyCash.Id).RemainingBalance);
+                Assert.Contains(Ledger(container, pettyCash.Id, date), l => l.DebitCredit == FinancialTransactionType.Debit && l.Value == 800);
+                Assert.Contains(Ledger(container, bank.Id, date), l => l.DebitCredit == FinancialTransactionType.Credit && l.Value == 800);
+            }
+        }
+
+        [Fact]
+        public void AKBankStatementStreamIsImportedOnceAndACountMismatchIsRefused()
+        {
+            const string file = "H|KBANK|2026-03-02\n"
+                + "D|0011223344|||0001|Silom|20260302|09:30:00|20260302|DEP|Cash deposit||1500.00||+|11500.00|ATM01\n"
+                + "D|0011223344|||0001|Silom|20260302|14:05:00|20260302|WDL|Cheque paid|250.50||0000123|+|11249.50|TELLER\n"
+                + "T|2\n";
+            Func<string, APIClient.Models.StreamResponseModel> stream = text => new APIClient.Models.StreamResponseModel { Output = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(text)) };
+
+            using (var container = _servers.Request())
+            {
+                var adapter = container.Resolve<Adapters.KBankStatmentHistoryAPIAdapter>();
+                Assert.True(adapter.Import(stream(file), 1));
+                Assert.True(adapter.Import(stream(file), 1));
+                var refused = Assert.Throws<Data.Exceptions.FlowDataException>(() => adapter.Import(stream(file.Replace("T|2", "T|3")), 1));
+                Assert.Contains("Count mismatched", refused.Message);
+
+                var statement = container.Resolve<StatementMongoDataHandler>()
+                    .FindDocument(MongoDB.Driver.Builders<Data.Models.Mongo.MongoBankStatement>.Filter.Eq(m => m.AccountNumber, "0011223344")).Single();
+                Assert.Equal(new DateTime(2026, 3, 2), statement.StartDate);
+                Assert.Equal(2, statement.TotalRecords);
+                Assert.Equal(new[] { 1500m, 250.50m }, statement.Transactions.Select(t => t.Amount));
+                Assert.Equal(11249.50m, statement.Transactions[1].EndingAccountBal);
+            }
+        }
+
+        [Fact]
         public void AnAccountCodeOrABankAccountAlreadyTakenIsRefused()
         {
             var taken = InRequest(c => OpenBankAccount(c, "333-0-00001-1"));
