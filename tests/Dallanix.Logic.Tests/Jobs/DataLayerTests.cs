@@ -4,8 +4,12 @@ using System.Linq;
 using Core.Interface;
 using Dallanix.Data;
 using Dallanix.Data.Model;
+using Dallanix.Data.Interfaces.MongoDocument;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
+using Dallanix.Logic.GeneralLedger;
+using Dallanix.Logic.GeneralLedger.Logics;
+using Dallanix.Logic.GeneralLedger.Models;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Logics;
 using Dallanix.Logic.Models;
@@ -165,6 +169,116 @@ namespace Dallanix.Logic.Tests.Jobs
             using (var container = _servers.Request())
             {
                 Assert.Single(container.Resolve<IExpenseCategoryService>().FindCategories(null), c => c.Name == "Courier");
+            }
+        }
+
+        [Fact]
+        public void AQuotationConvertedToAnInvoiceGivesANumberedInvoiceLinkedToIt()
+        {
+            var contactId = CreateCustomer("Conversion Customer");
+            var quotation = Model(new Quotation(), contactId);
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<QuotationLogic>().CreateUpdate(CreateUpdateMode.Create, quotation));
+            }
+            var invoice = Model(new Invoice(), contactId);
+            invoice.Current.DocumentReferences = new List<DocumentReference> { new DocumentReference { ReferenceId = quotation.Current.Id, ReferenceDocumentType = DocumentTypes.Quotation, Type = DocumentReferenceTypes.Reference } };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().Upgrade(invoice));
+            }
+            using (var container = _servers.Request())
+            {
+                var stored = container.Resolve<IDataHandler<Invoice>>().Find(i => i.Id == invoice.Current.Id);
+                Assert.Equal(1, stored.CompanyId);
+                Assert.False(string.IsNullOrEmpty(stored.DocumentSerial));
+                Assert.NotEqual(quotation.Current.DocumentSerial, stored.DocumentSerial);
+                var detail = container.Resolve<IMongoDataHandler<MongoDocument, IMongoDBContext>>().FindDocument(new MongoDB.Bson.ObjectId(stored.DocumentId));
+                Assert.Equal(stored.DocumentSerial, detail.DocumentSerial);
+                var link = container.Resolve<IDataHandler<DocumentReference>>().Find(r => r.DocumentId == stored.Id && r.DocumentType == DocumentTypes.Invoice && !r.IsDelete);
+                Assert.Equal(quotation.Current.Id, link.ReferenceId);
+                Assert.Equal(quotation.Current.DocumentSerial, link.ReferenceDocumentSerial);
+                // Posted once: by its own save, not again after the link is made.
+                Assert.Single(container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == stored.Id && j.ReferenceDocumentType == DocumentTypes.Invoice && j.IsSystemDocument));
+            }
+        }
+
+        [Fact]
+        public void TheCompanysUsersAreListedWithTheirRole()
+        {
+            using (var container = _servers.Request())
+            {
+                var owner = container.Resolve<UserLogic>().GetList().Single(u => u.Email == "owner@example.com");
+                Assert.Equal("Administrator", owner.RoleName);
+                Assert.Contains(container.Resolve<UserLogic>().GetUserList(), u => u.Name == "Malee Suksan");
+            }
+        }
+
+        [Fact]
+        public void ADeletedInvoiceTakesItsLedgerEntryAway()
+        {
+            var invoice = CreateInvoice(CreateCustomer("Deleted Invoice Customer"));
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().Delete(new List<long> { invoice.Current.Id }));
+            }
+            using (var container = _servers.Request())
+            {
+                var entry = container.Resolve<IDataHandler<JournalEntry>>().Find(j => j.ReferenceId == invoice.Current.Id && j.ReferenceDocumentType == DocumentTypes.Invoice && j.IsSystemDocument);
+                Assert.Equal(JournalEntryStatus.DELETE, entry.Status);
+                var book = container.Resolve<Dallanix.Data.Interfaces.IBookOfAccountMongoHandler>();
+                Assert.All(((Dallanix.Data.Handlers.BookOfAccountMongoHandler)book).FindBookOfAccount(1, entry.Id), l => Assert.Equal(BookOfAccountStatus.Void, l.BookOfAccountStatus));
+            }
+        }
+
+        [Fact]
+        public void AVoidedInvoiceHasItsLedgerEntryReversed()
+        {
+            var invoice = CreateInvoice(CreateCustomer("Voided Invoice Customer"));
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().ChangeStatus(new Dictionary<long, Enum> { { invoice.Current.Id, InvoiceStatus.Void } }));
+            }
+            using (var container = _servers.Request())
+            {
+                var entries = container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == invoice.Current.Id && j.ReferenceDocumentType == DocumentTypes.Invoice && j.IsSystemDocument);
+                // The entry (three lines) is voided and a reversing copy (voided too) is posted beside it.
+                Assert.Equal(new[] { JournalEntryStatus.Void, JournalEntryStatus.Void }, entries.Select(j => j.Status));
+                var book = (Dallanix.Data.Handlers.BookOfAccountMongoHandler)container.Resolve<Dallanix.Data.Interfaces.IBookOfAccountMongoHandler>();
+                var lines = book.FindBookOfAccount(1, entries.Select(j => j.Id).ToArray());
+                Assert.Equal(lines.Where(l => l.DebitCredit == FinancialTransactionType.Debit).Sum(l => l.Value), lines.Where(l => l.DebitCredit == FinancialTransactionType.Credit).Sum(l => l.Value));
+                Assert.Equal(6, lines.Count());
+            }
+        }
+
+        [Fact]
+        public void TheTrialBalanceWithDraftsAddsUpTheBookOnTheServer()
+        {
+            var date = new DateTime(2018, 3, 9);
+            using (var container = _servers.Request())
+            {
+                var journals = container.Resolve<JournalEntryLogic>();
+                var leaves = container.Resolve<ChartOfAccountLogic>().GetLeafNodes();
+                var entry = new JournalEntry
+                {
+                    DocumentType = DocumentTypes.JournalVoucher,
+                    DocumentDate = date,
+                    Status = JournalEntryStatus.Pending,
+                    Description = "Drafts test",
+                    BookOfAccounts = new List<BookOfAccount>
+                    {
+                        new BookOfAccount { RowNumber = 1, ChartOfAccountId = leaves.Single(c => c.Code == "11110").Id, DebitCredit = FinancialTransactionType.Debit, Value = 512.34m, Description = "debit" },
+                        new BookOfAccount { RowNumber = 2, ChartOfAccountId = leaves.Single(c => c.Code == "43000").Id, DebitCredit = FinancialTransactionType.Credit, Value = 512.34m, Description = "credit" }
+                    }
+                };
+                Assert.True(journals.CreateUpdate(new List<JournalEntry> { entry }).Item1);
+                Assert.True(journals.Approve(entry.Id));
+            }
+            using (var container = _servers.Request())
+            {
+                var report = container.Resolve<TrialBalanceLogic>().GetReport(FilterBy.Month, "2018-03", true, true);
+                Assert.Contains(report.Assets, a => a.Code == "11110" && a.DebitValue2 == 512.34m);
+                Assert.Contains(report.Revenue, r => r.Code == "43000" && r.CreditValue2 == 512.34m);
             }
         }
     }
