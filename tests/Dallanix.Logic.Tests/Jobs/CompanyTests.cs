@@ -98,5 +98,22 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.All(stored, path => Assert.False(System.IO.File.Exists(path)));
             }
         }
+
+        [Fact]
+        public void TheOwnerAndTwoMembersAreListedWithTheirRoles()
+        {
+            using (var container = _servers.Request())
+            {
+                var users = container.Resolve<Dallanix.Logic.Logics.UserLogic>();
+                users.CreateUserInfo(new User { Email = "somchai.role@example.com", Firstname = "Somchai", Lastname = "Jaidee" });
+                users.CreateUserInfo(new User { Email = "suda.role@example.com", Firstname = "Suda", Lastname = "Rakdee" });
+
+                var listed = users.GetList();
+
+                Assert.Contains(listed, u => u.Id == 1 && u.Email == "owner@example.com" && u.RoleName == "Administrator");
+                Assert.Contains(listed, u => u.Email == "somchai.role@example.com" && u.FirstName == "Somchai" && u.RoleId == 2 && u.RoleName == "Member");
+                Assert.Contains(listed, u => u.Email == "suda.role@example.com" && u.RoleName == "Member");
+            }
+        }
     }
 }
