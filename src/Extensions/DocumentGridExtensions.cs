@@ -306,7 +306,7 @@ namespace Dallanix.Logic.Extensions
                 // filtering.
                 document.Gallery.Media.ToList().ForEach(d =>
                 {
-                    var path = currentProfile.MediaFolder + currentProfile.Company.Id + "/documents/images/" + d.Url;
+                    var path = currentProfile.MediaFolder + currentProfile.Company.Id + "/documents/" + Core.Util.FileUploadHelper.GetTypeFolder(Core.Util.FileUploadHelper.getMediaType(d.Url)) + d.Url;
                     // Media whose description equals its file name (ignoring case) is stored under
                     // the expense folder instead. Both Url and Description must be non-null here.
                     if (d.Url.ToLower() == d.Description.ToLower())
