@@ -11,7 +11,8 @@ using Dallanix.Logic.Extensions;
 namespace Dallanix.Logic.GeneralLedger
 {
     /// <summary>
-    /// Compiler service for withholding tax documents; all wiring goes to the base class.
+    /// Compiler service for withholding tax documents: a certificate is posted through its nested
+    /// WithholdingTaxRules, and the base class saves the lines.
     /// </summary>
     public class WithholdingTaxRulesComplierService : RulesComplierService<WithholdingTax, TaxDocument>
     {
@@ -25,7 +26,7 @@ namespace Dallanix.Logic.GeneralLedger
                                                   IDocumentDataHandler<WithholdingTax> documentDataHandler)
           : base(currentProfile, systemChartOfAccountHandler, documentReferenceService, documentDataHandler, bookService)
         {
-
+            Attach(new WithholdingTaxRules(bookService, contactService));
         }
 
         /// <summary>
@@ -35,7 +36,6 @@ namespace Dallanix.Logic.GeneralLedger
         {
             private IBookOfAccountService<WithholdingTax, TaxDocument> _bookService;
             private IContactService _contactService;
-            private int rowAffected;
 
             public WithholdingTaxRules(IBookOfAccountService<WithholdingTax,TaxDocument> bookService, IContactService contactService)
             {
@@ -46,7 +46,7 @@ namespace Dallanix.Logic.GeneralLedger
             public void Compile(IDocumentModel<WithholdingTax, TaxDocument> document,
             IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
             {
-                // A linked bill payment stops all posting here, and Save is not called at all.
+                // A linked bill payment stops all posting here.
                 var relatedPaymentExpenses = document.Current.DocumentReferences.Where(r => r.ReferenceDocumentType == DocumentTypes.BillPayment).FirstOrDefault();
                 if (relatedPaymentExpenses == null)
                 {
@@ -83,8 +83,6 @@ namespace Dallanix.Logic.GeneralLedger
                     });
                     _bookService.GLdocumentType = DocumentTypes.WithholdingTax;
                     _bookService.DocumentDate = document.Current.PublishedOn;
-                    // The count adds up over the life of this instance.
-                    rowAffected += _bookService.Save(document, mode);
                 }
             }
 

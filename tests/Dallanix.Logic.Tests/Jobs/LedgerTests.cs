@@ -5,8 +5,13 @@ using Core.Helpers;
 using Dallanix.Data;
 using Dallanix.Logic.GeneralLedger;
 using Dallanix.Logic.GeneralLedger.Logics;
+using Dallanix.Logic.GeneralLedger.Logics.ExportExcelLogics;
 using Dallanix.Logic.GeneralLedger.Models;
+using Dallanix.Logic.Exceptions;
+using Dallanix.Logic.Logics;
+using Dallanix.Logic.Models;
 using Nancy.TinyIoc;
+using OfficeOpenXml;
 using Xunit;
 
 namespace Dallanix.Logic.Tests.Jobs
@@ -170,6 +175,86 @@ namespace Dallanix.Logic.Tests.Jobs
                 {
                     // Back to calendar years for the other tests.
                     periodSettings.CreateUpdate(new PeriodSetting { OpeningCompanyDate = new DateTime(2000, 1, 1), FisaclYearDayEnd = 0, FisaclYearMonthEnd = 12, FisaclYearEnd = 2018 });
+                }
+            }
+        }
+
+        [Fact]
+        public void ApprovedJournalVouchersAreNumberedInTheirMonth()
+        {
+            var date = new DateTime(2016, 2, 29);
+            using (var container = _servers.Request())
+            {
+                var first = Posted(container, date, 10m);
+                var second = Posted(container, date.AddDays(-1), 20m);
+
+                var journals = container.Resolve<JournalEntryLogic>();
+                Assert.Equal("JV2016020001", journals.GetJournalEntryList(null, first.Id, null).Single().DocumentSerial);
+                Assert.Equal("JV2016020002", journals.GetJournalEntryList(null, second.Id, null).Single().DocumentSerial);
+                Assert.Equal("JV2016020002", journals.GetLastDocumentSerial(DocumentTypes.JournalVoucher, date));
+            }
+        }
+
+        [Fact]
+        public void AnUnusedAccountIsAddedEditedAndDeletedWhileAUsedOrDuplicateCodeIsRefused()
+        {
+            // One call a request, as the client makes them (adding an account disposes its request's context).
+            Func<Func<BankAccountLogic, object>, object> call = f =>
+            {
+                using (var container = _servers.Request())
+                {
+                    return f(container.Resolve<BankAccountLogic>());
+                }
+            };
+            long parentId, cash;
+            using (var container = _servers.Request())
+            {
+                parentId = container.Resolve<IDataHandler<ChartOfAccount>>().Find(c => c.CompanyId == 1 && c.Code == "53000").Id;
+                cash = Account(container, "11110");
+                Posted(container, new DateTime(2010, 1, 4), 1m);
+            }
+            var code = (string)call(a => a.GetAvailableChartOfAccountCode(parentId));
+            var added = (ChartOfAccountTreeResult)call(a => a.CreateChartOfAccount(new ChartOfAccount { ParentId = parentId, Code = code, NameLocal = "ค่าทดสอบ", NameForeign = "Test expense" }));
+            Assert.Equal(ChartOfAccountCategory.Expense, added.Category);
+            Assert.Equal("ERROR.COA_CODE_DUPLICATE", Assert.Throws<Exception>(() => call(a => a.CreateChartOfAccount(new ChartOfAccount { ParentId = parentId, Code = code, NameLocal = "ซ้ำ" }))).Message);
+
+            var account = (ChartOfAccount)call(a => a.FindCharOfAccountById(added.Id));
+            account.NameForeign = "Edited expense";
+            Assert.Equal("Edited expense", ((ChartOfAccountTreeResult)call(a => a.UpdateChartOfAccount(added.Id, account))).NameForeign);
+            account.Code = "53100";
+            Assert.Equal("ERROR.COA_CODE_DUPLICATE", Assert.Throws<Exception>(() => call(a => a.UpdateChartOfAccount(added.Id, account))).Message);
+
+            Assert.Throws<FlowAdvanceException>(() => call(a => a.RemoveChartOfAccount(cash)));
+            Assert.True((bool)call(a => a.RemoveChartOfAccount(added.Id)));
+            using (var container = _servers.Request())
+            {
+                Assert.DoesNotContain(container.Resolve<ChartOfAccountLogic>().GetLeafNodes(), c => c.Code == code);
+                Assert.Contains(container.Resolve<ChartOfAccountLogic>().GetLeafNodes(), c => c.Id == cash);
+            }
+        }
+
+        [Fact]
+        public void TheProfitAndLossWorkbookComparesTwoYearsAccountByAccount()
+        {
+            using (var container = _servers.Request())
+            {
+                Posted(container, new DateTime(2012, 6, 10), 321m);
+                Posted(container, new DateTime(2011, 3, 3), 123m);
+
+                var export = container.Resolve<ProfitAndLossExportLogic>();
+                export.SetQuery(FilterBy.Year, "2012", true, "2011");
+                var file = export.GetExcelFile("en");
+
+                using (var workbook = new ExcelPackage(file.Item1))
+                {
+                    // Columns F to H: the year, the year compared, the difference.
+                    var sheet = workbook.Workbook.Worksheets.Single();
+                    Func<string, object[]> row = name => Enumerable.Range(1, sheet.Dimension.End.Row)
+                        .Where(r => (sheet.Cells[r, 1].Value ?? sheet.Cells[r, 2].Value) as string == name)
+                        .Select(r => new[] { sheet.Cells[r, 6].Value, sheet.Cells[r, 7].Value, sheet.Cells[r, 8].Value }).Single();
+                    Assert.Equal("1 Jan - 31 Dec 2012", sheet.Cells[6, 6].Value);
+                    Assert.Equal(new object[] { 321d, 123d, 198d }, row("Other revenue"));
+                    Assert.Equal(new object[] { 321d, 123d, 198d }, row("Net Income (Losses)"));
                 }
             }
         }

@@ -1,14 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Core.Helpers;
 using Core.Interface;
 using Dallanix.Data;
+using Dallanix.Data.Model;
 using Dallanix.Data.Handlers.Documents;
 using Dallanix.Data.Interfaces.MongoDocument;
 using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Interfaces;
+using Dallanix.Logic.Interfaces.Document;
+using Dallanix.Logic.Logics;
 using Dallanix.Logic.Models;
 using MongoDB.Bson;
 using MongoDB.Driver;
@@ -76,12 +80,13 @@ namespace Dallanix.Logic.Tests.Jobs
 
                 var noGroup = container.Resolve<IDataHandler<ExpenseCategory>>().Find(c => c.Name == "NoGroup" && c.IsShare);
                 Assert.Equal(noGroup.Id, expense.Current.ExpenseCategoryId);
+                Assert.True(container.Resolve<IExpenseCategoryService>().IsCategoryNameExists("NoGroup"));
                 Assert.Contains(logic.FindResultBy(new DocumentQuery { CurrentPage = 1, PageSize = 50 }).List, d => d.RecordId == expense.Current.Id);
             }
         }
 
         [Fact]
-        public void AWithholdingTaxCertificateIsStoredWithItsTaxDocument()
+        public void AWithholdingTaxCertificateIsStoredWithItsTaxDocumentAndPosted()
         {
             var supplier = Supplier("WHT Supplier", ContactGroups.Personal);
             long id;
@@ -115,9 +120,12 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Equal(supplier, stored.ContactId);
                 Assert.False(stored.IsDelete);
                 Assert.Equal(WithholdingTaxStatus.Invoiced, stored.Status);
+                Assert.Equal(RuleCompileStatus.COMPILED, stored.RuleCompileStatus);
                 Assert.Equal(30, body.TotalTaxWithheld);
                 Assert.Equal(970, body.WithholdingTaxItems.Single().Total);
             }
+            Assert.Equal(new[] { Tuple.Create(100, FinancialTransactionType.Credit, 970m), Tuple.Create(117, FinancialTransactionType.Debit, 1000m), Tuple.Create(122, FinancialTransactionType.Credit, 30m) },
+                Postings(id, DocumentTypes.WithholdingTax).OrderBy(l => l.Item1));
         }
 
         private long Purchase(long supplier, decimal total)
@@ -150,7 +158,7 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
-        public void APurchasePaidInCashIsPaid()
+        public void APurchasePaidInCashIsPaidAndItsEntriesGoWhenItIsDeleted()
         {
             var purchase = Purchase(Supplier("Purchase Supplier", ContactGroups.Juristic), 535);
 
@@ -162,11 +170,18 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Equal(PurchaseStatus.Paid, stored.Status);
                 Assert.Equal(PaymentMethod.Cash, stored.MethodPayment);
                 Assert.Equal(535, stored.Collected);
+                Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<Purchase, MongoDocument>>>().Delete(new List<long> { purchase }));
+            }
+            using (var container = _servers.Request())
+            {
+                var entries = container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == purchase && j.ReferenceDocumentType == DocumentTypes.Purchase && j.IsSystemDocument);
+                Assert.NotEmpty(entries);
+                Assert.All(entries, j => Assert.Equal(JournalEntryStatus.DELETE, j.Status));
             }
         }
         /// <summary>
         /// The lines of the system journal entries that the rules posted for a document, as
-        /// (system account code, debit or credit, value).
+        /// (system account code, 0 for an account without one, debit or credit, value).
         /// </summary>
         private List<Tuple<int, FinancialTransactionType, decimal>> Postings(long documentId, DocumentTypes documentType)
         {
@@ -178,7 +193,7 @@ namespace Dallanix.Logic.Tests.Jobs
                     .GroupBy(c => c.ChartOfAccountId).ToDictionary(g => g.Key, g => g.First().SystemCode);
                 return container.Resolve<IMongoDataHandler<BookOfAccount, IGLMongoDBContext>>()
                     .FindDocument(Builders<BookOfAccount>.Filter.In(b => b.JournalEntryId, entries))
-                    .Select(b => Tuple.Create(systemCodes[b.ChartOfAccountId], b.DebitCredit, b.Value)).ToList();
+                    .Select(b => Tuple.Create(systemCodes.ContainsKey(b.ChartOfAccountId) ? systemCodes[b.ChartOfAccountId] : 0, b.DebitCredit, b.Value)).ToList();
             }
         }
 
@@ -222,6 +237,219 @@ namespace Dallanix.Logic.Tests.Jobs
             Assert.True(PayInCash(purchase, 200, 0));
             var again = Assert.Throws<Exception>(() => PayInCash(purchase, 200, 0));
             Assert.Equal("This document status is unable to do payment.", again.Message);
+        }
+
+        private static readonly DateTime Day = new DateTime(2026, 11, 20);
+
+        private long Account(string code)
+        {
+            using (var container = _servers.Request())
+            {
+                return container.Resolve<IDataHandler<ChartOfAccount>>().Find(c => c.CompanyId == 1 && c.Code == code && !c.IsDelete).Id;
+            }
+        }
+
+        /// <summary>
+        /// A body of 1,000 on one line with 7% VAT added, dated Day; the line (named apart from other
+        /// tests' lines, as a name already used takes that product's accounts) is booked on the given account.
+        /// </summary>
+        private static MongoDocument Body(long supplier, string name, ProductItem line)
+        {
+            line.Name = name;
+            line.Quantity = 1;
+            line.PricePerUnit = 1000;
+            line.Total = 1000;
+            line.VatRate = 7;
+            line.IsVat = true;
+            return new MongoDocument { ContactId = supplier, PublishedOn = Day, IsVat = true, VATRate = 7, VatableAmount = 1000, Total = 1070, ProductItems = new List<ProductItem> { line } };
+        }
+
+        private static T Totals<T>(T current) where T : IDocument
+        {
+            current.SubTotal = 1000;
+            current.TotalAfterDiscount = 1000;
+            current.VatableAmount = 1000;
+            current.VATValue = 70;
+            current.VatAmount = 70;
+            return current;
+        }
+
+        [Fact]
+        public void ASupplierInvoiceIsMatchedToAPurchasePostedOnItsDate()
+        {
+            var supplier = Supplier("Invoiced Supplier", ContactGroups.Juristic);
+            var purchase = new DocumentModel<Purchase, MongoDocument>
+            {
+                Current = Totals(new Purchase { Status = PurchaseStatus.WaitingForPayment }),
+                CurrentJson = Body(supplier, "Copier paper", new ProductItem { BuyChartOfAccountId = Account("53100") })
+            };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<Purchase, MongoDocument>>>().CreateUpdate(CreateUpdateMode.Create, purchase));
+                Assert.Equal(Day, container.Resolve<IDataHandler<JournalEntry>>().Find(j => j.ReferenceId == purchase.Current.Id && j.ReferenceDocumentType == DocumentTypes.Purchase).DocumentDate);
+            }
+            Assert.Equal(new[] { Tuple.Create(118, FinancialTransactionType.Debit, 70m), Tuple.Create(131, FinancialTransactionType.Credit, 1070m), Tuple.Create(1011, FinancialTransactionType.Debit, 1000m) },
+                Postings(purchase.Current.Id, DocumentTypes.Purchase).OrderBy(l => l.Item1));
+
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<ISupplierInvoiceLogic>();
+                var invoice = logic.CreateUpdateAsync(CreateUpdateMode.Create, new SupplierInvoice { ReferenceDocumentType = DocumentTypes.Purchase, ReferenceDocumentId = purchase.Current.Id, DocumentSerial = "IV-1", DocumentDate = Day }).Result;
+                Assert.Equal(70, invoice.VatValue);
+                logic.CreateUpdateAsync(CreateUpdateMode.Update, new SupplierInvoice { Id = invoice.Id, DocumentSerial = "IV-2", DocumentDate = Day }).Wait();
+                var query = new DocumentQuery
+                {
+                    Filter = new List<FilterOptions>
+                    {
+                        new FilterOptions { ColumnName = "Id", ColumnValue = purchase.Current.Id.ToString(), ColumnPredicateOperator = PredicateOperator.Equal },
+                        new FilterOptions { ColumnName = "DocumentTypes", ColumnValue = ((int)DocumentTypes.Purchase).ToString(), ColumnPredicateOperator = PredicateOperator.Equal }
+                    }
+                };
+                Assert.Equal("IV-2", logic.FindResultByAsync(query).Result.List.Single().SupplierInvoices.Single().DocumentSerial);
+                Assert.Equal(SupplierInvoiceStatus.Match, container.Resolve<IDataHandler<Purchase>>().Find(p => p.Id == purchase.Current.Id).SupplierInvoiceStatus);
+
+                Assert.False(logic.DeleteAsync(invoice.Id + 1000).Result);
+                Assert.True(logic.DeleteAsync(invoice.Id).Result);
+                Assert.Equal(SupplierInvoiceStatus.Waiting, container.Resolve<IDataHandler<Purchase>>().Find(p => p.Id == purchase.Current.Id).SupplierInvoiceStatus);
+                Assert.True(logic.ChangeStatusAsync(purchase.Current.Id, DocumentTypes.Purchase, SupplierInvoiceStatus.Match).Result);
+                Assert.Empty(logic.FindResultByAsync(query).Result.List.Single().SupplierInvoices);
+            }
+        }
+
+        [Fact]
+        public void AnExpenseIsPostedWhenCreated()
+        {
+            var supplier = Supplier("Posted Expense Supplier", ContactGroups.Juristic);
+            var expense = new DocumentModel<ExpenseList, MongoDocument>
+            {
+                Current = Totals(new ExpenseList { Status = ExpenseStatus.WaitingForPayment }),
+                CurrentJson = Body(supplier, "Office cleaning", new ProductItem { ExpenseDebitId = Account("53100") })
+            };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, expense));
+            }
+            Assert.Equal(new[] { Tuple.Create(118, FinancialTransactionType.Debit, 70m), Tuple.Create(131, FinancialTransactionType.Credit, 1070m), Tuple.Create(1011, FinancialTransactionType.Debit, 1000m) },
+                Postings(expense.Current.Id, DocumentTypes.Expense).OrderBy(l => l.Item1));
+        }
+
+        [Fact]
+        public void AnExpensePaidByTransferWithTaxWithheldIsPaid()
+        {
+            var supplier = Supplier("Transfer Expense Supplier", ContactGroups.Juristic);
+            var expense = new DocumentModel<ExpenseList, MongoDocument>
+            {
+                Current = Totals(new ExpenseList { Status = ExpenseStatus.WaitingForPayment }),
+                CurrentJson = Body(supplier, "Window cleaning", new ProductItem { ExpenseDebitId = Account("53100") })
+            };
+            long bankAccount;
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, expense));
+                var logic = container.Resolve<BankAccountLogic>();
+                var coa = new ChartOfAccount { BankAccount = new BankAccount { BankId = 1, AccountName = "Payments", AccountNumber = "555-0-00001-1", AccountType = (int)BankAccountType.Saving } };
+                coa.ParentId = logic.FindCharOfAccountFolder(coa);
+                coa.Code = logic.GetAvailableChartOfAccountCode(coa.ParentId.Value);
+                bankAccount = logic.CreateChartOfAccount(coa).BankAccount.Id;
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<ExpenseList>>().UpdateReceivePayment(new PaymentModel
+                {
+                    PaymentMethod = PaymentMethod.Transfer,
+                    DateNow = Day.AddDays(5),
+                    AmountCollected = 1040,
+                    AmountWithheld = 30,
+                    WithholdingTax = 3,
+                    BankAccountId = bankAccount,
+                    TransferBankAccountId = (int)bankAccount
+                }, expense.Current.Id));
+            }
+            using (var container = _servers.Request())
+            {
+                var stored = container.Resolve<IDataHandler<ExpenseList>>().Find(e => e.Id == expense.Current.Id);
+                Assert.Equal(ExpenseStatus.Paid, stored.Status);
+                Assert.Equal(PaymentMethod.Transfer, stored.MethodPayment);
+                Assert.Equal(30, stored.PaymentWithHeld);
+            }
+            var lines = Postings(expense.Current.Id, DocumentTypes.Expense);
+            Assert.Equal(lines.Where(l => l.Item2 == FinancialTransactionType.Debit).Sum(l => l.Item3), lines.Where(l => l.Item2 == FinancialTransactionType.Credit).Sum(l => l.Item3));
+            Assert.Contains(Tuple.Create(131, FinancialTransactionType.Debit, 1070m), lines);
+            Assert.Contains(Tuple.Create(121, FinancialTransactionType.Credit, 30m), lines);
+            Assert.Contains(Tuple.Create(0, FinancialTransactionType.Credit, 1040m), lines);
+        }
+
+        [Fact]
+        public void AnEditedAndApprovedPurchaseOrderBecomesAPurchase()
+        {
+            var supplier = Supplier("Ordered Supplier", ContactGroups.Juristic);
+            var order = new DocumentModel<PurchaseOrder, MongoDocument> { Current = Totals(new PurchaseOrder()), CurrentJson = Body(supplier, "Toner", new ProductItem { Type = ProductTypes.Noninventory }) };
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<IDocumentLogic<IDocumentModel<PurchaseOrder, MongoDocument>>>();
+                Assert.True(logic.CreateUpdate(CreateUpdateMode.Create, order));
+                order.CurrentJson.Remarks = "Deliver to the back door";
+                Assert.True(logic.CreateUpdate(CreateUpdateMode.Update, order));
+                Assert.True(logic.ChangeStatus(new Dictionary<long, Enum> { { order.Current.Id, PurchaseOrderStatus.Approved } }));
+            }
+            // PurchaseLogic.Upgrade converts when the reference is given as a supplier invoice; the link it
+            // makes names the purchase order.
+            var purchase = new DocumentModel<Purchase, MongoDocument>
+            {
+                Current = Totals(new Purchase { DocumentReferences = new List<DocumentReference> { new DocumentReference { ReferenceId = order.Current.Id, ReferenceDocumentType = DocumentTypes.SupplierInvoice } } }),
+                CurrentJson = Body(supplier, "Toner", new ProductItem { Type = ProductTypes.Noninventory })
+            };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<Purchase, MongoDocument>>>().Upgrade(purchase));
+            }
+            using (var container = _servers.Request())
+            {
+                var stored = container.Resolve<IDataHandler<Purchase>>().Find(p => p.Id == purchase.Current.Id);
+                Assert.StartsWith("PU202611", stored.DocumentSerial);
+                Assert.Equal(PurchaseOrderStatus.Complete, container.Resolve<IDataHandler<PurchaseOrder>>().Find(o => o.Id == order.Current.Id).Status);
+                Assert.Contains(container.Resolve<IDataHandler<DocumentReference>>().FindList(r => r.DocumentId == stored.Id && r.DocumentType == DocumentTypes.Purchase),
+                    r => r.ReferenceId == order.Current.Id && r.ReferenceDocumentType == DocumentTypes.PurchaseOrder);
+            }
+            Assert.Equal(new[] { Tuple.Create(118, FinancialTransactionType.Debit, 70m), Tuple.Create(131, FinancialTransactionType.Credit, 1070m), Tuple.Create(1008, FinancialTransactionType.Debit, 1000m) },
+                Postings(purchase.Current.Id, DocumentTypes.Purchase).OrderBy(l => l.Item1));
+        }
+
+        [Fact]
+        public void ACertificateMadeFromAnExpenseIsLinkedToIt()
+        {
+            var supplier = Supplier("Certified Expense Supplier", ContactGroups.Personal);
+            var expense = new DocumentModel<ExpenseList, MongoDocument>
+            {
+                Current = Totals(new ExpenseList { Status = ExpenseStatus.WaitingForPayment }),
+                CurrentJson = Body(supplier, "Translation", new ProductItem { ExpenseDebitId = Account("53100") })
+            };
+            var certificate = new DocumentModel<WithholdingTax, TaxDocument>
+            {
+                Current = new WithholdingTax(),
+                CurrentJson = new TaxDocument
+                {
+                    ContactId = supplier,
+                    PublishedOn = Day,
+                    Total = 1000,
+                    TotalTaxWithheld = 30,
+                    WithholdingTaxItems = new List<WithholdingTaxItem> { new WithholdingTaxItem { TaxAmount = 1000, TaxRate = 3, Withheld = 30, Total = 970 } }
+                }
+            };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, expense));
+                certificate.Current.DocumentReferences = new List<DocumentReference> { new DocumentReference { ReferenceId = expense.Current.Id, ReferenceDocumentType = DocumentTypes.Expense } };
+                Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<WithholdingTax, TaxDocument>>>().Upgrade(certificate));
+            }
+            using (var container = _servers.Request())
+            {
+                var stored = container.Resolve<IDataHandler<WithholdingTax>>().Find(w => w.Id == certificate.Current.Id);
+                Assert.False(string.IsNullOrEmpty(stored.DocumentSerial));
+                Assert.Contains(container.Resolve<IDataHandler<DocumentReference>>().FindList(r => r.DocumentId == stored.Id && r.DocumentType == DocumentTypes.WithholdingTax),
+                    r => r.ReferenceId == expense.Current.Id && r.ReferenceDocumentType == DocumentTypes.Expense);
+            }
+            Assert.Contains(Tuple.Create(122, FinancialTransactionType.Credit, 30m), Postings(certificate.Current.Id, DocumentTypes.WithholdingTax));
         }
     }
 }
