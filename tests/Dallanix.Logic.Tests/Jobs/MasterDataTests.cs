@@ -160,5 +160,50 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Null(listed.AutoKeyHistoryId);
             }
         }
+
+        [Fact]
+        public void AnImageAndAPdfUploadedToAnInvoiceAreListedDownloadedAndDeleted()
+        {
+            var invoice = new DocumentModel<Invoice, MongoDocument> { Current = new Invoice { Status = InvoiceStatus.WaitingForPayment, DueDate = DateTime.Today } };
+            var pdfBytes = System.Text.Encoding.ASCII.GetBytes("%PDF-1.4 contract");
+            Func<string, byte[], HttpFile> file = (name, bytes) => new HttpFile { Name = name, Value = new System.IO.MemoryStream(bytes) };
+            Func<Dallanix.Logic.Interfaces.Document.IDocumentResult> listed = () =>
+            {
+                using (var container = _servers.Request())
+                {
+                    return container.Resolve<InvoiceLogic>().FindResultBy(new DocumentQuery { CurrentPage = 1, PageSize = 100 }).List.Single(d => d.RecordId == invoice.Current.Id);
+                }
+            };
+            using (var container = _servers.Request())
+            {
+                var customer = container.Resolve<IContactService>().CreateUpdate(CreateUpdateMode.Create, new Contact { ContactType = ContactTypes.Customer, NameLocal = "Attachment Customer", CompanyTaxId = "0105500000031" });
+                invoice.CurrentJson = new MongoDocument { ContactId = customer.Id, PublishedOn = DateTime.Today, Total = 100, ProductItems = new List<ProductItem>() };
+                Assert.True(container.Resolve<InvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, invoice));
+            }
+            IList<Media> uploaded;
+            using (var container = _servers.Request())
+            {
+                uploaded = container.Resolve<IDocumentAttachmentService>().UploadDocumentAttachment(invoice.Current.Id, new List<HttpFile> { file("photo.png", new byte[] { 0x89, 0x50, 0x4E, 0x47 }), file("contract.pdf", pdfBytes) }, container.Resolve<IDataHandler<Invoice>>());
+            }
+
+            var media = listed().Media;
+            var pdf = media.Single(m => m.Description == "contract.pdf");
+            Assert.Contains(media, m => m.Description == "photo.png" && m.Path.EndsWith("/1/documents/images/" + m.Url));
+            Assert.EndsWith("/1/documents/pdfs/" + pdf.Url, pdf.Path);
+            var stored = uploaded.Single(m => m.Description == "contract.pdf").Path;
+            Assert.EndsWith("media-test/1/documents/pdfs/" + pdf.Url, stored);
+            Assert.True(System.IO.File.Exists(stored));
+            using (var container = _servers.Request())
+            {
+                var attachments = container.Resolve<IDocumentAttachmentService>();
+                string name;
+                Assert.Equal(pdfBytes, ((System.IO.MemoryStream)attachments.DowloadDocumentAttachment(pdf.Id, out name)).ToArray());
+                Assert.Equal("contract.pdf", name);
+                Assert.True(attachments.DeleteDocumentAttachment(pdf.Id, pdf.Url));
+            }
+
+            Assert.False(System.IO.File.Exists(stored));
+            Assert.Equal("photo.png", Assert.Single(listed().Media).Description);
+        }
     }
 }
