@@ -4,10 +4,13 @@ using System.Linq;
 using Dallanix.Data;
 using Core.Helpers;
 using Dallanix.Data.Models;
+using Dallanix.Data.Handlers.Documents;
+using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Exceptions;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Models;
+using Nancy;
 using Xunit;
 
 namespace Dallanix.Logic.Tests.Jobs
@@ -112,6 +115,95 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Throws<FlowAdvanceException>(() => inventory.Adjust(new MongoProductInventory { ProductId = product.Id, Type = InventoryType.AdjustmentOut, Quantity = 7, PublishedOn = new DateTime(2024, 3, 1) }));
                 Assert.Equal(6m, inventory.GetRemainingStock(product.Id).Single().Remaining);
             }
+        }
+
+        [Fact]
+        public void APurchaseOfAStockProductIsOnHandOnTheSqlSide()
+        {
+            using (var container = _servers.Request())
+            {
+                var product = container.Resolve<IProductService>().CreateUpdate(CreateUpdateMode.Add, new ProductList { Type = ProductTypes.Stock, ProductCode = "SKU-SQL", Name = "Stock bought" }, null);
+                var supplier = container.Resolve<IContactService>().CreateUpdate(CreateUpdateMode.Create, new Contact { ContactType = ContactTypes.Vendor, NameLocal = "Stock Supplier", CompanyTaxId = "0105500000021" });
+                var purchase = new DocumentModel<Purchase, MongoDocument>
+                {
+                    Current = new Purchase { Status = PurchaseStatus.WaitingForPayment },
+                    CurrentJson = new MongoDocument
+                    {
+                        ContactId = supplier.Id, PublishedOn = DateTime.Today, Total = 600,
+                        ProductItems = new List<ProductItem> { new ProductItem { Id = product.Id, No = 1, Name = product.Name, Type = ProductTypes.Stock, Quantity = 12, PricePerUnit = 50, Total = 600 } }
+                    }
+                };
+
+                Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<Purchase, MongoDocument>>>().CreateUpdate(CreateUpdateMode.Create, purchase));
+
+                Assert.Equal(12m, container.Resolve<IStockOnHandService>().FindStockOnHand(product.Id).Single().Quantity);
+                var card = container.Resolve<IProductService>().GetStockCard(new List<long> { product.Id }).Single();
+                Assert.Equal(InventoryType.BuyIn, card.InventoryType);
+                Assert.Equal(purchase.Current.Id, card.DocumentId);
+                Assert.Equal(12m, card.Remaining);
+            }
+        }
+
+        [Fact]
+        public void AGalleryMadeOnTheWebIsListedWithItsPlatform()
+        {
+            using (var container = _servers.Request())
+            {
+                System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.HttpRequest("Mozilla/5.0 (X11; Linux x86_64)"));
+                var galleries = container.Resolve<Dallanix.Logic.Autokey.HistoryGalleryLogic>();
+                var gallery = new AutoKeyHistoryGallery { CompanyId = 1, Name = "Receipts", IsParent = true, PlatformId = Platform.Web, CreatedOn = DateTime.Now, ModifiedOn = DateTime.Now };
+                galleries.Create(gallery);
+
+                var listed = galleries.FindResultBy(new SimpleQuery { CurrentPage = 1, PageSize = 50 }).List.Single(g => g.Id == gallery.Id);
+
+                Assert.Equal(Platform.Web, listed.PlatformId);
+                Assert.Null(listed.AutoKeyHistoryId);
+            }
+        }
+
+        [Fact]
+        public void AnImageAndAPdfUploadedToAnInvoiceAreListedDownloadedAndDeleted()
+        {
+            var invoice = new DocumentModel<Invoice, MongoDocument> { Current = new Invoice { Status = InvoiceStatus.WaitingForPayment, DueDate = DateTime.Today } };
+            var pdfBytes = System.Text.Encoding.ASCII.GetBytes("%PDF-1.4 contract");
+            Func<string, byte[], HttpFile> file = (name, bytes) => new HttpFile { Name = name, Value = new System.IO.MemoryStream(bytes) };
+            Func<Dallanix.Logic.Interfaces.Document.IDocumentResult> listed = () =>
+            {
+                using (var container = _servers.Request())
+                {
+                    return container.Resolve<InvoiceLogic>().FindResultBy(new DocumentQuery { CurrentPage = 1, PageSize = 100 }).List.Single(d => d.RecordId == invoice.Current.Id);
+                }
+            };
+            using (var container = _servers.Request())
+            {
+                var customer = container.Resolve<IContactService>().CreateUpdate(CreateUpdateMode.Create, new Contact { ContactType = ContactTypes.Customer, NameLocal = "Attachment Customer", CompanyTaxId = "0105500000031" });
+                invoice.CurrentJson = new MongoDocument { ContactId = customer.Id, PublishedOn = DateTime.Today, Total = 100, ProductItems = new List<ProductItem>() };
+                Assert.True(container.Resolve<InvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, invoice));
+            }
+            IList<Media> uploaded;
+            using (var container = _servers.Request())
+            {
+                uploaded = container.Resolve<IDocumentAttachmentService>().UploadDocumentAttachment(invoice.Current.Id, new List<HttpFile> { file("photo.png", new byte[] { 0x89, 0x50, 0x4E, 0x47 }), file("contract.pdf", pdfBytes) }, container.Resolve<IDataHandler<Invoice>>());
+            }
+
+            var media = listed().Media;
+            var pdf = media.Single(m => m.Description == "contract.pdf");
+            Assert.Contains(media, m => m.Description == "photo.png" && m.Path.EndsWith("/1/documents/images/" + m.Url));
+            Assert.EndsWith("/1/documents/pdfs/" + pdf.Url, pdf.Path);
+            var stored = uploaded.Single(m => m.Description == "contract.pdf").Path;
+            Assert.EndsWith("media-test/1/documents/pdfs/" + pdf.Url, stored);
+            Assert.True(System.IO.File.Exists(stored));
+            using (var container = _servers.Request())
+            {
+                var attachments = container.Resolve<IDocumentAttachmentService>();
+                string name;
+                Assert.Equal(pdfBytes, ((System.IO.MemoryStream)attachments.DowloadDocumentAttachment(pdf.Id, out name)).ToArray());
+                Assert.Equal("contract.pdf", name);
+                Assert.True(attachments.DeleteDocumentAttachment(pdf.Id, pdf.Url));
+            }
+
+            Assert.False(System.IO.File.Exists(stored));
+            Assert.Equal("photo.png", Assert.Single(listed().Media).Description);
         }
     }
 }
