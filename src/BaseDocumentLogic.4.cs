@@ -19,6 +19,7 @@ using Dallanix.Logic.Helpers;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Models;
 using Dallanix.WebSocket;
+using Microsoft.Practices.EnterpriseLibrary.Logging;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization;
 using MongoDB.Bson.Serialization.Serializers;
@@ -304,10 +305,18 @@ namespace Dallanix.Logic
             {
                 _handleUpdateInventory(_mode, document, mongoProductInventoryList.ToArray());
                 // The SQL stock rows and stock on hand of a new document, under the type of its
-                // Mongo rows.
+                // Mongo rows. The document is saved already: a stock the SQL check finds short (an
+                // oversold product) is logged, as a worker would, and the save stands.
                 if (_mode == CreateUpdateMode.Create)
                 {
-                    _inventoryAdapter.ProcessInventory(_mode, new DocumentModel<IDocument, MongoDocument> { Current = document.Current, CurrentJson = document.CurrentJson as MongoDocument }, mongoProductInventoryList[0].Type);
+                    try
+                    {
+                        _inventoryAdapter.ProcessInventory(_mode, new DocumentModel<IDocument, MongoDocument> { Current = document.Current, CurrentJson = document.CurrentJson as MongoDocument }, mongoProductInventoryList[0].Type);
+                    }
+                    catch (FlowDataException e)
+                    {
+                        Logger.Write(e);
+                    }
                 }
             }
 
