@@ -219,6 +219,15 @@ namespace Dallanix.Logic
             if (mongoProductInventoryList != null && mongoProductInventoryList.Count > 0)
             {
                 _productInventoryLogic.DeleteProductInventory(documant.Id, _documentType);
+                // The SQL stock rows go too, and stock on hand is recalculated.
+                try
+                {
+                    _inventoryAdapter.ProcessInventory(CreateUpdateMode.Delete, new DocumentModel<IDocument, MongoDocument> { Current = documant, CurrentJson = mongoDocument as MongoDocument }, mongoProductInventoryList[0].Type);
+                }
+                catch (FlowDataException e)
+                {
+                    Logger.Write(e);
+                }
             }
 
             // The search index is updated whatever the result, with the JSON body read before the
@@ -271,6 +280,19 @@ namespace Dallanix.Logic
             document = _handleProductItem(_mode, document, isRefFromBlRule);
             mongoProductInventoryList = _handleCheckInventory(_mode, document);
             document = _handleExpenseItem(_mode, document);
+            // An edit's SQL stock rows and stock on hand, from the stored Mongo body compared with
+            // the new one, so before the body is replaced; a shortfall is logged as on create.
+            if (_mode == CreateUpdateMode.Update && mongoProductInventoryList != null && mongoProductInventoryList.Count > 0)
+            {
+                try
+                {
+                    _inventoryAdapter.ProcessInventory(_mode, new DocumentModel<IDocument, MongoDocument> { Current = document.Current, CurrentJson = document.CurrentJson as MongoDocument }, mongoProductInventoryList[0].Type);
+                }
+                catch (FlowDataException e)
+                {
+                    Logger.Write(e);
+                }
+            }
             document = _handleMongoDocument(_mode, document);
             document = _handleAttachment(_mode, document);
             document = _handleSqlDocument(_mode, document);

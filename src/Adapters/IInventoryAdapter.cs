@@ -12,7 +12,7 @@ namespace Dallanix.Logic.Adapters
     public interface IInventoryAdapter
     {
         /// <summary>
-        /// The mode tells whether the document is being created or updated.
+        /// The mode tells whether the document is being created, updated or deleted.
         /// </summary>
         void ProcessInventory(CreateUpdateMode _mode,
                                  IDocumentModel<IDocument, MongoDocument> _document,

@@ -13,8 +13,8 @@ using Core.Interface;
 namespace Dallanix.Logic.Adapters
 {
     /// <summary>
-    /// Applies stock changes caused by creating or editing a document and refreshes stock on hand
-    /// for touched products.
+    /// Applies stock changes caused by creating, editing or deleting a document and refreshes
+    /// stock on hand for touched products.
     /// </summary>
     public class InventoryAdapter : IInventoryAdapter
     {
@@ -58,6 +58,15 @@ namespace Dallanix.Logic.Adapters
                 case CreateUpdateMode.Add:
                     changes_stocks = _document.CurrentJson.ProductItems.ToStockChangeItem().ToList();
                     break;
+                // A deleted document's rows are voided and its products' stock on hand recalculated;
+                // a product left with no rows has none.
+                case CreateUpdateMode.Delete:
+                    var product_ids = _document.CurrentJson.ProductItems.ToStockChangeItem().Select(p => p.Id).Distinct().ToList();
+                    _inventoryService.DeleteInventoryByDocument(_type, _document.Current.Id, _document.Current.GetDocumentType());
+                    var stocks = _inventoryService.GetStockOnHandByProductId(product_ids);
+                    product_ids.Where(id => !stocks.ContainsKey(id)).ToList().ForEach(id => stocks.Add(id, 0));
+                    _stockOnHandService.CreateUpdateStockOnHand(stocks);
+                    return;
             }
 
             _stockOnHandService.CheckInventories(_type, changes_stocks);

@@ -26,9 +26,33 @@ namespace Dallanix.Logic.Extensions
 			}).ToList();
 		}
 
+		/// <summary>
+		/// Compares the stored stock lines (this list) with the incoming ones, matched on product
+		/// and row as the SQL stock rows are. The flag, as the adapter passes it, is true when the
+		/// document date is unchanged; when it is false every kept line is changed, since its rows
+		/// take the new date. A changed or new line carries its stored quantity (0 when new) in
+		/// TempQuantity; a stored line gone from the document is deleted with quantity 0.
+		/// </summary>
 		public static IList<StockChangeItem> GetChangedStockItem(this List<ProductItem> _currentProductItems, List<ProductItem> _productItems, bool isDateChanged = false)
 		{
-			return null;
+			var origin = _currentProductItems.ToStockChangeItem();
+			var current = _productItems.ToStockChangeItem();
+			var changes = current.Select(c =>
+			{
+				var o = origin.FirstOrDefault(s => s.Id == c.Id && s.RowIndex == c.RowIndex);
+				c.TempQuantity = o == null ? 0 : o.Quantity;
+				c.IsUpdate = o == null || !isDateChanged || o.Quantity != c.Quantity || o.PricePerUnit != c.PricePerUnit;
+				return c;
+			}).Where(c => c.IsUpdate).ToList();
+
+			changes.AddRange(origin.Where(o => !current.Any(c => c.Id == o.Id && c.RowIndex == o.RowIndex)).Select(o =>
+			{
+				o.IsDelete = true;
+				o.TempQuantity = o.Quantity;
+				o.Quantity = 0;
+				return o;
+			}));
+			return changes;
 		}
 
 		public static VatTypes GetSellVatType(this ProductListView product)

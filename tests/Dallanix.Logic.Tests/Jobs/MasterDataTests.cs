@@ -145,6 +145,36 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void EditingAndDeletingAPurchaseMoveTheSqlStockOnHand()
+        {
+            using (var container = _servers.Request())
+            {
+                var product = container.Resolve<IProductService>().CreateUpdate(CreateUpdateMode.Add, new ProductList { Type = ProductTypes.Stock, ProductCode = "SKU-SQL-EDIT", Name = "Stock edited" }, null);
+                var supplier = container.Resolve<IContactService>().CreateUpdate(CreateUpdateMode.Create, new Contact { ContactType = ContactTypes.Vendor, NameLocal = "Edit Supplier", CompanyTaxId = "0105500000022" });
+                var logic = container.Resolve<IDocumentLogic<IDocumentModel<Purchase, MongoDocument>>>();
+                var purchase = new DocumentModel<Purchase, MongoDocument>
+                {
+                    Current = new Purchase { Status = PurchaseStatus.WaitingForPayment },
+                    CurrentJson = new MongoDocument
+                    {
+                        ContactId = supplier.Id, PublishedOn = DateTime.Today, Total = 500,
+                        ProductItems = new List<ProductItem> { new ProductItem { Id = product.Id, No = 1, Name = product.Name, Type = ProductTypes.Stock, Quantity = 10, PricePerUnit = 50, Total = 500 } }
+                    }
+                };
+                logic.CreateUpdate(CreateUpdateMode.Create, purchase);
+
+                purchase.CurrentJson.ProductItems[0].Quantity = 6;
+                Assert.True(logic.CreateUpdate(CreateUpdateMode.Update, purchase));
+                Assert.Equal(6m, container.Resolve<IStockOnHandService>().FindStockOnHand(product.Id).Single().Quantity);
+
+                // The purchase held the product's only rows, so none is left on hand.
+                Assert.True(logic.Delete(new List<long> { purchase.Current.Id }));
+                Assert.Equal(0m, container.Resolve<IStockOnHandService>().FindStockOnHand(product.Id).Single().Quantity);
+                Assert.Empty(container.Resolve<IProductService>().GetStockCard(new List<long> { product.Id }));
+            }
+        }
+
+        [Fact]
         public void AGalleryMadeOnTheWebIsListedWithItsPlatform()
         {
             using (var container = _servers.Request())
