@@ -6,92 +6,17 @@ namespace Dallanix.Data.Models
 {
     public partial class Depreciation : Dallanix.Data.IDocument
     {
-        private string _documentId;
-        private string _documentSerial;
-        private long? _documentSerialNoPrefix;
-        private long _contactId;
-        private Contact _contact;
-        private string _name;
-        private string _internalNotes;
-        private string _remarks;
-        private DateTime _documentDate;
-        private DateTime _publishedOn;
-        private DateTime? _dueDate;
-        private bool _published;
-        private bool _isMigrate;
-        private bool _isReCalculate;
-        private bool _isVatInclusive;
-        private bool _isInlineDiscount;
-        private bool _isInlineVat;
-        private int _vatRate;
-        private decimal? _vatValue;
-        private decimal? _vatAmount;
-        private decimal _vatableAmount;
-        private decimal _exemptAmount;
-        private decimal _subTotal;
-        private decimal _totalAfterDiscount;
-        private decimal _inlineDiscountValue;
-        private decimal _inlineVatValue;
-        private decimal? _roundingAdjustment;
-        private decimal _value;
-        private PartialPaymentMethod? _partialPaymentMethod;
-        private ICollection<DocumentReference> _documentReferences;
-        private IEnumerable<DocumentReference> _referencedByMe;
-        private IEnumerable<DocumentReference> _referencedToMe;
-        private int _runningNumberType;
-        private DateTime? _runningModifiedOn;
-        private bool _approved;
-        private List<Tuple<IDocument, IMongoDocument>> _refDocuments;
-        private long? _galleryId;
-        private Gallery _gallery;
+        // The document fields this table keeps no column for.
+        private readonly DocumentFields _document = new DocumentFields();
 
-        string IDocument.DocumentId
-        {
-            get { return _documentId; }
-            set { _documentId = value; }
-        }
-
-        string IDocument.DocumentSerial
-        {
-            get { return _documentSerial; }
-            set { _documentSerial = value; }
-        }
-
-        long? IDocument.DocumentSerialNoPrefix
-        {
-            get { return _documentSerialNoPrefix; }
-            set { _documentSerialNoPrefix = value; }
-        }
-
-        long IDocument.ContactId
-        {
-            get { return _contactId; }
-            set { _contactId = value; }
-        }
-
-        Contact IDocument.Contact
-        {
-            get { return _contact; }
-            set { _contact = value; }
-        }
-
-        string IDocument.Name
-        {
-            get { return _name; }
-            set { _name = value; }
-        }
-
-        string IDocument.InternalNotes
-        {
-            get { return _internalNotes; }
-            set { _internalNotes = value; }
-        }
-
-        string IDocument.Remarks
-        {
-            get { return _remarks; }
-            set { _remarks = value; }
-        }
+        string IDocument.DocumentId { get { return _document.DocumentId; } set { _document.DocumentId = value; } }
+        string IDocument.DocumentSerial { get { return _document.DocumentSerial; } set { _document.DocumentSerial = value; } }
+        long? IDocument.DocumentSerialNoPrefix { get { return _document.DocumentSerialNoPrefix; } set { _document.DocumentSerialNoPrefix = value; } }
+        long IDocument.ContactId { get { return _document.ContactId; } set { _document.ContactId = value; } }
+        Contact IDocument.Contact { get { return _document.Contact; } set { _document.Contact = value; } }
+        string IDocument.Name { get { return _document.Name; } set { _document.Name = value; } }
+        string IDocument.InternalNotes { get { return _document.InternalNotes; } set { _document.InternalNotes = value; } }
+        string IDocument.Remarks { get { return _document.Remarks; } set { _document.Remarks = value; } }
 
         DateTime IDocument.ModifiedOn
         {
@@ -99,194 +24,46 @@ namespace Dallanix.Data.Models
             set { ModifiedOn = value; }
         }
 
-        DateTime IDocument.DocumentDate
-        {
-            get { return _documentDate; }
-            set { _documentDate = value; }
-        }
-
-        DateTime IDocument.PublishedOn
-        {
-            get { return _publishedOn; }
-            set { _publishedOn = value; }
-        }
-
-        DateTime? IDocument.DueDate
-        {
-            get { return _dueDate; }
-            set { _dueDate = value; }
-        }
-
-        bool IDocument.Published
-        {
-            get { return _published; }
-            set { _published = value; }
-        }
-
-        bool IDocument.IsMigrate
-        {
-            get { return _isMigrate; }
-            set { _isMigrate = value; }
-        }
-
-        bool IDocument.IsReCalculate
-        {
-            get { return _isReCalculate; }
-            set { _isReCalculate = value; }
-        }
-
-        bool IDocument.IsVatInclusive
-        {
-            get { return _isVatInclusive; }
-            set { _isVatInclusive = value; }
-        }
-
-        bool IDocument.IsInlineDiscount
-        {
-            get { return _isInlineDiscount; }
-            set { _isInlineDiscount = value; }
-        }
-
-        bool IDocument.IsInlineVat
-        {
-            get { return _isInlineVat; }
-            set { _isInlineVat = value; }
-        }
-
-        int IDocument.VatRate
-        {
-            get { return _vatRate; }
-            set { _vatRate = value; }
-        }
-
-        decimal? IDocument.VATValue
-        {
-            get { return _vatValue; }
-            set { _vatValue = value; }
-        }
-
-        decimal? IDocument.VatAmount
-        {
-            get { return _vatAmount; }
-            set { _vatAmount = value; }
-        }
-
-        decimal IDocument.VatableAmount
-        {
-            get { return _vatableAmount; }
-            set { _vatableAmount = value; }
-        }
-
-        decimal IDocument.ExemptAmount
-        {
-            get { return _exemptAmount; }
-            set { _exemptAmount = value; }
-        }
-
-        decimal IDocument.SubTotal
-        {
-            get { return _subTotal; }
-            set { _subTotal = value; }
-        }
-
-        decimal IDocument.TotalAfterDiscount
-        {
-            get { return _totalAfterDiscount; }
-            set { _totalAfterDiscount = value; }
-        }
-
-        decimal IDocument.InlineDiscountValue
-        {
-            get { return _inlineDiscountValue; }
-            set { _inlineDiscountValue = value; }
-        }
-
-        decimal IDocument.InlineVatValue
-        {
-            get { return _inlineVatValue; }
-            set { _inlineVatValue = value; }
-        }
-
-        decimal? IDocument.RoundingAdjustment
-        {
-            get { return _roundingAdjustment; }
-            set { _roundingAdjustment = value; }
-        }
-
-        decimal IDocument.Value
-        {
-            get { return _value; }
-            set { _value = value; }
-        }
-
-        PartialPaymentMethod? IDocument.PartialPaymentMethod
-        {
-            get { return _partialPaymentMethod; }
-            set { _partialPaymentMethod = value; }
-        }
-
-        ICollection<DocumentReference> IDocument.DocumentReferences
-        {
-            get { return _documentReferences; }
-            set { _documentReferences = value; }
-        }
-
-        IEnumerable<DocumentReference> IDocument.ReferencedByMe
-        {
-            get { return _referencedByMe; }
-            set { _referencedByMe = value; }
-        }
-
-        IEnumerable<DocumentReference> IDocument.ReferencedToMe
-        {
-            get { return _referencedToMe; }
-            set { _referencedToMe = value; }
-        }
-
-        int IDocument.RunningNumberType
-        {
-            get { return _runningNumberType; }
-            set { _runningNumberType = value; }
-        }
-
-        DateTime? IDocument.RunningModifiedOn
-        {
-            get { return _runningModifiedOn; }
-            set { _runningModifiedOn = value; }
-        }
-
-        bool IDocument.Approved
-        {
-            get { return _approved; }
-            set { _approved = value; }
-        }
-
-        List<Tuple<IDocument, IMongoDocument>> IDocument.RefDocuments
-        {
-            get { return _refDocuments; }
-            set { _refDocuments = value; }
-        }
+        DateTime IDocument.DocumentDate { get { return _document.DocumentDate; } set { _document.DocumentDate = value; } }
+        DateTime IDocument.PublishedOn { get { return _document.PublishedOn; } set { _document.PublishedOn = value; } }
+        DateTime? IDocument.DueDate { get { return _document.DueDate; } set { _document.DueDate = value; } }
+        bool IDocument.Published { get { return _document.Published; } set { _document.Published = value; } }
+        bool IDocument.IsMigrate { get { return _document.IsMigrate; } set { _document.IsMigrate = value; } }
+        bool IDocument.IsReCalculate { get { return _document.IsReCalculate; } set { _document.IsReCalculate = value; } }
+        bool IDocument.IsVatInclusive { get { return _document.IsVatInclusive; } set { _document.IsVatInclusive = value; } }
+        bool IDocument.IsInlineDiscount { get { return _document.IsInlineDiscount; } set { _document.IsInlineDiscount = value; } }
+        bool IDocument.IsInlineVat { get { return _document.IsInlineVat; } set { _document.IsInlineVat = value; } }
+        int IDocument.VatRate { get { return _document.VatRate; } set { _document.VatRate = value; } }
+        decimal? IDocument.VATValue { get { return _document.VATValue; } set { _document.VATValue = value; } }
+        decimal? IDocument.VatAmount { get { return _document.VatAmount; } set { _document.VatAmount = value; } }
+        decimal IDocument.VatableAmount { get { return _document.VatableAmount; } set { _document.VatableAmount = value; } }
+        decimal IDocument.ExemptAmount { get { return _document.ExemptAmount; } set { _document.ExemptAmount = value; } }
+        decimal IDocument.SubTotal { get { return _document.SubTotal; } set { _document.SubTotal = value; } }
+        decimal IDocument.TotalAfterDiscount { get { return _document.TotalAfterDiscount; } set { _document.TotalAfterDiscount = value; } }
+        decimal IDocument.InlineDiscountValue { get { return _document.InlineDiscountValue; } set { _document.InlineDiscountValue = value; } }
+        decimal IDocument.InlineVatValue { get { return _document.InlineVatValue; } set { _document.InlineVatValue = value; } }
+        decimal? IDocument.RoundingAdjustment { get { return _document.RoundingAdjustment; } set { _document.RoundingAdjustment = value; } }
+        decimal IDocument.Value { get { return _document.Value; } set { _document.Value = value; } }
+        PartialPaymentMethod? IDocument.PartialPaymentMethod { get { return _document.PartialPaymentMethod; } set { _document.PartialPaymentMethod = value; } }
+        ICollection<DocumentReference> IDocument.DocumentReferences { get { return _document.DocumentReferences; } set { _document.DocumentReferences = value; } }
+        IEnumerable<DocumentReference> IDocument.ReferencedByMe { get { return _document.ReferencedByMe; } set { _document.ReferencedByMe = value; } }
+        IEnumerable<DocumentReference> IDocument.ReferencedToMe { get { return _document.ReferencedToMe; } set { _document.ReferencedToMe = value; } }
+        int IDocument.RunningNumberType { get { return _document.RunningNumberType; } set { _document.RunningNumberType = value; } }
+        DateTime? IDocument.RunningModifiedOn { get { return _document.RunningModifiedOn; } set { _document.RunningModifiedOn = value; } }
+        bool IDocument.Approved { get { return _document.Approved; } set { _document.Approved = value; } }
+        List<Tuple<IDocument, IMongoDocument>> IDocument.RefDocuments { get { return _document.RefDocuments; } set { _document.RefDocuments = value; } }
 
         DocumentTypes IDocument.DocumentType
         {
             get { return ((IDocument)this).GetDocumentType(); }
         }
 
-        long? IDocument.GalleryId
-        {
-            get { return _galleryId; }
-            set { _galleryId = value; }
-        }
-
-        Gallery IDocument.Gallery
-        {
-            get { return _gallery; }
-            set { _gallery = value; }
-        }
+        long? IDocument.GalleryId { get { return _document.GalleryId; } set { _document.GalleryId = value; } }
+        Gallery IDocument.Gallery { get { return _document.Gallery; } set { _document.Gallery = value; } }
 
         string IDocument.Serial
         {
-            get { return _documentSerial; }
+            get { return _document.DocumentSerial; }
         }
 
         int IDocument.StatusInt
