@@ -25,10 +25,10 @@ mongo=$!
 dotnet stubs/RdVatService/bin/Debug/net10.0/RdVatService.dll 0 > "$work/rdvat.log" &
 rdvat=$!
 trap 'kill $mongo $rdvat 2>/dev/null; rm -rf "$work"' EXIT
-until grep -q listening "$work/mongo.log"; do sleep 0.2; done
+until grep -qs listening "$work/mongo.log"; do sleep 0.2; done
 export MongodbConnectionString="mongodb://127.0.0.1:$(grep -o '[0-9]*$' "$work/mongo.log")"
 export GLMongodbConnectionString="$MongodbConnectionString"
-until grep -q listening "$work/rdvat.log"; do sleep 0.2; done
+until grep -qs listening "$work/rdvat.log"; do sleep 0.2; done
 export RdWebServiceUrl="http://127.0.0.1:$(grep -o '[0-9]*$' "$work/rdvat.log")/serviceRD3/vatserviceRD3.asmx"
 
 # A new database file: the schema, its views and reference data, then the sign-up service's rows (the first

@@ -163,7 +163,8 @@ namespace Dallanix.Host
             }
             var folder = Path.Combine(Path.GetTempPath(), "dallanix-host");
             Directory.CreateDirectory(folder);
-            var path = Path.Combine(folder, Path.GetFileName(file != null ? file.Item2 : fileName ?? Guid.NewGuid().ToString("N")));
+            var name = file != null && !string.IsNullOrEmpty(file.Item2) ? file.Item2 : fileName;
+            var path = Path.Combine(folder, Path.GetFileName(string.IsNullOrEmpty(name) ? Guid.NewGuid().ToString("N") : name));
             using (var target = System.IO.File.Create(path))
             {
                 stream.Position = stream.CanSeek ? 0 : stream.Position;

@@ -127,7 +127,7 @@ namespace Dallanix.Logic
                         // Returns the company's running number counter after the reversal for this
                         // document type, number type and document date; its value is used below to
                         // resync the cached copy.
-                        count = _currentProfile.Company.ReverseDocumentSerialTicket(context, _documentType, (RunningNumberType)documant.RunningNumberType, documant.DocumentDate);
+                        count = _currentProfile.Company.ReverseDocumentSerialTicket(context, _documentType, (RunningNumberType)documant.RunningNumberType, documant.DocumentDate, documant.DocumentSerial);
                         transaction.Commit();
                     }
                     else

@@ -109,16 +109,21 @@ namespace Dallanix.Data
         }
 
         /// <summary>
-        /// Gives back the last number of the period (the counter goes down by one, not below 0)
-        /// and returns the counter after that.
+        /// Gives back the last number of the period (the counter goes down by one) when the deleted
+        /// document's serial is the last one taken; otherwise the counter stays. Returns the counter.
         /// </summary>
-        public static int ReverseDocumentSerialTicket(this Company company, InvoicingEntities context, DocumentTypes documentType, RunningNumberType runningNumberType, DateTime documentDate)
+        public static int ReverseDocumentSerialTicket(this Company company, InvoicingEntities context, DocumentTypes documentType, RunningNumberType runningNumberType, DateTime documentDate, string documentSerial)
         {
             var ticketType = GetTicketDocumentType(documentType);
-            context.Database.ExecuteSqlCommand(
-                "UPDATE DocumentSerialTicket SET RunningNumber = RunningNumber - 1" + TicketFilter + " AND RunningNumber > 0",
-                TicketParameters(company.Id, ticketType, runningNumberType, documentDate));
-            return (int)ReadTicketNumber(context, company.Id, ticketType, runningNumberType, documentDate);
+            var current = ReadTicketNumber(context, company.Id, ticketType, runningNumberType, documentDate);
+            if (current > 0 && documentSerial == FormatSerial(GetPrefix(company, documentType), runningNumberType, documentDate, current))
+            {
+                context.Database.ExecuteSqlCommand(
+                    "UPDATE DocumentSerialTicket SET RunningNumber = RunningNumber - 1" + TicketFilter,
+                    TicketParameters(company.Id, ticketType, runningNumberType, documentDate));
+                current = current - 1;
+            }
+            return (int)current;
         }
 
         /// <summary>

@@ -27,7 +27,6 @@ namespace Dallanix.Data
         Cb,
         Collection,
         Conversion,
-        ConversionBalance,
         CreditNote,
         CreditNotePayment,
         CreditNoteTax,
@@ -69,7 +68,6 @@ namespace Dallanix.Data
         ExpenseVoucher,
         FAC,
         FixedAsset,
-        FixedAssetAdd,
         FixedAssetDeprecate,
         GL,
         GLBillingNote,
@@ -192,6 +190,10 @@ namespace Dallanix.Data
         CreditNoteBilling = CreditNote,
         // The names the purchase rules give the entries of a purchase they void, delete or rerun.
         PurchaseDocument = Purchase,
-        PurchasesHistoryPayment = Purchase
+        PurchasesHistoryPayment = Purchase,
+        // The opening balance, saved and read as Conversion and numbered as ConversionBalance.
+        ConversionBalance = Conversion,
+        // A fixed asset's sale entries, posted as FixedAsset and voided or deleted as FixedAssetAdd.
+        FixedAssetAdd = FixedAsset
     }
 }

@@ -19,7 +19,8 @@ namespace Dallanix.Logic.Models
         // (the reset of a sold asset and the edit of its expense give back the same status).
         Registered = Active,
         Depreciate = Registered,
-        อนุมัติแล้ว = Registered,
+        // The status from which the sale rules post (they read the sell date).
+        อนุมัติแล้ว = Sell,
         Selled = Sell,
         Sold = Sell,
         // Written off: the asset compiler builds no account lookups for it, which a sale's posting needs.

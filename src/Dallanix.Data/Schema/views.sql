@@ -81,7 +81,7 @@ CREATE VIEW "PurchaseTaxDocumentView" AS
 SELECT
     p."Id",
     p."CompanyId",
-    102 /* DocumentTypes.Purchase */ AS "DocumentTypes",
+    100 /* DocumentTypes.Purchase */ AS "DocumentTypes",
     p."DocumentSerial",
     COALESCE(p."SupplierInvoiceStatus", 0 /* SupplierInvoiceStatus.None */) AS "Status",
     p."Name",
@@ -92,7 +92,7 @@ SELECT
     p."PublishedOn",
     (SELECT MAX(s."DocumentDate") FROM "SupplierInvoice" s
         WHERE s."CompanyId" = p."CompanyId" AND s."ReferenceDocumentId" = p."Id"
-        AND s."ReferenceDocumentType" = 102 /* DocumentTypes.Purchase */ AND s."IsDelete" = 0) AS "TaxFlagDate",
+        AND s."ReferenceDocumentType" = 100 /* DocumentTypes.Purchase */ AND s."IsDelete" = 0) AS "TaxFlagDate",
     CASE WHEN p."BatchTaxFilingId" IS NULL THEN 0 ELSE 1 END AS "FilingVat",
     p."BatchTaxFilingId",
     p."IsInlineVat",
@@ -106,7 +106,7 @@ UNION ALL
 SELECT
     e."Id",
     e."CompanyId",
-    57 /* DocumentTypes.Expense */ AS "DocumentTypes",
+    56 /* DocumentTypes.Expense */ AS "DocumentTypes",
     e."DocumentSerial",
     COALESCE(e."SupplierInvoiceStatus", 0 /* SupplierInvoiceStatus.None */) AS "Status",
     e."Name",
@@ -128,10 +128,10 @@ LEFT JOIN "Contact" c ON c."Id" = e."ContactId";
 
 -- Sales-side tax documents (output VAT) that can belong to a tax filing.
 CREATE VIEW "SaleCashReportView" AS
-SELECT "Id", "CompanyId", 79 /* DocumentTypes.Invoice */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "Invoice"
+SELECT "Id", "CompanyId", 77 /* DocumentTypes.Invoice */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "Invoice"
 UNION ALL
 SELECT "Id", "CompanyId", 19 /* DocumentTypes.CashInvoice */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "CashInvoice"
 UNION ALL
-SELECT "Id", "CompanyId", 26 /* DocumentTypes.CreditNote */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "CreditNote"
+SELECT "Id", "CompanyId", 25 /* DocumentTypes.CreditNote */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "CreditNote"
 UNION ALL
-SELECT "Id", "CompanyId", 35 /* DocumentTypes.DebitNote */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "DebitNote";
+SELECT "Id", "CompanyId", 34 /* DocumentTypes.DebitNote */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "DebitNote";

@@ -7,7 +7,6 @@ namespace Dallanix.Logic.GeneralLedger.Models
         BetweenDate,
         Day,
         DayFull,
-        FiscalPeriod,
         Month,
         MonthToDate,
         Quarter,
@@ -21,6 +20,9 @@ namespace Dallanix.Logic.GeneralLedger.Models
 
         // Other names the files use for the calendar year (1 January to 31 December).
         FiscalYear = Year,
-        PeriodYear = Year
+        PeriodYear = Year,
+
+        // The report logics' name for the fiscal year, whose captions the report models write under All.
+        FiscalPeriod = All
     }
 }

@@ -69,5 +69,32 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Equal(filing.Id, container.Resolve<IDataHandler<Purchase>>().Find(p => p.Id == purchase).BatchTaxFilingId);
             }
         }
+
+        [Fact]
+        public void AFilingPaidInCashIsPostedAndItsResetToUnpaidVoidsThePosting()
+        {
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<BatchTaxFilingLogic>();
+                var filing = logic.CreateUpdateAsync(CreateUpdateMode.Add, new BatchTaxFilingResult
+                {
+                    ClaimDate = new DateTime(2026, 9, 30),
+                    TotalSellValue = 10000,
+                    TotalSellVatValue = 700,
+                    Value = 700,
+                    BuyItems = new List<BatchTaxFilingItem>(),
+                    SellItems = new List<BatchTaxFilingItem>()
+                }).Result;
+                Assert.True(logic.AddPayment(filing.Id, new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = new DateTime(2026, 10, 15), AmountCollected = 700 }).Result);
+                Assert.Throws<AggregateException>(() => logic.AddPayment(filing.Id, new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = new DateTime(2026, 10, 15), AmountCollected = 700 }).Result);
+
+                // The payment's entry, beside the entries the filing itself posts.
+                var entries = container.Resolve<IDataHandler<JournalEntry>>();
+                Assert.Single(entries.FindList(j => j.ReferenceId == filing.Id && j.ReferenceDocumentType == DocumentTypes.BatchTaxFiling && j.DocumentType == DocumentTypes.GL && j.Status == JournalEntryStatus.Approved));
+
+                Assert.True(logic.ChangeStatusAsync(filing.Id, BatchTaxFilingStatus.Unpaid).Result);
+                Assert.Empty(entries.FindList(j => j.ReferenceId == filing.Id && j.ReferenceDocumentType == DocumentTypes.BatchTaxFiling && j.DocumentType == DocumentTypes.GL && j.Status == JournalEntryStatus.Approved));
+            }
+        }
     }
 }

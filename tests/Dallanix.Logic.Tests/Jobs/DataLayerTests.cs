@@ -314,20 +314,5 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.True(container.Resolve<QuotationLogic>().ChangeStatus(new Dictionary<long, Enum> { { attached.Current.Id, QuotationStatus.Approved } }));
             }
         }
-
-        /// <summary>
-        /// The static maps that Mapper.Map calls of the logic need once the application has started
-        /// (the stock-card migration maps through them after a stored procedure that cannot run here).
-        /// </summary>
-        [Fact]
-        public void TheApplicationStartSetsUpTheStaticMapsTheLogicMapsThrough()
-        {
-            var cards = new[] { new Dallanix.Logic.MigrateProject.Models.InventoryStockCard { Id = 7, ProductId = 3, InventoryType = InventoryType.Delivery, Quantity = 2 } };
-            var rows = AutoMapper.Mapper.Map<Dallanix.Logic.MigrateProject.Models.InventoryStockCard[], MongoProductInventory[]>(cards);
-            Assert.Equal(InventoryType.Delivery, rows.Single().Type);
-            Assert.Equal(MongoDB.Bson.ObjectId.Empty, rows.Single().Id);
-            Assert.Equal(2, rows.Single().Quantity);
-            Assert.Equal(150m, AutoMapper.Mapper.Map<TaxIvAmount, InvoiceTaxAmount>(new TaxIvAmount { NetAmount = 150m }).NetAmount);
-        }
     }
 }

@@ -114,6 +114,23 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void ASoldAssetResetToRegisteredHasItsSaleVoided()
+        {
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<IFixedAssetLogic>();
+                var asset = OfficeEquipment(container, "FA-RESET", new DateTime(2019, 1, 1));
+                Assert.True(logic.AddPayment(asset.Id, new FixedAsset { SellDate = new DateTime(2021, 3, 31), SellPrice = 70000m, TotalDepreciationAmount = 50000m, TaxAmount = 50000m }).Result);
+                Assert.True(logic.ChangeStatusAsync(asset.Id, FixedAssetStatus.Registered).Result);
+
+                Assert.Equal(FixedAssetStatus.Registered, logic.FindAssetsById(asset.Id).Status);
+                var sale = container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == asset.Id && j.ReferenceDocumentType == DocumentTypes.FixedAsset && j.IsSystemDocument).ToList();
+                Assert.NotEmpty(sale);
+                Assert.DoesNotContain(sale, j => j.Status == JournalEntryStatus.Approved);
+            }
+        }
+
+        [Fact]
         public void ADepreciationRunPostsEachMonthsChargeAgainstAccumulatedDepreciation()
         {
             using (var container = _servers.Request())

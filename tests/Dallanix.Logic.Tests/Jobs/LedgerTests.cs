@@ -170,6 +170,7 @@ namespace Dallanix.Logic.Tests.Jobs
                     Posted(container, new DateTime(2018, 7, 1), 1000m);
                     var profitAndLoss = container.Resolve<ProfitAndLossLogic>().GetReport(FilterBy.FiscalPeriod, "2019", 6);
                     Assert.Contains(Flatten(profitAndLoss.Revenue), r => r.Code == "43000" && r.Value == 1000m);
+                    Assert.Equal("01072018_to_30062019", profitAndLoss.PeriodShortFormat);
                 }
                 finally
                 {
@@ -192,6 +193,27 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Equal("JV2016020001", journals.GetJournalEntryList(null, first.Id, null).Single().DocumentSerial);
                 Assert.Equal("JV2016020002", journals.GetJournalEntryList(null, second.Id, null).Single().DocumentSerial);
                 Assert.Equal("JV2016020002", journals.GetLastDocumentSerial(DocumentTypes.JournalVoucher, date));
+            }
+        }
+
+        [Fact]
+        public void AnOpeningBalanceIsNumberedAndReadBack()
+        {
+            using (var container = _servers.Request())
+            {
+                var opening = container.Resolve<ConversionBalanceLogic>().CreateConversionBalance(new JournalEntry
+                {
+                    DocumentType = DocumentTypes.Conversion,
+                    DocumentDate = new DateTime(2015, 1, 1),
+                    Description = "Opening balance",
+                    BookOfAccounts = new List<BookOfAccount>
+                    {
+                        new BookOfAccount { RowNumber = 1, ChartOfAccountId = Account(container, "11110"), DebitCredit = FinancialTransactionType.Debit, Value = 500m },
+                        new BookOfAccount { RowNumber = 2, ChartOfAccountId = Account(container, "43000"), DebitCredit = FinancialTransactionType.Credit, Value = 500m }
+                    }
+                });
+                Assert.EndsWith("2015010001", opening.DocumentSerial);
+                Assert.Equal(opening.Id, container.Resolve<ConversionBalanceLogic>().GetConversionBalance().Id);
             }
         }
 

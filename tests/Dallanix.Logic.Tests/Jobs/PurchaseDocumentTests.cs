@@ -147,6 +147,13 @@ namespace Dallanix.Logic.Tests.Jobs
             }
             Assert.Equal(new[] { Tuple.Create(100, FinancialTransactionType.Credit, 970m), Tuple.Create(117, FinancialTransactionType.Debit, 1000m), Tuple.Create(122, FinancialTransactionType.Credit, 30m) },
                 Postings(id, DocumentTypes.WithholdingTax).OrderBy(l => l.Item1));
+
+            using (var container = _servers.Request())
+            {
+                // The delete hands the rules an empty body, which they read with no error.
+                Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<WithholdingTax, TaxDocument>>>().Delete(new List<long> { id }));
+                Assert.NotEqual(RuleCompileStatus.ERROR, container.Resolve<IDataHandler<WithholdingTax>>().Find(w => w.Id == id).RuleCompileStatus);
+            }
         }
 
         private long Purchase(long supplier, decimal total)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Core.Helpers;
 using Core.Interface;
 using Dallanix.Data;
 using Dallanix.Data.Handlers.Documents;
@@ -95,6 +96,51 @@ namespace Dallanix.Logic.Tests.Jobs
                 var detail = container.Resolve<IMongoDataHandler<MongoDocument, IMongoDBContext>>().FindDocument(new ObjectId(first.Current.DocumentId));
                 Assert.Equal(row.DocumentSerial, detail.DocumentSerial);
                 Assert.Equal("Consulting", detail.ProductItems.Single().Name);
+            }
+        }
+
+        private static int Number(DocumentModel<Invoice, MongoDocument> invoice)
+        {
+            return int.Parse(invoice.Current.DocumentSerial.Substring(invoice.Current.DocumentSerial.Length - 4));
+        }
+
+        [Fact]
+        public void ADeletedInvoiceGivesItsNumberBackOnlyWhenItHoldsTheLastOne()
+        {
+            var contactId = CreateCustomer("Numbered Invoice Customer");
+            var deleted = CreateInvoice(contactId);
+            var last = CreateInvoice(contactId);
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().Delete(new List<long> { deleted.Current.Id }));
+            }
+            var next = CreateInvoice(contactId);
+            Assert.Equal(Number(last) + 1, Number(next));
+
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().Delete(new List<long> { next.Current.Id }));
+            }
+            Assert.Equal(next.Current.DocumentSerial, CreateInvoice(contactId).Current.DocumentSerial);
+        }
+
+        [Fact]
+        public void AnInvoiceListTotalsTheValueOfEveryInvoiceItMatches()
+        {
+            var contactId = CreateCustomer("Listed Invoice Customer");
+            var first = CreateInvoice(contactId);
+            CreateInvoice(contactId);
+            using (var container = _servers.Request())
+            {
+                var listed = container.Resolve<InvoiceLogic>().FindResultBy(new DocumentQuery
+                {
+                    CurrentPage = 1,
+                    PageSize = 1,
+                    Filter = new List<FilterOptions> { new FilterOptions { ColumnName = "ContactId", ColumnValue = contactId.ToString() } }
+                });
+                Assert.Equal(2, listed.Total);
+                Assert.NotEqual(0m, first.Current.Value);
+                Assert.Equal(2 * first.Current.Value, listed.TotalValue);
             }
         }
 

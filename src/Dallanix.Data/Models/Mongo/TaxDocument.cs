@@ -11,12 +11,12 @@ namespace Dallanix.Data.Models.Mongo
     public partial class TaxDocument : MongoDocument
     {
         public string Income { get; set; }
-        public List<TaxDocumentDetail> TaxDocumentDetails { get; set; }
+        public List<TaxDocumentDetail> TaxDocumentDetails { get; set; } = new List<TaxDocumentDetail>();
         public decimal? SocialSecurityAmount { get; set; }
         public string textOther { get; set; }
         public decimal TotalTaxWithheld { get; set; }
         public bool useInlineDiscount { get; set; }
         public bool useInlineVat { get; set; }
-        public List<WithholdingTaxItem> WithholdingTaxItems { get; set; }
+        public List<WithholdingTaxItem> WithholdingTaxItems { get; set; } = new List<WithholdingTaxItem>();
     }
 }
