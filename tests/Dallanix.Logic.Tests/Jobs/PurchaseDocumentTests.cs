@@ -267,6 +267,20 @@ namespace Dallanix.Logic.Tests.Jobs
             Assert.Equal("This document status is unable to do payment.", again.Message);
         }
 
+        [Fact]
+        public void APurchasePaidByChequeCreditsTheChequesPaidAccount()
+        {
+            var purchase = Purchase(Supplier("Cheque Supplier", ContactGroups.Juristic), 300);
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<Purchase>>().UpdateReceivePayment(new PaymentModel
+                {
+                    PaymentMethod = PaymentMethod.ChequePaid, DateNow = DateTime.Now, AmountCollected = 300, ChequeNumber = "0001", ChequeDate = DateTime.Today
+                }, purchase));
+            }
+            Assert.Contains(Tuple.Create(125, FinancialTransactionType.Credit, 300m), Postings(purchase, DocumentTypes.Purchase));
+        }
+
         private static readonly DateTime Day = new DateTime(2026, 11, 20);
 
         private long Account(string code)
