@@ -8,6 +8,6 @@ namespace Dallanix.Data
         Approved = PurchaseStatus.Approved,
         OhNo = PurchaseStatus.Void,
         Paid = PurchaseStatus.Paid,
-        Pending = PurchaseStatus.Waiting
+        Pending = PurchaseStatus.WaitingForPayment
     }
 }

@@ -281,6 +281,23 @@ namespace Dallanix.Logic.Tests.Jobs
             Assert.Contains(Tuple.Create(125, FinancialTransactionType.Credit, 300m), Postings(purchase, DocumentTypes.Purchase));
         }
 
+        [Fact]
+        public void APaidPurchaseSetBackToWaitingForPaymentHasItsPaymentVoided()
+        {
+            var purchase = Purchase(Supplier("Reset Supplier", ContactGroups.Juristic), 400);
+            Assert.True(PayInCash(purchase, 400, 0));
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<Purchase, MongoDocument>>>().ChangeStatus(new Dictionary<long, Enum> { { purchase, PurchaseStatus.WaitingForPayment } }));
+            }
+            using (var container = _servers.Request())
+            {
+                var payments = container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == purchase && j.ReferenceDocumentType == DocumentTypes.Purchase && j.DocumentType == DocumentTypes.PurchasesPayment);
+                Assert.NotEmpty(payments);
+                Assert.All(payments, j => Assert.Equal(JournalEntryStatus.Void, j.Status));
+            }
+        }
+
         private static readonly DateTime Day = new DateTime(2026, 11, 20);
 
         private long Account(string code)
