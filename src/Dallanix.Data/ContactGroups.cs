@@ -3,18 +3,20 @@ namespace Dallanix.Data
     public enum ContactGroups
     {
         None,
-        Customer,
-        Juristic,
+        Juristic = 2,
         Others,
         Personal,
-        Seller,
-        Suppiler,
-        Supplier,
 
         // Other spellings the files use for the same values.
         Corporation = Juristic,
         CORPORATE = Juristic,
         Individual = Personal,
-        INDIVIDUAL = Personal
+        INDIVIDUAL = Personal,
+        // The withholding-tax rules credit juristic withholding (121) to a "Customer" and personal
+        // withholding (122) to a "Supplier" or "Seller".
+        Customer = Juristic,
+        Seller = Personal,
+        Suppiler = Personal,
+        Supplier = Personal
     }
 }

@@ -298,6 +298,26 @@ namespace Dallanix.Logic.Tests.Jobs
             }
         }
 
+        [Fact]
+        public void ACertificateForAJuristicSupplierCreditsJuristicWithholdingTax()
+        {
+            var supplier = Supplier("Juristic WHT Supplier", ContactGroups.Juristic);
+            var certificate = new DocumentModel<WithholdingTax, TaxDocument>
+            {
+                Current = new WithholdingTax(),
+                CurrentJson = new TaxDocument
+                {
+                    ContactId = supplier, PublishedOn = DateTime.Today, Total = 2000, TotalTaxWithheld = 60,
+                    WithholdingTaxItems = new List<WithholdingTaxItem> { new WithholdingTaxItem { TaxAmount = 2000, TaxRate = 3, Withheld = 60, Total = 1940 } }
+                }
+            };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<WithholdingTax, TaxDocument>>>().CreateUpdate(CreateUpdateMode.Create, certificate));
+            }
+            Assert.Contains(Tuple.Create(121, FinancialTransactionType.Credit, 60m), Postings(certificate.Current.Id, DocumentTypes.WithholdingTax));
+        }
+
         private static readonly DateTime Day = new DateTime(2026, 11, 20);
 
         private long Account(string code)
