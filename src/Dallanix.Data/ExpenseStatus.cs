@@ -8,15 +8,17 @@ namespace Dallanix.Data
     public enum ExpenseStatus
     {
         Draft = 0,
-        DRAFT = Draft,
         WaitingApproval = 1,
         Approved = 2,
         ARROVED = Approved,
+        // An expense set back to pending with a supplier invoice is approved; without one (its reset rules
+        // name it DRAFT), and one converted from a purchase order, is waiting for payment.
+        PendingWithHeldWithSuplierInvoice = Approved,
         WaitingForPayment = 3,
+        PendingWithHeld = WaitingForPayment,
+        DRAFT = WaitingForPayment,
         APPROVE_PAYMENT,
         Closed,
-        PendingWithHeld,
-        PendingWithHeldWithSuplierInvoice,
         Rejected,
         SpecialWaitingForPayment,
         UnClear,

@@ -485,6 +485,37 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void APaidExpenseSetBackToPendingHasItsPaymentVoidedAndCanBePaidAgain()
+        {
+            var supplier = Supplier("Pending Expense Supplier", ContactGroups.Juristic);
+            var expense = new DocumentModel<ExpenseList, MongoDocument>
+            {
+                Current = Totals(new ExpenseList { Status = ExpenseStatus.WaitingForPayment }),
+                CurrentJson = Body(supplier, "Plant watering", new ProductItem { ExpenseDebitId = Account("53100") })
+            };
+            Func<bool> pay = () =>
+            {
+                using (var container = _servers.Request())
+                {
+                    return container.Resolve<IPayableDocumentService<ExpenseList>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = Day, AmountCollected = 1070 }, expense.Current.Id);
+                }
+            };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, expense));
+            }
+            Assert.True(pay());
+            using (var container = _servers.Request())
+            {
+                Assert.True(((IDocumentLogic<IDocumentModel<ExpenseList, MongoDocument>>)container.Resolve<IExpenseLogic>()).ChangeStatus(new Dictionary<long, Enum> { { expense.Current.Id, ExpenseStatus.PendingWithHeld } }));
+                var payments = container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == expense.Current.Id && j.ReferenceDocumentType == DocumentTypes.Expense && j.DocumentType == DocumentTypes.ExpensePaymnet);
+                Assert.NotEmpty(payments);
+                Assert.All(payments, j => Assert.Equal(JournalEntryStatus.Void, j.Status));
+            }
+            Assert.True(pay());
+        }
+
+        [Fact]
         public void AnEditedAndApprovedPurchaseOrderBecomesAPurchase()
         {
             var supplier = Supplier("Ordered Supplier", ContactGroups.Juristic);
