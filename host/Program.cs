@@ -147,7 +147,10 @@ namespace Dallanix.Host
                 var status = document.GetGenericArguments()[0].GetProperty("Status").PropertyType;
                 return ((JObject)argument).Properties().ToDictionary(p => long.Parse(p.Name), p => (Enum)p.Value.ToObject(status, Serializer));
             }
-            return argument.ToObject(Bindable(type), Serializer);
+            // An interface several classes implement (ICategory) is bound to the one the service is for (ICategoryService<ProductUnit>).
+            var own = new[] { serviceType }.Concat(serviceType.GetInterfaces()).Where(i => i.IsGenericType).SelectMany(i => i.GetGenericArguments())
+                .FirstOrDefault(t => type.IsInterface && t.IsClass && type.IsAssignableFrom(t));
+            return argument.ToObject(own ?? Bindable(type), Serializer);
         }
 
         /// <summary>
