@@ -6,8 +6,9 @@ INSERT INTO "User" ("Id", "UserName", "Email", "Firstname", "Lastname", "IsActiv
 VALUES (1, 'owner@example.com', 'owner@example.com', 'Malee', 'Suksan', 1);
 -- A company signed up on this service keeps its own books (IsAdvance); only a company restored to the
 -- old product is not advance (MigrateHelper.RestoreData). Products take their sales and cost accounts from it.
+-- It is VAT registered, so its type is one of the VAT-registered types (10, 40, 50: MigrateCoreLogic.MigrateSettings).
 INSERT INTO "Company" ("Id", "NameLocal", "NameForeign", "CompanyTaxId", "CompanyType", "VATRate", "IsVat", "IsActive", "IsAdvance")
-VALUES (1, 'บริษัท ตัวอย่าง จำกัด', 'Example Co., Ltd.', '0105500000001', 1, 7, 1, 1, 1);
+VALUES (1, 'บริษัท ตัวอย่าง จำกัด', 'Example Co., Ltd.', '0105500000001', 10, 7, 1, 1, 1);
 INSERT INTO "CompanyPreferences" ("CompanyId", "GeneralLedgerRunningNumberType", "JournalVoucherPrefix")
 VALUES (1, 8 /* RunningNumberType.YearMonth */, 'JV');
 INSERT INTO "PackageList" ("Id", "PackageName", "Configuration") VALUES (1, 'FreeTrial', '{}');

@@ -45,6 +45,23 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void AVatRegisteredCompanyKeepsItsVatRateWhenItsInfoIsUpdated()
+        {
+            using (var container = _servers.Request())
+            {
+                var company = container.Resolve<IDataHandler<Company>>().Find(c => c.Id == 1, c => c.CompanyPreferences);
+                company.Fax = "02-555-0102";
+
+                Assert.True(container.Resolve<IMyCompanyLogic>().UpdateCompanyInfo(company));
+            }
+
+            using (var container = _servers.Request())
+            {
+                Assert.Equal(7, container.Resolve<IMyCompanyLogic>().GetCompanyList(new List<long> { 1 }).Single().VATRate);
+            }
+        }
+
+        [Fact]
         public void AnAddedMemberIsListedWithTheOwner()
         {
             using (var container = _servers.Request())
