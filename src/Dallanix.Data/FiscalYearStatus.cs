@@ -3,7 +3,9 @@ namespace Dallanix.Data
     public enum FiscalYearStatus
     {
         Active,
-        Current,
-        Inactive
+        Inactive,
+
+        // The name FiscalYearLogic gives the year PeriodSettingLogic keeps active.
+        Current = Active
     }
 }

@@ -62,6 +62,30 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void TheCurrentFiscalYearIsTheOneThePeriodSettingKeepsActive()
+        {
+            using (var container = _servers.Request())
+            {
+                var periodSettings = container.Resolve<Dallanix.Logic.GeneralLedger.PeriodSettingLogic>();
+                var year = DateTime.Today.Year;
+                try
+                {
+                    // A year ending on the last day of March next year.
+                    periodSettings.CreateUpdate(new PeriodSetting { OpeningCompanyDate = new DateTime(2000, 1, 1), FisaclYearDayEnd = 0, FisaclYearMonthEnd = 3, FisaclYearEnd = year + 1 });
+
+                    var current = container.Resolve<Dallanix.Logic.GeneralLedger.Interfaces.IFiscalYearLogic>().GetCurrentFiscalYear();
+
+                    Assert.Equal(new DateTime(year + 1, 3, 31, 23, 59, 59), current.EndPeriod);
+                }
+                finally
+                {
+                    // Back to calendar years for the other tests.
+                    periodSettings.CreateUpdate(new PeriodSetting { OpeningCompanyDate = new DateTime(2000, 1, 1), FisaclYearDayEnd = 0, FisaclYearMonthEnd = 12, FisaclYearEnd = year });
+                }
+            }
+        }
+
+        [Fact]
         public void AnAddedMemberIsListedWithTheOwner()
         {
             using (var container = _servers.Request())
