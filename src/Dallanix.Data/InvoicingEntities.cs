@@ -111,6 +111,8 @@ namespace Dallanix.Data
             modelBuilder.Entity<ProductList>().HasOptional(p => p.ProductMainUnit).WithMany().HasForeignKey(p => p.MainUnitId);
             modelBuilder.Entity<ProductList>().HasOptional(p => p.ProductSubUnit).WithMany().HasForeignKey(p => p.SubUnitId);
             modelBuilder.Entity<ProductList>().HasMany(p => p.CompanyProduct).WithRequired().HasForeignKey(c => c.ProductId);
+            // A contact's bank account names its contact in CompanyId (ContactService).
+            modelBuilder.Entity<Contact>().HasMany(c => c.ContactBankAccount).WithRequired().HasForeignKey(a => a.CompanyId);
             modelBuilder.Entity<ProductInventory>().HasRequired(p => p.ProductList).WithMany().HasForeignKey(p => p.ProductId);
             modelBuilder.Entity<FixedAsset>().HasOptional(f => f.Gallery).WithMany().HasForeignKey(f => f.GalleryId);
             modelBuilder.Entity<FixedAsset>().HasOptional(f => f.AssetImageGallery).WithMany().HasForeignKey(f => f.AssetImageGalleryId);

@@ -46,6 +46,26 @@ namespace Dallanix.Logic.Tests.Jobs
     
 
         [Fact]
+        public void AContactSavedBackWithItsBankAccountTakesItsNewAccount()
+        {
+            Contact contact;
+            using (var container = _servers.Request())
+            {
+                contact = container.Resolve<IContactService>().CreateUpdate(CreateUpdateMode.Create, new Contact { ContactType = ContactTypes.Vendor, NameLocal = "Bank Supplier", CompanyTaxId = "0105500000004" }, new ContactBankAccount { BankId = 1, AccountNumber = "111" });
+            }
+            using (var container = _servers.Request())
+            {
+                // The contact as the client sends it back: with its accounts as listed.
+                contact.ContactBankAccount = container.Resolve<Dallanix.Logic.ContactService>().GetBankAccountList(contact.Id);
+                container.Resolve<IContactService>().CreateUpdate(CreateUpdateMode.Update, contact, new ContactBankAccount { BankId = 1, AccountNumber = "222" });
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.Equal("222", container.Resolve<IContactService>().FindResultBy(contact.Id).List.Single().BankAccountNumber);
+            }
+        }
+
+        [Fact]
         public void ACreatedProductIsFoundById()
         {
             using (var container = _servers.Request())
