@@ -508,10 +508,12 @@ namespace Dallanix.Logic
                 var productRows = _sort(g.ToList());
                 var cards = _calculateCost(productRows, out var inventory, out _);
                 var last = productRows.Last();
+                // A brought-forward or adjustment row carries no name; the product's own is taken.
+                var product = _productHandler.Find(p => p.Id == g.Key);
                 return new StockCard
                 {
                     ProductId = g.Key,
-                    ProductName = last.ProductName,
+                    ProductName = product != null ? product.Name : last.ProductName,
                     UnitName = last.UnitName,
                     Date = date,
                     Remaining = productRows.Sum(r => _signedQuantity(r)),

@@ -138,6 +138,23 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void TheStockOnHandListNamesAProductLastMovedByAnAdjustment()
+        {
+            using (var container = _servers.Request())
+            {
+                var product = container.Resolve<IProductService>().CreateUpdate(CreateUpdateMode.Add, new ProductList { Type = ProductTypes.Stock, ProductCode = "SKU-NAMED", Name = "Named stock" }, null);
+                var inventory = container.Resolve<IProductInventoryLogic>();
+                inventory.UpdateDeleteBroughtForward(CreateUpdateMode.Add, new StockCard { ProductId = product.Id, Date = new DateTime(2024, 1, 1), Quantity = 5, UnitPrice = 10 });
+                inventory.Adjust(new MongoProductInventory { ProductId = product.Id, Type = InventoryType.AdjustmentIn, Quantity = 1, UnitPrice = 10, PublishedOn = new DateTime(2024, 2, 1) });
+
+                var listed = inventory.GetRemainingStock(new DateTime(2024, 12, 31), 1, 1000).List.Single(c => c.ProductId == product.Id);
+
+                Assert.Equal("Named stock", listed.ProductName);
+                Assert.Equal(6m, listed.Remaining);
+            }
+        }
+
+        [Fact]
         public void APurchaseOfAStockProductIsOnHandOnTheSqlSide()
         {
             using (var container = _servers.Request())
