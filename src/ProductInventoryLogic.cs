@@ -86,7 +86,9 @@ namespace Dallanix.Logic
             {
                 cards = cards.Where(c => c.Quantity != 0);
             }
-            if (_isDescending(sortBy))
+            // Newest first unless asked otherwise: ProductService.RemoveAsync reads the first row of
+            // a one-row page, and a product whose latest row is its brought forward has no movement.
+            if (!(sortBy != null && sortBy.Any(s => s.SortDirection > 0)))
             {
                 cards = cards.Reverse();
             }

@@ -155,6 +155,21 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void AStockProductSoldAfterItsBroughtForwardCannotBeDeleted()
+        {
+            using (var container = _servers.Request())
+            {
+                var products = container.Resolve<IProductService>();
+                var inventory = container.Resolve<IProductInventoryLogic>();
+                var product = products.CreateUpdate(CreateUpdateMode.Add, new ProductList { Type = ProductTypes.Stock, ProductCode = "SKU-KEEP", Name = "Kept stock" }, null);
+                inventory.UpdateDeleteBroughtForward(CreateUpdateMode.Add, new StockCard { ProductId = product.Id, Date = new DateTime(2024, 1, 1), Quantity = 5, UnitPrice = 10 });
+                inventory.Adjust(new MongoProductInventory { ProductId = product.Id, Type = InventoryType.AdjustmentOut, Quantity = 2, PublishedOn = new DateTime(2024, 2, 1) });
+
+                Assert.Throws<FlowAdvanceException>(() => products.RemoveAsync(product.Id).GetAwaiter().GetResult());
+            }
+        }
+
+        [Fact]
         public void APurchaseOfAStockProductIsOnHandOnTheSqlSide()
         {
             using (var container = _servers.Request())
