@@ -86,7 +86,9 @@ namespace Dallanix.Logic
             {
                 cards = cards.Where(c => c.Quantity != 0);
             }
-            if (_isDescending(sortBy))
+            // Newest first unless asked otherwise: ProductService.RemoveAsync reads the first row of
+            // a one-row page, and a product whose latest row is its brought forward has no movement.
+            if (!(sortBy != null && sortBy.Any(s => s.SortDirection > 0)))
             {
                 cards = cards.Reverse();
             }
@@ -508,10 +510,12 @@ namespace Dallanix.Logic
                 var productRows = _sort(g.ToList());
                 var cards = _calculateCost(productRows, out var inventory, out _);
                 var last = productRows.Last();
+                // A brought-forward or adjustment row carries no name; the product's own is taken.
+                var product = _productHandler.Find(p => p.Id == g.Key);
                 return new StockCard
                 {
                     ProductId = g.Key,
-                    ProductName = last.ProductName,
+                    ProductName = product != null ? product.Name : last.ProductName,
                     UnitName = last.UnitName,
                     Date = date,
                     Remaining = productRows.Sum(r => _signedQuantity(r)),

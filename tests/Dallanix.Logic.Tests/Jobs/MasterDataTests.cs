@@ -46,6 +46,26 @@ namespace Dallanix.Logic.Tests.Jobs
     
 
         [Fact]
+        public void AContactSavedBackWithItsBankAccountTakesItsNewAccount()
+        {
+            Contact contact;
+            using (var container = _servers.Request())
+            {
+                contact = container.Resolve<IContactService>().CreateUpdate(CreateUpdateMode.Create, new Contact { ContactType = ContactTypes.Vendor, NameLocal = "Bank Supplier", CompanyTaxId = "0105500000004" }, new ContactBankAccount { BankId = 1, AccountNumber = "111" });
+            }
+            using (var container = _servers.Request())
+            {
+                // The contact as the client sends it back: with its accounts as listed.
+                contact.ContactBankAccount = container.Resolve<Dallanix.Logic.ContactService>().GetBankAccountList(contact.Id);
+                container.Resolve<IContactService>().CreateUpdate(CreateUpdateMode.Update, contact, new ContactBankAccount { BankId = 1, AccountNumber = "222" });
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.Equal("222", container.Resolve<IContactService>().FindResultBy(contact.Id).List.Single().BankAccountNumber);
+            }
+        }
+
+        [Fact]
         public void ACreatedProductIsFoundById()
         {
             using (var container = _servers.Request())
@@ -114,6 +134,38 @@ namespace Dallanix.Logic.Tests.Jobs
                 // Taking out more than is left is refused for a product that may not be oversold.
                 Assert.Throws<FlowAdvanceException>(() => inventory.Adjust(new MongoProductInventory { ProductId = product.Id, Type = InventoryType.AdjustmentOut, Quantity = 7, PublishedOn = new DateTime(2024, 3, 1) }));
                 Assert.Equal(6m, inventory.GetRemainingStock(product.Id).Single().Remaining);
+            }
+        }
+
+        [Fact]
+        public void TheStockOnHandListNamesAProductLastMovedByAnAdjustment()
+        {
+            using (var container = _servers.Request())
+            {
+                var product = container.Resolve<IProductService>().CreateUpdate(CreateUpdateMode.Add, new ProductList { Type = ProductTypes.Stock, ProductCode = "SKU-NAMED", Name = "Named stock" }, null);
+                var inventory = container.Resolve<IProductInventoryLogic>();
+                inventory.UpdateDeleteBroughtForward(CreateUpdateMode.Add, new StockCard { ProductId = product.Id, Date = new DateTime(2024, 1, 1), Quantity = 5, UnitPrice = 10 });
+                inventory.Adjust(new MongoProductInventory { ProductId = product.Id, Type = InventoryType.AdjustmentIn, Quantity = 1, UnitPrice = 10, PublishedOn = new DateTime(2024, 2, 1) });
+
+                var listed = inventory.GetRemainingStock(new DateTime(2024, 12, 31), 1, 1000).List.Single(c => c.ProductId == product.Id);
+
+                Assert.Equal("Named stock", listed.ProductName);
+                Assert.Equal(6m, listed.Remaining);
+            }
+        }
+
+        [Fact]
+        public void AStockProductSoldAfterItsBroughtForwardCannotBeDeleted()
+        {
+            using (var container = _servers.Request())
+            {
+                var products = container.Resolve<IProductService>();
+                var inventory = container.Resolve<IProductInventoryLogic>();
+                var product = products.CreateUpdate(CreateUpdateMode.Add, new ProductList { Type = ProductTypes.Stock, ProductCode = "SKU-KEEP", Name = "Kept stock" }, null);
+                inventory.UpdateDeleteBroughtForward(CreateUpdateMode.Add, new StockCard { ProductId = product.Id, Date = new DateTime(2024, 1, 1), Quantity = 5, UnitPrice = 10 });
+                inventory.Adjust(new MongoProductInventory { ProductId = product.Id, Type = InventoryType.AdjustmentOut, Quantity = 2, PublishedOn = new DateTime(2024, 2, 1) });
+
+                Assert.Throws<FlowAdvanceException>(() => products.RemoveAsync(product.Id).GetAwaiter().GetResult());
             }
         }
 
