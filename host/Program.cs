@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using Dallanix.Logic;
@@ -99,7 +100,8 @@ namespace Dallanix.Host
             {
                 var method = typeArguments.Length > 0 ? candidate.MakeGenericMethod(typeArguments) : candidate;
                 var parameters = method.GetParameters();
-                var inputs = parameters.Where(p => !p.IsOut).ToList();
+                // A CancellationToken is Nancy's own argument to an async route, as an out argument is left out.
+                var inputs = parameters.Where(p => !p.IsOut && p.ParameterType != typeof(CancellationToken)).ToList();
                 if (inputs.Count(p => !p.IsOptional) > arguments.Count || inputs.Count < arguments.Count)
                 {
                     continue;
@@ -108,6 +110,7 @@ namespace Dallanix.Host
                 try
                 {
                     values = parameters.Select(p => p.IsOut ? null
+                        : p.ParameterType == typeof(CancellationToken) ? (object)CancellationToken.None
                         : inputs.IndexOf(p) < arguments.Count ? Bind(container, serviceType, p.ParameterType, arguments[inputs.IndexOf(p)])
                         : p.DefaultValue).ToArray();
                 }
