@@ -47,7 +47,6 @@ namespace Dallanix.Data
                 case DocumentTypes.DebitNote:
                     return "DN";
                 case DocumentTypes.Expense:
-                case DocumentTypes.ExpenseList:
                 case DocumentTypes.EXP:
                     return "EXP";
                 default:
@@ -245,7 +244,6 @@ namespace Dallanix.Data
             switch (documentType)
             {
                 case DocumentTypes.Expense:
-                case DocumentTypes.ExpenseList:
                     return DocumentTypes.EXP;
                 default:
                     return documentType;
@@ -307,7 +305,6 @@ namespace Dallanix.Data
                     prefix = preferences.ReceivableInvoicePrefix;
                     break;
                 case DocumentTypes.Expense:
-                case DocumentTypes.ExpenseList:
                 case DocumentTypes.EXP:
                     prefix = preferences.ExpensePrefix;
                     break;

@@ -61,7 +61,6 @@ namespace Dallanix.Data
         Expense,
         ExpenseCancel,
         ExpenseJournal,
-        ExpenseList,
         ExpensePaid,
         ExpensePaymnet,
         ExpenseVoidRerun,
@@ -177,6 +176,8 @@ namespace Dallanix.Data
         ReceiveBill = Purchase,
         PaymentVoucher = Purchase,
         DirectExpense = Expense,
+        // The dashboards' name for an expense document (ExpenseList.GetDocumentType() is Expense).
+        ExpenseList = Expense,
         Tax = Invoice,
         CashSale = CashInvoice,
         CreditTaxInvoice = CreditNote,

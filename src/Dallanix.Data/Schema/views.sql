@@ -81,7 +81,7 @@ CREATE VIEW "PurchaseTaxDocumentView" AS
 SELECT
     p."Id",
     p."CompanyId",
-    100 /* DocumentTypes.Purchase */ AS "DocumentTypes",
+    99 /* DocumentTypes.Purchase */ AS "DocumentTypes",
     p."DocumentSerial",
     COALESCE(p."SupplierInvoiceStatus", 0 /* SupplierInvoiceStatus.None */) AS "Status",
     p."Name",
@@ -92,7 +92,7 @@ SELECT
     p."PublishedOn",
     (SELECT MAX(s."DocumentDate") FROM "SupplierInvoice" s
         WHERE s."CompanyId" = p."CompanyId" AND s."ReferenceDocumentId" = p."Id"
-        AND s."ReferenceDocumentType" = 100 /* DocumentTypes.Purchase */ AND s."IsDelete" = 0) AS "TaxFlagDate",
+        AND s."ReferenceDocumentType" = 99 /* DocumentTypes.Purchase */ AND s."IsDelete" = 0) AS "TaxFlagDate",
     CASE WHEN p."BatchTaxFilingId" IS NULL THEN 0 ELSE 1 END AS "FilingVat",
     p."BatchTaxFilingId",
     p."IsInlineVat",
@@ -128,7 +128,7 @@ LEFT JOIN "Contact" c ON c."Id" = e."ContactId";
 
 -- Sales-side tax documents (output VAT) that can belong to a tax filing.
 CREATE VIEW "SaleCashReportView" AS
-SELECT "Id", "CompanyId", 77 /* DocumentTypes.Invoice */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "Invoice"
+SELECT "Id", "CompanyId", 76 /* DocumentTypes.Invoice */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "Invoice"
 UNION ALL
 SELECT "Id", "CompanyId", 19 /* DocumentTypes.CashInvoice */ AS "DocumentTypes", "DocumentSerial", "BatchTaxFilingId", "IsDelete" FROM "CashInvoice"
 UNION ALL

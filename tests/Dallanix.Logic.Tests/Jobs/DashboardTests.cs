@@ -84,5 +84,40 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Equal(Enumerable.Range(1, 12), chart.GetChartData(FilterChart.ThisYear, false).Select(m => m.Month));
             }
         }
+
+        [Fact]
+        public void AnApprovedExpenseNotYetPaidIsListedAmongTheOutstandingPayments()
+        {
+            long supplier;
+            using (var container = _servers.Request())
+            {
+                supplier = container.Resolve<IContactService>().CreateUpdate(CreateUpdateMode.Create, new Contact
+                {
+                    ContactType = ContactTypes.Vendor,
+                    ContactGroup = ContactGroups.Juristic,
+                    NameLocal = "Outstanding Supplier",
+                    CompanyTaxId = "0105500000031"
+                }).Id;
+            }
+            // Two of them, so the list is sorted by document kind.
+            var expenses = new[] { 400m, 500m }.Select(value => new DocumentModel<ExpenseList, MongoDocument>
+            {
+                Current = new ExpenseList { Status = ExpenseStatus.Approved, SubTotal = value, TotalAfterDiscount = value, VatableAmount = value, VATValue = value * 0.07m, VatAmount = value * 0.07m },
+                CurrentJson = new MongoDocument { ContactId = supplier, PublishedOn = DateTime.Today, Total = value * 1.07m, ProductItems = new List<ProductItem> { new ProductItem { Name = "Courier", Quantity = 1, PricePerUnit = value, Total = value } } }
+            }).ToList();
+            foreach (var expense in expenses)
+            {
+                using (var container = _servers.Request())
+                {
+                    Assert.True(container.Resolve<IExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, expense));
+                }
+            }
+            using (var container = _servers.Request())
+            {
+                var outstanding = container.Resolve<IOutstandingDocumentLogic>()
+                    .GetOutstandingPaymentsAsync(new Core.Helpers.SimpleQuery { Range = DataRange.All, Month = 1 }, System.Threading.CancellationToken.None).Result;
+                Assert.All(expenses, e => Assert.Contains(outstanding.List, d => d.RecordId == e.Current.Id && d.DocumentType == DocumentTypes.Expense));
+            }
+        }
     }
 }
