@@ -226,6 +226,40 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void APurchasePaidByCreditCardOrAnOtherChannelIsCreditedToThatChannelOnly()
+        {
+            var purchases = new[] { Purchase(Supplier("Card Supplier", ContactGroups.Juristic), 2140), Purchase(Supplier("Channel Supplier", ContactGroups.Juristic), 3210) };
+            long card;
+            long channel;
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<CreditCardLogic>();
+                var coa = new ChartOfAccount { CreditCard = new CreditCard { BankId = 1, CardName = "Purchasing", CardNumber = "4222", Type = (CreditCardType)1, DueDate = 25, StatementDate = 10 } };
+                coa.ParentId = logic.FindCharOfAccountFolder(coa);
+                coa.Code = logic.GetAvailableChartOfAccountCode(coa.ParentId.Value);
+                card = logic.CreateChartOfAccount(coa).CreditCard.Id;
+            }
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<OtherChannelsLogic>();
+                var coa = new ChartOfAccount { OtherChannels = new OtherChannels { Name = "Wallet", Channel = PaymentChannelsType.BurTP, Type = OtherChannelsType.Deposit } };
+                coa.ParentId = logic.FindCharOfAccountFolder(coa);
+                coa.Code = logic.GetAvailableChartOfAccountCode(coa.ParentId.Value);
+                channel = logic.CreateChartOfAccount(coa).OtherChannels.Id;
+            }
+            using (var container = _servers.Request())
+            {
+                var payable = container.Resolve<IPayableDocumentService<Purchase>>();
+                Assert.True(payable.UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.CreditCardPaid, DateNow = DateTime.Now, AmountCollected = 2140, CreditCardId = card }, purchases[0]));
+                Assert.True(payable.UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.OtherChannel, DateNow = DateTime.Now, AmountCollected = 3210, OtherChannelId = channel }, purchases[1]));
+            }
+            // The card and the channel are accounts of their own (no system code); the bank folder (111) takes nothing.
+            Assert.Contains(Tuple.Create(0, FinancialTransactionType.Credit, 2140m), Postings(purchases[0], DocumentTypes.Purchase));
+            Assert.DoesNotContain(Postings(purchases[0], DocumentTypes.Purchase), l => l.Item1 == 111);
+            Assert.Equal(new[] { Tuple.Create(0, FinancialTransactionType.Credit, 3210m) }, Postings(purchases[1], DocumentTypes.Purchase).Where(l => l.Item2 == FinancialTransactionType.Credit && l.Item3 == 3210m && l.Item1 != 131));
+        }
+
+        [Fact]
         public void TheTaxWithheldFromAPurchasePaymentIsCreditedByTheSuppliersGroup()
         {
             foreach (var group in new[] { Tuple.Create(ContactGroups.Juristic, 121), Tuple.Create(ContactGroups.Personal, 122) })
