@@ -180,6 +180,35 @@ namespace Dallanix.Logic.Tests.Jobs
             }
         }
 
+        [Fact]
+        public void AnInvoicePaidThroughAnotherChannelIsPostedToThatChannel()
+        {
+            var invoice = CreateInvoice(CreateCustomer("Channel Customer"));
+            ChartOfAccountTreeResult channel;
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<Logics.OtherChannelsLogic>();
+                var coa = new ChartOfAccount { OtherChannels = new OtherChannels { Name = "QR", Channel = PaymentChannelsType.BurTP, Type = OtherChannelsType.Deposit } };
+                coa.ParentId = logic.FindCharOfAccountFolder(coa);
+                coa.Code = logic.GetAvailableChartOfAccountCode(coa.ParentId.Value);
+                channel = logic.CreateChartOfAccount(coa);
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<Invoice>>().UpdateReceivePayment(new PaymentModel
+                {
+                    PaymentMethod = PaymentMethod.OtherChannel,
+                    DateNow = Day.AddDays(2),
+                    AmountCollected = 3210,
+                    OtherChannelId = channel.OtherChannels.Id
+                }, invoice.Current.Id));
+            }
+            // The sale, then the payment: the channel takes the money and the debtor is cleared.
+            var payment = Posted(invoice.Current.Id, DocumentTypes.Invoice).Last();
+            Assert.Contains("Debit 3210 " + channel.Code, payment);
+            Assert.Contains(payment, l => l.StartsWith("Credit 3210 "));
+        }
+
         private static string[] Lines(Dallanix.Data.Handlers.BookOfAccountMongoHandler book, JournalEntry entry)
         {
             return book.FindBookOfAccount(1, entry.Id).Select(l => l.DebitCredit + " " + l.Value.ToString("0.##") + " " + l.ChartOfAccount.Code).OrderBy(l => l).ToArray();
