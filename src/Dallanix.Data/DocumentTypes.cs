@@ -61,7 +61,6 @@ namespace Dallanix.Data
         Expense,
         ExpenseCancel,
         ExpenseJournal,
-        ExpenseList,
         ExpensePaid,
         ExpensePaymnet,
         ExpenseVoidRerun,
@@ -166,6 +165,8 @@ namespace Dallanix.Data
         PO = PurchaseOrder,
         QT = Quotation,
         RE = Receipt,
+        // The dashboards' name for an expense document (ExpenseList.GetDocumentType() is Expense).
+        ExpenseList = Expense,
         RECEIPT = Receipt,
         WT = WithholdingTax,
         WithHoldingTax = WithholdingTax,

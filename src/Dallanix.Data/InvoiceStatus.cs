@@ -14,7 +14,6 @@ namespace Dallanix.Data
         WaitingForPayment = 3,
         WaitingPayment = WaitingForPayment,
         Pending,
-        Published,
         BillingNoteCreated,
         CLOSED,
         Close = CLOSED,
@@ -36,6 +35,8 @@ namespace Dallanix.Data
         PartialPaid,
         PartialReceipt,
         Paid = 40,
+        // The card, other-channel and withholding rules' name for the Paid an invoice payment sets.
+        Published = Paid,
         PAID = Paid,
         Receipt,
         RejectByApprover,
