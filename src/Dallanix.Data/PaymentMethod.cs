@@ -3,8 +3,9 @@ namespace Dallanix.Data
     public enum PaymentMethod
     {
         BankAccount,
-        BankTransfer,
+        // Cash is 1: the credit note's cash refund rule (CreditNotePaidCashRules) tests MethodPayment 1.
         Cash,
+        BankTransfer,
         Cheque,
         ChequePaid,
         Cod,
@@ -28,8 +29,8 @@ namespace Dallanix.Data
         // Other spellings the files use for the same values.
         CASH = Cash,
         CHEQUE = Cheque,
-        Check = Cheque,
         TRANS = BankTransfer,
+        Check = Cheque,
         Transfer = BankTransfer,
         TransferMoney = BankTransfer,
         CARD = CreditCard,

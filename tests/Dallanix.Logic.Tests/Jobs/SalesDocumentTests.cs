@@ -467,6 +467,31 @@ namespace Dallanix.Logic.Tests.Jobs
             Assert.Equal(new[] { "Credit 3210 11800", "Debit 210 21200", "Debit 3000 44000" }, Posted(credit.Current.Id, DocumentTypes.CreditNote).Single());
         }
 
+        private DocumentModel<CreditNote, MongoDocument> CreateCreditNote(string customer)
+        {
+            var contactId = CreateCustomer(customer);
+            var invoice = CreateInvoice(contactId);
+            var credit = From(Model(new CreditNote(), contactId, "Service"), invoice.Current.Id, DocumentTypes.Invoice);
+            credit.CurrentJson.IssueReasonCode = IssueReasonCreditNote.Adjust.ToString();
+            using (var container = _servers.Request())
+            {
+                credit.CurrentJson.ProductItems.Single().Id = container.Resolve<IMongoDataHandler<MongoDocument, IMongoDBContext>>().FindDocument(new ObjectId(invoice.Current.DocumentId)).ProductItems.Single().Id;
+                Assert.True(container.Resolve<CreditNoteLogic>().Upgrade(credit));
+            }
+            return credit;
+        }
+
+        [Fact]
+        public void ACreditNoteRefundedInCashIsPaidOutOfCash()
+        {
+            var credit = CreateCreditNote("Cash Refund Customer");
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<CreditNote>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = Day.AddDays(4), AmountCollected = 3210 }, credit.Current.Id));
+            }
+            Assert.Equal(new[] { "Credit 3210 11100", "Debit 3210 11800" }, Posted(credit.Current.Id, DocumentTypes.CreditNote).Last());
+        }
+
         [Fact]
         public void AVoidedDebitNoteIsNoLongerPosted()
         {
