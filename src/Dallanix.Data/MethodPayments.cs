@@ -6,10 +6,12 @@ namespace Dallanix.Data
     public enum MethodPayments
     {
         Cash = PaymentMethod.Cash,
-        Cheque = PaymentMethod.Cheque,
-        CreditCard = PaymentMethod.CreditCard,
-        Other = PaymentMethod.Other,
+        // A credit note is refunded by cheque or card as ChequePaid or CreditCardPaid
+        // (PayableCreditNoteService), and through another channel as OtherChannel.
+        Cheque = PaymentMethod.ChequePaid,
+        CreditCard = PaymentMethod.CreditCardPaid,
         OtherChannel = PaymentMethod.OtherChannel,
+        Other = PaymentMethod.OtherChannel,
         PettyCash = PaymentMethod.PettyCash,
         ROCKPAY = -1
     }

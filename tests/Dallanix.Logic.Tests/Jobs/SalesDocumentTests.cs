@@ -493,6 +493,17 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void ACreditNoteRefundedByCardIsPostedOnceToTheCard()
+        {
+            var credit = CreateCreditNote("Card Refund Customer");
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<CreditNote>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.CreditCardPaid, DateNow = Day.AddDays(4), AmountCollected = 3210 }, credit.Current.Id));
+            }
+            Assert.Equal(new[] { "Credit 3210 21610", "Debit 3210 11800" }, Posted(credit.Current.Id, DocumentTypes.CreditNote).Last());
+        }
+
+        [Fact]
         public void AVoidedDebitNoteIsNoLongerPosted()
         {
             var contactId = CreateCustomer("Debit Note Customer");
