@@ -43,6 +43,15 @@ namespace Dallanix.Data.Handlers
                 var creator = createBy.Value;
                 documents = documents.Where(d => d.CreatedBy == creator);
             }
+            // A range narrows the list to the documents published in it, as the search index path
+            // does (BaseDocumentLogic.GetElasicSearchFilter).
+            if (query.Range > 0)
+            {
+                var range = Dallanix.Logic.Extensions.SimpleQueryExtensions.ToDateRange(query);
+                var from = range.Item1;
+                var to = range.Item2;
+                documents = documents.Where(d => d.PublishedOn >= from && d.PublishedOn <= to);
+            }
             return query.Filter(WithoutDeleted(documents, query));
         }
 

@@ -145,6 +145,32 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void AnInvoiceSearchForAMonthListsOnlyTheInvoicesPublishedInIt()
+        {
+            var contactId = CreateCustomer("Monthly Search Customer");
+            var december = CreateInvoice(contactId);
+            var november = Model(new Invoice { Status = InvoiceStatus.WaitingForPayment, PublishedOn = Day.AddMonths(-1) }, contactId, "Service");
+            november.CurrentJson.PublishedOn = Day.AddMonths(-1);
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<InvoiceLogic>();
+                Assert.True(logic.CreateUpdate(CreateUpdateMode.Create, november));
+
+                var listed = logic.SearchResultByAsync(new DocumentQuery
+                {
+                    CurrentPage = 1,
+                    PageSize = 10,
+                    Range = DataRange.MonthToDate,
+                    Year = 2026,
+                    Month = 12,
+                    Filter = new List<FilterOptions> { new FilterOptions { ColumnName = "ContactId", ColumnValue = contactId.ToString() } }
+                }).Result;
+
+                Assert.Equal(december.Current.Id, listed.List.Single().RecordId);
+            }
+        }
+
+        [Fact]
         public void AnInvoiceIsPostedToTheLedgerAndACashPaymentMakesItPaid()
         {
             var contactId = CreateCustomer("Invoice Customer");
