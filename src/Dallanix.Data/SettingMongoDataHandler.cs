@@ -1,5 +1,6 @@
 using Core.Interface;
 using Dallanix.Data.Handlers;
+using MongoDB.Bson;
 using MongoDB.Driver;
 
 namespace Dallanix.Data
@@ -25,6 +26,11 @@ namespace Dallanix.Data
             if (stored != null)
             {
                 settings.Id = stored.Id;
+            }
+            else if (settings.Id == ObjectId.Empty)
+            {
+                // A company's first settings take their own id; otherwise every company's would share the empty one.
+                settings.Id = ObjectId.GenerateNewId();
             }
             settings.CompanyId = companyId;
             var result = GetCollection().ReplaceOne(s => s.CompanyId == companyId, settings, new ReplaceOptions { IsUpsert = true });

@@ -45,6 +45,20 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void TwoCompaniesEachKeepTheirOwnDocumentSettings()
+        {
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<IMyCompanyLogic>();
+                logic.SetDefaultSetting(901, "First company's remarks", null);
+                logic.SetDefaultSetting(902, "Second company's remarks", null);
+
+                Assert.Equal("First company's remarks", logic.GetCompanyGlobalSetting(901).Remarks);
+                Assert.Equal("Second company's remarks", logic.GetCompanyGlobalSetting(902).Remarks);
+            }
+        }
+
+        [Fact]
         public void AVatRegisteredCompanyKeepsItsVatRateWhenItsInfoIsUpdated()
         {
             using (var container = _servers.Request())
