@@ -13,7 +13,8 @@ namespace Dallanix.Logic.Models
         None = 0,
         Sell = 11,
         DonatedOrDestroyed = 13,
-        WriteOff = 15,
+        // Written off: the asset compiler builds no account lookups for it, which a sale's posting needs.
+        จำหน่าย = 15,
 
         // Other spellings the files use for the same statuses; a registered asset is an active one
         // (the reset of a sold asset and the edit of its expense give back the same status).
@@ -23,8 +24,9 @@ namespace Dallanix.Logic.Models
         อนุมัติแล้ว = Sell,
         Selled = Sell,
         Sold = Sell,
-        // Written off: the asset compiler builds no account lookups for it, which a sale's posting needs.
-        จำหน่าย = WriteOff,
+        // A donated, destroyed or lost asset is written off: its reset back to registered voids the
+        // disposal's posting as the reset of a sale does.
+        WriteOff = DonatedOrDestroyed,
         Donated_Broken_Lost = DonatedOrDestroyed
     }
 

@@ -131,6 +131,24 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void ADonatedAssetResetToRegisteredHasItsDisposalVoided()
+        {
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<IFixedAssetLogic>();
+                var asset = OfficeEquipment(container, "FA-DONATE-RESET", new DateTime(2019, 1, 1));
+                Assert.True(logic.AddDonateDestroy(asset.Id, new FixedAsset { SellDate = new DateTime(2021, 3, 31), TotalDepreciationAmount = 50000m, TaxAmount = 50000m }).Result);
+                Assert.True(logic.ChangeStatusAsync(asset.Id, FixedAssetStatus.Registered).Result);
+
+                var disposal = container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == asset.Id && j.ReferenceDocumentType == DocumentTypes.FixedAsset && j.IsSystemDocument).ToList();
+                Assert.NotEmpty(disposal);
+                Assert.DoesNotContain(disposal, j => j.Status == JournalEntryStatus.Approved);
+                // Out of the later tests' depreciation runs.
+                Assert.True(logic.DeleteAsync(asset.Id).Result);
+            }
+        }
+
+        [Fact]
         public void ADepreciationRunPostsEachMonthsChargeAgainstAccumulatedDepreciation()
         {
             using (var container = _servers.Request())
