@@ -45,7 +45,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
             {
                 _bookService.IsPurchaseVATExtra = true;
                 _bookService.DocumentDate = document.Current.DatePayment.Value;
-                _bookService.GLdocumentType = DocumentTypes.BatchTaxFiling;
+                _bookService.GLdocumentType = DocumentTypes.GL;
                 // Convert.ToInt64 throws if OtherChannelId is not a numeric string; a null
                 // converts to 0, which matches no channel and falls back to the system account.
                 var otherChannelId = Convert.ToInt64(document.Current.OtherChannelId);

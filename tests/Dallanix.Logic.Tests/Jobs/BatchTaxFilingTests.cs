@@ -96,5 +96,30 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Empty(entries.FindList(j => j.ReferenceId == filing.Id && j.ReferenceDocumentType == DocumentTypes.BatchTaxFiling && j.DocumentType == DocumentTypes.GL && j.Status == JournalEntryStatus.Approved));
             }
         }
+
+        [Fact]
+        public void AFilingPaidThroughAnotherChannelHasItsPaymentVoidedWhenResetToUnpaid()
+        {
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<BatchTaxFilingLogic>();
+                var filing = logic.CreateUpdateAsync(CreateUpdateMode.Add, new BatchTaxFilingResult
+                {
+                    ClaimDate = new DateTime(2026, 8, 31),
+                    TotalSellValue = 20000,
+                    TotalSellVatValue = 1400,
+                    Value = 1400,
+                    BuyItems = new List<BatchTaxFilingItem>(),
+                    SellItems = new List<BatchTaxFilingItem>()
+                }).Result;
+                Assert.True(logic.AddPayment(filing.Id, new PaymentModel { PaymentMethod = PaymentMethod.OtherChannel, DateNow = new DateTime(2026, 9, 15), AmountCollected = 1400 }).Result);
+                Assert.True(logic.ChangeStatusAsync(filing.Id, BatchTaxFilingStatus.Unpaid).Result);
+
+                // Only the filing's own entries stay posted; its payment is voided.
+                var entries = container.Resolve<IDataHandler<JournalEntry>>();
+                Assert.Empty(entries.FindList(j => j.ReferenceId == filing.Id && j.ReferenceDocumentType == DocumentTypes.BatchTaxFiling && j.Status == JournalEntryStatus.Approved
+                    && j.DocumentType != DocumentTypes.IO && j.DocumentType != DocumentTypes.TPA));
+            }
+        }
     }
 }
