@@ -31,7 +31,9 @@ namespace Dallanix.Data
         Void = 80,
         VOID = Void,
         VoidAll,
-        VoidWithHeld,
+        // Voided when no supplier invoice points to it (the held counterpart of a void, as pending with held
+        // is of waiting for payment): its void rules post it, and a voided expense is left out of total sums.
+        VoidWithHeld = Void,
         Cancel = 90
     }
 }

@@ -516,6 +516,25 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void AnExpenseVoidedWithNoSupplierInvoiceIsVoidedAndItsPostingReversed()
+        {
+            var supplier = Supplier("Voided Expense Supplier", ContactGroups.Juristic);
+            var expense = new DocumentModel<ExpenseList, MongoDocument>
+            {
+                Current = Totals(new ExpenseList { Status = ExpenseStatus.WaitingForPayment }),
+                CurrentJson = Body(supplier, "Window repair", new ProductItem { ExpenseDebitId = Account("53100") })
+            };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, expense));
+                Assert.True(((IDocumentLogic<IDocumentModel<ExpenseList, MongoDocument>>)container.Resolve<IExpenseLogic>()).ChangeStatus(new Dictionary<long, Enum> { { expense.Current.Id, ExpenseStatus.VoidWithHeld } }));
+
+                Assert.Equal(ExpenseStatus.Void, container.Resolve<IDataHandler<ExpenseList>>().Find(e => e.Id == expense.Current.Id).Status);
+                Assert.DoesNotContain(container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == expense.Current.Id && j.ReferenceDocumentType == DocumentTypes.Expense), j => j.Status == JournalEntryStatus.Approved);
+            }
+        }
+
+        [Fact]
         public void AnEditedAndApprovedPurchaseOrderBecomesAPurchase()
         {
             var supplier = Supplier("Ordered Supplier", ContactGroups.Juristic);
