@@ -113,16 +113,10 @@ namespace Dallanix.Data
         /// </summary>
         public static int ReverseDocumentSerialTicket(this Company company, InvoicingEntities context, DocumentTypes documentType, RunningNumberType runningNumberType, DateTime documentDate, string documentSerial)
         {
-            var ticketType = GetTicketDocumentType(documentType);
-            var current = ReadTicketNumber(context, company.Id, ticketType, runningNumberType, documentDate);
-            if (current > 0 && documentSerial == FormatSerial(GetPrefix(company, documentType), runningNumberType, documentDate, current))
-            {
-                context.Database.ExecuteSqlCommand(
-                    "UPDATE DocumentSerialTicket SET RunningNumber = RunningNumber - 1" + TicketFilter,
-                    TicketParameters(company.Id, ticketType, runningNumberType, documentDate));
-                current = current - 1;
-            }
-            return (int)current;
+            var current = ReadTicketNumber(context, company.Id, GetTicketDocumentType(documentType), runningNumberType, documentDate);
+            return (int)(documentSerial == FormatSerial(GetPrefix(company, documentType), runningNumberType, documentDate, current)
+                ? company.GetRecentDocumentSerialTicket(context, documentType, runningNumberType, documentDate, current)
+                : current);
         }
 
         /// <summary>

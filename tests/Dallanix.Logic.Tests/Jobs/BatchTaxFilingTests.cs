@@ -70,22 +70,31 @@ namespace Dallanix.Logic.Tests.Jobs
             }
         }
 
+        /// <summary>
+        /// A filing of 7% output VAT only, paid in full by the given method 15 days after its claim date.
+        /// </summary>
+        private static BatchTaxFilingResult PaidFiling(BatchTaxFilingLogic logic, DateTime claimDate, decimal vat, PaymentMethod method)
+        {
+            var filing = logic.CreateUpdateAsync(CreateUpdateMode.Add, new BatchTaxFilingResult
+            {
+                ClaimDate = claimDate,
+                TotalSellValue = vat * 100 / 7,
+                TotalSellVatValue = vat,
+                Value = vat,
+                BuyItems = new List<BatchTaxFilingItem>(),
+                SellItems = new List<BatchTaxFilingItem>()
+            }).Result;
+            Assert.True(logic.AddPayment(filing.Id, new PaymentModel { PaymentMethod = method, DateNow = claimDate.AddDays(15), AmountCollected = vat }).Result);
+            return filing;
+        }
+
         [Fact]
         public void AFilingPaidInCashIsPostedAndItsResetToUnpaidVoidsThePosting()
         {
             using (var container = _servers.Request())
             {
                 var logic = container.Resolve<BatchTaxFilingLogic>();
-                var filing = logic.CreateUpdateAsync(CreateUpdateMode.Add, new BatchTaxFilingResult
-                {
-                    ClaimDate = new DateTime(2026, 9, 30),
-                    TotalSellValue = 10000,
-                    TotalSellVatValue = 700,
-                    Value = 700,
-                    BuyItems = new List<BatchTaxFilingItem>(),
-                    SellItems = new List<BatchTaxFilingItem>()
-                }).Result;
-                Assert.True(logic.AddPayment(filing.Id, new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = new DateTime(2026, 10, 15), AmountCollected = 700 }).Result);
+                var filing = PaidFiling(logic, new DateTime(2026, 9, 30), 700, PaymentMethod.Cash);
                 Assert.Throws<AggregateException>(() => logic.AddPayment(filing.Id, new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = new DateTime(2026, 10, 15), AmountCollected = 700 }).Result);
 
                 // The payment's entry, beside the entries the filing itself posts.
@@ -103,16 +112,7 @@ namespace Dallanix.Logic.Tests.Jobs
             using (var container = _servers.Request())
             {
                 var logic = container.Resolve<BatchTaxFilingLogic>();
-                var filing = logic.CreateUpdateAsync(CreateUpdateMode.Add, new BatchTaxFilingResult
-                {
-                    ClaimDate = new DateTime(2026, 8, 31),
-                    TotalSellValue = 20000,
-                    TotalSellVatValue = 1400,
-                    Value = 1400,
-                    BuyItems = new List<BatchTaxFilingItem>(),
-                    SellItems = new List<BatchTaxFilingItem>()
-                }).Result;
-                Assert.True(logic.AddPayment(filing.Id, new PaymentModel { PaymentMethod = PaymentMethod.OtherChannel, DateNow = new DateTime(2026, 9, 15), AmountCollected = 1400 }).Result);
+                var filing = PaidFiling(logic, new DateTime(2026, 8, 31), 1400, PaymentMethod.OtherChannel);
                 Assert.True(logic.ChangeStatusAsync(filing.Id, BatchTaxFilingStatus.Unpaid).Result);
 
                 // Only the filing's own entries stay posted; its payment is voided.

@@ -421,19 +421,27 @@ namespace Dallanix.Logic.Tests.Jobs
             }
         }
 
-        [Fact]
-        public void AnExpenseIsPostedWhenCreated()
+        /// <summary>
+        /// An expense of one 1,000 line debited to 53100, waiting for payment, saved for a juristic supplier.
+        /// </summary>
+        private DocumentModel<ExpenseList, MongoDocument> CreatedExpense(string supplierName, string item)
         {
-            var supplier = Supplier("Posted Expense Supplier", ContactGroups.Juristic);
             var expense = new DocumentModel<ExpenseList, MongoDocument>
             {
                 Current = Totals(new ExpenseList { Status = ExpenseStatus.WaitingForPayment }),
-                CurrentJson = Body(supplier, "Office cleaning", new ProductItem { ExpenseDebitId = Account("53100") })
+                CurrentJson = Body(Supplier(supplierName, ContactGroups.Juristic), item, new ProductItem { ExpenseDebitId = Account("53100") })
             };
             using (var container = _servers.Request())
             {
                 Assert.True(container.Resolve<IExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, expense));
             }
+            return expense;
+        }
+
+        [Fact]
+        public void AnExpenseIsPostedWhenCreated()
+        {
+            var expense = CreatedExpense("Posted Expense Supplier", "Office cleaning");
             Assert.Equal(new[] { Tuple.Create(118, FinancialTransactionType.Debit, 70m), Tuple.Create(131, FinancialTransactionType.Credit, 1070m), Tuple.Create(1011, FinancialTransactionType.Debit, 1000m) },
                 Postings(expense.Current.Id, DocumentTypes.Expense).OrderBy(l => l.Item1));
         }
@@ -441,16 +449,10 @@ namespace Dallanix.Logic.Tests.Jobs
         [Fact]
         public void AnExpensePaidByTransferWithTaxWithheldIsPaid()
         {
-            var supplier = Supplier("Transfer Expense Supplier", ContactGroups.Juristic);
-            var expense = new DocumentModel<ExpenseList, MongoDocument>
-            {
-                Current = Totals(new ExpenseList { Status = ExpenseStatus.WaitingForPayment }),
-                CurrentJson = Body(supplier, "Window cleaning", new ProductItem { ExpenseDebitId = Account("53100") })
-            };
+            var expense = CreatedExpense("Transfer Expense Supplier", "Window cleaning");
             long bankAccount;
             using (var container = _servers.Request())
             {
-                Assert.True(container.Resolve<IExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, expense));
                 var logic = container.Resolve<BankAccountLogic>();
                 var coa = new ChartOfAccount { BankAccount = new BankAccount { BankId = 1, AccountName = "Payments", AccountNumber = "555-0-00001-1", AccountType = (int)BankAccountType.Saving } };
                 coa.ParentId = logic.FindCharOfAccountFolder(coa);
@@ -487,12 +489,7 @@ namespace Dallanix.Logic.Tests.Jobs
         [Fact]
         public void APaidExpenseSetBackToPendingHasItsPaymentVoidedAndCanBePaidAgain()
         {
-            var supplier = Supplier("Pending Expense Supplier", ContactGroups.Juristic);
-            var expense = new DocumentModel<ExpenseList, MongoDocument>
-            {
-                Current = Totals(new ExpenseList { Status = ExpenseStatus.WaitingForPayment }),
-                CurrentJson = Body(supplier, "Plant watering", new ProductItem { ExpenseDebitId = Account("53100") })
-            };
+            var expense = CreatedExpense("Pending Expense Supplier", "Plant watering");
             Func<bool> pay = () =>
             {
                 using (var container = _servers.Request())
@@ -500,10 +497,6 @@ namespace Dallanix.Logic.Tests.Jobs
                     return container.Resolve<IPayableDocumentService<ExpenseList>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = Day, AmountCollected = 1070 }, expense.Current.Id);
                 }
             };
-            using (var container = _servers.Request())
-            {
-                Assert.True(container.Resolve<IExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, expense));
-            }
             Assert.True(pay());
             using (var container = _servers.Request())
             {
@@ -518,15 +511,9 @@ namespace Dallanix.Logic.Tests.Jobs
         [Fact]
         public void AnExpenseVoidedWithNoSupplierInvoiceIsVoidedAndItsPostingReversed()
         {
-            var supplier = Supplier("Voided Expense Supplier", ContactGroups.Juristic);
-            var expense = new DocumentModel<ExpenseList, MongoDocument>
-            {
-                Current = Totals(new ExpenseList { Status = ExpenseStatus.WaitingForPayment }),
-                CurrentJson = Body(supplier, "Window repair", new ProductItem { ExpenseDebitId = Account("53100") })
-            };
+            var expense = CreatedExpense("Voided Expense Supplier", "Window repair");
             using (var container = _servers.Request())
             {
-                Assert.True(container.Resolve<IExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, expense));
                 Assert.True(((IDocumentLogic<IDocumentModel<ExpenseList, MongoDocument>>)container.Resolve<IExpenseLogic>()).ChangeStatus(new Dictionary<long, Enum> { { expense.Current.Id, ExpenseStatus.VoidWithHeld } }));
 
                 Assert.Equal(ExpenseStatus.Void, container.Resolve<IDataHandler<ExpenseList>>().Find(e => e.Id == expense.Current.Id).Status);
