@@ -88,7 +88,7 @@ namespace Dallanix.Logic
             }
             // Newest first unless asked otherwise: ProductService.RemoveAsync reads the first row of
             // a one-row page, and a product whose latest row is its brought forward has no movement.
-            if (!(sortBy != null && sortBy.Any(s => s.SortDirection > 0)))
+            if (!_isAscending(sortBy))
             {
                 cards = cards.Reverse();
             }
@@ -505,17 +505,18 @@ namespace Dallanix.Logic
 
         private IEnumerable<StockCard> _toRemaining(List<MongoProductInventory> rows, DateTime date)
         {
+            // A brought-forward or adjustment row carries no name; the product's own is taken.
+            var productIds = rows.Select(r => r.ProductId).Distinct().ToList();
+            var names = _productHandler.FindList(p => productIds.Contains(p.Id)).ToDictionary(p => p.Id, p => p.Name);
             return rows.GroupBy(r => r.ProductId).Select(g =>
             {
                 var productRows = _sort(g.ToList());
                 var cards = _calculateCost(productRows, out var inventory, out _);
                 var last = productRows.Last();
-                // A brought-forward or adjustment row carries no name; the product's own is taken.
-                var product = _productHandler.Find(p => p.Id == g.Key);
                 return new StockCard
                 {
                     ProductId = g.Key,
-                    ProductName = product != null ? product.Name : last.ProductName,
+                    ProductName = names.ContainsKey(g.Key) ? names[g.Key] : last.ProductName,
                     UnitName = last.UnitName,
                     Date = date,
                     Remaining = productRows.Sum(r => _signedQuantity(r)),
@@ -573,6 +574,11 @@ namespace Dallanix.Logic
         private static bool _isDescending(List<SortBookOfAccount> sortBy)
         {
             return sortBy != null && sortBy.Any(s => s.SortDirection < 0);
+        }
+
+        private static bool _isAscending(List<SortBookOfAccount> sortBy)
+        {
+            return sortBy != null && sortBy.Any(s => s.SortDirection > 0);
         }
 
         private static ISimpleListResult<StockCard> _toPage(List<StockCard> cards, int? pageNumber, int? pageSize)
