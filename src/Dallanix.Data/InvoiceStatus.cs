@@ -14,7 +14,8 @@ namespace Dallanix.Data
         WaitingForPayment = 3,
         WaitingPayment = WaitingForPayment,
         Pending,
-        BillingNoteCreated,
+        // 5 was Published's before it became Paid's name; UpgradeDocumentService reads the numbers after it.
+        BillingNoteCreated = 6,
         CLOSED,
         Close = CLOSED,
         Completed,

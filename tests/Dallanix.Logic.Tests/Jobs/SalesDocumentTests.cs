@@ -209,7 +209,8 @@ namespace Dallanix.Logic.Tests.Jobs
         [Fact]
         public void AnInvoicePaidThroughAnotherChannelIsPostedToThatChannel()
         {
-            var invoice = CreateInvoice(CreateCustomer("Channel Customer"));
+            var invoice = Model(new Invoice { Status = InvoiceStatus.WaitingForPayment }, CreateCustomer("Channel Customer"), "Service");
+            invoice.CurrentJson.CreditType = CreditTypes.CashOrBankingService;
             ChartOfAccountTreeResult channel;
             using (var container = _servers.Request())
             {
@@ -218,6 +219,7 @@ namespace Dallanix.Logic.Tests.Jobs
                 coa.ParentId = logic.FindCharOfAccountFolder(coa);
                 coa.Code = logic.GetAvailableChartOfAccountCode(coa.ParentId.Value);
                 channel = logic.CreateChartOfAccount(coa);
+                Assert.True(container.Resolve<InvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, invoice));
             }
             using (var container = _servers.Request())
             {
@@ -230,9 +232,7 @@ namespace Dallanix.Logic.Tests.Jobs
                 }, invoice.Current.Id));
             }
             // The sale, then the payment: the channel takes the money and the debtor is cleared.
-            var payment = Posted(invoice.Current.Id, DocumentTypes.Invoice).Last();
-            Assert.Contains("Debit 3210 " + channel.Code, payment);
-            Assert.Contains(payment, l => l.StartsWith("Credit 3210 "));
+            Assert.Equal(new[] { "Credit 3210 11810", "Debit 3210 " + channel.Code }, Posted(invoice.Current.Id, DocumentTypes.Invoice).Last());
         }
 
         private static string[] Lines(Dallanix.Data.Handlers.BookOfAccountMongoHandler book, JournalEntry entry)
@@ -425,6 +425,8 @@ namespace Dallanix.Logic.Tests.Jobs
             {
                 Assert.StartsWith("RE202612", receipt.Current.DocumentSerial);
                 Assert.Equal(InvoiceStatus.CreditNoteReceived, container.Resolve<IDataHandler<Invoice>>().Find(i => i.Id == invoice.Current.Id).Status);
+                // The invoice has its receipt: a second one is refused.
+                Assert.Throws<FlowAdvanceException>(() => container.Resolve<ReceiptLogic>().Upgrade(From(Model(new Receipt(), contactId, "Service"), invoice.Current.Id, DocumentTypes.Invoice)));
                 Assert.True(container.Resolve<IPayableDocumentService<Receipt>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = Day.AddDays(2), AmountCollected = 3210 }, receipt.Current.Id));
             }
             Assert.Equal(new[] { "Credit 3210 11810", "Debit 3210 11100" }, Posted(receipt.Current.Id, DocumentTypes.Receipt).Single());
