@@ -639,13 +639,14 @@ namespace Dallanix.Logic.GeneralLedger
                             }
                         }
                         // When IsPurchaseVATExtra is set, the description comes from the VAT
-                        // wording and GLdocumentType is not used. If the GL type is neither
-                        // PurchaseJournal nor JournalEntry, the description stays empty.
+                        // wording and GLdocumentType is not used. The expense's entry (posted as
+                        // ExpenseCancel, reposted as ExpenseJournal) and its payment (ExpensePaymnet)
+                        // take their wording; any other GL type leaves the description empty.
                         if (IsPurchaseVATExtra)
                         {
                             description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("UnclaimedPurchaseVATDescription", cultureType), contactName, docNo);
                         }
-                        else if (documentTypes == DocumentTypes.PurchaseJournal)
+                        else if (documentTypes == DocumentTypes.ExpenseCancel || documentTypes == DocumentTypes.ExpenseJournal)
                         {
                             var reference = string.Empty;
 
@@ -654,10 +655,11 @@ namespace Dallanix.Logic.GeneralLedger
 
                             description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("ExpenseDescription", cultureType), desExpense, reference, contactName, docNo);
                         }
-                        else if (documentTypes == DocumentTypes.JournalEntry)
+                        else if (documentTypes == DocumentTypes.ExpensePaymnet)
                         {
                             switch (paymentMethod)
                             {
+                                case PaymentMethod.Cash:
                                 case PaymentMethod.Other:
                                 case PaymentMethod.Cheque:
                                 case PaymentMethod.CreditCardDebitCard:

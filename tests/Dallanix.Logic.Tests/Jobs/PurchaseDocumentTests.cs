@@ -447,6 +447,20 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void AnExpenseEntryAndItsCashPaymentReadTheExpenseWording()
+        {
+            var expense = CreatedExpense("Described Expense Supplier", "Pest control");
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<ExpenseList>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = Day, AmountCollected = 1070 }, expense.Current.Id));
+                var entries = container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == expense.Current.Id && j.ReferenceDocumentType == DocumentTypes.Expense).OrderBy(j => j.Id).ToList();
+                var serial = container.Resolve<IDataHandler<ExpenseList>>().Find(e => e.Id == expense.Current.Id).DocumentSerial;
+                // The body names no category and no contact name: the default category wording, an empty name.
+                Assert.Equal(new[] { "Expense Expense -  " + serial, "Expense paid for Expense -  " + serial }, entries.Select(j => j.DescriptionForeign));
+            }
+        }
+
+        [Fact]
         public void AnExpensePaidByTransferWithTaxWithheldIsPaid()
         {
             var expense = CreatedExpense("Transfer Expense Supplier", "Window cleaning");
