@@ -33,9 +33,9 @@ namespace Dallanix.Logic.GeneralLedger
                     // The time part is dropped so that date comparisons and PostedDate use only
                     // the calendar day.
                     jv.DocumentDate = jv.DocumentDate.Date;
-                    // Only active entries of the current company are updated. Ids that are not
-                    // found are skipped and lower the success count.
-                    JournalEntry entry = this._journalEntryHandler.Find((JournalEntry j) => j.Id == jv.Id && j.Status == JournalEntryStatus.Active && j.CompanyId == this._currentProfile.Company.Id, new Expression<Func<JournalEntry, object>>[0]);
+                    // Only pending and active entries of the current company are updated. Ids that
+                    // are not found are skipped and lower the success count.
+                    JournalEntry entry = this._journalEntryHandler.Find((JournalEntry j) => j.Id == jv.Id && (j.Status == JournalEntryStatus.Active || j.Status == JournalEntryStatus.Pending) && j.CompanyId == this._currentProfile.Company.Id, new Expression<Func<JournalEntry, object>>[0]);
                     if (entry != null)
                     {
                         entry.Description = jv.Description;
@@ -82,11 +82,11 @@ namespace Dallanix.Logic.GeneralLedger
                         {
                             entry.ContactId = null;
                         }
-                        if (jv.Status == JournalEntryStatus.ApprovePost)
+                        if (jv.Status == JournalEntryStatus.ApprovePost && entry.Status == JournalEntryStatus.Pending)
                         {
-                            // Approval assigns a fresh document serial for the type and date, plus
-                            // a new transaction number. It also records the company's current
-                            // running-number type.
+                            // Approving a pending entry assigns a fresh document serial for the type
+                            // and date, plus a new transaction number; an approved entry keeps its
+                            // own. It also records the company's current running-number type.
                             entry.DocumentSerial = this.NewLastDocumentSerial(jv.DocumentType, new DateTime?(jv.DocumentDate));
                             entry.ApprovedBy = new long?(this._currentProfile.User.Id);
                             entry.ApprovedOn = new DateTime?(DateTime.Now);

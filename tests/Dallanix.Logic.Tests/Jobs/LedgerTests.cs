@@ -129,6 +129,50 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void APendingEntryEditedIsSavedAndApprovingItThroughTheEditNumbersItOnce()
+        {
+            using (var container = _servers.Request())
+            {
+                var journals = container.Resolve<JournalEntryLogic>();
+                Func<long, JournalEntryStatus, decimal, JournalEntry> entry = (id, status, amount) => new JournalEntry
+                {
+                    Id = id,
+                    DocumentType = DocumentTypes.JournalVoucher,
+                    DocumentDate = new DateTime(2017, 4, 10),
+                    Status = status,
+                    Description = "Edited entry",
+                    BookOfAccounts = new List<BookOfAccount>
+                    {
+                        new BookOfAccount { RowNumber = 1, ChartOfAccountId = Account(container, "11110"), DebitCredit = FinancialTransactionType.Debit, Value = amount, Description = "debit" },
+                        new BookOfAccount { RowNumber = 2, ChartOfAccountId = Account(container, "43000"), DebitCredit = FinancialTransactionType.Credit, Value = amount, Description = "credit" }
+                    }
+                };
+                var created = entry(0, JournalEntryStatus.Pending, 40);
+                Assert.True(journals.CreateUpdate(new List<JournalEntry> { created }).Item1);
+                Func<JournalEntry> stored = () =>
+                {
+                    using (var read = _servers.Request())
+                    {
+                        return read.Resolve<IDataHandler<JournalEntry>>().Find(j => j.Id == created.Id);
+                    }
+                };
+
+                Assert.True(journals.CreateUpdate(new List<JournalEntry> { entry(created.Id, JournalEntryStatus.Pending, 45) }).Item1);
+                Assert.Equal(JournalEntryStatus.Pending, stored().Status);
+                Assert.All(((Dallanix.Data.Handlers.BookOfAccountMongoHandler)container.Resolve<Dallanix.Data.Interfaces.IBookOfAccountMongoHandler>()).FindBookOfAccount(1, created.Id), l => Assert.Equal(45, l.Value));
+
+                Assert.True(journals.CreateUpdate(new List<JournalEntry> { entry(created.Id, JournalEntryStatus.Approved, 45) }).Item1);
+                var approved = stored();
+                Assert.Equal(JournalEntryStatus.Approved, approved.Status);
+                Assert.StartsWith("JV201704", approved.DocumentSerial);
+
+                Assert.True(journals.CreateUpdate(new List<JournalEntry> { entry(created.Id, JournalEntryStatus.Approved, 50) }).Item1);
+                var edited = stored();
+                Assert.Equal(new object[] { approved.DocumentSerial, approved.TransactionNo }, new object[] { edited.DocumentSerial, edited.TransactionNo });
+            }
+        }
+
+        [Fact]
         public void AVoidedEntryIsReversedAndLeavesTheTrialBalance()
         {
             var date = new DateTime(2017, 9, 5);
