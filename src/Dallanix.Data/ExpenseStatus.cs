@@ -1,20 +1,26 @@
 namespace Dallanix.Data
 {
     /// <summary>
-    /// Shares the document status numbering (Draft 0, Awaiting 1, Approved 2, WaitingForPayment 3,
-    /// Partial 30, Paid 40, Void 80, Cancelled 90, Deleted 100); other spellings of a state share
-    /// its value.
+    /// Shares the document status numbering (Draft 0, Awaiting 1, WaitingForPayment 3, Paid 40, Void 80,
+    /// Cancelled 90, Deleted 100), but for approved, which is waiting for payment, and partial, 2; other
+    /// spellings of a state share its value.
     /// </summary>
     public enum ExpenseStatus
     {
         Draft = 0,
         WaitingApproval = 1,
-        Approved = 2,
-        ARROVED = Approved,
-        // An expense set back to pending with a supplier invoice is approved; without one (its reset rules
-        // name it DRAFT), and one converted from a purchase order, is waiting for payment.
-        PendingWithHeldWithSuplierInvoice = Approved,
+        // Awaiting payment with its supplier invoice matched (SupplierInvoiceLogic): still payable (the payment
+        // takes statuses up to WaitingForPayment) and listed among the outstanding payments.
+        Partial = 2,
+        PartialPaid = Partial,
+        PartiallyPaid = Partial,
         WaitingForPayment = 3,
+        // An approved expense waits for payment: its payable is posted (ExpenseCreditRules) and it is listed
+        // among the outstanding payments, as one set back to pending with a supplier invoice or without one
+        // (its reset rules name it DRAFT), and one converted from a purchase order.
+        Approved = WaitingForPayment,
+        ARROVED = Approved,
+        PendingWithHeldWithSuplierInvoice = Approved,
         PendingWithHeld = WaitingForPayment,
         DRAFT = WaitingForPayment,
         APPROVE_PAYMENT,
@@ -22,9 +28,6 @@ namespace Dallanix.Data
         Rejected,
         SpecialWaitingForPayment,
         UnClear,
-        Partial = 30,
-        PartialPaid = Partial,
-        PartiallyPaid = Partial,
         Paid = 40,
         PAID = Paid,
         PAID_WITH_TRANSACTION_FEE_APPLIED,

@@ -1,22 +1,26 @@
 namespace Dallanix.Data
 {
     /// <summary>
-    /// Shares the document status numbering (Draft 0, Awaiting 1, Approved 2, WaitingForPayment 3,
-    /// Partial 30, Paid 40, Void 80, Cancelled 90, Deleted 100); other spellings of a state share
-    /// its value.
+    /// Shares the document status numbering (Draft 0, Awaiting 1, WaitingForPayment 3, Paid 40, Void 80,
+    /// Cancelled 90, Deleted 100), but for approved, which is waiting for payment, and partial, 2; other
+    /// spellings of a state share its value.
     /// </summary>
     public enum PurchaseStatus
     {
         Draft = 0,
         Waiting = 1,
-        Approved = 2,
+        // Awaiting payment with its supplier invoice matched (SupplierInvoiceLogic, PurchaseLogic): still payable
+        // (the payment takes statuses up to WaitingForPayment) and listed among the outstanding payments.
+        PartialPaid = 2,
+        PartiallyPaid = PartialPaid,
         WaitingForPayment = 3,
+        // An approved purchase waits for payment: its payable is posted as Submit (the rerun takes the two
+        // alike) and it is listed among the outstanding payments.
+        Approved = WaitingForPayment,
         Completed = WaitingForPayment,
         PartiallyDelivered = 5,
         Rejected,
         Submit = WaitingForPayment,
-        PartialPaid = 30,
-        PartiallyPaid = PartialPaid,
         Paid = 40,
         PAID = Paid,
         PAID_PARTIAL_TRANSACTION_FEE_APPLIED,

@@ -354,6 +354,30 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void AnApprovedPurchaseIsOwedListedAndPaidOffAlsoWithItsSupplierInvoiceMatched()
+        {
+            var purchase = new DocumentModel<Purchase, MongoDocument>
+            {
+                Current = Totals(new Purchase { Status = PurchaseStatus.Approved }),
+                CurrentJson = Body(Supplier("Approved Purchase Supplier", ContactGroups.Juristic), "Toner", new ProductItem { BuyChartOfAccountId = Account("53100") })
+            };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<Purchase, MongoDocument>>>().CreateUpdate(CreateUpdateMode.Create, purchase));
+                container.Resolve<ISupplierInvoiceLogic>().CreateUpdateAsync(CreateUpdateMode.Create, new SupplierInvoice { ReferenceDocumentType = DocumentTypes.Purchase, ReferenceDocumentId = purchase.Current.Id, DocumentSerial = "IV-7", DocumentDate = Day }).Wait();
+            }
+            Assert.Contains(Tuple.Create(131, FinancialTransactionType.Credit, 1070m), Postings(purchase.Current.Id, DocumentTypes.Purchase));
+            using (var container = _servers.Request())
+            {
+                var outstanding = container.Resolve<IOutstandingDocumentLogic>()
+                    .GetOutstandingPaymentsAsync(new SimpleQuery { Range = DataRange.YearNow, StartDate = Day, EndDate = Day }, System.Threading.CancellationToken.None).Result;
+                Assert.Equal(1070m, ((DocumentResult)outstanding.List.Single(d => d.RecordId == purchase.Current.Id && d.DocumentType == DocumentTypes.Purchase)).Total);
+                Assert.True(container.Resolve<IPayableDocumentService<Purchase>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = Day, AmountCollected = 1070 }, purchase.Current.Id));
+            }
+            Assert.Contains(Tuple.Create(131, FinancialTransactionType.Debit, 1070m), Postings(purchase.Current.Id, DocumentTypes.Purchase));
+        }
+
+        [Fact]
         public void ASupplierInvoiceIsMatchedToAPurchasePostedOnItsDate()
         {
             var supplier = Supplier("Invoiced Supplier", ContactGroups.Juristic);
