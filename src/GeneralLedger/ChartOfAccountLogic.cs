@@ -55,7 +55,7 @@ namespace Dallanix.Logic.GeneralLedger
         public ChartOfAccount GetChartOfAccount(long id)
         {
             var chartOfAccount = _chartOfAccountHandler.Find(c => c.CompanyId == _currentProfile.Company.Id && c.IsDelete == false && c.Id == id);
-            chartOfAccount.BankAccount = _bankAccountHandler.Find(c => c.CompanyId == _currentProfile.Company.Id && c.IsDelete == false);
+            chartOfAccount.BankAccount = _bankAccountHandler.Find(c => c.CompanyId == _currentProfile.Company.Id && c.IsDelete == false && c.ChartOfAccountId == id);
             return chartOfAccount;
         }
 

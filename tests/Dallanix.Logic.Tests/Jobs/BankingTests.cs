@@ -95,6 +95,21 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void AnAccountOfTheChartCarriesItsOwnBankAccount()
+        {
+            InRequest(c => OpenBankAccount(c, "777-0-00001-1"));
+            var second = InRequest(c => OpenBankAccount(c, "777-0-00002-2"));
+
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<Dallanix.Logic.GeneralLedger.ChartOfAccountLogic>();
+                Assert.Equal("777-0-00002-2", logic.GetChartOfAccount(second.Id).BankAccount.AccountNumber);
+                var folderId = container.Resolve<IDataHandler<SystemChartOfAccount>>().Find(s => s.CompanyId == 1 && s.SystemCode == (int)ChartOfAccountId.SavingAccount).ChartOfAccountId;
+                Assert.Null(logic.GetChartOfAccount(folderId).BankAccount);
+            }
+        }
+
+        [Fact]
         public void APettyCashOpenedStartsEmptyUnderThePettyCashFolderAndIsListed()
         {
             ChartOfAccountTreeResult node;
