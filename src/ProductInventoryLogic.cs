@@ -505,10 +505,10 @@ namespace Dallanix.Logic
 
         private IEnumerable<StockCard> _toRemaining(List<MongoProductInventory> rows, DateTime date)
         {
-            // A brought-forward or adjustment row carries no name; the product's own is taken.
+            // A brought-forward or adjustment row carries no name; the product's own is taken. A deleted product is left out.
             var productIds = rows.Select(r => r.ProductId).Distinct().ToList();
-            var names = _productHandler.FindList(p => productIds.Contains(p.Id)).ToDictionary(p => p.Id, p => p.Name);
-            return rows.GroupBy(r => r.ProductId).Select(g =>
+            var products = _productHandler.FindList(p => productIds.Contains(p.Id)).ToDictionary(p => p.Id);
+            return rows.Where(r => !(products.ContainsKey(r.ProductId) && products[r.ProductId].IsDelete)).GroupBy(r => r.ProductId).Select(g =>
             {
                 var productRows = _sort(g.ToList());
                 var cards = _calculateCost(productRows, out var inventory, out _);
@@ -516,7 +516,7 @@ namespace Dallanix.Logic
                 return new StockCard
                 {
                     ProductId = g.Key,
-                    ProductName = names.ContainsKey(g.Key) ? names[g.Key] : last.ProductName,
+                    ProductName = products.ContainsKey(g.Key) ? products[g.Key].Name : last.ProductName,
                     UnitName = last.UnitName,
                     Date = date,
                     Remaining = productRows.Sum(r => _signedQuantity(r)),

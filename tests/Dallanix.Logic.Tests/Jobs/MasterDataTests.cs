@@ -170,6 +170,23 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void ADeletedStockProductLeavesTheStockOnHandList()
+        {
+            using (var container = _servers.Request())
+            {
+                var products = container.Resolve<IProductService>();
+                var inventory = container.Resolve<IProductInventoryLogic>();
+                var product = products.CreateUpdate(CreateUpdateMode.Add, new ProductList { Type = ProductTypes.Stock, ProductCode = "SKU-GONE", Name = "Deleted stock" }, null);
+                inventory.UpdateDeleteBroughtForward(CreateUpdateMode.Add, new StockCard { ProductId = product.Id, Date = new DateTime(2024, 1, 1), Quantity = 3, UnitPrice = 4000 });
+                Assert.Equal(12000m, inventory.GetRemainingStock(new DateTime(2024, 12, 31), 1, 1000).List.Single(c => c.ProductId == product.Id).RemainingAmount);
+
+                Assert.True(products.RemoveAsync(product.Id).GetAwaiter().GetResult().Item1);
+
+                Assert.DoesNotContain(inventory.GetRemainingStock(new DateTime(2024, 12, 31), 1, 1000).List, c => c.ProductId == product.Id);
+            }
+        }
+
+        [Fact]
         public void APurchaseOfAStockProductIsOnHandOnTheSqlSide()
         {
             using (var container = _servers.Request())
