@@ -12,8 +12,10 @@ dotnet build stubs/RdVatService/RdVatService.csproj -v q -nologo >/dev/null
 out=host/bin/Debug/net10.0
 
 # Redis where the RedisConnection setting points (by default 127.0.0.1:6379); company 1's caches of an earlier start
-# would not match the new database laid below.
+# would not match the new database laid below. RedisClusterConnection (the bank, dashboard and product-account
+# caches) points at the same Redis unless it is set.
 redis=${RedisConnection:-127.0.0.1:6379}
+export RedisClusterConnection=${RedisClusterConnection:-$redis}
 command -v redis-server >/dev/null || { apt-get update -qq && apt-get install -y -qq redis-server >/dev/null; }
 redis-cli -p "${redis##*:}" ping >/dev/null 2>&1 || redis-server --port "${redis##*:}" --bind 127.0.0.1 --save '' --appendonly no --daemonize yes
 until redis-cli -p "${redis##*:}" flushdb >/dev/null 2>&1; do sleep 0.2; done
