@@ -1,9 +1,11 @@
--- What the sign-up service (not rebuilt here) leaves in a new database for the first user: the user, the
+-- What the sign-up service (not rebuilt here) leaves in a new database for the first user: the user and its login, the
 -- company with its preferences row, the user's membership with every permission, and the free trial that a
 -- new company starts on (30 days, not yet paid). The owner holds the Administrator role (seed.sql);
 -- journal vouchers are numbered JV, year, month and a four-digit counter.
 INSERT INTO "User" ("Id", "UserName", "Email", "Firstname", "Lastname", "IsActive")
 VALUES (1, 'owner@example.com', 'owner@example.com', 'Malee', 'Suksan', 1);
+-- The login the sign-up service registers for the user's mail (changing the email removes it).
+INSERT INTO "UserLogin" ("UserId") VALUES (1);
 -- A company signed up on this service keeps its own books (IsAdvance); only a company restored to the
 -- old product is not advance (MigrateHelper.RestoreData). Products take their sales and cost accounts from it.
 -- It is VAT registered, so its type is one of the VAT-registered types (10, 40, 50: MigrateCoreLogic.MigrateSettings).
