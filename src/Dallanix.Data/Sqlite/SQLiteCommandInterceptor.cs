@@ -19,8 +19,8 @@ namespace Dallanix.Data
         private static readonly Regex SelectTop = new Regex(@"^\s*SELECT\s+TOP\s+(\d+)\s", RegexOptions.IgnoreCase);
 
         /// <summary>
-        /// Copies ChartOfAccountTemplate (seed.sql) into the company; each account's parent is the
-        /// account with the nearest enclosing Left/Right.
+        /// Copies ChartOfAccountTemplate (seed.sql) into a company that has no accounts yet; each
+        /// account's parent is the account with the nearest enclosing Left/Right.
         /// </summary>
         private const string GenerateChartOfAccount = @"
 INSERT INTO ""ChartOfAccount"" (""CompanyId"", ""ParentId"", ""Code"", ""NameLocal"", ""NameForeign"", ""DescriptionLocal"", ""DescriptionForeign"",
@@ -28,6 +28,7 @@ INSERT INTO ""ChartOfAccount"" (""CompanyId"", ""ParentId"", ""Code"", ""NameLoc
 SELECT @companyId, NULL, t.""Code"", t.""NameLocal"", t.""NameForeign"", NULL, NULL,
     t.""Category"", t.""Left"", t.""Right"", 0, t.""IsFolder"", t.""IsBank"", t.""IsReceivable"", 0, 0, 0, datetime('now', 'localtime'), datetime('now', 'localtime'), 0
 FROM ""ChartOfAccountTemplate"" t
+WHERE NOT EXISTS (SELECT 1 FROM ""ChartOfAccount"" c WHERE c.""CompanyId"" = @companyId)
 ORDER BY t.""Left"";
 UPDATE ""ChartOfAccount"" SET ""ParentId"" = (
     SELECT p.""Id"" FROM ""ChartOfAccount"" p
