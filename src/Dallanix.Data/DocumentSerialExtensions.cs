@@ -115,19 +115,20 @@ namespace Dallanix.Data
         {
             var current = ReadTicketNumber(context, company.Id, GetTicketDocumentType(documentType), runningNumberType, documentDate);
             return (int)(documentSerial == FormatSerial(GetPrefix(company, documentType), runningNumberType, documentDate, current)
-                ? company.GetRecentDocumentSerialTicket(context, documentType, runningNumberType, documentDate, current)
+                ? company.GetRecentDocumentSerialTicket(context, documentType, runningNumberType, documentDate)
                 : current);
         }
 
         /// <summary>
         /// Releases the number of a deleted entry: the counter goes down by one when it still
-        /// stands at documentSerialNoPrefix (or whenever no number is given). Returns the counter.
+        /// stands at documentSerialNoPrefix, the number part of the entry's serial (or whenever no
+        /// number is given). Returns the counter.
         /// </summary>
         public static long GetRecentDocumentSerialTicket(this Company company, InvoicingEntities context, DocumentTypes documentType, RunningNumberType runningNumberType, DateTime documentDate, long? documentSerialNoPrefix = null)
         {
             var ticketType = GetTicketDocumentType(documentType);
             var current = ReadTicketNumber(context, company.Id, ticketType, runningNumberType, documentDate);
-            if (current > 0 && (!documentSerialNoPrefix.HasValue || documentSerialNoPrefix.Value == current))
+            if (current > 0 && (!documentSerialNoPrefix.HasValue || documentSerialNoPrefix == GetSerialNumber(FormatSerial(string.Empty, runningNumberType, documentDate, current))))
             {
                 context.Database.ExecuteSqlCommand(
                     "UPDATE DocumentSerialTicket SET RunningNumber = RunningNumber - 1" + TicketFilter,
@@ -135,6 +136,17 @@ namespace Dallanix.Data
                 current = current - 1;
             }
             return current;
+        }
+
+        /// <summary>
+        /// The number part of a serial: its last digits, the period and running number that follow
+        /// the prefix (2026030002 of JV2026030002); null when it ends in none.
+        /// </summary>
+        public static long? GetSerialNumber(string serial)
+        {
+            long number;
+            var digits = new string((serial ?? string.Empty).Reverse().TakeWhile(char.IsDigit).Reverse().ToArray());
+            return long.TryParse(digits, out number) ? number : (long?)null;
         }
 
         /// <summary>

@@ -7,6 +7,28 @@ namespace Dallanix.Data
     public partial class InvoicingEntities
     {
         /// <summary>
+        /// A document or journal entry saved keeps the number part of its serial (the serial
+        /// without its prefix, e.g. 2026030002 for JV2026030002) in DocumentSerialNoPrefix.
+        /// </summary>
+        public override int SaveChanges()
+        {
+            foreach (var entry in ChangeTracker.Entries().Where(e => e.State == EntityState.Added || e.State == EntityState.Modified))
+            {
+                var document = entry.Entity as IDocument;
+                var journalEntry = entry.Entity as JournalEntry;
+                if (document != null)
+                {
+                    document.DocumentSerialNoPrefix = DocumentSerialExtensions.GetSerialNumber(document.DocumentSerial);
+                }
+                else if (journalEntry != null)
+                {
+                    journalEntry.DocumentSerialNoPrefix = DocumentSerialExtensions.GetSerialNumber(journalEntry.DocumentSerial);
+                }
+            }
+            return base.SaveChanges();
+        }
+
+        /// <summary>
         /// Takes the next running number of a company's document type in the period of documentDate
         /// (now when null) and returns it; the first number of a period is 1. The ticket row is read
         /// and raised inside one transaction (the caller's when one is open), so no number is given twice.

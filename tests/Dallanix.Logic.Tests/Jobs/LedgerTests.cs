@@ -197,6 +197,20 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void AnApprovedJournalVoucherLeadsToTheNextAndThePreviousByNumber()
+        {
+            var date = new DateTime(2014, 3, 10);
+            using (var container = _servers.Request())
+            {
+                var vouchers = new[] { Posted(container, date, 1m), Posted(container, date, 2m), Posted(container, date, 3m) };
+
+                var journals = container.Resolve<JournalEntryLogic>();
+                Assert.Equal("JV2014030003", journals.FindNextPreviousJournalEntry(vouchers[1].Id, FindType.Next, "en").List.Single().DocumentSerial);
+                Assert.Equal("JV2014030001", journals.FindNextPreviousJournalEntry(vouchers[1].Id, FindType.Previous, "en").List.Single().DocumentSerial);
+            }
+        }
+
+        [Fact]
         public void AnOpeningBalanceIsNumberedAndReadBack()
         {
             using (var container = _servers.Request())
