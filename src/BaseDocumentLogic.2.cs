@@ -629,11 +629,14 @@ namespace Dallanix.Logic
                 chequePaymentContraView = chequePaymentContraView.Where(c => chequeIdGroup.Contains(c.ReferenceId)).ToList();
             }
 
+            // The total counts the statuses StatusIntFoCalTotalSum names (voids left out); the sum
+            // adds its filters to a copy of the query.
+            var totalQuery = new DocumentQuery { Filter = new List<FilterOptions>(_searchQuery.Filter ?? new List<FilterOptions>()), Range = _searchQuery.Range, Year = _searchQuery.Year, Month = _searchQuery.Month, Day = _searchQuery.Day, StartDate = _searchQuery.StartDate, EndDate = _searchQuery.EndDate };
             var result = new DocumentListResult
             {
                 CurrentPage = _documentListModel.CurrentPage,
                 Total = _documentListModel.Total,
-                TotalValue = _documentListModel.TotalValue,
+                TotalValue = _queryableDoc == null ? _GetDocumentSummaryWithElastic(totalQuery) : _documentListModel.TotalValue,
                 List = _documentListModel.List.Select(s => _toDocumentResult(
                     banks,
                     s.CurrentJson,

@@ -20,6 +20,9 @@ namespace Dallanix.Data
             SetProviderServices("System.Data.SQLite.EF6", providerServices);
             SetDatabaseInitializer<InvoicingEntities>(null);
             AddInterceptor(new SQLiteCommandInterceptor());
+            // An isolation level SQL Server has and SQLite lacks (a list's total reads uncommitted)
+            // is taken as the nearest one SQLite has.
+            SQLiteConnection.SharedFlags |= SQLiteConnectionFlags.MapIsolationLevels;
         }
     }
 }

@@ -98,15 +98,14 @@ namespace Dallanix.Data.Handlers
         }
 
         /// <summary>
-        /// The requested page of the documents, with the count and the sum of the value of all of them. Without a page
-        /// number or size every document is listed as page 1.
+        /// The requested page of the documents, with the count of all of them (the logic totals their value). Without a
+        /// page number or size every document is listed as page 1.
         /// </summary>
         private IDocumentList ToDocumentList(IQueryable<T> documents, int? currentPage, int? pageSize)
         {
             IDocumentList result = new DocumentList();
             result.Query = documents;
             result.Total = documents.Count();
-            result.TotalValue = documents.Select(d => d.Value).ToList().Sum();
             result.CurrentPage = currentPage ?? 1;
             // The attachments are loaded with the rows: the list shows them.
             var rows = currentPage.HasValue && pageSize.HasValue

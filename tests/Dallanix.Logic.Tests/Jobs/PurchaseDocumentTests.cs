@@ -522,6 +522,28 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void AnExpenseListTotalLeavesOutAVoidedExpense()
+        {
+            var kept = CreatedExpense("Totalled Expense Supplier", "Lawn mowing");
+            var voided = CreatedExpense("Voided Total Supplier", "Hedge trimming");
+            using (var container = _servers.Request())
+            {
+                var logic = (IDocumentLogic<IDocumentModel<ExpenseList, MongoDocument>>)container.Resolve<IExpenseLogic>();
+                Assert.True(logic.ChangeStatus(new Dictionary<long, Enum> { { voided.Current.Id, ExpenseStatus.VoidWithHeld } }));
+
+                var listed = logic.FindResultBy(new DocumentQuery { CurrentPage = 1, PageSize = 10, Filter = new List<FilterOptions>
+                {
+                    new FilterOptions { ColumnName = "bracketstart" },
+                    new FilterOptions { ColumnName = "ContactId", ColumnValue = kept.CurrentJson.ContactId.ToString() },
+                    new FilterOptions { ColumnName = "ContactId", ColumnValue = voided.CurrentJson.ContactId.ToString() },
+                    new FilterOptions { ColumnName = "bracketend" }
+                } });
+                Assert.Equal(2, listed.Total);
+                Assert.Equal(1070m, listed.TotalValue);
+            }
+        }
+
+        [Fact]
         public void AnEditedAndApprovedPurchaseOrderBecomesAPurchase()
         {
             var supplier = Supplier("Ordered Supplier", ContactGroups.Juristic);
