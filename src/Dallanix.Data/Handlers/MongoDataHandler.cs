@@ -88,12 +88,25 @@ namespace Dallanix.Data.Handlers
 
         public MongoDocument Find(long numericalId)
         {
-            return Database().GetCollection<MongoDocument>(_collectionName).Find(Builders<MongoDocument>.Filter.Eq("NumericalId", numericalId)).FirstOrDefault();
+            return Database().GetCollection<MongoDocument>(_collectionName).Find(Builders<MongoDocument>.Filter.Eq("_id", BodyId(numericalId))).FirstOrDefault();
         }
 
         public void Update(long numericalId, MongoDocument document)
         {
-            Database().GetCollection<MongoDocument>(_collectionName).ReplaceOne(Builders<MongoDocument>.Filter.Eq("NumericalId", numericalId), document);
+            Database().GetCollection<MongoDocument>(_collectionName).ReplaceOne(Builders<MongoDocument>.Filter.Eq("_id", BodyId(numericalId)), document);
+        }
+
+        /// <summary>
+        /// The id of the body of the SQL document of type T with this id, which its row names (a body is saved
+        /// before its row has an id, so it stores none); ObjectId.Empty when there is no such row.
+        /// </summary>
+        private ObjectId BodyId(long numericalId)
+        {
+            using (var context = new InvoicingEntities())
+            {
+                var row = context.Set<T>().Find(numericalId) as IDocument;
+                return row == null ? ObjectId.Empty : new ObjectId(row.DocumentId);
+            }
         }
     }
 }

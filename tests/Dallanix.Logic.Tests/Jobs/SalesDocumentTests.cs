@@ -145,6 +145,34 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void AnInvoiceListFilteredByItsBillTakesTheBillsFieldsIntoTheInvoiceBody()
+        {
+            var contactId = CreateCustomer("Bill Filter Customer");
+            var invoice = Model(new Invoice { Status = InvoiceStatus.WaitingForPayment }, contactId, "Scanned service");
+            invoice.CurrentJson.TaxIvItems = new List<TaxIvItem> { new TaxIvItem { Id = "tax-1", tax = 210 } };
+            invoice.CurrentJson.ProductItems.Single().transectionQuotationPreviewUrl = "page-1.png";
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, invoice));
+            }
+            using (var container = _servers.Request())
+            {
+                var listed = container.Resolve<InvoiceLogic>().FindResultByAsync(new DocumentQuery
+                {
+                    CurrentPage = 1,
+                    PageSize = 10,
+                    Filter = new List<FilterOptions> { new FilterOptions { ColumnName = "ContactId", ColumnValue = contactId.ToString() } },
+                    InputBills = new List<InputBill> { new InputBill { id = invoice.Current.Id } }
+                }, null, true).Result;
+
+                Assert.Equal(invoice.Current.Id, listed.List.Single().RecordId);
+                var body = container.Resolve<IMongoDataHandler<MongoDocument, IMongoDBContext>>().FindDocument(new ObjectId(invoice.Current.DocumentId));
+                Assert.Equal("tax-1", body.BillTaxItemId);
+                Assert.Equal("page-1.png", body.ProductItems.Single().transectionQuotationPreviewUrl);
+            }
+        }
+
+        [Fact]
         public void AnInvoiceSearchForAMonthListsOnlyTheInvoicesPublishedInIt()
         {
             var contactId = CreateCustomer("Monthly Search Customer");

@@ -34,7 +34,7 @@ namespace Dallanix.Data.Interfaces.MongoDocument
         void DeleteMany(FilterDefinition<T> filter);
 
         /// <summary>
-        /// The document body stored under a SQL document's NumericalId.
+        /// The body of the SQL document (of the handler's type) with this id.
         /// </summary>
         Models.Mongo.MongoDocument Find(long numericalId);
 
