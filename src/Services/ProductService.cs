@@ -888,7 +888,7 @@ namespace Dallanix.Logic.Services
             item.AllowOverSold = product.AllowOverSold;
             item.UnitId = product.SubUnitId.HasValue ? int.Parse(product.SubUnitId.Value.ToString()) : 0;
             item.UnitAmount = 1;
-            item.BuyChartOfAccountId = product.BuyChartOfAccountId.HasValue ? product.BuyChartOfAccountId.Value : 0;
+            item.BuyChartOfAccountId = product.BuyChartOfAccountId.HasValue ? product.BuyChartOfAccountId.Value : item.BuyChartOfAccountId;
             item.SellChartOfAccountId = product.SellChartOfAccountId.HasValue ? product.SellChartOfAccountId.Value : 0;
         }
         private ProductESModel ToProductESModel(ProductList product, decimal? stockOnHand)

@@ -354,6 +354,23 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void AnItemPurchasedAgainIsPostedToTheAccountItsLineNames()
+        {
+            var supplier = Supplier("Repeat Purchase Supplier", ContactGroups.Juristic);
+            var purchases = Enumerable.Range(0, 2).Select(i => new DocumentModel<Purchase, MongoDocument>
+            {
+                Current = Totals(new Purchase { Status = PurchaseStatus.WaitingForPayment }),
+                CurrentJson = Body(supplier, "Printer ink", new ProductItem { BuyChartOfAccountId = Account("53100") })
+            }).ToList();
+            using (var container = _servers.Request())
+            {
+                purchases.ForEach(p => Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<Purchase, MongoDocument>>>().CreateUpdate(CreateUpdateMode.Create, p)));
+            }
+            // The first purchase made the item a product (a service with no purchase account of its own).
+            Assert.Contains(Tuple.Create(1011, FinancialTransactionType.Debit, 1000m), Postings(purchases[1].Current.Id, DocumentTypes.Purchase));
+        }
+
+        [Fact]
         public void AnApprovedPurchaseIsOwedListedAndPaidOffAlsoWithItsSupplierInvoiceMatched()
         {
             var purchase = new DocumentModel<Purchase, MongoDocument>
