@@ -14,7 +14,7 @@ namespace Dallanix.Data
         WaitingForPayment = 3,
         WaitingPayment = WaitingForPayment,
         Pending,
-        // 5 was Published's before it became Paid's name; UpgradeDocumentService reads the numbers after it.
+        // UpgradeDocumentService reads these numbers (CLOSED 7, CreditNoteReceived 9); no status is 5.
         BillingNoteCreated = 6,
         CLOSED,
         Close = CLOSED,
