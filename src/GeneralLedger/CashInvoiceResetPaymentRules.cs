@@ -10,7 +10,7 @@ using System.Linq;
 namespace Dallanix.Logic.GeneralLedger
 {
     /// <summary>
-    /// Reverses the payment posting when a cash invoice returns from Paid to Awaiting.
+    /// Reverses the payment posting when a cash invoice returns from Paid to Active (unpaid).
     /// </summary>
     public class CashInvoiceResetPaymentRules : IRuleEngine<CashInvoice, MongoDocument>
     {
@@ -21,7 +21,7 @@ namespace Dallanix.Logic.GeneralLedger
         public CashInvoiceResetPaymentRules(IBookOfAccountService<CashInvoice, MongoDocument> bookService)
         {
             rules = new List<Rule>() {
-                new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, ((int)CashInvoiceStatus.Awaiting).ToString()),
+                new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, ((int)CashInvoiceStatus.Active).ToString()),
                 new Rule("Current.IsDelete", System.Linq.Expressions.ExpressionType.Equal, "false")
             };
             _bookService = bookService;
@@ -31,12 +31,12 @@ namespace Dallanix.Logic.GeneralLedger
         public void Compile(IDocumentModel<CashInvoice, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts,  CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
             var compiledRules = RuleEngine.CompileRule<IDocumentModel<CashInvoice, MongoDocument>>(rules);
-            // Both the earlier status (Paid) and the current status (Awaiting) are needed, so an
-            // invoice that was already Awaiting never voids a payment.
+            // Both the earlier status (Paid) and the current status (Active) are needed, so an
+            // invoice that was already Active never voids a payment.
             if (previouseStatus == (int)CashInvoiceStatus.Paid
                 && compiledRules.All(rule => rule(document)))
             {
-                rowAffected +=  _bookService.VoidPayment(DocumentTypes.Payment, DocumentTypes.CashInvoice, document.Current.Id);
+                rowAffected +=  _bookService.VoidPayment(DocumentTypes.Collection, DocumentTypes.CashInvoice, document.Current.Id);
                 // rowAffected builds up over the instance's lifetime, so once any call has voided
                 // a row, later calls report OK even if they void nothing.
                 document.Current.RuleCompileStatus = rowAffected > 0 ? RuleCompileStatus.OK : RuleCompileStatus.Error;

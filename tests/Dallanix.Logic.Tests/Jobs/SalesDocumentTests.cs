@@ -559,6 +559,43 @@ namespace Dallanix.Logic.Tests.Jobs
             Assert.Equal(new[] { "Credit 3210 21610", "Debit 3210 11800" }, Posted(credit.Current.Id, DocumentTypes.CreditNote).Last());
         }
 
+        /// <summary>
+        /// Pays a document in cash, sets it back to unpaid, then pays it again: the set-back voids the
+        /// payment's entry (the voided entry and its reversal) and the second payment posts it again.
+        /// </summary>
+        private void PaidSetBackAndPaidAgain<T>(long id, DocumentTypes type, Func<Nancy.TinyIoc.TinyIoCContainer, bool> setBack) where T : class, IPayableDocument
+        {
+            var payment = new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = Day.AddDays(6), AmountCollected = 3210 };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<T>>().UpdateReceivePayment(payment, id));
+            }
+            var paid = Posted(id, type);
+            using (var container = _servers.Request())
+            {
+                Assert.True(setBack(container));
+                Assert.Equal(2, container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == id && j.ReferenceDocumentType == type && j.IsSystemDocument && j.Status == JournalEntryStatus.Void).Count());
+            }
+            Assert.Equal(paid.Take(paid.Length - 1), Posted(id, type));
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<T>>().UpdateReceivePayment(payment, id));
+            }
+            Assert.Equal(paid, Posted(id, type));
+        }
+
+        [Fact]
+        public void APaidCashInvoiceSetBackToUnpaidHasItsPaymentVoidedAndIsPaidAgain()
+        {
+            var cash = Model(new CashInvoice { Status = CashInvoiceStatus.Create }, CreateCustomer("Cash Reset Customer"), "Goods");
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<CashInvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, cash));
+            }
+            PaidSetBackAndPaidAgain<CashInvoice>(cash.Current.Id, DocumentTypes.CashInvoice,
+                c => c.Resolve<CashInvoiceLogic>().ChangeStatus(new Dictionary<long, Enum> { { cash.Current.Id, CashInvoiceStatus.Active } }));
+        }
+
         [Fact]
         public void AVoidedDebitNoteIsNoLongerPosted()
         {
