@@ -8,7 +8,7 @@ using System.Linq;
 namespace Dallanix.Logic.GeneralLedger
 {
     /// <summary>
-    /// When a completed receipt goes back to Awaiting, voids the payment entries linked to it.
+    /// When a completed receipt goes back to APPROVED (unpaid), voids the payment entries linked to it.
     /// </summary>
     public class ReceiptResetPaymentRules : IRuleEngine<Receipt, MongoDocument>
     {
@@ -18,7 +18,7 @@ namespace Dallanix.Logic.GeneralLedger
         {
             rules = new List<Rule>
             {
-                new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, ((int)Status.Awaiting).ToString()),
+                new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, ((int)ReceiptStatus.APPROVED).ToString()),
                 new Rule("Current.IsDelete", System.Linq.Expressions.ExpressionType.Equal, "false"),
             };
             _bookService = bookService;
@@ -27,14 +27,14 @@ namespace Dallanix.Logic.GeneralLedger
         public void Compile(IDocumentModel<Receipt, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
             var logic = RuleEngine.CompileRule<IDocumentModel<Receipt, MongoDocument>>(rules);
-            // The previous status must be Complete, so a receipt that was already Awaiting leaves
+            // The previous status must be Complete, so a receipt that was already APPROVED leaves
             // its entries untouched.
             if (previouseStatus == (int)Status.Complete
                 && logic.All(rule => rule.Invoke(document)))
             {
-                // Both Bill and Receipt document types are passed, so entries are matched under
-                // both for this receipt id.
-                _bookService.VoidPayment(DocumentTypes.Bill, DocumentTypes.Receipt, document.Current.Id);
+                // The payment's entry type (JournalDocumentType, as ReceiptRemaingCollectRules posts
+                // it) and the Receipt it references are passed.
+                _bookService.VoidPayment(DocumentTypes.JournalDocumentType, DocumentTypes.Receipt, document.Current.Id);
             }
         }
     }

@@ -597,6 +597,19 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void APaidReceiptSetBackToUnpaidHasItsPaymentVoidedAndIsPaidAgain()
+        {
+            var contactId = CreateCustomer("Receipt Reset Customer");
+            var receipt = From(Model(new Receipt(), contactId, "Service"), CreateInvoice(contactId).Current.Id, DocumentTypes.Invoice);
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<ReceiptLogic>().Upgrade(receipt));
+            }
+            PaidSetBackAndPaidAgain<Receipt>(receipt.Current.Id, DocumentTypes.Receipt,
+                c => c.Resolve<ReceiptLogic>().ChangeStatus(new Dictionary<long, Enum> { { receipt.Current.Id, ReceiptStatus.APPROVED } }));
+        }
+
+        [Fact]
         public void AVoidedDebitNoteIsNoLongerPosted()
         {
             var contactId = CreateCustomer("Debit Note Customer");
