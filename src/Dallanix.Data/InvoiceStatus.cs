@@ -13,11 +13,13 @@ namespace Dallanix.Data
         Approved = 2,
         WaitingForPayment = 3,
         WaitingPayment = WaitingForPayment,
+        // InvoiceLogic's unpaid state (an invoice made from a quotation, or a paid one set back), which
+        // the payment service takes payment on.
+        WaitingReceipt = WaitingForPayment,
         Pending,
         // 5 was Published's before it became Paid's name; UpgradeDocumentService reads the numbers after it.
         BillingNoteCreated = 6,
         CLOSED,
-        Close = CLOSED,
         Completed,
         CreditNoteReceived,
         Delivered,
@@ -44,7 +46,6 @@ namespace Dallanix.Data
         Selected,
         Unknown,
         WaitWithheldTax,
-        WaitingReceipt,
         Void = 80,
         Voided = Void,
         VOIDED = Void,
@@ -52,6 +53,8 @@ namespace Dallanix.Data
         PaymentCanceled = Void,
         Cancelled = 90,
         Canceled = Cancelled,
-        Deleted = 100
+        Deleted = 100,
+        // Declared last so that 7 still prints CLOSED beside WaitingReceipt.
+        Close = CLOSED
     }
 }

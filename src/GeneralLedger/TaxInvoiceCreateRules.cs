@@ -144,7 +144,7 @@ namespace Dallanix.Logic.GeneralLedger
     }
 	
     /// <summary>
-    /// Reverses the receipt-voucher payment when an invoice goes from Paid back to Draft.
+    /// Reverses the receipt-voucher payment when an invoice goes from Paid back to WaitingReceipt.
     /// </summary>
     public class TaxInvoiceResetPaymentRules : IRuleEngine<Invoice, MongoDocument>
     {
@@ -152,7 +152,7 @@ namespace Dallanix.Logic.GeneralLedger
         private List<Rule> rules;
         public TaxInvoiceResetPaymentRules(IBookOfAccountService<Invoice, MongoDocument> bookService) {
             rules = new List<Rule> {
-                new Rule("Current.Status", ExpressionType.Equal, ((int)InvoiceStatus.Draft).ToString()),
+                new Rule("Current.Status", ExpressionType.Equal, ((int)InvoiceStatus.WaitingReceipt).ToString()),
                 new Rule("Current.IsDelete", ExpressionType.Equal, false.ToString())
             };
             _bookService = bookService;
@@ -164,7 +164,7 @@ namespace Dallanix.Logic.GeneralLedger
             DocumentSummary documentSummary, int previouseStatus)
         {
             var compiledRule = RuleEngine.CompileRule<IDocumentModel<Invoice, MongoDocument>>(rules);
-            // The previous status is checked first, so the rules run only for a Paid-to-Draft
+            // The previous status is checked first, so the rules run only for a Paid-to-WaitingReceipt
             // change.
             if (previouseStatus == (int)InvoiceStatus.Paid && compiledRule.All(rule => rule(document)))
             {

@@ -610,6 +610,19 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void APaidInvoiceSetBackToWaitingReceiptHasItsPaymentVoidedAndIsPaidAgain()
+        {
+            var invoice = Model(new Invoice { Status = InvoiceStatus.WaitingForPayment }, CreateCustomer("Invoice Reset Customer"), "Delivery");
+            invoice.CurrentJson.CreditType = CreditTypes.CashOrBankingService;
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, invoice));
+            }
+            PaidSetBackAndPaidAgain<Invoice>(invoice.Current.Id, DocumentTypes.Invoice,
+                c => c.Resolve<InvoiceLogic>().ChangeStatus(new Dictionary<long, Enum> { { invoice.Current.Id, InvoiceStatus.WaitingReceipt } }));
+        }
+
+        [Fact]
         public void AVoidedDebitNoteIsNoLongerPosted()
         {
             var contactId = CreateCustomer("Debit Note Customer");
