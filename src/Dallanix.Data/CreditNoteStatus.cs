@@ -32,14 +32,17 @@ namespace Dallanix.Data
         Sent,
         Viewed,
         WaitingCreditNote,
+        // Declared here so that 80 still prints VOIDED (and 40 Paid) with Delete below.
+        VOIDED = Void,
         Partial = 30,
         Paid = 40,
         Void = 80,
         Voided = Void,
-        VOIDED = Void,
+        // CreditNoteLogic.ChangeStatus reruns the rules of a note set back to Unpaid from Delete; its
+        // reset rule (CreditNotResetRefundedRules) voids the refund of a note that was Paid.
+        Delete = Paid,
         Cancelled = 90,
         Canceled = Cancelled,
-        Deleted = 100,
-        Delete = Deleted
+        Deleted = 100
     }
 }

@@ -623,6 +623,14 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void APaidCreditNoteSetBackToUnpaidHasItsRefundVoidedAndIsPaidAgain()
+        {
+            var credit = CreateCreditNote("Credit Reset Customer");
+            PaidSetBackAndPaidAgain<CreditNote>(credit.Current.Id, DocumentTypes.CreditNote,
+                c => c.Resolve<CreditNoteLogic>().ChangeStatus(new Dictionary<long, Enum> { { credit.Current.Id, CreditNoteStatus.Unpaid } }));
+        }
+
+        [Fact]
         public void AVoidedDebitNoteIsNoLongerPosted()
         {
             var contactId = CreateCustomer("Debit Note Customer");
