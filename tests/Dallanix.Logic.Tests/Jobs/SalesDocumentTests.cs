@@ -559,6 +559,77 @@ namespace Dallanix.Logic.Tests.Jobs
             Assert.Equal(new[] { "Credit 3210 21610", "Debit 3210 11800" }, Posted(credit.Current.Id, DocumentTypes.CreditNote).Last());
         }
 
+        /// <summary>
+        /// Pays a document in cash, sets it back to unpaid, then pays it again: the set-back voids the
+        /// payment's entry (the voided entry and its reversal) and the second payment posts it again.
+        /// </summary>
+        private void PaidSetBackAndPaidAgain<T>(long id, DocumentTypes type, Func<Nancy.TinyIoc.TinyIoCContainer, bool> setBack) where T : class, IPayableDocument
+        {
+            var payment = new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = Day.AddDays(6), AmountCollected = 3210 };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<T>>().UpdateReceivePayment(payment, id));
+            }
+            var paid = Posted(id, type);
+            using (var container = _servers.Request())
+            {
+                Assert.True(setBack(container));
+                Assert.Equal(2, container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == id && j.ReferenceDocumentType == type && j.IsSystemDocument && j.Status == JournalEntryStatus.Void).Count());
+            }
+            Assert.Equal(paid.Take(paid.Length - 1), Posted(id, type));
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<T>>().UpdateReceivePayment(payment, id));
+            }
+            Assert.Equal(paid, Posted(id, type));
+        }
+
+        [Fact]
+        public void APaidCashInvoiceSetBackToUnpaidHasItsPaymentVoidedAndIsPaidAgain()
+        {
+            var cash = Model(new CashInvoice { Status = CashInvoiceStatus.Create }, CreateCustomer("Cash Reset Customer"), "Goods");
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<CashInvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, cash));
+            }
+            PaidSetBackAndPaidAgain<CashInvoice>(cash.Current.Id, DocumentTypes.CashInvoice,
+                c => c.Resolve<CashInvoiceLogic>().ChangeStatus(new Dictionary<long, Enum> { { cash.Current.Id, CashInvoiceStatus.Active } }));
+        }
+
+        [Fact]
+        public void APaidReceiptSetBackToUnpaidHasItsPaymentVoidedAndIsPaidAgain()
+        {
+            var contactId = CreateCustomer("Receipt Reset Customer");
+            var receipt = From(Model(new Receipt(), contactId, "Service"), CreateInvoice(contactId).Current.Id, DocumentTypes.Invoice);
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<ReceiptLogic>().Upgrade(receipt));
+            }
+            PaidSetBackAndPaidAgain<Receipt>(receipt.Current.Id, DocumentTypes.Receipt,
+                c => c.Resolve<ReceiptLogic>().ChangeStatus(new Dictionary<long, Enum> { { receipt.Current.Id, ReceiptStatus.APPROVED } }));
+        }
+
+        [Fact]
+        public void APaidInvoiceSetBackToWaitingReceiptHasItsPaymentVoidedAndIsPaidAgain()
+        {
+            var invoice = Model(new Invoice { Status = InvoiceStatus.WaitingForPayment }, CreateCustomer("Invoice Reset Customer"), "Delivery");
+            invoice.CurrentJson.CreditType = CreditTypes.CashOrBankingService;
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, invoice));
+            }
+            PaidSetBackAndPaidAgain<Invoice>(invoice.Current.Id, DocumentTypes.Invoice,
+                c => c.Resolve<InvoiceLogic>().ChangeStatus(new Dictionary<long, Enum> { { invoice.Current.Id, InvoiceStatus.WaitingReceipt } }));
+        }
+
+        [Fact]
+        public void APaidCreditNoteSetBackToUnpaidHasItsRefundVoidedAndIsPaidAgain()
+        {
+            var credit = CreateCreditNote("Credit Reset Customer");
+            PaidSetBackAndPaidAgain<CreditNote>(credit.Current.Id, DocumentTypes.CreditNote,
+                c => c.Resolve<CreditNoteLogic>().ChangeStatus(new Dictionary<long, Enum> { { credit.Current.Id, CreditNoteStatus.Unpaid } }));
+        }
+
         [Fact]
         public void AVoidedDebitNoteIsNoLongerPosted()
         {
