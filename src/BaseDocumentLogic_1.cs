@@ -69,10 +69,10 @@ namespace Dallanix.Logic
             // list.
             if (new List<DocumentTypes>
             {
-                DocumentTypes.SalesReceipt,
+                DocumentTypes.Receipt,
                 DocumentTypes.GoodsIssued,
                 DocumentTypes.DeliveryOrder,
-                DocumentTypes.WithholdingTaxCertificate,
+                DocumentTypes.WithholdingTax,
                 DocumentTypes.GoodsReceived,
                 DocumentTypes.BillingNote,
                 DocumentTypes.GoodsReceivedNote

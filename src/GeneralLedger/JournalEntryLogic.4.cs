@@ -279,9 +279,9 @@ namespace Dallanix.Logic.GeneralLedger
           var successCount = _journalEntryHandler.Save(CreateUpdateMode.Auto, journalEntry);
           if (successCount > 0)
           {
-            // After each delete, the document serial ticket for that type, running-number type and
-            // date is released. Value throws if RunningNumberType is null.
-            _currentProfile.Company.GetRecentDocumentSerialTicket((InvoicingEntities)_journalEntryHandler.Context(), ReverseDocumentType(journalEntry.DocumentType), journalEntry.RunningNumberType.Value, journalEntry.DocumentDate);
+            // After each delete, the draft number is given back to the draft series (numbered under
+            // Runningnumber) when it is the last one taken.
+            _currentProfile.Company.GetRecentDocumentSerialTicket((InvoicingEntities)_journalEntryHandler.Context(), ReverseDocumentType(journalEntry.DocumentType), RunningNumberType.Runningnumber, journalEntry.DocumentDate, journalEntry.DocumentSerialNoPrefix);
           }
         }
 
