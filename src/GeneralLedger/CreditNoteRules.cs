@@ -117,8 +117,8 @@ namespace Dallanix.Logic.GeneralLedger
 
     /// <summary>
     /// This handles the bank transfer case by exclusion. It matches any paid method that is not
-    /// credit card, cash, cheque, ROCKPAY or Other, so any new payment method posts here unless it
-    /// is added to the exclusions.
+    /// credit card, cash, cheque, ROCKPAY, Other or petty cash, so any new payment method posts here
+    /// unless it is added to the exclusions.
     /// </summary>
     public class CreditNotePaidTransferRules : IRuleEngine<CreditNote, MongoDocument>
     {
@@ -174,6 +174,7 @@ namespace Dallanix.Logic.GeneralLedger
                 {
 
                 },
+                new Rule("Current.MethodPayment.Value", ExpressionType.NotEqual, ((int)MethodPayments.PettyCash).ToString()),
                 new Rule("Current.IsDelete",
                          ExpressionType.Equal,
                          "false"

@@ -272,14 +272,15 @@ namespace Dallanix.Logic.Logics.Documents
                 }
             }
 
-            // Reactivating a voided invoice is reported as CancelDocument; every other successful
+            // Reactivating a voided invoice is reported as CancelDocument, with Active as the status
+            // before, so the sale rules post it again as a created one; every other successful
             // move to Valid or Active is reported as Cancelled, and other statuses raise no
             // success event.
             if (result && document.Status == CashInvoiceStatus.Active && oldStatus == CashInvoiceStatus.Valid)
             {
                 OnChangeStatusSuccess(
                     document,
-                    (int)oldStatus,
+                    (int)document.Status,
                     CreateUpdateMode.CancelDocument,
                     null
                 );

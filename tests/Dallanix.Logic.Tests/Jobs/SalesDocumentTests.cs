@@ -559,6 +559,26 @@ namespace Dallanix.Logic.Tests.Jobs
             Assert.Equal(new[] { "Credit 3210 21610", "Debit 3210 11800" }, Posted(credit.Current.Id, DocumentTypes.CreditNote).Last());
         }
 
+        [Fact]
+        public void ACreditNoteRefundedFromPettyCashIsPostedOnceOutOfThePettyCash()
+        {
+            var credit = CreateCreditNote("Petty Cash Refund Customer");
+            ChartOfAccountTreeResult pettyCash;
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<Dallanix.Logic.Logics.PettyCashLogic>();
+                var coa = new ChartOfAccount { PettyCash = new PettyCash { Name = "Refund desk", CashHolderId = 1, CashLimit = 5000 } };
+                coa.ParentId = logic.FindCharOfAccountFolder(coa);
+                coa.Code = logic.GetAvailableChartOfAccountCode(coa.ParentId.Value);
+                pettyCash = logic.CreateChartOfAccount(coa);
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<CreditNote>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.PettyCash, DateNow = Day.AddDays(4), AmountCollected = 3210, PettyCashId = pettyCash.PettyCash.Id }, credit.Current.Id));
+            }
+            Assert.Equal(new[] { "Credit 3210 " + pettyCash.Code, "Debit 3210 11800" }, Posted(credit.Current.Id, DocumentTypes.CreditNote).Last());
+        }
+
         /// <summary>
         /// Pays a document in cash, sets it back to unpaid, then pays it again: the set-back voids the
         /// payment's entry (the voided entry and its reversal) and the second payment posts it again.
@@ -594,6 +614,32 @@ namespace Dallanix.Logic.Tests.Jobs
             }
             PaidSetBackAndPaidAgain<CashInvoice>(cash.Current.Id, DocumentTypes.CashInvoice,
                 c => c.Resolve<CashInvoiceLogic>().ChangeStatus(new Dictionary<long, Enum> { { cash.Current.Id, CashInvoiceStatus.Active } }));
+        }
+
+        [Fact]
+        public void AVoidedCashInvoiceBroughtBackIsPostedAgainAndItsPaymentClearsIt()
+        {
+            var cash = Model(new CashInvoice { Status = CashInvoiceStatus.Create }, CreateCustomer("Cash Void Back Customer"), "Goods");
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<CashInvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, cash));
+            }
+            foreach (var status in new[] { CashInvoiceStatus.Valid, CashInvoiceStatus.Active })
+            {
+                using (var container = _servers.Request())
+                {
+                    Assert.True(container.Resolve<CashInvoiceLogic>().ChangeStatus(new Dictionary<long, Enum> { { cash.Current.Id, status } }));
+                }
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<CashInvoice>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = Day.AddDays(1), AmountCollected = 3210 }, cash.Current.Id));
+            }
+            Assert.Equal(new[]
+            {
+                new[] { "Credit 210 21200", "Credit 3000 42100", "Debit 3210 11810" },
+                new[] { "Credit 3210 11810", "Debit 3210 11100" }
+            }, Posted(cash.Current.Id, DocumentTypes.CashInvoice));
         }
 
         [Fact]
