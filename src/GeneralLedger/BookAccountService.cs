@@ -572,14 +572,14 @@ namespace Dallanix.Logic.GeneralLedger
                             description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("DepositDescription", cultureType), docNo, contactName);
                         else if (document.StatusInt != (int)DocumentStatus.Approved && !IsBLAccountingRule)
                         {
-                            if (cash == CreditTypes.Cash || cash == CreditTypes.CreditCard)
+                            if (cash == CreditTypes.Cash || cash == CreditTypes.NotCredit || cash == CreditTypes.CreditCard)
                                 description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("InvoieCashDescription", cultureType), docNo, contactName);
                             else
                                 description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("InvoieCreditDescription", cultureType), docNo, contactName);
                         }
                         else
                         {
-                             if (cash == CreditTypes.Cash || cash == CreditTypes.CreditCard)
+                             if (cash == CreditTypes.Cash || cash == CreditTypes.NotCredit || cash == CreditTypes.CreditCard)
                                 description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("InvoiePaymentDescription", cultureType), docNo, contactName);
                             else
                                 description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("InvoieCreditDescription", cultureType), docNo, contactName);
@@ -661,20 +661,24 @@ namespace Dallanix.Logic.GeneralLedger
                             {
                                 case PaymentMethod.Cash:
                                 case PaymentMethod.Other:
-                                case PaymentMethod.Cheque:
                                 case PaymentMethod.CreditCardDebitCard:
                                 case PaymentMethod.SmartWHT:
                                 case PaymentMethod.DirectTransferBankTransfer:
+                                case PaymentMethod.BankTransfer:
+                                case PaymentMethod.PettyCash:
+                                case PaymentMethod.OtherChannel:
                                     description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("ExpenseCashPaidDescription", cultureType), desExpense, contactName, docNo);
                                     break;
-                                // Credited is the only case that casts to ExpenseList to read
+                                // The cheque cases are the only ones that cast to ExpenseList to read
                                 // CheckNumber. Any other document type here throws
                                 // InvalidCastException.
                                 case PaymentMethod.Credited:
+                                case PaymentMethod.Cheque:
                                     var doc2 = (ExpenseList)document;
                                     description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("ExpenseChequePaidDescription", cultureType), doc2.CheckNumber, desExpense, contactName, docNo);
                                     break;
                                 case PaymentMethod.Credit:
+                                case PaymentMethod.CreditCard:
                                     description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("ExpenseCreditCardPaidDescription", cultureType), desExpense, contactName, docNo);
                                     break;
                             }
@@ -685,6 +689,7 @@ namespace Dallanix.Logic.GeneralLedger
                         description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("WithHoldingTaxDescription", cultureType), docNo);
                         break;
                     //ซื้อ
+                    case DocumentTypes.Purchase:
                     case DocumentTypes.PurchaseOrder:
                         if (productItem != null && productItem.Count > 0)
                         {
@@ -706,7 +711,7 @@ namespace Dallanix.Logic.GeneralLedger
                         {
                             description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("UnclaimedPurchaseVATDescription", cultureType), contactName, docNo);
                         }
-                        else if (documentTypes == DocumentTypes.PurchaseJournal)
+                        else if (documentTypes == DocumentTypes.PurchaseAwait)
                         {
                             // The reference text is built in description first and then passed
                             // into the PurchaseDescription template as its second argument. It is
@@ -720,22 +725,28 @@ namespace Dallanix.Logic.GeneralLedger
 
                             description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("PurchaseDescription", cultureType), Service_OtherProduct, description, contactName, docNo);
                         }
-                        else if (documentTypes == DocumentTypes.JournalEntry)
+                        else if (documentTypes == DocumentTypes.PurchasesPayment)
                         {
                             switch (paymentMethod)
                             {
+                                case PaymentMethod.Cash:
                                 case PaymentMethod.Other:
                                 case PaymentMethod.Cheque:
                                 case PaymentMethod.CreditCardDebitCard:
                                 case PaymentMethod.SmartWHT:
                                 case PaymentMethod.DirectTransferBankTransfer:
+                                case PaymentMethod.BankTransfer:
+                                case PaymentMethod.PettyCash:
+                                case PaymentMethod.OtherChannel:
                                     description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("PurchaseCashPaidDescription", cultureType), Service_OtherProduct, contactName, docNo);
                                     break;
                                 case PaymentMethod.Credited:
+                                case PaymentMethod.ChequePaid:
                                     var doc1 = (Purchase)document;
                                     description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("PurchaseChequePaidDescription", cultureType), doc1.CheckNumber, Service_OtherProduct, contactName, docNo);
                                     break;
                                 case PaymentMethod.Credit:
+                                case PaymentMethod.CreditCardPaid:
                                     description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("PurchaseCreditCardPaidDescription", cultureType), Service_OtherProduct, contactName, docNo);
                                     break;
                             }
