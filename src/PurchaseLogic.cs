@@ -144,9 +144,11 @@ namespace Dallanix.Logic
             }
             else if (result)
             {
+                // The status is passed as its own previous one, so a purchase approved (or set back from void)
+                // has its payable posted as one saved approved does.
                 if (document.Status == PurchaseStatus.PartiallyDelivered || document.Status == PurchaseStatus.Completed)
                 {
-                    OnChangeStatusSuccess(document, (int)previousStatus, CreateUpdateMode.Update);
+                    OnChangeStatusSuccess(document, (int)document.Status, CreateUpdateMode.Update);
                 }
             }
 

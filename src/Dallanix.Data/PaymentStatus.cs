@@ -5,7 +5,9 @@ namespace Dallanix.Data
     /// </summary>
     public enum PaymentStatus
     {
-        Approved = PurchaseStatus.Approved,
+        // A paid purchase with its supplier invoice matched is set back to PartiallyPaid (PurchaseLogic), not to
+        // WaitingForPayment as one without is (Pending): each reset voids its payment once.
+        Approved = PurchaseStatus.PartiallyPaid,
         OhNo = PurchaseStatus.Void,
         Paid = PurchaseStatus.Paid,
         Pending = PurchaseStatus.WaitingForPayment

@@ -18,14 +18,17 @@ namespace Dallanix.Data
         // alike) and it is listed among the outstanding payments.
         Approved = WaitingForPayment,
         Completed = WaitingForPayment,
-        PartiallyDelivered = 5,
-        Rejected,
+        Rejected = 6,
         Submit = WaitingForPayment,
         Paid = 40,
         PAID = Paid,
         PAID_PARTIAL_TRANSACTION_FEE_APPLIED,
         PAID_TRANSACTION_FEE_APPLIED,
         Void = 80,
+        // The void PurchaseLogic asks for (it takes the stock back out, and a move back to Completed puts it back
+        // and posts the purchase again): its void rule voids the purchase's entries, and it is left out of total
+        // sums. Declared after Void, so that 80 prints Void.
+        PartiallyDelivered = Void,
         Cancelled = 90
     }
 }

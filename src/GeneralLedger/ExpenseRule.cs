@@ -31,6 +31,7 @@ namespace Dallanix.Logic.GeneralLedger
             _bookService = bookService;
             rules = new List<Rule>()
             {
+                new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, ((int)ExpenseStatus.WaitingForPayment).ToString()),
                 new Rule("Current.IsDelete", System.Linq.Expressions.ExpressionType.Equal, "false"),
             };
         }

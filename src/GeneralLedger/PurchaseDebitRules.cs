@@ -27,6 +27,7 @@ namespace Dallanix.Logic.GeneralLedger
 
             rules = new List<Rule>
             {
+                new Rule("Current.Status", ExpressionType.Equal, ((int)PurchaseStatus.Submit).ToString()),
                 new Rule("Current.IsDelete", ExpressionType.Equal, "false"),
             };
         }

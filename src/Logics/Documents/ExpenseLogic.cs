@@ -246,7 +246,9 @@ namespace Dallanix.Logic.Logics.Documents
                 }
                 else if (document.Status != ExpenseStatus.VoidAll)
                 {
-                    OnChangeStatusSuccess(document, (int)oldStatus, CreateUpdateMode.Edit);
+                    // A draft has posted nothing: its new status is passed as the previous one, so an approved
+                    // draft has its payable posted as an expense saved approved does.
+                    OnChangeStatusSuccess(document, (int)(oldStatus == ExpenseStatus.Draft ? status : oldStatus), CreateUpdateMode.Edit);
                 }
                 // This runs only when the save stored at least one row, so asset records follow
                 // the persisted expense state.

@@ -634,6 +634,98 @@ namespace Dallanix.Logic.Tests.Jobs
                 Postings(purchase.Current.Id, DocumentTypes.Purchase).OrderBy(l => l.Item1));
         }
 
+        private DocumentModel<Purchase, MongoDocument> CreatedPurchase(string supplierName, string item, PurchaseStatus status)
+        {
+            var purchase = new DocumentModel<Purchase, MongoDocument>
+            {
+                Current = Totals(new Purchase { Status = status }),
+                CurrentJson = Body(Supplier(supplierName, ContactGroups.Juristic), item, new ProductItem { BuyChartOfAccountId = Account("53100") })
+            };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<Purchase, MongoDocument>>>().CreateUpdate(CreateUpdateMode.Create, purchase));
+            }
+            return purchase;
+        }
+
+        private bool ChangePurchaseStatus(long purchase, PurchaseStatus status)
+        {
+            using (var container = _servers.Request())
+            {
+                return container.Resolve<IDocumentLogic<IDocumentModel<Purchase, MongoDocument>>>().ChangeStatus(new Dictionary<long, Enum> { { purchase, status } });
+            }
+        }
+
+        [Fact]
+        public void AVoidedPurchaseHasItsEntryReversedIsLeftOutOfTheTotalAndIsPostedAgainWhenSetBack()
+        {
+            var purchase = CreatedPurchase("Voided Purchase Supplier", "Drum unit", PurchaseStatus.WaitingForPayment);
+            Assert.True(ChangePurchaseStatus(purchase.Current.Id, PurchaseStatus.Void));
+            using (var container = _servers.Request())
+            {
+                var entries = container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == purchase.Current.Id && j.ReferenceDocumentType == DocumentTypes.Purchase && j.IsSystemDocument);
+                Assert.Equal(new[] { JournalEntryStatus.Void, JournalEntryStatus.Void }, entries.Select(j => j.Status));
+                var listed = container.Resolve<IDocumentLogic<IDocumentModel<Purchase, MongoDocument>>>().FindResultBy(new DocumentQuery { CurrentPage = 1, PageSize = 10, Filter = new List<FilterOptions>
+                {
+                    new FilterOptions { ColumnName = "ContactId", ColumnValue = purchase.CurrentJson.ContactId.ToString() }
+                } });
+                Assert.Equal(1, listed.Total);
+                Assert.Equal(0m, listed.TotalValue);
+            }
+
+            Assert.True(ChangePurchaseStatus(purchase.Current.Id, PurchaseStatus.Completed));
+            using (var container = _servers.Request())
+            {
+                Assert.Single(container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == purchase.Current.Id && j.ReferenceDocumentType == DocumentTypes.Purchase && j.Status == JournalEntryStatus.Approved));
+            }
+            Assert.Equal(2, Postings(purchase.Current.Id, DocumentTypes.Purchase).Count(l => l.Equals(Tuple.Create(131, FinancialTransactionType.Credit, 1070m))));
+        }
+
+        [Fact]
+        public void APaidPurchaseWithItsSupplierInvoiceSetBackHasItsPaymentVoidedOnceAndIsPaidAgain()
+        {
+            var purchase = CreatedPurchase("Invoiced Reset Supplier", "Fuser", PurchaseStatus.Approved);
+            using (var container = _servers.Request())
+            {
+                container.Resolve<ISupplierInvoiceLogic>().CreateUpdateAsync(CreateUpdateMode.Create, new SupplierInvoice { ReferenceDocumentType = DocumentTypes.Purchase, ReferenceDocumentId = purchase.Current.Id, DocumentSerial = "IV-27", DocumentDate = Day }).Wait();
+            }
+            Assert.True(PayInCash(purchase.Current.Id, 1070, 0));
+            Assert.True(ChangePurchaseStatus(purchase.Current.Id, PurchaseStatus.Completed));
+            using (var container = _servers.Request())
+            {
+                Assert.Equal(PurchaseStatus.PartiallyPaid, container.Resolve<IDataHandler<Purchase>>().Find(p => p.Id == purchase.Current.Id).Status);
+                var payments = container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == purchase.Current.Id && j.ReferenceDocumentType == DocumentTypes.Purchase && j.DocumentType == DocumentTypes.PurchasesPayment);
+                Assert.Equal(new[] { JournalEntryStatus.Void, JournalEntryStatus.Void }, payments.Select(j => j.Status));
+            }
+            Assert.True(PayInCash(purchase.Current.Id, 1070, 0));
+        }
+
+        [Fact]
+        public void ADraftPurchaseOrExpensePostsNothingAndPostsItsPayableOnceApproved()
+        {
+            var purchase = CreatedPurchase("Draft Purchase Supplier", "Staple cartridge", PurchaseStatus.Draft);
+            var expense = new DocumentModel<ExpenseList, MongoDocument>
+            {
+                Current = Totals(new ExpenseList { Status = ExpenseStatus.Draft }),
+                CurrentJson = Body(Supplier("Draft Expense Supplier", ContactGroups.Juristic), "Carpet cleaning", new ProductItem { ExpenseDebitId = Account("53100") })
+            };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, expense));
+            }
+            Assert.Empty(Postings(purchase.Current.Id, DocumentTypes.Purchase));
+            Assert.Empty(Postings(expense.Current.Id, DocumentTypes.Expense));
+
+            Assert.True(ChangePurchaseStatus(purchase.Current.Id, PurchaseStatus.Approved));
+            using (var container = _servers.Request())
+            {
+                Assert.True(((IDocumentLogic<IDocumentModel<ExpenseList, MongoDocument>>)container.Resolve<IExpenseLogic>()).ChangeStatus(new Dictionary<long, Enum> { { expense.Current.Id, ExpenseStatus.Approved } }));
+            }
+            var payable = new[] { Tuple.Create(118, FinancialTransactionType.Debit, 70m), Tuple.Create(131, FinancialTransactionType.Credit, 1070m), Tuple.Create(1011, FinancialTransactionType.Debit, 1000m) };
+            Assert.Equal(payable, Postings(purchase.Current.Id, DocumentTypes.Purchase).OrderBy(l => l.Item1));
+            Assert.Equal(payable, Postings(expense.Current.Id, DocumentTypes.Expense).OrderBy(l => l.Item1));
+        }
+
         [Fact]
         public void ACertificateMadeFromAnExpenseIsLinkedToIt()
         {
