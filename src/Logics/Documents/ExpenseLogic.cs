@@ -234,15 +234,16 @@ namespace Dallanix.Logic.Logics.Documents
             if (isSave)
             {
                 // Returning from Void or VoidAll to either pending status is reported with the
-                // VoidWithHeldApprove mode. Any other change except into VoidAll is reported as a
-                // plain Edit. A change into VoidAll fires no success hook, although the
-                // fixed-asset update still runs.
+                // VoidWithHeldApprove mode; one back from Void passes its new status as the previous one,
+                // so that it is posted again as an expense saved approved is. Any other change except
+                // into VoidAll is reported as a plain Edit. A change into VoidAll fires no success hook,
+                // although the fixed-asset update still runs.
                 if (document.Status == ExpenseStatus.PendingWithHeld && oldStatus == ExpenseStatus.Void
                     || document.Status == ExpenseStatus.PendingWithHeld && oldStatus == ExpenseStatus.VoidAll
                     || document.Status == ExpenseStatus.PendingWithHeldWithSuplierInvoice && oldStatus == ExpenseStatus.Void
                     || document.Status == ExpenseStatus.PendingWithHeldWithSuplierInvoice && oldStatus == ExpenseStatus.VoidAll)
                 {
-                    OnChangeStatusSuccess(document, (int)oldStatus, CreateUpdateMode.VoidWithHeldApprove);
+                    OnChangeStatusSuccess(document, (int)(oldStatus == ExpenseStatus.Void ? status : oldStatus), CreateUpdateMode.VoidWithHeldApprove);
                 }
                 else if (document.Status != ExpenseStatus.VoidAll)
                 {

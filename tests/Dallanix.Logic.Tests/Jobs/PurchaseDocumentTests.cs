@@ -727,6 +727,30 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void AVoidedExpenseSetBackToPendingIsPostedAgain()
+        {
+            var expense = new DocumentModel<ExpenseList, MongoDocument>
+            {
+                Current = Totals(new ExpenseList { Status = ExpenseStatus.WaitingForPayment }),
+                CurrentJson = Body(Supplier("Voided Expense Supplier", ContactGroups.Juristic), "Window cleaning", new ProductItem { ExpenseDebitId = Account("53100") })
+            };
+            Func<ExpenseStatus, bool> change = status =>
+            {
+                using (var container = _servers.Request())
+                {
+                    return ((IDocumentLogic<IDocumentModel<ExpenseList, MongoDocument>>)container.Resolve<IExpenseLogic>()).ChangeStatus(new Dictionary<long, Enum> { { expense.Current.Id, status } });
+                }
+            };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, expense));
+            }
+            Assert.True(change(ExpenseStatus.VoidWithHeld));
+            Assert.True(change(ExpenseStatus.PendingWithHeld));
+            Assert.Equal(2, Postings(expense.Current.Id, DocumentTypes.Expense).Count(l => l.Equals(Tuple.Create(131, FinancialTransactionType.Credit, 1070m))));
+        }
+
+        [Fact]
         public void ACertificateMadeFromAnExpenseIsLinkedToIt()
         {
             var supplier = Supplier("Certified Expense Supplier", ContactGroups.Personal);
