@@ -39,7 +39,7 @@ namespace Dallanix.Logic.Tests.Jobs
             return logic.CreateChartOfAccount(coa);
         }
 
-        private static ChartOfAccountTreeResult OpenPettyCash(TinyIoCContainer container, string name)
+        internal static ChartOfAccountTreeResult OpenPettyCash(TinyIoCContainer container, string name)
         {
             var logic = container.Resolve<PettyCashLogic>();
             var coa = new ChartOfAccount { PettyCash = new PettyCash { Name = name, CashHolderId = 1, CashLimit = 5000 } };

@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Core.Helpers;
 using Dallanix.Data;
-using Dallanix.Data.Models;
-using Dallanix.Data.Models.DocumentModels;
-using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.GeneralLedger;
 using Dallanix.Logic.GeneralLedger.Logics;
 using Dallanix.Logic.GeneralLedger.Logics.ExportExcelLogics;
 using Dallanix.Logic.GeneralLedger.Models;
 using Dallanix.Logic.Exceptions;
-using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Logics;
 using Dallanix.Logic.Models;
 using Nancy.TinyIoc;
@@ -340,27 +336,6 @@ namespace Dallanix.Logic.Tests.Jobs
                     Assert.Equal(new object[] { 321d, 123d, 198d }, row("Other revenue"));
                     Assert.Equal(new object[] { 321d, 123d, 198d }, row("Net Income (Losses)"));
                 }
-            }
-        }
-
-        [Fact]
-        public void AnInvoiceNotOnCreditIsDescribedAsACashInvoice()
-        {
-            var day = new DateTime(2026, 12, 14);
-            using (var container = _servers.Request())
-            {
-                var contactId = container.Resolve<IContactService>().CreateUpdate(CreateUpdateMode.Create, new Contact { ContactType = ContactTypes.Customer, ContactGroup = ContactGroups.Corporation, NameLocal = "Counter Customer", CompanyTaxId = "0105500000002" }).Id;
-                var invoice = new DocumentModel<Invoice, MongoDocument>
-                {
-                    Current = new Invoice { Status = InvoiceStatus.WaitingForPayment, SubTotal = 1000, TotalAfterDiscount = 1000, VatableAmount = 1000, VATValue = 70, VatAmount = 70, DueDate = day },
-                    CurrentJson = new MongoDocument { ContactId = contactId, ContactName = "Counter Customer", PublishedOn = day, DueDate = day, IsVat = true, VATRate = 7, VatableAmount = 1000, Total = 1070, CreditType = CreditTypes.NotCredit,
-                        ProductItems = new List<ProductItem> { new ProductItem { Name = "Counter sale", Quantity = 1, PricePerUnit = 1000, Total = 1000, VatRate = 7, IsVat = true } } }
-                };
-                Assert.True(container.Resolve<InvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, invoice));
-                Assert.True(container.Resolve<IPayableDocumentService<Invoice>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = day, AmountCollected = 1070 }, invoice.Current.Id));
-                var entries = container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == invoice.Current.Id && j.IsSystemDocument).OrderBy(j => j.Id).Select(j => j.DescriptionForeign).ToList();
-                var serial = container.Resolve<IDataHandler<Invoice>>().Find(i => i.Id == invoice.Current.Id).DocumentSerial;
-                Assert.Equal(new[] { "Cash invoice " + serial + " - Counter Customer", "Cash invoice " + serial + " - Counter Customer" }, entries);
             }
         }
     }

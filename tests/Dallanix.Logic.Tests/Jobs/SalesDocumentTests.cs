@@ -566,17 +566,29 @@ namespace Dallanix.Logic.Tests.Jobs
             ChartOfAccountTreeResult pettyCash;
             using (var container = _servers.Request())
             {
-                var logic = container.Resolve<Dallanix.Logic.Logics.PettyCashLogic>();
-                var coa = new ChartOfAccount { PettyCash = new PettyCash { Name = "Refund desk", CashHolderId = 1, CashLimit = 5000 } };
-                coa.ParentId = logic.FindCharOfAccountFolder(coa);
-                coa.Code = logic.GetAvailableChartOfAccountCode(coa.ParentId.Value);
-                pettyCash = logic.CreateChartOfAccount(coa);
+                pettyCash = BankingTests.OpenPettyCash(container, "Refund desk");
             }
             using (var container = _servers.Request())
             {
                 Assert.True(container.Resolve<IPayableDocumentService<CreditNote>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.PettyCash, DateNow = Day.AddDays(4), AmountCollected = 3210, PettyCashId = pettyCash.PettyCash.Id }, credit.Current.Id));
             }
             Assert.Equal(new[] { "Credit 3210 " + pettyCash.Code, "Debit 3210 11800" }, Posted(credit.Current.Id, DocumentTypes.CreditNote).Last());
+        }
+
+        [Fact]
+        public void AnInvoiceNotOnCreditIsDescribedAsACashInvoice()
+        {
+            var invoice = Model(new Invoice { Status = InvoiceStatus.WaitingForPayment }, CreateCustomer("Counter Customer"), "Counter sale");
+            invoice.CurrentJson.CreditType = CreditTypes.NotCredit;
+            invoice.CurrentJson.ContactName = "Counter Customer";
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, invoice));
+                Assert.True(container.Resolve<IPayableDocumentService<Invoice>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = Day, AmountCollected = 3210 }, invoice.Current.Id));
+                var entries = container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == invoice.Current.Id && j.ReferenceDocumentType == DocumentTypes.Invoice && j.IsSystemDocument).OrderBy(j => j.Id).Select(j => j.DescriptionForeign).ToList();
+                var serial = container.Resolve<IDataHandler<Invoice>>().Find(i => i.Id == invoice.Current.Id).DocumentSerial;
+                Assert.Equal(new[] { "Cash invoice " + serial + " - Counter Customer", "Cash invoice " + serial + " - Counter Customer" }, entries);
+            }
         }
 
         /// <summary>
