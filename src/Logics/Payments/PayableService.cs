@@ -417,6 +417,15 @@ namespace Dallanix.Logic.Logics.Payments
             var result = _purchaseHandler.Save(CreateUpdateMode.Edit, (Purchase)document) > 0;
             if (result == true)
             {
+                // A draft or waiting purchase has no payable yet: it is posted first, as an approved one's is,
+                // so that the payment clears it.
+                if (oldStatus < PurchaseStatus.PartiallyPaid)
+                {
+                    ((Purchase)document).Status = PurchaseStatus.Submit;
+                    _documentLogic.OnChangeStatusSuccess(document, (int)PurchaseStatus.Submit, CreateUpdateMode.Update);
+                    ((Purchase)document).Status = PurchaseStatus.Paid;
+                    oldStatus = PurchaseStatus.Submit;
+                }
                 // Reached only if the status check lets Paid through (Paid not above
                 // WaitingForPayment), so an already-paid document is reported as an Edit; any
                 // other prior status is reported as an Add.

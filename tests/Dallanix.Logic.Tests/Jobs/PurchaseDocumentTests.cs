@@ -727,6 +727,37 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void ADraftPurchaseOrExpensePaidStraightAwayPostsItsPayableAndItsPayment()
+        {
+            var purchase = CreatedPurchase("Paid Draft Supplier", "Toner bottle", PurchaseStatus.Draft);
+            var expense = new DocumentModel<ExpenseList, MongoDocument>
+            {
+                Current = Totals(new ExpenseList { Status = ExpenseStatus.Draft }),
+                CurrentJson = Body(Supplier("Paid Draft Expense Supplier", ContactGroups.Juristic), "Lift service", new ProductItem { ExpenseDebitId = Account("53100") })
+            };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, expense));
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<ExpenseList>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = Day, AmountCollected = 1070 }, expense.Current.Id));
+            }
+            Assert.True(PayInCash(purchase.Current.Id, 1070, 0));
+            var paid = new[] { Tuple.Create(100, FinancialTransactionType.Credit, 1070m), Tuple.Create(118, FinancialTransactionType.Debit, 70m), Tuple.Create(131, FinancialTransactionType.Credit, 1070m), Tuple.Create(131, FinancialTransactionType.Debit, 1070m), Tuple.Create(1011, FinancialTransactionType.Debit, 1000m) };
+            Assert.Equal(paid, Postings(purchase.Current.Id, DocumentTypes.Purchase).OrderBy(l => l.Item1).ThenBy(l => l.Item2));
+            Assert.Equal(paid, Postings(expense.Current.Id, DocumentTypes.Expense).OrderBy(l => l.Item1).ThenBy(l => l.Item2));
+
+            Assert.True(ChangePurchaseStatus(purchase.Current.Id, PurchaseStatus.Completed));
+            Assert.True(PayInCash(purchase.Current.Id, 1070, 0));
+            using (var container = _servers.Request())
+            {
+                var live = container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == purchase.Current.Id && j.ReferenceDocumentType == DocumentTypes.Purchase && j.Status == JournalEntryStatus.Approved);
+                Assert.Equal(new[] { DocumentTypes.PurchaseAwait, DocumentTypes.PurchasesPayment }.OrderBy(t => t), live.Select(j => j.DocumentType).OrderBy(t => t));
+            }
+        }
+
+        [Fact]
         public void AVoidedExpenseSetBackToPendingIsPostedAgain()
         {
             var expense = new DocumentModel<ExpenseList, MongoDocument>

@@ -82,6 +82,15 @@ namespace Dallanix.Logic.Services.Document.PayableDocumentService
             var resultIsSave = _expenseHandler.Save(CreateUpdateMode.Modify, (ExpenseList)document) > 0;
             if (resultIsSave)
             {
+                // A draft or waiting-approval expense has no payable yet: it is posted first, as an approved
+                // one's is, so that the payment clears it.
+                if (status < ExpenseStatus.Partial)
+                {
+                    ((ExpenseList)document).Status = ExpenseStatus.WaitingForPayment;
+                    _documentLogic.OnChangeStatusSuccess(document, (int)ExpenseStatus.WaitingForPayment, CreateUpdateMode.Edit);
+                    ((ExpenseList)document).Status = ExpenseStatus.Paid;
+                    status = ExpenseStatus.WaitingForPayment;
+                }
                 if (status == ExpenseStatus.Paid)
                 {
                     _documentLogic.OnChangeStatusSuccess(document, (int)status, CreateUpdateMode.Modify); //edit
