@@ -170,7 +170,11 @@ namespace Dallanix.Logic
 
             if (referenceDoc.ReferenceDocumentType == DocumentTypes.Expense)
             {
+                // Its save would run the rules before its link to the expense is stored, and the expense's
+                // payment carries the tax: a certificate made from an expense posts nothing.
+                CompileRules = false;
                 _upgradeWithholdingTaxByExpense.CreateUpgrade(this, _document);
+                CompileRules = true;
             }
 
             return true;

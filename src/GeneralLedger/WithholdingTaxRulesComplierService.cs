@@ -30,7 +30,7 @@ namespace Dallanix.Logic.GeneralLedger
         }
 
         /// <summary>
-        /// Posts withholding tax entries only when the document has no bill-payment reference.
+        /// Posts withholding tax entries only when the document has no expense reference.
         /// </summary>
         public class WithholdingTaxRules : IRuleEngine<WithholdingTax, TaxDocument>
         {
@@ -46,8 +46,14 @@ namespace Dallanix.Logic.GeneralLedger
             public void Compile(IDocumentModel<WithholdingTax, TaxDocument> document,
             IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
             {
-                // A linked bill payment stops all posting here.
-                var relatedPaymentExpenses = document.Current.DocumentReferences.Where(r => r.ReferenceDocumentType == DocumentTypes.BillPayment).FirstOrDefault();
+                // A deleted certificate has its entry removed, as a deleted document's is.
+                if (document.Current.IsDelete)
+                {
+                    _bookService.Delete(DocumentTypes.WithholdingTax, document.Current.Id);
+                    return;
+                }
+                // A certificate made from an expense stops all posting here: the expense's payment carries the tax.
+                var relatedPaymentExpenses = document.Current.DocumentReferences.Where(r => r.ReferenceDocumentType == DocumentTypes.Expense).FirstOrDefault();
                 if (relatedPaymentExpenses == null)
                 {
                     // Each item is posted as debits for the tax amount, split into a non-VAT part

@@ -153,6 +153,7 @@ namespace Dallanix.Logic.Tests.Jobs
                 // The delete hands the rules an empty body, which they read with no error.
                 Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<WithholdingTax, TaxDocument>>>().Delete(new List<long> { id }));
                 Assert.NotEqual(RuleCompileStatus.ERROR, container.Resolve<IDataHandler<WithholdingTax>>().Find(w => w.Id == id).RuleCompileStatus);
+                Assert.All(container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == id && j.ReferenceDocumentType == DocumentTypes.WithholdingTax), j => Assert.Equal(JournalEntryStatus.DELETE, j.Status));
             }
         }
 
@@ -782,7 +783,7 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
-        public void ACertificateMadeFromAnExpenseIsLinkedToIt()
+        public void ACertificateMadeFromAnExpenseIsLinkedToItAndPostsNothing()
         {
             var supplier = Supplier("Certified Expense Supplier", ContactGroups.Personal);
             var expense = new DocumentModel<ExpenseList, MongoDocument>
@@ -815,7 +816,8 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Contains(container.Resolve<IDataHandler<DocumentReference>>().FindList(r => r.DocumentId == stored.Id && r.DocumentType == DocumentTypes.WithholdingTax),
                     r => r.ReferenceId == expense.Current.Id && r.ReferenceDocumentType == DocumentTypes.Expense);
             }
-            Assert.Contains(Tuple.Create(122, FinancialTransactionType.Credit, 30m), Postings(certificate.Current.Id, DocumentTypes.WithholdingTax));
+            // The expense's payment carries the tax: the certificate posts nothing.
+            Assert.Empty(Postings(certificate.Current.Id, DocumentTypes.WithholdingTax));
         }
     }
 }
