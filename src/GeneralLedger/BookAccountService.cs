@@ -772,9 +772,9 @@ namespace Dallanix.Logic.GeneralLedger
                         break;
                     //เครดิดโน้ต
                     case DocumentTypes.CreditNote:
-                        // For CreditNoteTax, when there are no matching references, the
+                        // For the note's own entry, when there are no matching references, the
                         // description falls back to the document's own Reference.
-                        if (documentTypes == DocumentTypes.CreditNoteTax)
+                        if (documentTypes == DocumentTypes.CreditNote)
                         {
                             var invoices = document.DocumentReferences.Where(i => i.ReferenceDocumentType == DocumentTypes.TaxInvoice || i.ReferenceDocumentType == DocumentTypes.CreditNote || i.ReferenceDocumentType == DocumentTypes.DebitNote).OrderBy(o => o.DocumentType).ToList();
                             if (invoices != null && invoices.Count > 0)
@@ -792,7 +792,7 @@ namespace Dallanix.Logic.GeneralLedger
 
                             description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("CreditNoteDescription", cultureType), docNo, contactName, description.TrimStart());
                         }
-                        else if (documentTypes == DocumentTypes.JournalEntry)
+                        else if (documentTypes == DocumentTypes.CreditNoteWithPayment)
                         {
                             if (productItem != null && productItem.Count > 0)
                             {

@@ -79,10 +79,10 @@ namespace Dallanix.Logic.Helpers
                         refToMe_Receipts = _referencedToMe.Where(c => c.Type == DocumentReferenceTypes.Settlement && c.DocumentType == DocumentTypes.Receipt && c.IsDelete == false).ToList();
                         _referencedTo_Has_ReceiptDoc = refToMe_Receipts.Count > 0;
 
-                        refToMe_CreditNotes = _referencedToMe.Where(c => c.DocumentType == DocumentTypes.CreditNoteTax && c.IsDelete == false).ToList();
+                        refToMe_CreditNotes = _referencedToMe.Where(c => c.DocumentType == DocumentTypes.CreditNote && c.IsDelete == false).ToList();
                         _referencedTo_Has_CreditNoteDoc = refToMe_CreditNotes.Count > 0;
 
-                        refToMe_DebitNotes = _referencedToMe.Where(c => c.DocumentType == DocumentTypes.DebitNoteTax && c.IsDelete == false).ToList();
+                        refToMe_DebitNotes = _referencedToMe.Where(c => c.DocumentType == DocumentTypes.DebitNote && c.IsDelete == false).ToList();
                         _referencedTo_Has_DebitNoteDoc = refToMe_DebitNotes.Count > 0;
                     }
 
@@ -136,10 +136,10 @@ namespace Dallanix.Logic.Helpers
                         refToMe_Receipts = _referencedToMe.Where(c => c.Type == DocumentReferenceTypes.Settlement && c.DocumentType == DocumentTypes.Receipt && c.IsDelete == false).ToList();
                         _referencedTo_Has_ReceiptDoc = refToMe_Receipts.Count > 0;
 
-                        refToMe_CreditNotes = _referencedToMe.Where(c => c.DocumentType == DocumentTypes.CreditNoteTax && c.IsDelete == false).ToList();
+                        refToMe_CreditNotes = _referencedToMe.Where(c => c.DocumentType == DocumentTypes.CreditNote && c.IsDelete == false).ToList();
                         _referencedTo_Has_CreditNoteDoc = refToMe_CreditNotes.Count > 0;
 
-                        refToMe_DebitNotes = _referencedToMe.Where(c => c.DocumentType == DocumentTypes.DebitNoteTax && c.IsDelete == false).ToList();
+                        refToMe_DebitNotes = _referencedToMe.Where(c => c.DocumentType == DocumentTypes.DebitNote && c.IsDelete == false).ToList();
                         _referencedTo_Has_DebitNoteDoc = refToMe_DebitNotes.Count > 0;
                     }
 
@@ -422,10 +422,10 @@ namespace Dallanix.Logic.Helpers
                         refToMe_Receipts = _referencedToMe.Where(c => c.Type == DocumentReferenceTypes.Settlement && c.DocumentType == DocumentTypes.Receipt && c.IsDelete == false).ToList();
                         _referencedTo_Has_ReceiptDoc = refToMe_Receipts.Count > 0;
 
-                        refToMe_CreditNotes = _referencedToMe.Where(c => c.DocumentType == DocumentTypes.CreditNoteTax && c.IsDelete == false).ToList();
+                        refToMe_CreditNotes = _referencedToMe.Where(c => c.DocumentType == DocumentTypes.CreditNote && c.IsDelete == false).ToList();
                         _referencedTo_Has_CreditNoteDoc = refToMe_CreditNotes.Count > 0;
 
-                        refToMe_DebitNotes = _referencedToMe.Where(c => c.DocumentType == DocumentTypes.DebitNoteTax && c.IsDelete == false).ToList();
+                        refToMe_DebitNotes = _referencedToMe.Where(c => c.DocumentType == DocumentTypes.DebitNote && c.IsDelete == false).ToList();
                         _referencedTo_Has_DebitNoteDoc = refToMe_DebitNotes.Count > 0;
 
                         _my_status_HasCreditNote_Completed = _referencedTo_Has_CreditNoteDoc && refToMe_CreditNotes.Where(b => b.DocumentStatus == DocumentStatus.Approved).Count() > 0;

@@ -10,6 +10,7 @@ using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Exceptions;
+using Dallanix.Logic.Helpers;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Logics.Documents;
 using Dallanix.Logic.Models;
@@ -573,6 +574,32 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.True(container.Resolve<IPayableDocumentService<CreditNote>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.PettyCash, DateNow = Day.AddDays(4), AmountCollected = 3210, PettyCashId = pettyCash.PettyCash.Id }, credit.Current.Id));
             }
             Assert.Equal(new[] { "Credit 3210 " + pettyCash.Code, "Debit 3210 11800" }, Posted(credit.Current.Id, DocumentTypes.CreditNote).Last());
+        }
+
+        [Fact]
+        public void ACreditNoteAndItsRefundReadTheCreditNoteWordingAndItsInvoiceCountsIt()
+        {
+            var credit = CreateCreditNote("Worded Credit Customer");
+            var invoiceId = credit.Current.DocumentReferences.Single().ReferenceId;
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<CreditNote>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = Day.AddDays(4), AmountCollected = 3210 }, credit.Current.Id));
+            }
+            using (var container = _servers.Request())
+            {
+                var entries = container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == credit.Current.Id && j.ReferenceDocumentType == DocumentTypes.CreditNote && j.IsSystemDocument).OrderBy(j => j.Id).Select(j => j.DescriptionForeign).ToList();
+                Assert.Equal(new[] { "Credit note " + credit.Current.DocumentSerial + " -  ", "Credit note refund for Service -  " + credit.Current.DocumentSerial }, entries);
+                // Set back to draft, the invoice with its credit note is offered no partial receipt.
+                Assert.True(container.Resolve<InvoiceLogic>().ChangeStatus(new Dictionary<long, Enum> { { invoiceId, InvoiceStatus.Draft } }));
+            }
+            using (var container = _servers.Request())
+            {
+                var invoice = container.Resolve<IDataHandler<Invoice>>().Find(i => i.Id == invoiceId);
+                var body = container.Resolve<IMongoDataHandler<MongoDocument, IMongoDBContext>>().FindDocument(new ObjectId(invoice.DocumentId));
+                var sheet = new InvoiceActionSheet(container.Resolve<ICurrentProfile>(), invoice, body, null, container.Resolve<IDocumentReferenceService>().GetReferringByMe(invoice).ToList()).GetSheet();
+                Assert.Contains(FA.UpgradeToReceipt, sheet);
+                Assert.DoesNotContain(FA.UpgradeToReceiptPartials, sheet);
+            }
         }
 
         [Fact]
