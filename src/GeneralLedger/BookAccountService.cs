@@ -609,11 +609,12 @@ namespace Dallanix.Logic.GeneralLedger
                         break;
                     //ใบแจ้งหนี้(ไทย)
                     case DocumentTypes.ThaiQuotation:
+                    case DocumentTypes.CashInvoice:
                         if (depositDocumentType == DepositDocumentType.Yes)
                             description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("DepositDescription", cultureType), docNo, contactName);
                         else
                         {
-                            if (document.StatusInt != (int)DocumentStatus.Approved)
+                            if (document.StatusInt != (int)DocumentStatus.Paid)
                                 description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("CashInvoiceDescription", cultureType), docNo, contactName);
                             else
                                 description = string.Format(LblGeneralLedger.ResourceManager.TranslateResource("InvoiePaymentDescription", cultureType), docNo, contactName);

@@ -603,6 +603,24 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void ACashInvoiceIsDescribedAsOneAndItsCollectionAsItsPayment()
+        {
+            var cashInvoice = Model(new CashInvoice { Status = CashInvoiceStatus.Create }, CreateCustomer("Worded Cash Customer"), "Counter goods");
+            cashInvoice.CurrentJson.ContactName = "Worded Cash Customer";
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<CashInvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, cashInvoice));
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<CashInvoice>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = Day, AmountCollected = 3210 }, cashInvoice.Current.Id));
+                var entries = container.Resolve<IDataHandler<JournalEntry>>().FindList(j => j.ReferenceId == cashInvoice.Current.Id && j.ReferenceDocumentType == DocumentTypes.CashInvoice && j.IsSystemDocument).OrderBy(j => j.Id).Select(j => j.DescriptionForeign).ToList();
+                var serial = cashInvoice.Current.DocumentSerial;
+                Assert.Equal(new[] { "Cash invoice " + serial + " - Worded Cash Customer", "Invoice payment " + serial + " - Worded Cash Customer" }, entries);
+            }
+        }
+
+        [Fact]
         public void AnInvoiceNotOnCreditIsDescribedAsACashInvoice()
         {
             var invoice = Model(new Invoice { Status = InvoiceStatus.WaitingForPayment }, CreateCustomer("Counter Customer"), "Counter sale");
