@@ -466,11 +466,11 @@ namespace Dallanix.Logic.Tests.Jobs
         /// <summary>
         /// An expense of one 1,000 line debited to 53100, waiting for payment, saved for a juristic supplier.
         /// </summary>
-        private DocumentModel<ExpenseList, MongoDocument> CreatedExpense(string supplierName, string item)
+        private DocumentModel<ExpenseList, MongoDocument> CreatedExpense(string supplierName, string item, ExpenseStatus status = ExpenseStatus.WaitingForPayment)
         {
             var expense = new DocumentModel<ExpenseList, MongoDocument>
             {
-                Current = Totals(new ExpenseList { Status = ExpenseStatus.WaitingForPayment }),
+                Current = Totals(new ExpenseList { Status = status }),
                 CurrentJson = Body(Supplier(supplierName, ContactGroups.Juristic), item, new ProductItem { ExpenseDebitId = Account("53100") })
             };
             using (var container = _servers.Request())
@@ -705,15 +705,7 @@ namespace Dallanix.Logic.Tests.Jobs
         public void ADraftPurchaseOrExpensePostsNothingAndPostsItsPayableOnceApproved()
         {
             var purchase = CreatedPurchase("Draft Purchase Supplier", "Staple cartridge", PurchaseStatus.Draft);
-            var expense = new DocumentModel<ExpenseList, MongoDocument>
-            {
-                Current = Totals(new ExpenseList { Status = ExpenseStatus.Draft }),
-                CurrentJson = Body(Supplier("Draft Expense Supplier", ContactGroups.Juristic), "Carpet cleaning", new ProductItem { ExpenseDebitId = Account("53100") })
-            };
-            using (var container = _servers.Request())
-            {
-                Assert.True(container.Resolve<IExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, expense));
-            }
+            var expense = CreatedExpense("Draft Expense Supplier", "Carpet cleaning", ExpenseStatus.Draft);
             Assert.Empty(Postings(purchase.Current.Id, DocumentTypes.Purchase));
             Assert.Empty(Postings(expense.Current.Id, DocumentTypes.Expense));
 
@@ -731,15 +723,7 @@ namespace Dallanix.Logic.Tests.Jobs
         public void ADraftPurchaseOrExpensePaidStraightAwayPostsItsPayableAndItsPayment()
         {
             var purchase = CreatedPurchase("Paid Draft Supplier", "Toner bottle", PurchaseStatus.Draft);
-            var expense = new DocumentModel<ExpenseList, MongoDocument>
-            {
-                Current = Totals(new ExpenseList { Status = ExpenseStatus.Draft }),
-                CurrentJson = Body(Supplier("Paid Draft Expense Supplier", ContactGroups.Juristic), "Lift service", new ProductItem { ExpenseDebitId = Account("53100") })
-            };
-            using (var container = _servers.Request())
-            {
-                Assert.True(container.Resolve<IExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, expense));
-            }
+            var expense = CreatedExpense("Paid Draft Expense Supplier", "Lift service", ExpenseStatus.Draft);
             using (var container = _servers.Request())
             {
                 Assert.True(container.Resolve<IPayableDocumentService<ExpenseList>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = Day, AmountCollected = 1070 }, expense.Current.Id));
@@ -761,11 +745,7 @@ namespace Dallanix.Logic.Tests.Jobs
         [Fact]
         public void AVoidedExpenseSetBackToPendingIsPostedAgain()
         {
-            var expense = new DocumentModel<ExpenseList, MongoDocument>
-            {
-                Current = Totals(new ExpenseList { Status = ExpenseStatus.WaitingForPayment }),
-                CurrentJson = Body(Supplier("Voided Expense Supplier", ContactGroups.Juristic), "Window cleaning", new ProductItem { ExpenseDebitId = Account("53100") })
-            };
+            var expense = CreatedExpense("Voided Expense Supplier", "Window cleaning");
             Func<ExpenseStatus, bool> change = status =>
             {
                 using (var container = _servers.Request())
@@ -773,10 +753,6 @@ namespace Dallanix.Logic.Tests.Jobs
                     return ((IDocumentLogic<IDocumentModel<ExpenseList, MongoDocument>>)container.Resolve<IExpenseLogic>()).ChangeStatus(new Dictionary<long, Enum> { { expense.Current.Id, status } });
                 }
             };
-            using (var container = _servers.Request())
-            {
-                Assert.True(container.Resolve<IExpenseLogic>().CreateUpdate(CreateUpdateMode.Create, expense));
-            }
             Assert.True(change(ExpenseStatus.VoidWithHeld));
             Assert.True(change(ExpenseStatus.PendingWithHeld));
             Assert.Equal(2, Postings(expense.Current.Id, DocumentTypes.Expense).Count(l => l.Equals(Tuple.Create(131, FinancialTransactionType.Credit, 1070m))));
