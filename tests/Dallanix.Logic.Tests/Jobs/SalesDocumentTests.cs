@@ -10,11 +10,14 @@ using Dallanix.Data.Models;
 using Dallanix.Data.Models.DocumentModels;
 using Dallanix.Data.Models.Mongo;
 using Dallanix.Logic.Exceptions;
+using Dallanix.Logic.GeneralLedger;
+using Dallanix.Logic.GeneralLedger.Logics.ExportExcelLogics;
 using Dallanix.Logic.Helpers;
 using Dallanix.Logic.Interfaces;
 using Dallanix.Logic.Logics.Documents;
 using Dallanix.Logic.Models;
 using MongoDB.Bson;
+using OfficeOpenXml;
 using CashInvoice = Dallanix.Data.Models.CashInvoice;
 using Xunit;
 
@@ -599,6 +602,24 @@ namespace Dallanix.Logic.Tests.Jobs
                 var sheet = new InvoiceActionSheet(container.Resolve<ICurrentProfile>(), invoice, body, null, container.Resolve<IDocumentReferenceService>().GetReferringByMe(invoice).ToList()).GetSheet();
                 Assert.Contains(FA.UpgradeToReceipt, sheet);
                 Assert.DoesNotContain(FA.UpgradeToReceiptPartials, sheet);
+            }
+        }
+
+        [Fact]
+        public void TheGeneralLedgerWorkbookNamesTheVoucherTypeOfACreditNote()
+        {
+            var credit = CreateCreditNote("Exported Credit Customer");
+            using (var container = _servers.Request())
+            {
+                var export = container.Resolve<BookOfAccountExportLogic>();
+                export.SetQuery((int)container.Resolve<ChartOfAccountLogic>().GetLeafNodes().Single(c => c.Code == "11800").Id, credit.Current.DocumentSerial, 1, 100, false, null);
+                using (var workbook = new ExcelPackage(export.GetExcelFile("en").Item1))
+                {
+                    // Entries start on row 8; column D holds the description, column I the voucher type.
+                    var sheet = workbook.Workbook.Worksheets.Single();
+                    var row = Enumerable.Range(8, sheet.Dimension.End.Row - 7).Single(r => sheet.Cells[r, 4].Value as string == "Credit note " + credit.Current.DocumentSerial + " -  ");
+                    Assert.Equal("Credit note", sheet.Cells[row, 9].Value);
+                }
             }
         }
 
