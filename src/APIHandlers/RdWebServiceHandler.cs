@@ -318,7 +318,7 @@ namespace Dallanix.Logic.APIHandlers
             var cursor = _context.Database.GetCollection<MongoRdCompany>(MongoDBCollection.RdCompanies.ToString()).Find(filter).ToList();
             // maxPage rounds up, e.g. 250 rows give 3 pages; the last page takes the remainder, 50
             // rows.
-            int maxPage = (((int)cursor.Count % 100) > 0) ? ((int)cursor.Count / 100) + 1 : ((int)cursor.Count / 100);
+            int maxPage = Math.Max(1, (((int)cursor.Count % 100) > 0) ? ((int)cursor.Count / 100) + 1 : ((int)cursor.Count / 100));
             if (maxPage != pagenumber)
             {
                 // GetRange throws if the requested page lies past the last page.
