@@ -45,10 +45,10 @@ namespace Dallanix.Logic
                 if (pr.PartialPaymentMethod == PartialPaymentMethod.PriceAndPayment)
                 {
                     // For price-and-payment the amount comes from the first product item,
-                    // replacing the document-level amount. An empty item list gives null here, so
-                    // the next line would throw.
+                    // replacing the document-level amount. An empty item list gives an amount of
+                    // zero.
                     var firstItem = doc.ProductItems.FirstOrDefault(); 
-                    pr.PartialPaymentAmount = firstItem.PartialAmount ?? 0;
+                    pr.PartialPaymentAmount = firstItem?.PartialAmount ?? 0;
                     if (model is IPayableDocument)
                     {
                         IPayableDocument entity = model as IPayableDocument;
