@@ -136,7 +136,7 @@ namespace Dallanix.Logic
         {
             // Only references whose referenced document is a quotation are loaded, and each id is
             // loaded once.
-            List<long> refDocIds = refToMe.Where(w => w.ReferenceDocumentType == DocumentTypes.Quotation).Select(d => d.ReferenceId).Distinct().ToList();
+            List<long> refDocIds = refToMe.Where(w => w.ReferenceDocumentType == DocumentTypes.Quotation).Select(d => d.DocumentId).Distinct().ToList();
             List<DocumentModel<IDocument, TaxDocument>> refDocumentListModel = _documentDataHandler.GetDocumentListIdsModels(_currentProfile.Company.Id, refDocIds, _searchQuery).ToList();
             _docs.ForEach(doc =>
             {
