@@ -31,7 +31,7 @@ namespace Dallanix.Logic
         {
             // The search index is used only when this is true and the query also yields an index
             // filter; in every other case the sum comes from the database query at the end.
-            bool isTakeEs = _documentESHandler.IsTakeEs();
+            bool isTakeEs = _documentESHandler != null && _documentESHandler.IsTakeEs();
             // The bracketstart and bracketend markers group the status filters between them, so
             // the query keeps documents whose status equals any one of the statuses counted toward
             // the total.

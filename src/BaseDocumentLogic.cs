@@ -119,8 +119,8 @@ namespace Dallanix.Logic
 
         /// <summary>
         /// Shorter constructor for documents without inventory, ledger, socket or full-text
-        /// features; those fields stay null, so FindResultByAsync and members using them fail for
-        /// such subclasses.
+        /// features; those fields stay null, so members using them fail for such subclasses,
+        /// while FindResultByAsync searches SQL.
         /// </summary>
         public BaseDocumentLogic(
             ICurrentProfile currentProfile,
@@ -173,7 +173,7 @@ namespace Dallanix.Logic
             IQueryable<IDocument> _queryableDoc = null, bool isPartialQT = false, bool useReadUncommit = false)
         {
 
-            bool isTakeEs = _documentESHandler.IsTakeEs();
+            bool isTakeEs = _documentESHandler != null && _documentESHandler.IsTakeEs();
             bool isHaveEsColumn = false;
             if (_searchQuery.Filter != null && _searchQuery.Filter.Count > 0)
             {
