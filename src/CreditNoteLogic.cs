@@ -401,7 +401,7 @@ namespace Dallanix.Logic
             var userId = (long?)_currentProfile.User.Id;
             // Null means no creator filter; the user's id is returned only when the user may view
             // just their own notes and not all notes.
-            if (permissions[ModulePermissionAdvance.CreditNoteViewMyDocs] != false || permissions[ModulePermissionAdvance.CreditNoteViewDoc] != true)
+            if (permissions[ModulePermissionAdvance.CreditNoteViewMyDocs] != true || permissions[ModulePermissionAdvance.CreditNoteViewDoc] != false)
             {
                 return null;
             }
