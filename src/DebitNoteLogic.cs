@@ -77,9 +77,8 @@ namespace Dallanix.Logic
         }
 
         /// <summary>
-        /// Only the first document found is processed, yet the save result is compared with
-        /// statusList.Count, so a dictionary with more than one entry makes the method return false
-        /// even when the one document saved.
+        /// Only the first document found is processed, and the save result is compared with
+        /// the number of documents passed to the save.
         /// </summary>
         public bool ChangeStatus(Dictionary<long, Enum> statusList)
         {
@@ -230,7 +229,7 @@ namespace Dallanix.Logic
 
             items.Add(document);
 
-            var result = ((IDataHandler<DebitNote>)_documentDataHandler).Save(CreateUpdateMode.Update, items.ToArray()) == statusList.Count;
+            var result = ((IDataHandler<DebitNote>)_documentDataHandler).Save(CreateUpdateMode.Update, items.ToArray()) == items.Count;
             if (result)
             {
                 // The change handler runs only on entering or leaving Void, using the status
