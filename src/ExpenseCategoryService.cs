@@ -53,7 +53,7 @@ namespace Dallanix.Logic
 
         public List<ExpenseCatgoryChartOfAccount> FindSharedCategories(bool withFixedAssetCategory = true)
         {
-            if (_featureToggle.IsExpenseCategoryCaching)
+            if (_featureToggle.IsExpenseCategoryCaching && withFixedAssetCategory)
             {
                 var redisValue = _redisExpenseCategoriesService.GetValue(_currentProfile.Company.Id, RedisExpenseCategoriesKeys.Business);
                 if (redisValue != null) return JsonConvert.DeserializeObject<List<ExpenseCatgoryChartOfAccount>>(redisValue);
@@ -79,11 +79,14 @@ namespace Dallanix.Logic
 
             itemCats.ForEach(item =>
             {
-                var cred = coa.Where(c => c.Id == item.CreditId).Single();
-                item.CreditCode = cred.Code;
-                item.CreditCategory = cred.Category;
-                item.CreditNameLocal = cred.NameLocal;
-                item.CreditNameForeign = cred.NameForeign;
+                var cred = coa.Where(c => c.Id == item.CreditId).SingleOrDefault();
+                if (cred != null)
+                {
+                    item.CreditCode = cred.Code;
+                    item.CreditCategory = cred.Category;
+                    item.CreditNameLocal = cred.NameLocal;
+                    item.CreditNameForeign = cred.NameForeign;
+                }
             });
 
             var result = new List<ExpenseCatgoryChartOfAccount>();
@@ -210,7 +213,7 @@ namespace Dallanix.Logic
 
             itemCats.AddRange(result);
 
-            if (_featureToggle.IsExpenseCategoryCaching)
+            if (_featureToggle.IsExpenseCategoryCaching && withFixedAssetCategory)
             {
                 _redisExpenseCategoriesService.SetHashData(_currentProfile.Company.Id, itemCats, RedisExpenseCategoriesKeys.Business);
             }
