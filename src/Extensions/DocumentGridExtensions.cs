@@ -185,7 +185,7 @@ namespace Dallanix.Logic.Extensions
                     if (partialRefs != null && partialByQtList.Contains(documentGrid.DocumentType) && docQt.DepositDocumentType.HasValue && docQt.DepositDocumentType.Value == DepositDocumentType.ReferQT)
                     {
                         documentGrid.DepositReference = partialRefs.Where(i =>
-                            i.Type == DocumentReferenceTypes.Invoice).OrderBy(j => j.DocumentSerial).ToList();
+                            i.RefDocumentId == qtId && i.Type == DocumentReferenceTypes.Invoice).OrderBy(j => j.DocumentSerial).ToList();
                     }
                 }
                 else
@@ -261,14 +261,14 @@ namespace Dallanix.Logic.Extensions
                 {
                     // The fallback only applies when the last partial reference was entered by
                     // hand.
-                    var last = partialRefs.LastOrDefault();
-                    if (last.IsManual.HasValue && last.IsManual.Value)
+                    var last = partialRefs.LastOrDefault(j => j.RefDocumentId == document.Id);
+                    if (last != null && last.IsManual.HasValue && last.IsManual.Value)
                     {
-                        // Removes the manual entry from the caller's shared list before the sums
-                        // are taken. The remaining amount is therefore computed over the real
-                        // partials only. Because the list is shared, this also affects later rows
-                        // that use it.
-                        partialRefs.RemoveAt(partialRefs.Count - 1);
+                        // Leaves the manual entry out of a copy of this document's partials before
+                        // the sums are taken. The remaining amount is therefore computed over the
+                        // real partials only.
+                        var realPartials = partialRefs.Where(j => j.RefDocumentId == document.Id).ToList();
+                        realPartials.RemoveAt(realPartials.Count - 1);
                         // The remainder is the percent not yet covered, plus the totals not yet
                         // billed. For example, with Value 1000 and real partials summing to 600,
                         // Grandtotal is 400.
@@ -281,8 +281,8 @@ namespace Dallanix.Logic.Extensions
                             PartialPaymentMethod = document.PartialPaymentMethod ?? PartialPaymentMethod.PartialsByPercent,
                             PartialPaymentPercent = 100 - last.PartialPaymentPercent,
                             PartialPaymentAmount = last.PartialPaymentAmount,
-                            Grandtotal = document.Value - partialRefs.Sum(p => p.Grandtotal),
-                            VatValue = (document.VATValue ?? 0) - partialRefs.Sum(p => p.VatValue),
+                            Grandtotal = document.Value - realPartials.Sum(p => p.Grandtotal),
+                            VatValue = (document.VATValue ?? 0) - realPartials.Sum(p => p.VatValue),
                             IsManual = true,
                             IsMigrate = true
                         };
