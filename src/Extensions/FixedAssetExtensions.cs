@@ -211,9 +211,10 @@ namespace Dallanix.Logic.Extensions
             fixedAsset.LocationName = docModel.LocationName;
             fixedAsset.UserName = docModel.UserName;
             fixedAsset.Note = docModel.Note;
-            // Sell date is set again here for both create and update, so after this point the
-            // stored value always equals docModel.SellDate.
-            fixedAsset.SellDate = docModel.SellDate;
+            // Sell date is set again here on update only, so a new asset keeps no sell date and
+            // an updated one stores docModel.SellDate.
+            if (createupdate == CreateUpdateMode.Update)
+                fixedAsset.SellDate = docModel.SellDate;
 
             fixedAsset.ModifiedOn = docModel.ModifiedOn;
             fixedAsset.ModifiedBy = docModel.ModifiedBy;
