@@ -154,7 +154,7 @@ namespace Dallanix.Logic.GeneralLedger
                 }
             }
 
-            return this._bookOfAccountMongoHandler.SaveBookOfAccount(bookOfAccounts.ToArray());
+            return this._bookOfAccountMongoHandler.SaveBookOfAccount(filterBookOfAccounts.ToArray());
         }
 
 
@@ -219,7 +219,7 @@ namespace Dallanix.Logic.GeneralLedger
             result.List = bookOfAccountCollection.Find(bookOfAccountFillter).Sort(sort)
                .Skip((pageNumber - 1) * pageSize).Limit(pageSize).ToList();
 
-            result.CurrentPage = (int)pageNumber;
+            result.CurrentPage = pageNumber.GetValueOrDefault();
 
             return result;
         }
