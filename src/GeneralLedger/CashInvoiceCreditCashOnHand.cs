@@ -29,8 +29,8 @@ namespace Dallanix.Logic.GeneralLedger
         }
         public void Compile(IDocumentModel<CashInvoice, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            _rules.Add(new Rule("Current.StatusInt", System.Linq.Expressions.ExpressionType.GreaterThan, previouseStatus.ToString()));
-             if (RuleEngine.CompileRule<IDocumentModel<CashInvoice, MongoDocument>>(_rules).All(rule => rule(document)))
+            var rules = new List<Rule>(_rules) { new Rule("Current.StatusInt", System.Linq.Expressions.ExpressionType.GreaterThan, previouseStatus.ToString()) };
+             if (RuleEngine.CompileRule<IDocumentModel<CashInvoice, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 // If the invoice already has an entry on account 130, the credit goes to 130.
                 // Otherwise it goes to account 149.
