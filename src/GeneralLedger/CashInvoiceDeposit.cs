@@ -35,9 +35,9 @@ namespace Dallanix.Logic.GeneralLedger
             }
             // Posting also requires the current status to equal the status passed in as
             // previouseStatus.
-            _rules.Add(new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, previouseStatus.ToString()));
+            var rules = new List<Rule>(_rules) { new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, previouseStatus.ToString()) };
 
-            if (RuleEngine.CompileRule<IDocumentModel<CashInvoice, MongoDocument>>(_rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<CashInvoice, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 // With VAT-inclusive pricing the amount excludes VAT, e.g. 115 total with 15 VAT
                 // credits 100. Otherwise the summary total is used.
