@@ -33,8 +33,8 @@ namespace Dallanix.Logic.GeneralLedger
             {
                 document.CurrentJson.DepositDocumentType = document.CurrentJson.DepositDocumentType == null ? DepositDocumentType.NONE : document.CurrentJson.DepositDocumentType;
             }
-            _rules.Add(new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, previouseStatus.ToString()));
-            if (RuleEngine.CompileRule<IDocumentModel<CashInvoice, MongoDocument>>(_rules).All(rule => rule(document)))
+            var rules = new List<Rule>(_rules) { new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, previouseStatus.ToString()) };
+            if (RuleEngine.CompileRule<IDocumentModel<CashInvoice, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 // Lines are grouped by sales account, and each group's total without VAT is
                 // rounded to two decimals. For example, 40.10 and 59.90 on one account give one
@@ -56,10 +56,9 @@ namespace Dallanix.Logic.GeneralLedger
                             var currentMongo = document.CurrentJson;
                             // For a percentage, each group is credited its share. For example,
                             // 200.00 at 25 percent gives 50.00. PartialPercent must have a value
-                            // here.
-                            decimal paymentAmount = (income.Total * currentMongo.PartialPercent.Value) / 100;
-                            // With the AMOUNT method, the percentage result is replaced by the
-                            // full group total.
+                            // for a percentage.
+                            decimal paymentAmount = partialPaymentMethod == PartialPaymentMethod.AMOUNT ? income.Total : (income.Total * currentMongo.PartialPercent.Value) / 100;
+                            // With the AMOUNT method, the full group total is credited.
                             if (partialPaymentMethod == PartialPaymentMethod.AMOUNT)
                             {
                                 paymentAmount = income.Total;
