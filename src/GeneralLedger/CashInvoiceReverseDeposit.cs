@@ -33,9 +33,9 @@ namespace Dallanix.Logic.GeneralLedger
             {
                 document.CurrentJson.DepositDocumentType = document.CurrentJson.DepositDocumentType == null ? DepositDocumentType.NONE : document.CurrentJson.DepositDocumentType;
             }
-            _rules.Add(new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, previouseStatus.ToString()));
+            var rules = new List<Rule>(_rules) { new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, previouseStatus.ToString()) };
 
-            if (RuleEngine.CompileRule<IDocumentModel<CashInvoice, MongoDocument>>(_rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<CashInvoice, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 // DepositAmount must have a value here, or .Value throws.
                 var depositAmount = document.CurrentJson.DepositAmount.Value.ToRounding(2);
