@@ -26,8 +26,8 @@ namespace Dallanix.Logic.GeneralLedger
         }
         public void Compile(IDocumentModel<CashInvoice, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            _rules.Add(new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, previouseStatus.ToString()));
-            if (RuleEngine.CompileRule<IDocumentModel<CashInvoice, MongoDocument>>(_rules).All(rule => rule(document)))
+            var rules = new List<Rule>(_rules) { new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, previouseStatus.ToString()) };
+            if (RuleEngine.CompileRule<IDocumentModel<CashInvoice, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 // The VAT value from the summary is rounded to two decimals. A zero VAT still
                 // produces a credit call.
