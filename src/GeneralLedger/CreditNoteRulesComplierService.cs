@@ -140,11 +140,11 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<CreditNote, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            // The rule is added to the shared list on every call and never taken out, so from the
-            // second call on every earlier previous status must also equal the current status.
-            rules.Add(new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, previouseStatus.ToString()));
+            // The previous-status rule is added to a per-call copy, so only this call's previous
+            // status must equal the current status.
+            var compileRules = new List<Rule>(rules) { new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, previouseStatus.ToString()) };
 
-            if (RuleEngine.CompileRule<IDocumentModel<CreditNote, MongoDocument>>(rules).All(rule => rule(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<CreditNote, MongoDocument>>(compileRules).All(rule => rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.CreditNote;
                 _bookService.DocumentDate = document.Current.PublishedOn;
