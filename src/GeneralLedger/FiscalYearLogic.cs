@@ -51,7 +51,7 @@ namespace Dallanix.Logic.GeneralLedger
                     // A day of zero means the last day of the month, e.g. month 2 in 2024 gives
                     // the 29th.
                     fiscalYear.EndPeriod = new DateTime(year, periodSetting.FisaclYearMonthEnd,
-                      periodSetting.FisaclYearDayEnd == 0 ? DateTime.DaysInMonth(year, periodSetting.FisaclYearMonthEnd) : periodSetting.FisaclYearDayEnd, 23, 59, 59);
+                      periodSetting.FisaclYearDayEnd == 0 ? DateTime.DaysInMonth(year, periodSetting.FisaclYearMonthEnd) : Math.Min(DateTime.DaysInMonth(year, periodSetting.FisaclYearMonthEnd), periodSetting.FisaclYearDayEnd), 23, 59, 59);
                     // Begins the day after the previous year's end, e.g. an end of 30 June 2024
                     // gives a start of 1 July 2023.
                     fiscalYear.BeginPeriod = fiscalYear.EndPeriod.AddDays(1).AddYears(-1).Date;
@@ -90,7 +90,7 @@ namespace Dallanix.Logic.GeneralLedger
                 {
                     fiscalYear.CompanyId = _currentProfile.Company.Id;
                     fiscalYear.EndPeriod = new DateTime(i, periodSetting.FisaclYearMonthEnd, 
-                        periodSetting.FisaclYearDayEnd == 0 ? DateTime.DaysInMonth(i, periodSetting.FisaclYearMonthEnd) : periodSetting.FisaclYearDayEnd, 23, 59, 59);
+                        periodSetting.FisaclYearDayEnd == 0 ? DateTime.DaysInMonth(i, periodSetting.FisaclYearMonthEnd) : Math.Min(DateTime.DaysInMonth(i, periodSetting.FisaclYearMonthEnd), periodSetting.FisaclYearDayEnd), 23, 59, 59);
                     fiscalYear.BeginPeriod = fiscalYear.EndPeriod.AddDays(1).AddYears(-1).Date;
                     if (fiscalYear.BeginPeriod < periodSetting.OpeningCompanyDate)
                     {
@@ -186,7 +186,10 @@ namespace Dallanix.Logic.GeneralLedger
                              DateTime endDay = new DateTime(yearIndex, monthIndex, fiscalYearEnd == 0 ? daysInMonth :
                                 daysInMonth < fiscalYearEnd ? daysInMonth : fiscalYearEnd, 23, 59, 59);
                              // Each month begins the day after the previous month's end day.
-                             DateTime beginDay = endDay.AddDays(1).AddMonths(-1).StartOfDay();
+                             DateTime previousMonth = new DateTime(yearIndex, monthIndex, 1).AddMonths(-1);
+                             int daysInPreviousMonth = DateTime.DaysInMonth(previousMonth.Year, previousMonth.Month);
+                             DateTime beginDay = previousMonth.AddDays(fiscalYearEnd == 0 ? daysInPreviousMonth :
+                                Math.Min(daysInPreviousMonth, fiscalYearEnd)).StartOfDay();
                              if (beginDay < openingCompanyDate)
                              {
                                  beginDay = openingCompanyDate;
