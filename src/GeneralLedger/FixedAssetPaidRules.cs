@@ -42,7 +42,6 @@ namespace Dallanix.Logic.GeneralLedger
                 _bookService.DocumentDate = document.Current.SellDate.Value;
                 // dr cash
                 _bookService.AddDebit(document, _systemChartOfAccounts[((int)ChartOfAccountSystemReferences.Cash)], document.Current.SellPrice.GetValueOrDefault(0).ToRounding(2), "", "");
-                _bookService.AddDebit(document, _systemChartOfAccounts[((int)ChartOfAccountSystemReferences.Cash)], document.Current.SellPrice.GetValueOrDefault(0).ToRounding(2), "", "");
             }
         }
     }
