@@ -46,7 +46,7 @@ namespace Dallanix.Logic.GeneralLedger
           // Draft marks the entry while its book-of-account lines are being changed. It is set
           // back to Success once they are written.
           journalEntry.RuleCompileStatus = RuleCompileStatus.Draft;
-          updateSuccessCount = _journalEntryHandler.Save(CreateUpdateMode.Auto, journalEntry);
+          var voidSuccessCount = _journalEntryHandler.Save(CreateUpdateMode.Auto, journalEntry);
           // The context stops tracking the instance so it can be saved again and then re-added as
           // a new row.
           _journalEntryHandler.Detached(journalEntry);
@@ -79,7 +79,7 @@ namespace Dallanix.Logic.GeneralLedger
           var newJournalEntry = _journalEntryHandler.Save(CreateUpdateMode.Add, journalEntry);
           _journalEntryHandler.Detached(journalEntry);
           // Reversing lines are written only if the void save above reported at least one row.
-          if (updateSuccessCount > 0)
+          if (voidSuccessCount > 0)
           {
             bookOfAccounts.ToList().ForEach(b =>
             {
@@ -115,7 +115,7 @@ namespace Dallanix.Logic.GeneralLedger
             _journalEntryHandler.Detached(journalEntry);
           }
 
-          // Adds the Add-mode save count to the void save count. The sum is compared with
+          // Adds the Add-mode save count to the running total. The sum is compared with
           // documentIds.Length at the end.
           updateSuccessCount += newJournalEntry;
           result.Add(journalEntry);
@@ -148,7 +148,7 @@ namespace Dallanix.Logic.GeneralLedger
             journalEntry.VoidedBy = _currentProfile.User.Id;
             journalEntry.VoidedOn = DateTime.Now;
             journalEntry.RuleCompileStatus = RuleCompileStatus.Draft;
-            updateSuccessCount = _journalEntryHandler.Save(CreateUpdateMode.Auto, journalEntry);
+            var voidSuccessCount = _journalEntryHandler.Save(CreateUpdateMode.Auto, journalEntry);
             _journalEntryHandler.Detached(journalEntry);
 
             // void BookOfAccount
@@ -178,7 +178,7 @@ namespace Dallanix.Logic.GeneralLedger
             var newJournalEntry = _journalEntryHandler.Save(CreateUpdateMode.Add, journalEntry);
             _journalEntryHandler.Detached(journalEntry);
 
-            if (updateSuccessCount > 0)
+            if (voidSuccessCount > 0)
             {
               bookOfAccounts.ToList().ForEach(b =>
               {
