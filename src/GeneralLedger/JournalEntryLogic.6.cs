@@ -162,9 +162,9 @@ namespace Dallanix.Logic.GeneralLedger
                     lastJV.TemplateType = JournalEntryTemplateType.BackEndLogic;
                     lastJV.RuleCompileStatus = RuleCompileStatus.Processing;
                     _journalEntryHandler.Save(CreateUpdateMode.Full, lastJV);
-                    // Detaches the incoming entry, not lastJV. lastJV is detached after the second
-                    // save.
-                    _journalEntryHandler.Detached(jvSupplierInvoice);
+                    // Detaches lastJV, as the awaiting flow does. It is detached again after the
+                    // second save.
+                    _journalEntryHandler.Detached(lastJV);
 
                     var ids = jvSupplierInvoice.BookOfAccounts.Select(a => a.ChartOfAccountId).ToList();
                     var dicCOA = _chartOfAccountHandler.FindList(b => !b.IsDelete && ids.Contains(b.Id) && b.CompanyId == lastJV.CompanyId).ToDictionary(a => a.Id, a => a);
@@ -270,8 +270,8 @@ namespace Dallanix.Logic.GeneralLedger
                     lastJV.TemplateType = JournalEntryTemplateType.BackEndLogic;
                     lastJV.RuleCompileStatus = RuleCompileStatus.Processing;
                     _journalEntryHandler.Save(CreateUpdateMode.Full, lastJV);
-                    // Detaches the incoming jvPaid. lastJV is detached after the second save.
-                    _journalEntryHandler.Detached(jvPaid);
+                    // Detaches lastJV. It is detached again after the second save.
+                    _journalEntryHandler.Detached(lastJV);
 
                     var ids = jvPaid.BookOfAccounts.Select(a => a.ChartOfAccountId).ToList();
                     var dicCOA = _chartOfAccountHandler.FindList(b => !b.IsDelete && ids.Contains(b.Id) && b.CompanyId == lastJV.CompanyId).ToDictionary(a => a.Id, a => a);
