@@ -147,10 +147,8 @@ namespace Dallanix.Logic.GeneralLedger
             List<ContactView> existingContacts = _contactService.GetList(c => c.CompanyId == _currentProfile.Company.Id && contactNames.Contains(c.NameLocal.Trim()) && !c.IsDelete).ToList();
             //create new contact from the rest of contact
             List<Contact> newContacts = new List<Contact>();
-            // When every name already exists, nothing is created; duplicate names in the batch
-            // still count here, so a repeated name can push past this check and is then skipped
-            // below.
-            if (existingContacts.Count() < contactNames.Count())
+            // When every name already exists, nothing is created.
+            if (contactNames.Any(name => !existingContacts.Any(c => c.NameLocal.Trim() == name)))
             {
 
                 contactNames.ForEach((name) =>
@@ -250,11 +248,11 @@ namespace Dallanix.Logic.GeneralLedger
                     // Lines are walked in their given RowNumber order and renumbered from 0, so
                     // gaps or duplicates in the incoming row numbers collapse into 0, 1, 2 and so
                     // on.
-                    foreach (var bookOfAccount in jv.BookOfAccounts.OrderBy(a => a.RowNumber))
+                    foreach (var bookOfAccount in bookOfAccnts.OrderBy(a => a.RowNumber))
                     {
-                        // This looks up every line, including the filtered-out ones, in a
-                        // dictionary built only from filtered lines, so a line whose account is
-                        // missing, deleted or of another company throws KeyNotFoundException.
+                        // This looks up each kept line in a dictionary built from those lines, so
+                        // a line whose account is missing, deleted or of another company throws
+                        // KeyNotFoundException.
                         _bookOfAccountLogic.SetDebitCredit(chartOfAccountDict[bookOfAccount.ChartOfAccountId], bookOfAccount);
                         bookOfAccount.CompanyId = _currentProfile.Company.Id;
                         bookOfAccount.CreatedOn = dtNow;
