@@ -312,6 +312,10 @@ namespace Dallanix.Logic.GeneralLedger.Logics.ExportExcelLogics
                                 // total goes straight on this row.
                                 row++;
                             }
+                            else
+                            {
+                                row++;
+                            }
                         });
 
                         if (_lang == "en")
