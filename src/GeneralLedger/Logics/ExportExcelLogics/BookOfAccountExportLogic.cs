@@ -90,13 +90,13 @@ namespace Dallanix.Logic.GeneralLedger.Logics.ExportExcelLogics
 
         /// <summary>
         /// Builds a name like "&lt;company&gt;_GL_&lt;accountCode&gt;_ddMMyyyy_HHmm.xlsx". It reads
-        /// the account code from the first row, so the list needs at least one row with
-        /// ChartOfAccount set.
+        /// the account code from the first row, or from the queried account when the list has no
+        /// row with ChartOfAccount set.
         /// </summary>
         public override string GetFileName(List<LedgerAccount> list)
         {
 
-            string chartOfAccountCode = list.FirstOrDefault().ChartOfAccount.Code;
+            string chartOfAccountCode = (list.FirstOrDefault()?.ChartOfAccount ?? _chartOfAccountLogic.GetChartOfAccount(_query.chartOfAccountId))?.Code;
             // "SE Asia Standard Time" is a Windows time zone id, so the timestamp does not depend
             // on the server's own zone. FindSystemTimeZoneById throws TimeZoneNotFoundException if
             // the host does not know this id.
@@ -116,7 +116,8 @@ namespace Dallanix.Logic.GeneralLedger.Logics.ExportExcelLogics
 
         /// <summary>
         /// Loads the selected account and puts it on every row, because GetFileName and
-        /// CreateExcelPackage read the account from the rows, not from the query.
+        /// CreateExcelPackage read the account from the rows first, and from the query only when
+        /// there are no rows.
         /// </summary>
         public override List<LedgerAccount> MakeData()
         {
@@ -137,9 +138,9 @@ namespace Dallanix.Logic.GeneralLedger.Logics.ExportExcelLogics
 
 
 
-            // The summary row uses the first row's account and balance, so the list is expected to
-            // be non-empty.
-            var chartOfAccount = list.Select(s => s.ChartOfAccount).FirstOrDefault();
+            // The summary row uses the first row's account and balance. With no rows it uses the
+            // queried account and a balance of 0.
+            var chartOfAccount = list.Select(s => s.ChartOfAccount).FirstOrDefault() ?? _chartOfAccountLogic.GetChartOfAccount(_query.chartOfAccountId);
             var balance = list.Select(s => s.Balance).FirstOrDefault();
 
             sheet.Cells[5, 1].Value = $"{Dallanix.Data.Resources.LblGeneralLedger.ResourceManager.TranslateResource("AccountCode", _cultureType)}";
