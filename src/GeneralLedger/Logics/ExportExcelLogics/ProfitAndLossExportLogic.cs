@@ -292,10 +292,14 @@ namespace Dallanix.Logic.GeneralLedger.Logics.ExportExcelLogics
 
                                 row++;
                             }
+                            else
+                            {
+                                row++;
+                            }
                         });
 
                         // This writes at the current row without moving first, because the level-2
-                        // loop has already left row pointing past its last subtotal.
+                        // loop has already left row pointing past its last subtotal or heading.
                         if (_lang == "en")
                         {
                             worksheet.Cells[row, 1].Value = lv1.NameLocal + " Total";
