@@ -28,9 +28,9 @@ namespace Dallanix.Logic.GeneralLedger.Models
                 Period = "";
             }
         }
-        public List<AccountingReportModelCompare> Assets { get; set; }
-        public List<AccountingReportModelCompare> Liabilities { get; set; }
-        public List<AccountingReportModelCompare> Equity { get; set; }
+        public List<AccountingReportModelCompare> Assets { get; set; } = new List<AccountingReportModelCompare>();
+        public List<AccountingReportModelCompare> Liabilities { get; set; } = new List<AccountingReportModelCompare>();
+        public List<AccountingReportModelCompare> Equity { get; set; } = new List<AccountingReportModelCompare>();
         public decimal TotalAssetsCompare { get; set; }
         public decimal TotalLiabilitiesCompare { get; set; }
         public decimal TotalEquityCompare { get; set; }
