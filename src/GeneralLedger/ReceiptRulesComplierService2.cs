@@ -30,8 +30,8 @@ namespace Dallanix.Logic.GeneralLedger
         }
 
         /// <summary>
-        /// Unlike the invoice variants, this engine has no IsDelete rule, so a receipt's deleted
-        /// state does not stop the posting.
+        /// Like the invoice variants, this engine has an IsDelete rule, so a deleted receipt
+        /// is not posted.
         /// </summary>
         public class ReceiptCreditReceivePaymentByChequeReceiptRules : IRuleEngine<Receipt, MongoDocument>
         {
@@ -43,6 +43,7 @@ namespace Dallanix.Logic.GeneralLedger
                 this._bookService = bookService;
                 rules.Add(new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, ((int)ReceiptStatus.Paid).ToString()));
                 rules.Add(new Rule("Current.MethodPayment.Value", System.Linq.Expressions.ExpressionType.Equal, ((int)ReceiptMethodPayments.ByCheque).ToString()));
+                rules.Add(new Rule("Current.IsDelete", System.Linq.Expressions.ExpressionType.Equal, false.ToString()));
             }
 
             public void Compile(Data.Models.DocumentModels.IDocumentModel<Receipt, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
