@@ -159,6 +159,8 @@ namespace Dallanix.Logic.GeneralLedger.Rules
         {
             if (((IGLDocument)document.Current).RuleCompileStatus == RuleCompileStatus.Completed || RerunAwait(document, documentType))
             {
+                jvListCreate = new List<JournalEntry>();
+                jvListUpdate = new List<JournalEntry>();
                 return;
             }
 
