@@ -54,8 +54,8 @@ namespace Dallanix.Logic.GeneralLedger.Rules.OpenAPIRules
             // The rule list is empty, so every document is posted.
             if (RuleEngine.CompileRule<IDocumentModel<CashInvoice, MongoDocument>>(rules).All(rule => rule.Invoke(document)))
             {
-                // Failures are logged and swallowed. Lines already added before the error stay in
-                // the book service, and the status remains SetCompleted.
+                // Failures are logged and rethrown, so the compiler saves none of the lines already
+                // added and marks the document ERROR instead of SetCompleted.
                 try
                 {
                     var description = _bookService.getDescription(mode, document.Current, document.CurrentJson
@@ -135,6 +135,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules.OpenAPIRules
                     // The category name and priority 9 identify this failure in Enterprise Library
                     // logs.
                     Logger.Write(ex, "Cash Invoice Rule Error", 9);
+                    throw;
                 }
             }
         }
