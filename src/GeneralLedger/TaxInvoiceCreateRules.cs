@@ -36,11 +36,10 @@ namespace Dallanix.Logic.GeneralLedger
             CreateUpdateMode mode,
             DocumentSummary documentSummary, int previouseStatus)
         {
-            // This adds to the shared rule list on every call, so a second call on the same
-            // instance also tests every earlier previous status; the status must now be above each
-            // of them.
-            _rules.Add(new Rule("Current.StatusInt", ExpressionType.GreaterThan, previouseStatus.ToString()));
-            if (RuleEngine.CompileRule<IDocumentModel<Invoice, MongoDocument>>(_rules).All(rule => rule(document)))
+            // The previous-status rule is added to a copy of the shared rule list for this call
+            // only, so the status must be above this call's previous status.
+            var rules = new List<Rule>(_rules) { new Rule("Current.StatusInt", ExpressionType.GreaterThan, previouseStatus.ToString()) };
+            if (RuleEngine.CompileRule<IDocumentModel<Invoice, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 // Keys 130 and 149 must exist in the chart map or the lookup throws
                 // KeyNotFoundException.
