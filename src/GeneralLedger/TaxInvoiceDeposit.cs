@@ -36,11 +36,10 @@ namespace Dallanix.Logic.GeneralLedger
                 document.CurrentJson.DepositDocumentType = document.CurrentJson.DepositDocumentType.HasValue ? document.CurrentJson.DepositDocumentType : DepositDocumentType._0;
             }
 
-            // The status rule is appended on every call, so the list grows; a reused instance also
-            // checks every earlier previous status, and more than one differing status makes it
-            // never match.
-            this._rules.Add(new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()));
-            var matched = RuleEngine.CompileRule<Data.Models.DocumentModels.IDocumentModel<Data.Invoice, Data.Models.Mongo.MongoDocument>>(this._rules).All(rule => rule(document));
+            // The status rule is added to a per-call copy of the rules, so only the current
+            // previous status is checked.
+            var rules = new List<Rule>(this._rules) { new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()) };
+            var matched = RuleEngine.CompileRule<Data.Models.DocumentModels.IDocumentModel<Data.Invoice, Data.Models.Mongo.MongoDocument>>(rules).All(rule => rule(document));
            
             if (matched && !_bookService.IsBLAccountingRule)
             {
