@@ -33,9 +33,9 @@ namespace Dallanix.Logic.GeneralLedger
             {
                 document.CurrentJson.DepositDocumentType = document.CurrentJson.DepositDocumentType.HasValue ? document.CurrentJson.DepositDocumentType : DepositDocumentType._0;
             }
-            // Status rules pile up across calls on the same instance.
-            this._rules.Add(new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()));
-            var matched = RuleEngine.CompileRule<Data.Models.DocumentModels.IDocumentModel<Invoice, Data.Models.Mongo.MongoDocument>>(this._rules).All(rule => rule(document));
+            // The status rule applies to this call only.
+            var rules = new List<Rule>(this._rules) { new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()) };
+            var matched = RuleEngine.CompileRule<Data.Models.DocumentModels.IDocumentModel<Invoice, Data.Models.Mongo.MongoDocument>>(rules).All(rule => rule(document));
            
             if (matched && !_bookService.IsBLAccountingRule)
             {
