@@ -34,9 +34,9 @@ namespace Dallanix.Logic.GeneralLedger
                 // Defaults a missing deposit type to _0 so the rule on its value can be read.
                 document.CurrentJson.DepositDocumentType = document.CurrentJson.DepositDocumentType.HasValue ? document.CurrentJson.DepositDocumentType : DepositDocumentType._0;
             }
-            // Appended per call; repeated calls on one instance accumulate status rules.
-            this._rules.Add(new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()));
-            var matched = RuleEngine.CompileRule<Data.Models.DocumentModels.IDocumentModel<Data.Invoice, Data.Models.Mongo.MongoDocument>>(this._rules).All(rule => rule(document));
+            // Added per call to a copy of the base rules, so each call checks only its own status.
+            var rules = new List<Rule>(this._rules) { new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()) };
+            var matched = RuleEngine.CompileRule<Data.Models.DocumentModels.IDocumentModel<Data.Invoice, Data.Models.Mongo.MongoDocument>>(rules).All(rule => rule(document));
             
             if (matched && !_bookService.IsBLAccountingRule)
             {
