@@ -102,7 +102,7 @@ namespace Dallanix.Logic.GeneralLedger
                             break;
                         }
                     case InvoiceStatus.Voided:
-                        _journalEntryLogic.RerunVoidJournalEntry(document.Current.Id, DocumentTypes.InvoiceDocumentType);
+                        _journalEntryLogic.RerunVoidJournalEntry(document.Current.Id, documentType);
                         break;
                 }
             }
