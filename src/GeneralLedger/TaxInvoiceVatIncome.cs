@@ -27,10 +27,9 @@ namespace Dallanix.Logic.GeneralLedger
         
         public void Compile(Data.Models.DocumentModels.IDocumentModel<Invoice, Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Logic.Models.DocumentSummary documentSummary, int previouseStatus)
         {
-            // Each call appends another status rule, so a reused instance matches only while all
-            // added statuses are equal.
-            this._rules.Add(new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()));
-            var matched = RuleEngine.CompileRule<Data.Models.DocumentModels.IDocumentModel<Invoice, Data.Models.Mongo.MongoDocument>>(this._rules).All(rule => rule(document));
+            // Each call adds its own status rule to a copy of the base rules.
+            var rules = new List<Rule>(this._rules) { new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()) };
+            var matched = RuleEngine.CompileRule<Data.Models.DocumentModels.IDocumentModel<Invoice, Data.Models.Mongo.MongoDocument>>(rules).All(rule => rule(document));
            
             if (matched && !_bookService.IsBLAccountingRule)
             {
