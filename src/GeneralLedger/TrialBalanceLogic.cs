@@ -708,7 +708,7 @@ namespace Dallanix.Logic.GeneralLedger
                                    Value = book.Value,
                                    CreditValue2 = creditValue2,
                                    DebitValue2 = debitValue2,
-                                   DocumentStatus = (book.JournalEntry.IsSystemDocument && book.JournalEntry.Reference != null) ? combinedBoook.Doc.StatusInt : (int)book.BookOfAccountStatus,
+                                   DocumentStatus = (book.JournalEntry.IsSystemDocument && book.JournalEntry.Reference != null) ? (combinedBoook.Doc?.StatusInt ?? (int)book.BookOfAccountStatus) : (int)book.BookOfAccountStatus,
                                    DocumentStatusString = (book.JournalEntry.IsSystemDocument && book.JournalEntry.Reference != null) ? statusString : book.BookOfAccountStatus.ToCamelize()
                                };
                            });
