@@ -27,10 +27,9 @@ namespace Dallanix.Logic.Helpers
     {
         /// <summary>
         /// Month numbers start at 1; the text is looked up under the invariant English month name
-        /// plus "Full". MonthNames has 13 entries with an empty last one, so this yields a 13th
-        /// item with Value "13".
+        /// plus "Full". MonthNames has 13 entries with an empty last one, which is skipped.
         /// </summary>
-        public static IEnumerable<ListItem> FullMonthsList => DateTimeFormatInfo.InvariantInfo.MonthNames.Select((monthName, index) => new ListItem
+        public static IEnumerable<ListItem> FullMonthsList => DateTimeFormatInfo.InvariantInfo.MonthNames.Where(monthName => !string.IsNullOrEmpty(monthName)).Select((monthName, index) => new ListItem
         {
             Value = (index + 1).ToString(),
             Text = Core.Resources.LblCommon.ResourceManager.GetString(monthName + "Full")
