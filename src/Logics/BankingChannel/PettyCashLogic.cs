@@ -67,9 +67,10 @@ namespace Dallanix.Logic.Logics.BankingChannel
 
         public PettyCashResult GetPettyCash(long id)
         {
-            // Find returns null for a missing, deleted or foreign id, and the next line then
-            // dereferences it.
+            // Find returns null for a missing, deleted or foreign id, and null is then returned.
             var pettyCash = _pettyCashHandler.Find(b => b.CompanyId == _currentProfile.Company.Id && !b.IsDelete && b.Id == id, b => b.ChartOfAccount);
+            if (pettyCash == null)
+                return null;
             var user = _userHandler.Find(u => u.Id == pettyCash.CashHolderId);
             var pettyCashResult = MappingEntitiesHelper.MappingData(pettyCash, new PettyCashResult());
             pettyCashResult.CashHolderName = _getUserName(user);
@@ -170,11 +171,10 @@ namespace Dallanix.Logic.Logics.BankingChannel
 
         protected override void HandleUpdateBankChannel(ChartOfAccount coa)
         {
-            // The result is unused. The call is made only so that it throws when this account has
-            // no fund, before any add or update.
-            HandleFindCharOfAccountById(coa.Id);
+            // A new fund is added only when this account has no live fund yet.
+            var existing = _pettyCashHandler.Find(b => b.ChartOfAccountId == coa.Id && !b.IsDelete);
 
-            var isAdd = coa.PettyCash != null && coa.PettyCash.Id == 0;
+            var isAdd = coa.PettyCash != null && coa.PettyCash.Id == 0 && existing == null;
             var isUpdate = coa.PettyCash != null && coa.PettyCash.Id != 0;
 
             if (isAdd)
