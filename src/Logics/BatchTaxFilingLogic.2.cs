@@ -224,8 +224,7 @@ namespace Dallanix.Logic.Logics
                                                 && Ids.Contains(c.Id))
                 .Select(s =>
                 {
-                    s.BatchTaxFilingId = null;
-                    s.SupplierInvoiceStatus = SupplierInvoiceStatus.Wait;
+                    s.BatchTaxFilingId = _model.Id;
                     return s;
                 });
 
