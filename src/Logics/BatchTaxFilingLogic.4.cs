@@ -46,10 +46,9 @@ namespace Dallanix.Logic.Logics
 
             var selectedMonth = prevMonth.Month;
             var selectedYear = prevMonth.Year;
-            // Intended as the window's end, but it is derived from prevMonth's own day, not from
-            // the first of the month: currentMonth 2024-03-15 gives 2024-03-14. The window bounds
-            // below use strict "<" against this value.
-            var endDateOfMonth = prevMonth.AddMonths(1).AddDays(-1);
+            // Exclusive end of the window: the first day of currentMonth, e.g. currentMonth
+            // 2024-03-15 gives 2024-03-01. The window bounds below use strict "<" against this value.
+            var endDateOfMonth = prevStartMonthDate.AddMonths(1);
 
             var purchaseIds = new List<long>();
             var expenseIds = new List<long>();
@@ -156,9 +155,9 @@ namespace Dallanix.Logic.Logics
                         modifiedDoc.ContactTaxId = doc.CompanyTaxid;
                         modifiedDoc.Name = doc.Name;
                         modifiedDoc.VatValue = doc.IsInlineVat ? doc.InlineVatValue : doc.VATValue.Value;
-                        // With no linked supplier invoice, Value is filled with a VAT amount
-                        // rather than doc.Value. Such rows still count toward TotalValue below.
-                        modifiedDoc.Value = doc.InlineVatValue == 0 ? doc.VATValue.Value : doc.InlineVatValue;
+                        // With no linked supplier invoice, Value is still doc.Value. Such rows
+                        // still count toward TotalValue below.
+                        modifiedDoc.Value = doc.Value;
                         modifiedDoc.DocumentType = doc.GetDocumentType();
                         modifiedDoc.Status = (int)doc.Status;
                         modifiedDoc.StatusString = doc.Status.ToCamelize();
