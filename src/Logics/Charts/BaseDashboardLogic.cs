@@ -87,10 +87,10 @@ namespace Dallanix.Logic.Logics.Charts
         protected List<ListItem> GetMonths()
         {
             // Month numbers come from the position in MonthNames, so January is "1". The invariant
-            // array holds 13 entries and the last is an empty string, so the list gets a
-            // thirteenth item with value "13". Display text is looked up in the shared resources
+            // array holds 13 entries and the last is an empty string, so only the first 12 are
+            // used. Display text is looked up in the shared resources
             // using the English month name as the key.
-            return DateTimeFormatInfo.InvariantInfo.MonthNames.Select((monthName, index) => new ListItem()
+            return DateTimeFormatInfo.InvariantInfo.MonthNames.Take(12).Select((monthName, index) => new ListItem()
             {
                 Value = (index + 1).ToString(),
                 Text = Core.Resources.LblCommon.ResourceManager.GetString(monthName)
