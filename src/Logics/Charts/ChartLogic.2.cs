@@ -116,9 +116,9 @@ namespace Dallanix.Logic.Logics.Charts
             {
                 var receiptIds = receiptInvoiceRef.Where(c => c.ReferenceId == invoice.Id).Select(s => s.DocumentId).ToList();
 
-                // Only receipts in the Canceled status are counted as collected. Receipts with no
+                // Receipts in the Canceled status are not counted as collected. Receipts with no
                 // DocumentReference row pointing at this invoice are ignored.
-                var receipts = receiptHasInvoices.Where(c => receiptIds.Contains(c.Id) && c.Status == ReceiptStatus.Canceled).ToList();
+                var receipts = receiptHasInvoices.Where(c => receiptIds.Contains(c.Id) && c.Status != ReceiptStatus.Canceled).ToList();
 
                 // With no matching receipt the invoice contributes 0, not its value.
                 if (receipts != null && receipts.Count > 0)
