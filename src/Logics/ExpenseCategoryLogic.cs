@@ -134,10 +134,9 @@ namespace Dallanix.Logic.Logics
                 items.Add(category);
             });
 
-            // Only the last id in the list is checked against fixed assets, because expCategoryId
-            // is overwritten on every pass; with an empty list the value stays 0. Deletion is
-            // refused with CoaAlreadyUsedInAnEntry before anything is saved.
-            if (validateExpensCategoryId(expCategoryId))
+            // Every listed category is checked against fixed assets; an empty list checks
+            // nothing. Deletion is refused with CoaAlreadyUsedInAnEntry before anything is saved.
+            if (items.Any(c => validateExpensCategoryId(c.Id)))
             {
                 throw new Exceptions.FlowAdvanceException(
                   Exceptions.ExceptionCode.CoaAlreadyUsedInAnEntry,
@@ -200,11 +199,9 @@ namespace Dallanix.Logic.Logics
             var coa = _chartOfAccountHandler.GetQuery(c => c.CompanyId == _currentProfile.Company.Id && !c.IsDelete && !c.IsFolder);
 
 
-            // A left join by SystemCode. When no mapping matches, s is null and the member
-            // accesses in the projection throw NullReferenceException, so every system-coded
-            // category needs a mapping for this company. CreditId also throws when
-            // ChartOfAccountIdCredit is null.
-            var orData = expcategories.Where(x => x.SystemCode.HasValue).GroupJoin(systemChartOfAccounts, c => c.SystemCode, s => (int?)s.SystemCode, (c, cs) => new { c = c, cs = cs }).SelectMany(a => a.cs.DefaultIfEmpty(), (a, s) => new ExpenseCatgoryChartOfAccount
+            // An inner join by SystemCode, so a system-coded category without a mapping for this
+            // company is skipped. CreditId is 0 when ChartOfAccountIdCredit is null.
+            var orData = expcategories.Where(x => x.SystemCode.HasValue).GroupJoin(systemChartOfAccounts, c => c.SystemCode, s => (int?)s.SystemCode, (c, cs) => new { c = c, cs = cs }).SelectMany(a => a.cs, (a, s) => new ExpenseCatgoryChartOfAccount
             {
                 CategoryId = a.c.Id,
                 CategoryNameLocal = a.c.Name,
@@ -216,7 +213,7 @@ namespace Dallanix.Logic.Logics
                 DebitNameForeign = s.ChartOfAccount.NameForeign,
                 SystemCode = s.SystemCode,
                 TaxLife = s.ChartOfAccount.Code.GetTaxLife(s.SystemCode),
-                CreditId = s.ChartOfAccountIdCredit.Value,
+                CreditId = s.ChartOfAccountIdCredit.GetValueOrDefault(),
                 IsShare = a.c.IsShare
             }).ToList().Where(c => FixedAssetExtensions.IsFixedAssetCOACode(c.DebitCode)).Select(s =>
             {
