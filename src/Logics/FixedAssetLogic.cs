@@ -102,12 +102,12 @@ namespace Dallanix.Logic.Logics
                     var oldAsset = _dataHandlerFixedAsset.Find(c => c.CompanyId == _currentProfile.Company.Id
                         && c.IsDelete == false && c.Id == model.Id);
 
-                    oldAssetDepreciationHistory = oldAsset.Clone();
-
                     if (oldAsset == null)
                     {
                         throw new FlowAdvanceException(ExceptionCode.DocumentCannotBeSaved, Data.Exceptions.MessageTypes.Error, ExceptionCode.DocumentCannotBeSaved.ToString());
                     }
+
+                    oldAssetDepreciationHistory = oldAsset.Clone();
                     model.ModifiedBy = _currentProfile.User.Id;
                     model.ModifiedOn = DateTime.Now;
 
@@ -537,6 +537,7 @@ namespace Dallanix.Logic.Logics
                 if (mediaId > 0)
                 {
                     var selectedMedia = _mediaHandler.Find(m => m.Id == mediaId && m.CompanyId == _currentProfile.Company.Id);
+                    fileName = selectedMedia.Url;
                     selectedMedia.IsDeleted = true;
                     _mediaHandler.Save(CreateUpdateMode.Edit, selectedMedia);
                 }
@@ -691,6 +692,7 @@ namespace Dallanix.Logic.Logics
                 if (mediaId > 0)
                 {
                     var selectedMedia = _mediaHandler.Find(m => m.Id == mediaId && m.CompanyId == _currentProfile.Company.Id);
+                    fileName = selectedMedia.Url;
                     selectedMedia.IsDeleted = true;
                     _mediaHandler.Save(CreateUpdateMode.Edit, selectedMedia);
                 }
