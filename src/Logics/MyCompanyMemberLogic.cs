@@ -208,6 +208,7 @@ namespace Dallanix.Logic.Logics
         {
             var user = _userHandler.Find(c => c.Id == id);
             if (user == null) throw new Exception("User not found.");
+            if (_companyUserHandler.FindList(c => c.CompanyId == _currentProfile.Company.Id && c.UserId == id).Count == 0) throw new Exception("User not found.");
             user.IsActive = 0;
             user.LockoutEnabled = false;
 
