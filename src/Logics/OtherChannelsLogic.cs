@@ -45,9 +45,9 @@ namespace Dallanix.Logic.Logics
                 Name = b.Name,
                 Description = b.Description,
                 BankId = b.Channel == PaymentChannelsType.BankTransfer ? b.BankId : (int?)null,
-                BankUrl = b.Channel == PaymentChannelsType.BankTransfer ? _bankLogic.GetLogoUrl(b.Bank) : "",
-                BankName = b.Channel == PaymentChannelsType.BankTransfer ? (b.Bank.IsCustomBank ? b.BankName : b.Bank.Name) : string.Empty,
-                IsCustomBank = b.Channel == PaymentChannelsType.BankTransfer ? b.Bank.IsCustomBank : false,
+                BankUrl = b.Channel == PaymentChannelsType.BankTransfer && b.Bank != null ? _bankLogic.GetLogoUrl(b.Bank) : "",
+                BankName = b.Channel == PaymentChannelsType.BankTransfer && b.Bank != null ? (b.Bank.IsCustomBank ? b.BankName : b.Bank.Name) : string.Empty,
+                IsCustomBank = b.Channel == PaymentChannelsType.BankTransfer && b.Bank != null ? b.Bank.IsCustomBank : false,
                 Channel = b.Channel,
                 Type = b.Type,
                 ChartOfAccountId = b.ChartOfAccountId,
@@ -61,9 +61,11 @@ namespace Dallanix.Logic.Logics
 
         public OtherChannelsResult GetOtherChannels(int id)
         {
-            // Find may return null for an unknown or deleted id; the lines after it dereference
-            // model without a check.
+            // Find may return null for an unknown or deleted id; that case throws before model is
+            // used.
             var model = _otherChannelsHandler.Find(b => b.CompanyId == _currentProfile.Company.Id && !b.IsDelete && b.Id == id, b => b.ChartOfAccount, b => b.Bank);
+            if (model == null)
+                throw new Exception("Document does not exists.");
             var item = MappingEntitiesHelper.MappingData(model, new OtherChannelsResult());
             // Url here is the bank's logo, whereas the list method sets Url to the generic
             // other-channels logo.
