@@ -89,9 +89,9 @@ namespace Dallanix.Logic.MigrateProject.ActionSheetStatus
                     //case not convert invoice to receipt add create receipt action to batbill.
                     else if (conReferenceInvoices.Count > 0)
                     {
-                        // Any converted invoice whose status equals Unknown's integer value blocks
+                        // Any converted invoice whose status equals Paid's integer value blocks
                         // the batch receipt action.
-                        var convertedInvoiceStatus = conReferenceInvoices.Where((r) => r.DocumentStatus == InvoiceStatus.Unknown.GetHashCode());
+                        var convertedInvoiceStatus = conReferenceInvoices.Where((r) => r.RefDocumentStatus == InvoiceStatus.Paid.GetHashCode());
                         var anyPaidConvertedInvoice = convertedInvoiceStatus.Count() > 0;
                         if (!anyPaidConvertedInvoice)
                         {
