@@ -56,22 +56,34 @@ namespace Dallanix.Logic.MigrateProject
                 Action taskInner;
                 // Spins without sleeping until a slot is free and an action is dequeued; the
                 // action run may be another caller's, not this task's.
-                while (!(taskQueue.Count > 0 && MaxConcurrentCount > _concurrentCount && taskQueue.TryDequeue(out taskInner)))
+                while (true)
                 {
+                    lock (o)
+                    {
+                        if (taskQueue.Count > 0 && MaxConcurrentCount > _concurrentCount && taskQueue.TryDequeue(out taskInner))
+                        {
+                            Interlocked.Increment(ref _concurrentCount);
+                            break;
+                        }
+                    }
                 }
-                Interlocked.Increment(ref _concurrentCount);
-                taskInner();
-                if (CoolDownTimeInSecond > 0)
+                try
                 {
-                    // Example: a value of 2 holds the slot for 2000 ms after the action.
-                    Thread.Sleep(CoolDownTimeInSecond * 1000);
+                    taskInner();
+                    if (CoolDownTimeInSecond > 0)
+                    {
+                        // Example: a value of 2 holds the slot for 2000 ms after the action.
+                        Thread.Sleep(CoolDownTimeInSecond * 1000);
+                    }
                 }
-
-                lock (o)
+                finally
                 {
-                    mre.Reset(); // close the signal , lock other thread to accees at this time
-                    Interlocked.Decrement(ref _concurrentCount); // decrease the count
-                    mre.Set(); // signal reopen , other threads can start again
+                    lock (o)
+                    {
+                        mre.Reset(); // close the signal , lock other thread to accees at this time
+                        Interlocked.Decrement(ref _concurrentCount); // decrease the count
+                        mre.Set(); // signal reopen , other threads can start again
+                    }
                 }
             });
         }
