@@ -976,10 +976,19 @@ namespace Dallanix.Logic.MigrateProject.Logics
                             {
                                 if (model.IsExpenseWithCompanyVat(_currentProfile.Company) && journal.DocumentType == DocumentTypes.UV)
                                 {
-                                    // Each debit group has the whole document VAT subtracted, not
-                                    // a share of it. With two groups of 535 and VAT 70, the VAT is
-                                    // removed twice, and the difference is not limited to a cent.
-                                    _getExpenses(model, coas, FinancialTransactionType.Debit).ToList().ForEach((p) => _boaService.AddDebit(null, p.Key, (p.Value - model.Current.VATValue.Value), string.Empty, string.Empty));
+                                    // Each debit group has its share of the document VAT
+                                    // subtracted, in proportion to its amount and rounded to the
+                                    // cent; the last group takes what is left, so the VAT is
+                                    // removed once in total.
+                                    var expenseDebits = _getExpenses(model, coas, FinancialTransactionType.Debit).ToList();
+                                    var expenseDebitTotal = expenseDebits.Sum(s => s.Value);
+                                    var vatLeft = model.Current.VATValue.Value;
+                                    for (var i = 0; i < expenseDebits.Count; i++)
+                                    {
+                                        var vatShare = (i == expenseDebits.Count - 1 || expenseDebitTotal == decimal.Zero) ? vatLeft : (model.Current.VATValue.Value * expenseDebits[i].Value / expenseDebitTotal).ToRounding(2);
+                                        vatLeft -= vatShare;
+                                        _boaService.AddDebit(null, expenseDebits[i].Key, expenseDebits[i].Value - vatShare, string.Empty, string.Empty);
+                                    }
 
                                     if (model.Current.VATValue.Value > decimal.Zero)
                                     {
