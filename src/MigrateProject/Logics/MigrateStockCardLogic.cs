@@ -118,9 +118,9 @@ namespace Dallanix.Logic.MigrateProject.Logics
                 // A simple document has neither inline VAT nor inline discount. Only this branch
                 // spreads the bill-level discount over the items.
                 var isSimmpleDoc = (!mongo.UseInlineVat && !mongo.UseInlineDiscount);
-                var isVat = false;
                 mongo.ProductItems.ForEach(product =>
                 {
+                    var isVat = false;
                     if (product.Id.HasValue && productStockIds.Contains(product.Id.Value))
                     {
                         if (product.OriginalDallaNixProductType == ProductTypes.Product ||
@@ -142,6 +142,7 @@ namespace Dallanix.Logic.MigrateProject.Logics
                             // unless inline discount is on.
                             if (isSimmpleDoc)
                             {
+                                priceVal = product.PricePerUnit;
                                 //ส่วนลดท้ายบิล
                                 if (mongo.Discount > 0 && product.DiscountPerItemValue == 0)
                                 {
@@ -493,8 +494,12 @@ namespace Dallanix.Logic.MigrateProject.Logics
                         c.ReferenceDocumentType == DocumentTypes.Invoice).FirstOrDefault();
 
                     // The invoice is null when the referenced invoice is not migrated or is
-                    // deleted. Reading CurrentJson below then throws.
+                    // deleted. Such a credit note is skipped.
                     var invoice = models.Where(c => c.Current.GetDocumentType() == DocumentTypes.Invoice && c.Current.Id == @ref.ReferenceId).FirstOrDefault();
+                    if (invoice == null)
+                    {
+                        return;
+                    }
 
                     var invoiceItems = invoice.CurrentJson.ProductItems.ToList();
 
@@ -524,7 +529,7 @@ namespace Dallanix.Logic.MigrateProject.Logics
 
             if (noneRefs.Count() > 0)
             {
-                _productInventoryHandler.Save(CreateUpdateMode.Delete, noneRefs.ToArray());
+                _productInventoryHandler.Save(CreateUpdateMode.AddModify, noneRefs.ToArray());
             }
         }
     }
