@@ -69,7 +69,8 @@ namespace Dallanix.Logic
         {
             List<ProductCategory> items = new List<ProductCategory>();
             ids.ForEach(id => {
-                ProductCategory item = _categorytHandler.Find(c => c.Id == id && !c.IsDelete);
+                ProductCategory item = _categorytHandler.Find(c => c.Id == id && !c.IsDelete && c.CompanyProductCategory.Any(cc => cc.CompanyId == _currentProfile.Company.Id));
+                if (item == null) throw new Exception("Cannot delete product category.");
                 item.IsDelete = true;
                 item.IsShare = false;
                 items.Add(item);
