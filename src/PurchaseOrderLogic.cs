@@ -174,15 +174,15 @@ namespace Dallanix.Logic
             return Task.FromResult(Upgrade(_document));
         }
         /// <summary>
-        /// FirstOrDefault gives null when there are no references, and the next line then throws
-        /// NullReferenceException. Only a quotation as the first reference triggers an upgrade; any
+        /// FirstOrDefault gives null when there are no references, and the upgrade is then
+        /// skipped. Only a quotation as the first reference triggers an upgrade; any
         /// other type still returns true.
         /// </summary>
         public bool Upgrade(IDocumentModel<PurchaseOrder, MongoDocument> _document)
         {
-            var referenceDoc = _document.Current.DocumentReferences.FirstOrDefault();
+            var referenceDoc = _document.Current.DocumentReferences?.FirstOrDefault();
 
-            if (referenceDoc.ReferenceDocumentType == DocumentTypes.Quotation)
+            if (referenceDoc?.ReferenceDocumentType == DocumentTypes.Quotation)
             {
                 _upgradePurchaseOrderByQuotation.CreateUpgrade(this, _document);
             }
