@@ -251,10 +251,9 @@ namespace Dallanix.Logic
             // The remaining row gets DocumentStatus 1, DocumentId 0 and serial "-", while
             // collected rows use 2. Its Grandtotal and VatValue are the quotation figures minus
             // everything listed, so 1000 with 500 collected leaves 500. Its percent is 100 minus
-            // the last row's percent only, and its amount copies the last row's amount.
+            // the collected share, and its amount is the quotation value minus all collected amounts.
             if (statusWillManual.Contains(qt.StatusInt) && percentage < (decimal)100)
             {
-                var lastRef = result.LastOrDefault();
                 var remaining = new PartialReference()
                 {
                     DocumentDate = qt.PublishedOn,
@@ -262,8 +261,8 @@ namespace Dallanix.Logic
                     DocumentStatus = 1,
                     DocumentId = 0,
                     PartialPaymentMethod = qt.PartialPaymentMethod.HasValue ? qt.PartialPaymentMethod.Value : PartialPaymentMethod.percent,
-                    PartialPaymentPercent = 100 - lastRef.PartialPaymentPercent,
-                    PartialPaymentAmount = lastRef.PartialPaymentAmount,
+                    PartialPaymentPercent = 100 - percentage,
+                    PartialPaymentAmount = qt.Value - result.Sum(p => p.PartialPaymentAmount),
                     Grandtotal = qt.Value - result.Sum(p => p.Grandtotal),
                     VatValue = (qt.VATValue.HasValue ? qt.VATValue.Value : decimal.Zero) - result.Sum(p => p.VatValue),
                     IsMigrate = true,
