@@ -386,14 +386,19 @@ namespace Dallanix.Logic
                             var invoiceValue = Math.Round(_refInvoice.Value, 2);
                             decimal partialTotalPaid = 0;
                             // A cancelled receipt no longer counts toward the invoice, so its own
-                            // reference is dropped before totalling the rest. The invoice only
+                            // reference is dropped before totalling the rest. An invoice that no
+                            // other receipt refers to goes back to OPEN. Otherwise it only
                             // drops to PARTIAL when the remaining payments fall short of its
                             // value; otherwise its status is left as it was.
                             if (mode == CreateUpdateMode.CHANGESTATUS && receipt.Status == ReceiptStatus.CANCEL)
                             {
                                 garanteeBatchPartialRefs = garanteeBatchPartialRefs.Where(rec => rec.DocumentId != receipt.Id).ToList();
                                 partialTotalPaid = Math.Round(_documentReferenceService.GetBatchPartialTotalPaid(garanteeBatchPartialRefs, _refInvoice), 2);
-                                if (partialTotalPaid < invoiceValue)
+                                if (garanteeBatchPartialRefs.Count == 0)
+                                {
+                                    _refInvoice.Status = InvoiceStatus.OPEN;
+                                }
+                                else if (partialTotalPaid < invoiceValue)
                                 {
                                     _refInvoice.Status = InvoiceStatus.PARTIAL;
                                 }
