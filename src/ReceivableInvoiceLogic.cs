@@ -225,7 +225,7 @@ namespace Dallanix.Logic
         {
             // Takes every integer value of the enum except the one equal to the Cancelled invoice
             // status.
-            return Enum.GetValues(typeof(ReceiptStatus))
+            return Enum.GetValues(typeof(ReceivableInvoiceStatus))
                        .Cast<int>()
                        .Where(c => c != (int)ReceivableInvoiceStatus.Cancelled).ToList();
         }
