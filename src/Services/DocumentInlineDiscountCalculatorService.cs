@@ -266,10 +266,9 @@ namespace Dallanix.Logic.Services
                 correct = summary.ReferenceDocumentTotal + subTotal;
             }
             diff = Math.Abs(summary.ReferenceDocumentTotal - correct);
-            // mongoDocument is dereferenced here without the null check used above, so a
-            // non-MongoDocument throws at this point.
-            summary.DeductionAmount = mongoDocument.DeductionAmount ?? 0;
-            summary.DocumentDeductionType = mongoDocument.DocumentDeductionType.HasValue ? mongoDocument.DocumentDeductionType.Value : DeductionType.None;
+            // A non-MongoDocument has no deduction data, so no deduction applies.
+            summary.DeductionAmount = mongoDocument != null ? mongoDocument.DeductionAmount ?? 0 : 0;
+            summary.DocumentDeductionType = mongoDocument != null && mongoDocument.DocumentDeductionType.HasValue ? mongoDocument.DocumentDeductionType.Value : DeductionType.None;
             summary.CorrectValueTotal = correct;
             summary.FinanceDifference = diff;
 
