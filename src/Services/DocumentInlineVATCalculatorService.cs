@@ -257,9 +257,9 @@ namespace Dallanix.Logic.Services
                 correct = summary.ReferenceDocumentTotal + subTotal;
             }
             diff = Math.Abs(summary.ReferenceDocumentTotal - correct);
-            // A non-MongoDocument throws here because mongoDocument is used without a null check.
-            summary.DeductionAmount = mongoDocument.DeductionAmount ?? 0;
-            summary.DocumentDeductionType = mongoDocument.DocumentDeductionType.HasValue ? mongoDocument.DocumentDeductionType.Value : DeductionType.None;
+            // A non-MongoDocument carries no deduction.
+            summary.DeductionAmount = mongoDocument != null ? mongoDocument.DeductionAmount ?? 0 : 0;
+            summary.DocumentDeductionType = mongoDocument != null && mongoDocument.DocumentDeductionType.HasValue ? mongoDocument.DocumentDeductionType.Value : DeductionType.None;
             summary.CorrectValueTotal = correct;
             summary.FinanceDifference = diff;
 
