@@ -778,7 +778,7 @@ namespace Dallanix.Logic.Services
                 }
                 var refDocumentsResult = refDocuments.ToList();
                 _getRefDocuments.AddRange(refDocumentsResult);
-                if (_featureToggle.IsDocumentReferenceCaching && isCache)
+                if (_featureToggle.IsDocumentReferenceCaching && isCache && documentTypes == null && documentReferenceTypes == null)
                 {
                     if (refDocumentsResult != null && refDocumentsResult.Count > 0)
                     {
