@@ -63,7 +63,7 @@ namespace Dallanix.Logic.Services
             var productItem = result.CurrentJson.ProductItems.Where(c => c.ExpenseItemUUID == fixedAssetResult.ExpenseItemUUID).FirstOrDefault();
             if (productItem != null)
             {
-                if (fixedAssetResult.ExpenseCategoryId != productItem.ExpenseCategoryId && fixedAssetResult.ExpenseDebitId != productItem.ExpenseDebitId)
+                if (fixedAssetResult.ExpenseCategoryId != productItem.ExpenseCategoryId || fixedAssetResult.ExpenseDebitId != productItem.ExpenseDebitId)
                 {
                     productItem.ExpenseCategoryId = fixedAssetResult.ExpenseCategoryId;
                     productItem.ExpenseCategoryNameLocal = fixedAssetResult.ExpenseCategoryNameLocal;
