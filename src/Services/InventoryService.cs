@@ -54,6 +54,9 @@ namespace Dallanix.Logic.Services
 
                  if (productInventory == null)
                  {
+                     if (_productItem.IsDelete)
+                         return;
+
                      productInventory = new ProductInventory()
                      {
                          CompanyId = _currentProfile.Company.Id,
@@ -128,9 +131,9 @@ namespace Dallanix.Logic.Services
             bool isSuccess = true;
             if (_type == InventoryType.Adjust)
             {
-                // The row's own id is excluded so it is not counted against itself. First() throws
-                // when the product has no live rows at all.
-                var stockOnHand = GetStockOnHandByProductId(new List<long> { productItem.Id }, _productInventory.Id).First().Value;
+                // The row's own id is excluded so it is not counted against itself. A product with
+                // no live rows at all counts as zero stock.
+                var stockOnHand = GetStockOnHandByProductId(new List<long> { productItem.Id }, _productInventory.Id).FirstOrDefault().Value;
                 if (_productInventory.Quantity > stockOnHand && !productItem.AllowOverSold)
                 {
                     isSuccess = false;
