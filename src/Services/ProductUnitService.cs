@@ -99,7 +99,7 @@ namespace Dallanix.Logic.Services
         private Data.ProductUnit FindAccessibleUnit(long id)
         {
             long _companyId = _currentProfile.Company.Id;
-            return _productUnitHandler.Find(c => c.Id == id && (c.IsShare || c.CompanyProductUnit.Any(cc => cc.CompanyId == _companyId)));
+            return _productUnitHandler.Find(c => c.Id == id && c.CompanyProductUnit.Any(cc => cc.CompanyId == _companyId));
         }
 
         public Data.ProductUnit GetCategory(long id, params Expression<Func<Data.ProductUnit, object>>[] navigationProperties)
