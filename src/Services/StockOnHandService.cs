@@ -81,6 +81,7 @@ namespace Dallanix.Logic.Services
     public virtual long Adjust(InventoryType _type, decimal quantity, ProductList productItem)
     {
         var stock = this.FindStockOnHand(productItem.Id).FirstOrDefault();
+        var saveMode = stock == null ? CreateUpdateMode.Add : CreateUpdateMode.Edit;
 
         if (stock == null)
             stock = new CompanyProductStockOnHand
@@ -94,8 +95,8 @@ namespace Dallanix.Logic.Services
         else
             stock.Quantity -= quantity;
 
-        // The row is saved in Add mode even when it was found existing.
-        this._stockOnHandDataHandler.Save(CreateUpdateMode.Add, stock );
+        // The row is saved in Add mode only when it was newly created, otherwise in Edit mode.
+        this._stockOnHandDataHandler.Save(saveMode, stock );
         return 0;
     }
 
@@ -112,8 +113,8 @@ namespace Dallanix.Logic.Services
         {
             List<long> _productIds = _stockChange.Select(s => s.Id).ToList();
 
-            // Not filtered by company, unlike FindStockOnHand.
-            IList<CompanyProductStockOnHand> productStockList = this._stockOnHandDataHandler.FindList(s => _productIds.Contains(s.ProductId));
+            // Filtered by company, like FindStockOnHand.
+            IList<CompanyProductStockOnHand> productStockList = this._stockOnHandDataHandler.FindList(s => s.CompanyId == this._currentProfile.Company.Id && _productIds.Contains(s.ProductId));
            
             if (_type == InventoryType.Issue)//เช็คสต็อก
             {
