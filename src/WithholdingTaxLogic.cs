@@ -161,14 +161,14 @@ namespace Dallanix.Logic
         }
 
         /// <summary>
-        /// Null reference when there are no references. Only an expense as the first reference
+        /// No references returns true without an upgrade. Only an expense as the first reference
         /// creates an upgrade; other types return true without one.
         /// </summary>
         public bool Upgrade(IDocumentModel<WithholdingTax, TaxDocument> _document)
         {
-            var referenceDoc = _document.Current.DocumentReferences.FirstOrDefault();
+            var referenceDoc = _document.Current.DocumentReferences?.FirstOrDefault();
 
-            if (referenceDoc.ReferenceDocumentType == DocumentTypes.Expense)
+            if (referenceDoc?.ReferenceDocumentType == DocumentTypes.Expense)
             {
                 // Its save would run the rules before its link to the expense is stored, and the expense's
                 // payment carries the tax: a certificate made from an expense posts nothing.
