@@ -268,9 +268,8 @@ namespace Dallanix.Logic
             }
 
             result.Add(document);
-            // Success requires the saved row count to equal the number of entries in statusList,
-            // so the caller's dictionary size decides the result.
-            var isSaveSuccess = _documentDataHandler.Save(CreateUpdateMode.Update, result.ToArray()) == statusList.Count;
+            // Success requires the saved row count to equal the number of notes passed to the save.
+            var isSaveSuccess = _documentDataHandler.Save(CreateUpdateMode.Update, result.ToArray()) == result.Count;
             if (isSaveSuccess)
             {
                 // Follow-up work runs when the note enters Voided or leaves it.
