@@ -167,7 +167,7 @@ namespace Dallanix.Logic.Logics.Charts
             {
                 var receiptIds = receiptCnRef.Where(c => c.ReferenceId == creditNote.Id).Select(s => s.DocumentId).ToList();
 
-                var receipts = receiptHasCn.Where(c => receiptIds.Contains(c.Id) && c.Status == ReceiptStatus.Canceled).ToList();
+                var receipts = receiptHasCn.Where(c => receiptIds.Contains(c.Id) && c.Status != ReceiptStatus.Canceled).ToList();
 
                 if (receipts != null && receipts.Count > 0)
                 {
@@ -207,7 +207,7 @@ namespace Dallanix.Logic.Logics.Charts
             {
                 var receiptIds = receiptInvoiceRef.Where(c => c.ReferenceId == debitNote.Id).Select(s => s.DocumentId).ToList();
 
-                var receipts = receiptHasInvoices.Where(c => receiptIds.Contains(c.Id) && c.Status == ReceiptStatus.Canceled).ToList();
+                var receipts = receiptHasInvoices.Where(c => receiptIds.Contains(c.Id) && c.Status != ReceiptStatus.Canceled).ToList();
 
                 if (receipts != null && receipts.Count > 0)
                 {
