@@ -115,12 +115,14 @@ namespace Dallanix.Logic.Logics
         }
 
         /// <summary>
-        /// Looks up the account only within the current company. If no account matches, bankAcct is
-        /// null and reading BankId throws before any mapping happens.
+        /// Looks up the account only within the current company. If no account matches, it throws
+        /// before any mapping happens.
         /// </summary>
         public BankAccountResult GetBank(int id)
         {
             var bankAcct = _bankAcctHandler.Find(b => b.CompanyId == _currentProfile.Company.Id && b.Id == id);
+            if (bankAcct == null)
+                throw new Exception("Document does not exists.");
             var bank = _bankHandler.Find(b => b.Id == bankAcct.BankId);
 
             // The copy is followed by explicit assignments, so Id, Status and the bank-derived

@@ -128,9 +128,10 @@ namespace Dallanix.Logic.Logics
 
 		public ChequeResult GetCheque(int id)
 		{
-			// The result is dereferenced without a null check, so an unknown, deleted or foreign
-			// id ends in a NullReferenceException instead of an empty result.
+			// An unknown, deleted or foreign id throws before the result is used.
 			var cheque = _chequeHandler.Find(b => b.CompanyId == _currentProfile.Company.Id && !b.IsDelete && b.Id == id, b => b.ChartOfAccount, b => b.BankAccount, b => b.BankAccount.Bank);
+			if (cheque == null)
+				throw new Exception("Document does not exists.");
 			var bank = cheque.BankAccount.Bank;
 
 			var result = cheque.BankAccount.MappingData(new ChequeResult());

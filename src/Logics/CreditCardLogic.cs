@@ -80,6 +80,8 @@ namespace Dallanix.Logic.Logics
             var data = _creditCardHandler.Find(b => b.CompanyId == _currentProfile.Company.Id
             && b.IsDelete == false
             && b.Id == id, b => b.ChartOfAccount, b => b.Bank);
+            if (data == null)
+                throw new Exception("Document does not exists.");
             // MappingData fills the result first; the assignments after it overwrite the bank
             // name, custom flag, status and type with values taken from the card and its bank.
             var model = data.MappingData(new CreditCardResult());

@@ -94,6 +94,8 @@ namespace Dallanix.Logic.Logics
             // The lookup is scoped to the current company and skips soft-deleted funds, so an id
             // from another company is not found here.
             var model = _pettyCashHandler.Find(b => b.CompanyId == _currentProfile.Company.Id && !b.IsDelete && b.Id == id, b => b.ChartOfAccount);
+            if (model == null)
+                throw new Exception("Document does not exists.");
             var result = MappingEntitiesHelper.MappingData(model, new  PettyCashResult());
             result.CashHolderName = _getUserName(model);
             result.Status = model.Status;
