@@ -808,7 +808,7 @@ namespace Dallanix.Logic.Services
 
         /// <summary>
         /// Mirror of _getRefDocs for links made by the given documents, using the "by" side of the
-        /// cache. Caching here depends only on the feature toggle; the isCache argument does not
+        /// cache. As there, only an unfiltered lookup is cached; the isCache argument does not
         /// change the flow.
         /// </summary>
         private IList<DocumentReference> _getDocs(long[] documentIds, DocumentTypes documentType, DocumentTypes[] refDocumentTypes, DocumentReferenceTypes[] documentReferenceTypes, bool isCache = true)
@@ -837,7 +837,7 @@ namespace Dallanix.Logic.Services
                 }
                 var DocumentsResult = Documents.ToList();
                 _getDocuments.AddRange(DocumentsResult);
-                if (_featureToggle.IsDocumentReferenceCaching)
+                if (_featureToggle.IsDocumentReferenceCaching && refDocumentTypes == null && documentReferenceTypes == null)
                 {
                     if (DocumentsResult != null && DocumentsResult.Count > 0)
                     {
