@@ -75,7 +75,7 @@ namespace Dallanix.Logic
 
             long ChartOfAccountCategoryFixedAsset = 6;
 
-            var itemCats = catList.Where(x => x.SystemCode.HasValue).GroupJoin(sysAcc, c => c.SystemCode, s => s.SystemCode, (c, cs) => new { c, cs }).SelectMany(a => a.cs.DefaultIfEmpty(), (a, s) => new ExpenseCatgoryChartOfAccount() { CategoryId = a.c.Id, CategoryNameLocal = a.c.Name, CategoryNameForeign = a.c.NameForeign, DebitId = s.ChartOfAccountId, DebitCategory = s.ChartOfAccount.Category, DebitCode = s.ChartOfAccount.Code, DebitNameLocal = s.ChartOfAccount.NameLocal, DebitNameForeign = s.ChartOfAccount.NameForeign, SystemCode = s.SystemCode, CreditId = s.ChartOfAccountIdCredit ?? 0, DebitCategoryCode = s.ChartOfAccount.Code.IsFixedAssetCOACode() ? ChartOfAccountCategoryFixedAsset : (int)s.ChartOfAccount.Category }).ToList();
+            var itemCats = catList.Where(x => x.SystemCode.HasValue).GroupJoin(sysAcc, c => c.SystemCode, s => s.SystemCode, (c, cs) => new { c, cs }).SelectMany(a => a.cs, (a, s) => new ExpenseCatgoryChartOfAccount() { CategoryId = a.c.Id, CategoryNameLocal = a.c.Name, CategoryNameForeign = a.c.NameForeign, DebitId = s.ChartOfAccountId, DebitCategory = s.ChartOfAccount.Category, DebitCode = s.ChartOfAccount.Code, DebitNameLocal = s.ChartOfAccount.NameLocal, DebitNameForeign = s.ChartOfAccount.NameForeign, SystemCode = s.SystemCode, CreditId = s.ChartOfAccountIdCredit ?? 0, DebitCategoryCode = s.ChartOfAccount.Code.IsFixedAssetCOACode() ? ChartOfAccountCategoryFixedAsset : (int)s.ChartOfAccount.Category }).ToList();
 
             itemCats.ForEach(item =>
             {
@@ -367,7 +367,7 @@ namespace Dallanix.Logic
                   ).ToList();
 
             var coa = _chartOfAccountHandler.FindList(c => c.CompanyId == _currentProfile.Company.Id && !c.IsDelete && !c.IsFolder).ToList();
-            var itemCats = catList.Where(x => x.SystemCode.HasValue).GroupJoin(sysAcc, c => c.SystemCode, s => s.SystemCode, (c, cs) => new { c, cs }).SelectMany(a => a.cs.DefaultIfEmpty(), (a, s) => new ExpenseCatgoryChartOfAccount() { CategoryId = a.c.Id, CategoryNameLocal = a.c.Name, CategoryNameForeign = a.c.NameForeign, DebitId = s.ChartOfAccountId, DebitCategory = s.ChartOfAccount.Category, DebitCode = s.ChartOfAccount.Code, DebitNameLocal = s.ChartOfAccount.NameLocal, DebitNameForeign = s.ChartOfAccount.NameForeign, SystemCode = s.SystemCode, TaxLife = s.ChartOfAccount.Code.GetTaxLife(s.SystemCode), CreditId = s.ChartOfAccountIdCredit ?? 0, DepreciableAsset = true }).ToList();
+            var itemCats = catList.Where(x => x.SystemCode.HasValue).GroupJoin(sysAcc, c => c.SystemCode, s => s.SystemCode, (c, cs) => new { c, cs }).SelectMany(a => a.cs, (a, s) => new ExpenseCatgoryChartOfAccount() { CategoryId = a.c.Id, CategoryNameLocal = a.c.Name, CategoryNameForeign = a.c.NameForeign, DebitId = s.ChartOfAccountId, DebitCategory = s.ChartOfAccount.Category, DebitCode = s.ChartOfAccount.Code, DebitNameLocal = s.ChartOfAccount.NameLocal, DebitNameForeign = s.ChartOfAccount.NameForeign, SystemCode = s.SystemCode, TaxLife = s.ChartOfAccount.Code.GetTaxLife(s.SystemCode), CreditId = s.ChartOfAccountIdCredit ?? 0, DepreciableAsset = true }).ToList();
 
             var subCatfixedAssetBusinessCategoies = itemCats.Where(c => c.DebitCode.IsFixedAssetCOACode()).ToList();
 
