@@ -114,7 +114,7 @@ namespace Dallanix.Logic.GeneralLedger
             }
             else if (currentStatus == ExpenseStatus.Void)
             {
-                _journalEntryLogic.RerunVoidJournalEntry(document.Current.Id, DocumentTypes.ExpenseVoidRerun);
+                _journalEntryLogic.RerunVoidJournalEntry(document.Current.Id, documentType);
             }
 
             // Any rule that set Error or another status during this rerun keeps it; only a rerun
