@@ -50,8 +50,8 @@ namespace Dallanix.Logic.GeneralLedger
                     if (MethodPart > PartialPaymentMethod._1)
                     {
                         // Partial methods credit a percentage of the group, e.g. 40 percent of
-                        // 2500.00 is 1000.00; PartialPercent.Value throws when unset.
-                        var amount = (document.CurrentJson.PartialPercent.Value * doc.total / 100m);
+                        // 2500.00 is 1000.00; PartialPercent.Value must be set for a percentage.
+                        var amount = MethodPart == PartialPaymentMethod._3 ? doc.total : (document.CurrentJson.PartialPercent.Value * doc.total / 100m);
 
                         if (MethodPart == PartialPaymentMethod._3)
                         {
