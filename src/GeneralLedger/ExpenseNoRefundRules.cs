@@ -31,10 +31,10 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<ExpenseList, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            // Each call appends another status rule to the shared list, so a second Compile on the
-            // same instance checks against every previous status passed so far.
-            rules.Add(new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()));
-            var rulescompile = RuleEngine.CompileRule<IDocumentModel<ExpenseList, MongoDocument>>(rules);
+            // The status rule is added to a per-call copy of the shared list, so each Compile checks
+            // only the previous status passed to that call.
+            var compileRules = new List<Rule>(rules) { new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()) };
+            var rulescompile = RuleEngine.CompileRule<IDocumentModel<ExpenseList, MongoDocument>>(compileRules);
 
             // The null check runs before the rules, which read SupplierInvoiceStatus.Value.
             if (document.Current.SupplierInvoiceStatus != null && rulescompile.All(rule => rule.Invoke(document)) && _currentProfile.Company.IsVat)

@@ -37,10 +37,10 @@ namespace Dallanix.Logic.GeneralLedger
         }
         public void Compile(IDocumentModel<Data.ExpenseList, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            // This rule is appended on every call and never removed, so the list grows with each
-            // compile on the same instance and earlier status checks stay in force.
-            rules.Add(new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, previouseStatus.ToString()));
-            var compliedRules = RuleEngine.CompileRule<IDocumentModel<Data.ExpenseList, MongoDocument>>(rules);
+            // The previous-status rule is added to a per-call copy, so only this call's previous
+            // status is checked and the shared list does not grow.
+            var compileRules = new List<Rule>(rules) { new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, previouseStatus.ToString()) };
+            var compliedRules = RuleEngine.CompileRule<IDocumentModel<Data.ExpenseList, MongoDocument>>(compileRules);
             // The Paid pass is skipped, so the expense is debited only on the pending entry.
             if (previouseStatus != (int)ExpenseStatus.Paid && compliedRules.All(rule => rule(document)))
             {
@@ -98,10 +98,10 @@ namespace Dallanix.Logic.GeneralLedger
         }
         public void Compile(IDocumentModel<Data.ExpenseList, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            // This rule is appended on every call as well, so a later call with a different
-            // previous status can never pass, because the status would have to equal both values.
-            rules.Add(new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, previouseStatus.ToString()));
-            var compliedRules = RuleEngine.CompileRule<IDocumentModel<Data.ExpenseList, MongoDocument>>(rules);
+            // The previous-status rule is added to a per-call copy here as well, so the status
+            // only has to equal this call's previous status.
+            var compileRules = new List<Rule>(rules) { new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, previouseStatus.ToString()) };
+            var compliedRules = RuleEngine.CompileRule<IDocumentModel<Data.ExpenseList, MongoDocument>>(compileRules);
             if (compliedRules.All(rule => rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.ExpenseCancel;
@@ -142,10 +142,10 @@ namespace Dallanix.Logic.GeneralLedger
         }
         public void Compile(IDocumentModel<Data.ExpenseList, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary, int previouseStatus)
         {
-            // This accumulates across calls, and StatusInt must be greater than every previous
-            // status passed so far.
-            rules.Add(new Rule("Current.StatusInt", System.Linq.Expressions.ExpressionType.GreaterThan, previouseStatus.ToString()));
-            var compliedRules = RuleEngine.CompileRule<IDocumentModel<Data.ExpenseList, MongoDocument>>(rules);
+            // The previous-status rule is added to a per-call copy, so StatusInt only has to be
+            // greater than this call's previous status.
+            var compileRules = new List<Rule>(rules) { new Rule("Current.StatusInt", System.Linq.Expressions.ExpressionType.GreaterThan, previouseStatus.ToString()) };
+            var compliedRules = RuleEngine.CompileRule<IDocumentModel<Data.ExpenseList, MongoDocument>>(compileRules);
             if (compliedRules.All(rule => rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.ExpensePaid;

@@ -32,11 +32,11 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<Purchase, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Logic.Models.DocumentSummary documentSummary, int previouseStatus)
         {
-            // Appended on every call. Together with the Submit rule, it only matches when
+            // Added to a per-call copy. Together with the Submit rule, it only matches when
             // previouseStatus is also Submit.
-            rules.Add(new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()));
+            var compileRules = new List<Rule>(rules) { new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()) };
             
-            if (RuleEngine.CompileRule<IDocumentModel<Purchase, MongoDocument>>(rules).All((rule) =>
+            if (RuleEngine.CompileRule<IDocumentModel<Purchase, MongoDocument>>(compileRules).All((rule) =>
                     rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.PurchaseAwait;

@@ -34,11 +34,11 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<Purchase, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Logic.Models.DocumentSummary documentSummary, int previouseStatus)
         {
-            // Adds a rule to the shared list on every call. The added condition requires the
+            // Adds a rule to a per-call copy of the shared list. The added condition requires the
             // current status to equal the previous status passed in.
-            rules.Add(new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()));
+            var compileRules = new List<Rule>(rules) { new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()) };
 
-            if (RuleEngine.CompileRule<IDocumentModel<Purchase, MongoDocument>>(rules).All((rule) =>
+            if (RuleEngine.CompileRule<IDocumentModel<Purchase, MongoDocument>>(compileRules).All((rule) =>
                     rule(document)))
             {
                 // Inventory items are redirected to the inventory stock account before grouping,

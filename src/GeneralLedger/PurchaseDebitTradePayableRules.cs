@@ -32,12 +32,12 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(IDocumentModel<Purchase, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Logic.Models.DocumentSummary documentSummary, int previouseStatus)
         {
-            // Appended on every call. Posts only when the current status number is greater than
+            // Added to a per-call copy. Posts only when the current status number is greater than
             // previouseStatus, as when Rerun passes Submit.
-            rules.Add(new Rule("Current.StatusInt", ExpressionType.GreaterThan, previouseStatus.ToString()));
+            var compileRules = new List<Rule>(rules) { new Rule("Current.StatusInt", ExpressionType.GreaterThan, previouseStatus.ToString()) };
 
 
-            if (RuleEngine.CompileRule<IDocumentModel<Purchase, MongoDocument>>(rules).All((rule) =>
+            if (RuleEngine.CompileRule<IDocumentModel<Purchase, MongoDocument>>(compileRules).All((rule) =>
                     rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.PurchasePaid;

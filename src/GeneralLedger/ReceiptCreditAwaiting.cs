@@ -34,9 +34,9 @@ namespace Dallanix.Logic.GeneralLedger
 
             // This condition sits alongside Status == Awaiting, so the rule fires only when
             // previouseStatus is also Awaiting.
-            rules.Add(new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, ((int)previouseStatus).ToString()));
+            var compileRules = new List<Rule>(rules) { new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, ((int)previouseStatus).ToString()) };
 
-            if (RuleEngine.CompileRule<IDocumentModel<Receipt, MongoDocument>>(rules).All(rule => rule.Invoke(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<Receipt, MongoDocument>>(compileRules).All(rule => rule.Invoke(document)))
             {
                 // Any one DownPayment reference is enough to choose account 101; without one, the
                 // credit goes to account 116.

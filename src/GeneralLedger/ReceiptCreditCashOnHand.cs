@@ -33,10 +33,10 @@ namespace Dallanix.Logic.GeneralLedger
         {
             // The receipt's StatusInt must be greater than previouseStatus, so the rule fires only
             // on a forward status change.
-            _rules.Add(new Rule("Current.StatusInt", System.Linq.Expressions.ExpressionType.GreaterThan, ((int)previouseStatus).ToString()));
+            var rules = new List<Rule>(_rules) { new Rule("Current.StatusInt", System.Linq.Expressions.ExpressionType.GreaterThan, ((int)previouseStatus).ToString()) };
 
 
-            if (RuleEngine.CompileRule<IDocumentModel<Receipt, MongoDocument>>(_rules).All(rule => rule.Invoke(document)))
+            if (RuleEngine.CompileRule<IDocumentModel<Receipt, MongoDocument>>(rules).All(rule => rule.Invoke(document)))
             {
                 // If the ledger already holds account 130 entries for this receipt, the credit
                 // goes to 130; otherwise it goes to 149.

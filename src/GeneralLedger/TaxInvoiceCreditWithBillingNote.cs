@@ -33,9 +33,9 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(Data.Models.DocumentModels.IDocumentModel<Data.Invoice, Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Logic.Models.DocumentSummary documentSummary, int previouseStatus)
         {
-            // The previous-status rule is appended per call and accumulates on a reused instance.
-            this._rules.Add(new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()));
-            var matched = RuleEngine.CompileRule<Data.Models.DocumentModels.IDocumentModel<Data.Invoice, Data.Models.Mongo.MongoDocument>>(this._rules).All(rule => rule(document));
+            // The previous-status rule is added to a per-call copy, so it applies to this call only.
+            var rules = new List<Rule>(this._rules) { new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()) };
+            var matched = RuleEngine.CompileRule<Data.Models.DocumentModels.IDocumentModel<Data.Invoice, Data.Models.Mongo.MongoDocument>>(rules).All(rule => rule(document));
             // Runs only in billing-note mode, the opposite of the income, VAT and deposit rules,
             // so the two sets do not both post.
             if (matched && _bookService.IsBLAccountingRule)
@@ -79,9 +79,9 @@ namespace Dallanix.Logic.GeneralLedger
 
         public void Compile(Data.Models.DocumentModels.IDocumentModel<Data.Invoice, Data.Models.Mongo.MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, Logic.Models.DocumentSummary documentSummary, int previouseStatus)
         {
-            // Appended per call; status rules accumulate on a reused instance.
-            this._rules.Add(new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()));
-            var matched = RuleEngine.CompileRule<Data.Models.DocumentModels.IDocumentModel<Data.Invoice, Data.Models.Mongo.MongoDocument>>(this._rules).All(rule => rule(document));
+            // The previous-status rule is added to a per-call copy.
+            var rules = new List<Rule>(this._rules) { new Rule("Current.Status", ExpressionType.Equal, previouseStatus.ToString()) };
+            var matched = RuleEngine.CompileRule<Data.Models.DocumentModels.IDocumentModel<Data.Invoice, Data.Models.Mongo.MongoDocument>>(rules).All(rule => rule(document));
             if (matched && _bookService.IsBLAccountingRule)
             {
                 _bookService.GLdocumentType = DocumentTypes.TaxInvoice;

@@ -29,11 +29,10 @@ namespace Dallanix.Logic.GeneralLedger.Rules
         }
         public void Compile(IDocumentModel<BillingNote, MongoDocument> document, IDictionary<int, long> _systemChartOfAccounts, CreateUpdateMode mode, DocumentSummary documentSummary = null, int previouseStatus = 0)
         {
-            // Each call appends another status rule to the shared list, so once two calls pass
-            // different statuses the list can never be satisfied; the same applies to every rule
-            // class that adds here.
-            rules.Add(new Rule($"{RuleParam.Current}.{RuleParam.Status}", ExpressionType.Equal, previouseStatus.ToString()));
-            if (RuleEngine.CompileRule<IDocumentModel<BillingNote, MongoDocument>>(rules).All(rule => rule(document)))
+            // The status rule is added to a per-call copy of the shared list, so each call checks
+            // only its own previous status.
+            var compileRules = new List<Rule>(rules) { new Rule($"{RuleParam.Current}.{RuleParam.Status}", ExpressionType.Equal, previouseStatus.ToString()) };
+            if (RuleEngine.CompileRule<IDocumentModel<BillingNote, MongoDocument>>(compileRules).All(rule => rule(document)))
             {
                 _bookService.GLdocumentType = DocumentTypes.BillingNote;
                 _bookService.DocumentDate = document.Current.PublishedOn;

@@ -37,8 +37,8 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                     document.CurrentJson.DepositDocumentType = DepositDocumentType.Nothing;
                 }
             }
-            _rules.Add(new Rule($"{RuleParam.Current}.{RuleParam.Status}",ExpressionType.Equal,previouseStatus.ToString()));
-            if (RuleEngine.CompileRule<IDocumentModel<BillingNote, MongoDocument>>(_rules).All(rule => rule(document)))
+            var rules = new List<Rule>(_rules) { new Rule($"{RuleParam.Current}.{RuleParam.Status}",ExpressionType.Equal,previouseStatus.ToString()) };
+            if (RuleEngine.CompileRule<IDocumentModel<BillingNote, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 // With VAT-inclusive prices the deposit is booked net of VAT, so VAT is credited
                 // separately and not twice.

@@ -39,8 +39,8 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                     document.CurrentJson.DepositDocumentType = DepositDocumentType.Nothing;
                 }
             }
-            _rules.Add(new Rule($"{RuleParam.Current}.{RuleParam.Status}",ExpressionType.Equal,previouseStatus.ToString()));
-            if (RuleEngine.CompileRule<IDocumentModel<BillingNote, MongoDocument>>(_rules).All(rule => rule(document)))
+            var rules = new List<Rule>(_rules) { new Rule($"{RuleParam.Current}.{RuleParam.Status}",ExpressionType.Equal,previouseStatus.ToString()) };
+            if (RuleEngine.CompileRule<IDocumentModel<BillingNote, MongoDocument>>(rules).All(rule => rule(document)))
             {   
                 // Lines are grouped by each product's sell account, so one credit is posted per
                 // income account holding the VAT-exclusive sum.
@@ -58,8 +58,8 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                     {
                         var currentJson = document.CurrentJson;
                         // For partial payment the credit is the paid percentage, e.g. a 1000 total
-                        // at 30 percent credits 300; PartialPercent must be set.
-                        var value = (p.total * currentJson.PartialPercent.Value) / 100;
+                        // at 30 percent credits 300; PartialPercent must be set for a percentage.
+                        var value = i == PartialPaymentMethod.WithAllLines ? p.total : (p.total * currentJson.PartialPercent.Value) / 100;
                         // WithAllLines books the full total even though the payment is partial.
                         if (i == PartialPaymentMethod.WithAllLines)
                         {

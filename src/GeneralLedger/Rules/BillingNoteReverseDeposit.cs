@@ -35,8 +35,8 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                     document.CurrentJson.DepositDocumentType = DepositDocumentType.Nothing;
                 }
             }
-            _rules.Add(new Rule($"{RuleParam.Current}.{RuleParam.Status}",ExpressionType.Equal,previouseStatus.ToString()));
-            if (RuleEngine.CompileRule<IDocumentModel<BillingNote, MongoDocument>>(_rules).All(rule => rule(document)))
+            var rules = new List<Rule>(_rules) { new Rule($"{RuleParam.Current}.{RuleParam.Status}",ExpressionType.Equal,previouseStatus.ToString()) };
+            if (RuleEngine.CompileRule<IDocumentModel<BillingNote, MongoDocument>>(rules).All(rule => rule(document)))
             {
                 // DepositAmount must have a value whenever the note is a deposit reduction, or
                 // .Value throws.
