@@ -115,6 +115,27 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void RemovingAUserOfAnotherCompanyIsRefusedAndLeavesThatUserActive()
+        {
+            var user = new User { UserName = "other.member@example.com", Email = "other.member@example.com", IsActive = 1 };
+            using (var container = _servers.Request())
+            {
+                var other = new Company { NameLocal = "Other Company", IsActive = true };
+                container.Resolve<IDataHandler<Company>>().Save(CreateUpdateMode.Create, new[] { other });
+                container.Resolve<IDataHandler<User>>().Save(CreateUpdateMode.Create, new[] { user });
+                container.Resolve<IDataHandler<CompanyUser>>().Save(CreateUpdateMode.Create, new[] { new CompanyUser { CompanyId = other.Id, UserId = user.Id, Permission = "1", PackageId = 1, PackageStatus = PackageStatus.WAIT_CONFIRMED } });
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.ThrowsAny<Exception>(() => container.Resolve<IMyCompanyMemberLogic>().RemoveUser(user.Id));
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.Equal(1, container.Resolve<IDataHandler<User>>().Find(u => u.Id == user.Id).IsActive);
+            }
+        }
+
+        [Fact]
         public void TheOutstandingInvoicesOfAMonthAreListed()
         {
             using (var container = _servers.Request())

@@ -95,6 +95,45 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void ANewAssetIsStoredWithoutTheSellDateTheScreenSent()
+        {
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<IFixedAssetLogic>();
+                var asset = Asset(container.Resolve<IFixedAssetCalculatorService>(), "FA-NO-SELL-DATE", new DateTime(2019, 1, 1), 100000m, 5);
+                asset.SellDate = new DateTime(2020, 6, 30);
+                var registered = logic.CreateUpdateAsync(CreateUpdateMode.Add, asset).Result;
+
+                Assert.Null(logic.FindAssetsById(registered.Id).SellDate);
+                // Out of the later tests' depreciation runs.
+                Assert.True(logic.DeleteAsync(registered.Id).Result);
+            }
+        }
+
+        [Fact]
+        public void DeletingCategoriesOneOfWhichAnAssetUsesIsRefusedAndDeletesNone()
+        {
+            long[] ids;
+            long assetId;
+            using (var container = _servers.Request())
+            {
+                var categories = container.Resolve<Dallanix.Logic.Logics.ExpenseCategoryLogic>();
+                ids = new[] { "Category of an asset", "Category of nothing" }.Select(name => categories.Create(new ExpenseCategory { Name = name }).Id).ToArray();
+                var asset = Asset(container.Resolve<IFixedAssetCalculatorService>(), "FA-CATEGORY", new DateTime(2019, 1, 1), 100000m, 5);
+                asset.ExpenseCategoryId = ids[0];
+                assetId = container.Resolve<IFixedAssetLogic>().CreateUpdateAsync(CreateUpdateMode.Add, asset).Result.Id;
+
+                Assert.Throws<Dallanix.Logic.Exceptions.FlowAdvanceException>(() => categories.Delete(ids.ToList()));
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.All(ids, id => Assert.False(container.Resolve<IDataHandler<ExpenseCategory>>().Find(c => c.Id == id).IsDelete));
+                // Out of the later tests' depreciation runs.
+                Assert.True(container.Resolve<IFixedAssetLogic>().DeleteAsync(assetId).Result);
+            }
+        }
+
+        [Fact]
         public void ARegisteredAssetSoldIsMarkedSoldAndItsSaleIsPosted()
         {
             var sold = new DateTime(2021, 6, 30);

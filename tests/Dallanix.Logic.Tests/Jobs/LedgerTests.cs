@@ -88,6 +88,34 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void AJournalVoucherWithABlankThirdLineIsSavedAndPostsItsTwoLines()
+        {
+            using (var container = _servers.Request())
+            {
+                var journals = container.Resolve<JournalEntryLogic>();
+                var entry = new JournalEntry
+                {
+                    DocumentType = DocumentTypes.JournalVoucher,
+                    DocumentDate = new DateTime(2017, 5, 8),
+                    Status = JournalEntryStatus.Pending,
+                    Description = "Voucher with a blank line",
+                    BookOfAccounts = new List<BookOfAccount>
+                    {
+                        new BookOfAccount { RowNumber = 1, ChartOfAccountId = Account(container, "11110"), DebitCredit = FinancialTransactionType.Debit, Value = 250, Description = "debit" },
+                        new BookOfAccount { RowNumber = 2, ChartOfAccountId = Account(container, "43000"), DebitCredit = FinancialTransactionType.Credit, Value = 250, Description = "credit" },
+                        // The screen's empty row: no account and no value.
+                        new BookOfAccount { RowNumber = 3 }
+                    }
+                };
+                Assert.True(journals.CreateUpdate(new List<JournalEntry> { entry }).Item1);
+                Assert.True(journals.Approve(entry.Id));
+
+                var lines = ((Dallanix.Data.Handlers.BookOfAccountMongoHandler)container.Resolve<Dallanix.Data.Interfaces.IBookOfAccountMongoHandler>()).FindBookOfAccount(1, entry.Id);
+                Assert.Equal(new[] { "Credit 250", "Debit 250" }, lines.Select(l => l.DebitCredit + " " + l.Value.ToString("0.##")).OrderBy(l => l));
+            }
+        }
+
+        [Fact]
         public void APostedEntryMovesTheBalanceSheetAtTheMonthEnd()
         {
             using (var container = _servers.Request())
@@ -310,6 +338,30 @@ namespace Dallanix.Logic.Tests.Jobs
             {
                 Assert.DoesNotContain(container.Resolve<ChartOfAccountLogic>().GetLeafNodes(), c => c.Code == code);
                 Assert.Contains(container.Resolve<ChartOfAccountLogic>().GetLeafNodes(), c => c.Id == cash);
+            }
+        }
+
+        [Fact]
+        public void TheGeneralLedgerWorkbookOfAnAccountWithNoEntriesIsWrittenUnderItsCode()
+        {
+            ChartOfAccountTreeResult unused;
+            using (var container = _servers.Request())
+            {
+                var accounts = container.Resolve<BankAccountLogic>();
+                var parentId = container.Resolve<IDataHandler<ChartOfAccount>>().Find(c => c.CompanyId == 1 && c.Code == "53000").Id;
+                unused = accounts.CreateChartOfAccount(new ChartOfAccount { ParentId = parentId, Code = accounts.GetAvailableChartOfAccountCode(parentId), NameLocal = "ค่าไม่ได้ใช้", NameForeign = "Unused expense" });
+            }
+            using (var container = _servers.Request())
+            {
+                var export = container.Resolve<BookOfAccountExportLogic>();
+                export.SetQuery((int)unused.Id, "", 1, 100, false, null);
+                var file = export.GetExcelFile("en");
+
+                Assert.Contains("_GL_" + unused.Code + "_", file.Item2);
+                using (var workbook = new ExcelPackage(file.Item1))
+                {
+                    Assert.Equal(unused.Code, workbook.Workbook.Worksheets.Single().Cells[5, 2].Value);
+                }
             }
         }
 

@@ -649,6 +649,41 @@ namespace Dallanix.Logic.Tests.Jobs
             return purchase;
         }
 
+        [Fact]
+        public void TheTrialBalanceDrillDownWithDocumentsListsAPurchasesEntry()
+        {
+            var purchase = CreatedPurchase("Drill Down Supplier", "Drill bits", PurchaseStatus.WaitingForPayment);
+            using (var container = _servers.Request())
+            {
+                var entry = container.Resolve<IDataHandler<JournalEntry>>().Find(j => j.ReferenceId == purchase.Current.Id && j.ReferenceDocumentType == DocumentTypes.Purchase && j.IsSystemDocument);
+                var account = ((Dallanix.Data.Handlers.BookOfAccountMongoHandler)container.Resolve<Dallanix.Data.Interfaces.IBookOfAccountMongoHandler>()).FindBookOfAccount(1, entry.Id).First().ChartOfAccountId;
+
+                var rows = container.Resolve<Dallanix.Logic.GeneralLedger.TrialBalanceLogic>().GetJournalEntry(Dallanix.Logic.GeneralLedger.Models.FilterBy.Month, "2026-11", (int)account, showDoc: true);
+
+                Assert.Contains(rows, r => r.DocumentId == purchase.Current.Id && r.DocumentType == DocumentTypes.Purchase && r.DocumentSerial == purchase.Current.DocumentSerial);
+            }
+        }
+
+        [Fact]
+        public void APurchaseInvoicedOnTheLastDayOfAMonthIsInThatMonthsTaxList()
+        {
+            var lastDay = new DateTime(2026, 11, 30);
+            var purchase = new DocumentModel<Purchase, MongoDocument>
+            {
+                Current = Totals(new Purchase { Status = PurchaseStatus.WaitingForPayment }),
+                CurrentJson = Body(Supplier("Month End Supplier", ContactGroups.Juristic), "Folders", new ProductItem { BuyChartOfAccountId = Account("53100") })
+            };
+            purchase.CurrentJson.PublishedOn = lastDay;
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IDocumentLogic<IDocumentModel<Purchase, MongoDocument>>>().CreateUpdate(CreateUpdateMode.Create, purchase));
+                container.Resolve<ISupplierInvoiceLogic>().CreateUpdateAsync(CreateUpdateMode.Create, new SupplierInvoice { ReferenceDocumentType = DocumentTypes.Purchase, ReferenceDocumentId = purchase.Current.Id, DocumentSerial = "IV-30", DocumentDate = lastDay, Status = SupplierInvoiceStatus.Open }).Wait();
+
+                // The list filed in December covers November, up to and including its last day.
+                Assert.Contains(container.Resolve<BatchTaxFilingLogic>().GetSupplierInvoiceListPurchase(new DateTime(2026, 12, 1)).List, d => d.RecordId == purchase.Current.Id && d.VatValue == 70);
+            }
+        }
+
         private bool ChangePurchaseStatus(long purchase, PurchaseStatus status)
         {
             using (var container = _servers.Request())

@@ -542,6 +542,30 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void AMemberWhoMayViewOnlyOwnCreditNotesDoesNotSeeTheOwners()
+        {
+            var credit = CreateCreditNote("Own Credit Notes Customer");
+            // Every permission but viewing all credit notes: the profile reads one character per module.
+            var permission = new string('1', 100).ToCharArray();
+            permission[(int)ModulePermissionAdvance.CreditNoteViewDoc] = '0';
+            using (var container = _servers.Request())
+            {
+                var user = new User { UserName = "credit.clerk@example.com", Email = "credit.clerk@example.com", IsActive = 1 };
+                container.Resolve<IDataHandler<User>>().Save(CreateUpdateMode.Create, new[] { user });
+                container.Resolve<IDataHandler<CompanyUser>>().Save(CreateUpdateMode.Create, new[] { new CompanyUser { CompanyId = 1, UserId = user.Id, RoleId = 2, Permission = new string(permission), PackageId = 1, PackageStatus = PackageStatus.WAIT_CONFIRMED } });
+            }
+            Func<string, IEnumerable<long>> listed = userName =>
+            {
+                using (var container = _servers.Request(userName))
+                {
+                    return container.Resolve<CreditNoteLogic>().FindResultBy(new DocumentQuery { CurrentPage = 1, PageSize = 100 }).List.Select(d => d.RecordId).ToList();
+                }
+            };
+            Assert.DoesNotContain(credit.Current.Id, listed("credit.clerk@example.com"));
+            Assert.Contains(credit.Current.Id, listed("owner@example.com"));
+        }
+
+        [Fact]
         public void ACreditNoteRefundedInCashIsPaidOutOfCash()
         {
             var credit = CreateCreditNote("Cash Refund Customer");
@@ -718,6 +742,59 @@ namespace Dallanix.Logic.Tests.Jobs
                 new[] { "Credit 210 21200", "Credit 3000 42100", "Debit 3210 11810" },
                 new[] { "Credit 3210 11810", "Debit 3210 11100" }
             }, Posted(cash.Current.Id, DocumentTypes.CashInvoice));
+        }
+
+        [Fact]
+        public void ACashInvoiceCreatedAndPaidInTheRequestThatSetsAnotherBackIsPostedInFull()
+        {
+            var contactId = CreateCustomer("Same Request Cash Customer");
+            var setBack = Model(new CashInvoice { Status = CashInvoiceStatus.Create }, contactId, "Goods");
+            var next = Model(new CashInvoice { Status = CashInvoiceStatus.Create }, contactId, "Goods");
+            var payment = new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = Day.AddDays(1), AmountCollected = 3210 };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<CashInvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, setBack));
+                Assert.True(container.Resolve<IPayableDocumentService<CashInvoice>>().UpdateReceivePayment(payment, setBack.Current.Id));
+            }
+            // One request compiles the set-back, then the new invoice's sale and its payment.
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<CashInvoiceLogic>().ChangeStatus(new Dictionary<long, Enum> { { setBack.Current.Id, CashInvoiceStatus.Active } }));
+                Assert.True(container.Resolve<CashInvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, next));
+                Assert.True(container.Resolve<IPayableDocumentService<CashInvoice>>().UpdateReceivePayment(payment, next.Current.Id));
+            }
+            Assert.Equal(new[]
+            {
+                new[] { "Credit 210 21200", "Credit 3000 42100", "Debit 3210 11810" },
+                new[] { "Credit 3210 11810", "Debit 3210 11100" }
+            }, Posted(next.Current.Id, DocumentTypes.CashInvoice));
+        }
+
+        [Fact]
+        public void AnInvoiceCreatedAndPaidInTheRequestThatSetsAnotherBackIsPostedInFull()
+        {
+            var contactId = CreateCustomer("Same Request Invoice Customer");
+            var setBack = Model(new Invoice { Status = InvoiceStatus.WaitingForPayment }, contactId, "Delivery");
+            var next = Model(new Invoice { Status = InvoiceStatus.WaitingForPayment }, contactId, "Delivery");
+            setBack.CurrentJson.CreditType = next.CurrentJson.CreditType = CreditTypes.CashOrBankingService;
+            var payment = new PaymentModel { PaymentMethod = PaymentMethod.Cash, DateNow = Day.AddDays(3), AmountCollected = 3210 };
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, setBack));
+                Assert.True(container.Resolve<IPayableDocumentService<Invoice>>().UpdateReceivePayment(payment, setBack.Current.Id));
+            }
+            // One request compiles the set-back, then the new invoice's sale and its payment.
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().ChangeStatus(new Dictionary<long, Enum> { { setBack.Current.Id, InvoiceStatus.WaitingReceipt } }));
+                Assert.True(container.Resolve<InvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, next));
+                Assert.True(container.Resolve<IPayableDocumentService<Invoice>>().UpdateReceivePayment(payment, next.Current.Id));
+            }
+            Assert.Equal(new[]
+            {
+                new[] { "Credit 210 21200", "Credit 3000 42100", "Debit 3210 11810" },
+                new[] { "Credit 3210 11810", "Debit 3210 11100" }
+            }, Posted(next.Current.Id, DocumentTypes.Invoice));
         }
 
         [Fact]
