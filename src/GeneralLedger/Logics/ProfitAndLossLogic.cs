@@ -21,17 +21,17 @@ namespace Dallanix.Logic.GeneralLedger.Logics
             var span = Helpers.ApmHelper.GetSpan(nameof(ProfitAndLossLogic) + ":" + nameof(GetReportWithCompare));
             DateTime endDate;
             DateTime beginDate;
-            MakeDateRangeExpression(filterBy, value, out endDate, out beginDate);
+            MakeDateRangeExpression(filterBy, value, out beginDate, out endDate);
             // Without a compare period these stay at the current time and only fill the report
             // header.
             DateTime beginDateCompare = DateTime.Now;
             DateTime endDateCompare = DateTime.Now;
             if (useCompare)
             {
-                MakeDateRangeExpression(filterBy, valueCompare, out endDateCompare, out beginDateCompare);
+                MakeDateRangeExpression(filterBy, valueCompare, out beginDateCompare, out endDateCompare);
             }
 
-            var profitAndLossReport = new ProfitAndLossReportCompare(filterBy, endDate, beginDate, useCompare, endDateCompare, beginDateCompare);
+            var profitAndLossReport = new ProfitAndLossReportCompare(filterBy, beginDate, endDate, useCompare, beginDateCompare, endDateCompare);
 
             // The main period is always built; the compare period is built only when useCompare is
             // set.
@@ -86,16 +86,16 @@ namespace Dallanix.Logic.GeneralLedger.Logics
             DateTime endDate;
             DateTime beginDate;
             // Get beginDate and endDate from filterBy
-            var expression = MakeDateRangeExpression(filterBy, value, out endDate, out beginDate);
+            var expression = MakeDateRangeExpression(filterBy, value, out beginDate, out endDate);
 
-            var data = MakeData(expression, endDate, beginDate, showZero);
+            var data = MakeData(expression, beginDate, endDate, showZero);
 
             var revenues = data.Where(c => c.Category == ChartOfAccountCategory.REVENUES).ToList();
             var expenseses = data.Where(c => c.Category == ChartOfAccountCategory.EXPENSES).ToList();
 
             var depth = 0;
 
-            var profitAndLossReport = new ProfitAndLossReport(filterBy, endDate, beginDate);
+            var profitAndLossReport = new ProfitAndLossReport(filterBy, beginDate, endDate);
             // Thai culture shows the local company name and any other culture shows the foreign
             // name. A blank foreign name falls back to the local one.
             var cultureName = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName.ToLower();
