@@ -217,8 +217,7 @@ namespace Dallanix.Logic
             var total = qt.Value.ToRounding(2);
             var collected = documents.Sum(s => s.Value.ToRounding(2));
             var percentage = ((collected / total) * 100).ToRounding(2);
-            var result = new List<PartialReference>();
-            result = documents.Select(x =>
+            var result = documents.Select(x =>
             {
                 // Each row's percent is taken against the unrounded quotation value. sumPercent
                 // adds the percents of documents with a smaller Id, which treats Id order as issue
@@ -252,7 +251,7 @@ namespace Dallanix.Logic
             // collected rows use 2. Its Grandtotal and VatValue are the quotation figures minus
             // everything listed, so 1000 with 500 collected leaves 500. Its percent is 100 minus
             // the collected share, and its amount is the quotation value minus all collected amounts.
-            if (statusWillManual.Contains(qt.StatusInt) && percentage < (decimal)100)
+            if (statusWillManual.Contains(qt.StatusInt) && percentage < 100m)
             {
                 var remaining = new PartialReference()
                 {

@@ -53,16 +53,10 @@ namespace Dallanix.Logic.GeneralLedger
                     var partialPaymentMethod = document.Current.PartialPaymentMethod == null ? PartialPaymentMethod.NONE : document.Current.PartialPaymentMethod.Value;
                     if( partialPaymentMethod > PartialPaymentMethod.NONE)
                         {
-                            var currentMongo = document.CurrentJson;
                             // For a percentage, each group is credited its share. For example,
                             // 200.00 at 25 percent gives 50.00. PartialPercent must have a value
-                            // for a percentage.
-                            decimal paymentAmount = partialPaymentMethod == PartialPaymentMethod.AMOUNT ? income.Total : (income.Total * currentMongo.PartialPercent.Value) / 100;
-                            // With the AMOUNT method, the full group total is credited.
-                            if (partialPaymentMethod == PartialPaymentMethod.AMOUNT)
-                            {
-                                paymentAmount = income.Total;
-                            }
+                            // for a percentage; the AMOUNT method credits the full group total.
+                            decimal paymentAmount = partialPaymentMethod == PartialPaymentMethod.AMOUNT ? income.Total : (income.Total * document.CurrentJson.PartialPercent.Value) / 100;
                             _bookService.AddCredit(document, income.ChartOfAccountId, paymentAmount.ToRounding(2));
                         }
                     else

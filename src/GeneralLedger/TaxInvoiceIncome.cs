@@ -51,14 +51,8 @@ namespace Dallanix.Logic.GeneralLedger
                     {
                         // Partial methods credit a percentage of the group, e.g. 40 percent of
                         // 2500.00 is 1000.00; PartialPercent.Value must be set for a percentage.
+                        // Method _3 credits the whole group total.
                         var amount = MethodPart == PartialPaymentMethod._3 ? doc.total : (document.CurrentJson.PartialPercent.Value * doc.total / 100m);
-
-                        if (MethodPart == PartialPaymentMethod._3)
-                        {
-                            // Method _3 overrides the percentage and credits the whole group
-                            // total.
-                            amount = doc.total;
-                        }
                         _bookService.AddCredit(document, doc.id, amount.ToRounding(2));
                     }else
                     {

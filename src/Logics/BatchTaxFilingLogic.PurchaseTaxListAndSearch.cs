@@ -42,10 +42,6 @@ namespace Dallanix.Logic.Logics
                     || v.ReferenceDocumentType == DocumentTypes.Expense)
             );
 
-            var prevMonth = currentMonth.AddMonths(-1);
-
-            var selectedMonth = prevMonth.Month;
-            var selectedYear = prevMonth.Year;
             // Exclusive end of the window: the first day of currentMonth, e.g. currentMonth
             // 2024-03-15 gives 2024-03-01. The window bounds below use strict "<" against this value.
             var endDateOfMonth = prevStartMonthDate.AddMonths(1);

@@ -56,15 +56,10 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                     var i = document.Current.PartialPaymentMethod.HasValue ? (PartialPaymentMethod)document.Current.PartialPaymentMethod : PartialPaymentMethod.WithAllData;
                     if (i > PartialPaymentMethod.WithAllData)
                     {
-                        var currentJson = document.CurrentJson;
                         // For partial payment the credit is the paid percentage, e.g. a 1000 total
                         // at 30 percent credits 300; PartialPercent must be set for a percentage.
-                        var value = i == PartialPaymentMethod.WithAllLines ? p.total : (p.total * currentJson.PartialPercent.Value) / 100;
                         // WithAllLines books the full total even though the payment is partial.
-                        if (i == PartialPaymentMethod.WithAllLines)
-                        {
-                            value = p.total;
-                        }
+                        var value = i == PartialPaymentMethod.WithAllLines ? p.total : (p.total * document.CurrentJson.PartialPercent.Value) / 100;
                         this._bookService.AddCredit(document, p.id, value.ToRounding(2));
                     }
                     else
