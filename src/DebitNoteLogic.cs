@@ -229,7 +229,7 @@ namespace Dallanix.Logic
 
             items.Add(document);
 
-            var result = ((IDataHandler<DebitNote>)_documentDataHandler).Save(CreateUpdateMode.Update, items.ToArray()) == items.Count;
+            var result = _documentDataHandler.Save(CreateUpdateMode.Update, items.ToArray()) == items.Count;
             if (result)
             {
                 // The change handler runs only on entering or leaving Void, using the status

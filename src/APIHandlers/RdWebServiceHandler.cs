@@ -318,7 +318,7 @@ namespace Dallanix.Logic.APIHandlers
             var cursor = _context.Database.GetCollection<MongoRdCompany>(MongoDBCollection.RdCompanies.ToString()).Find(filter).ToList();
             // maxPage rounds up, e.g. 250 rows give 3 pages; the last page takes the remainder, 50
             // rows.
-            int maxPage = Math.Max(1, (((int)cursor.Count % 100) > 0) ? ((int)cursor.Count / 100) + 1 : ((int)cursor.Count / 100));
+            int maxPage = Math.Max(1, ((cursor.Count % 100) > 0) ? (cursor.Count / 100) + 1 : (cursor.Count / 100));
             if (maxPage != pagenumber)
             {
                 // GetRange throws if the requested page lies past the last page.
@@ -326,7 +326,7 @@ namespace Dallanix.Logic.APIHandlers
             }
             else
             {
-                return cursor.GetRange(_from, (int)(cursor.Count - _from));
+                return cursor.GetRange(_from, cursor.Count - _from);
             }
         }
     }

@@ -27,11 +27,11 @@ namespace Dallanix.Logic.GeneralLedger
     public Tuple<bool, IList<JournalEntry>> VoidPayment(DocumentTypes JVdocumentType, DocumentTypes documentType, params long[] documentIds)
     {
       var updateSuccessCount = 0;
-      var result = new List<JournalEntry>() as IList<JournalEntry>;
+      IList<JournalEntry> result = new List<JournalEntry>();
       foreach (var documentId in documentIds)
       {
         // Several approved entries may match. Only the one with the highest Id is reversed.
-        var journalEntry = _journalEntryHandler.FindList(j => j.Status == JournalEntryStatus.Approved && (int)j.DocumentType == (int)JVdocumentType && j.ReferenceId == documentId && (int?)j.ReferenceDocumentType == (int)documentType && j.IsSystemDocument)
+        var journalEntry = _journalEntryHandler.FindList(j => j.Status == JournalEntryStatus.Approved && j.DocumentType == JVdocumentType && j.ReferenceId == documentId && j.ReferenceDocumentType == documentType && j.IsSystemDocument)
          .OrderByDescending(j => j.Id)
          .FirstOrDefault();
 
@@ -133,12 +133,12 @@ namespace Dallanix.Logic.GeneralLedger
     public Tuple<bool, IList<JournalEntry>> VoidSystemJournalEntry(DocumentTypes documentType, params long[] documentIds)
     {
       var updateSuccessCount = 0;
-      var result = new List<JournalEntry>() as IList<JournalEntry>;
+      IList<JournalEntry> result = new List<JournalEntry>();
       foreach (var documentId in documentIds)
       {
         // Every matching approved system entry is voided and reversed, each with its own pair of
         // entries.
-        var journalEntries = _journalEntryHandler.FindList(j => j.Status == JournalEntryStatus.Approved && j.ReferenceId == documentId && (int?)j.ReferenceDocumentType == (int)documentType && j.IsSystemDocument == true);
+        var journalEntries = _journalEntryHandler.FindList(j => j.Status == JournalEntryStatus.Approved && j.ReferenceId == documentId && j.ReferenceDocumentType == documentType && j.IsSystemDocument);
         if (journalEntries != null)
         {
           foreach (var journalEntry in journalEntries)

@@ -34,7 +34,7 @@ namespace Dallanix.Logic.GeneralLedger
 
             // This condition sits alongside Status == Awaiting, so the rule fires only when
             // previouseStatus is also Awaiting.
-            var compileRules = new List<Rule>(rules) { new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, ((int)previouseStatus).ToString()) };
+            var compileRules = new List<Rule>(rules) { new Rule("Current.Status", System.Linq.Expressions.ExpressionType.Equal, previouseStatus.ToString()) };
 
             if (RuleEngine.CompileRule<IDocumentModel<Receipt, MongoDocument>>(compileRules).All(rule => rule.Invoke(document)))
             {

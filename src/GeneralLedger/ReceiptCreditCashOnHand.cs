@@ -33,7 +33,7 @@ namespace Dallanix.Logic.GeneralLedger
         {
             // The receipt's StatusInt must be greater than previouseStatus, so the rule fires only
             // on a forward status change.
-            var rules = new List<Rule>(_rules) { new Rule("Current.StatusInt", System.Linq.Expressions.ExpressionType.GreaterThan, ((int)previouseStatus).ToString()) };
+            var rules = new List<Rule>(_rules) { new Rule("Current.StatusInt", System.Linq.Expressions.ExpressionType.GreaterThan, previouseStatus.ToString()) };
 
 
             if (RuleEngine.CompileRule<IDocumentModel<Receipt, MongoDocument>>(rules).All(rule => rule.Invoke(document)))

@@ -53,7 +53,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                         )
                 {
                     // A missing method counts as WithAllData, which credits the full group total.
-                    var i = document.Current.PartialPaymentMethod.HasValue ? (PartialPaymentMethod)document.Current.PartialPaymentMethod : PartialPaymentMethod.WithAllData;
+                    var i = document.Current.PartialPaymentMethod ?? PartialPaymentMethod.WithAllData;
                     if (i > PartialPaymentMethod.WithAllData)
                     {
                         // For partial payment the credit is the paid percentage, e.g. a 1000 total
