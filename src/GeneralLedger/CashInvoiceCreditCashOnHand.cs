@@ -34,15 +34,15 @@ namespace Dallanix.Logic.GeneralLedger
             {
                 // If the invoice already has an entry on account 130, the credit goes to 130.
                 // Otherwise it goes to account 149.
-                var openingBalance = _bookService.IsContainCashOnHand(document.Current.Id, DocumentTypes.Invoice, _systemChartOfAccounts[130]);
+                var openingBalance = _bookService.IsContainCashOnHand(document.Current.Id, DocumentTypes.Invoice, _systemChartOfAccounts[(int)ChartOfAccountEnum.CashOnHand]);
                 if (openingBalance)
                 {
                     // The grand total is posted without rounding here, unlike the other rules.
-                    _bookService.AddCredit(document, _systemChartOfAccounts[130], documentSummary.GrandTotal);
+                    _bookService.AddCredit(document, _systemChartOfAccounts[(int)ChartOfAccountEnum.CashOnHand], documentSummary.GrandTotal);
                 }
                 else
                 {
-                    _bookService.AddCredit(document, _systemChartOfAccounts[149], documentSummary.GrandTotal);
+                    _bookService.AddCredit(document, _systemChartOfAccounts[(int)ChartOfAccountEnum.DebtorsUnknown], documentSummary.GrandTotal);
                 }
             }
         }

@@ -43,11 +43,11 @@ namespace Dallanix.Logic.GeneralLedger
                 // credits 100. Otherwise the summary total is used.
                 if (((BaseMongoDocument)document.CurrentJson).IsVatInclusive)
                 {
-                    _bookService.AddCredit(document, _systemChartOfAccounts[154], documentSummary.ExcludingVatValue.ToRounding(2));
+                    _bookService.AddCredit(document, _systemChartOfAccounts[(int)AccountTypeMapping.DEPOSIT], documentSummary.ExcludingVatValue.ToRounding(2));
                 }
                 else
                 {
-                    _bookService.AddCredit(document, _systemChartOfAccounts[154], documentSummary.Total.ToRounding(2));
+                    _bookService.AddCredit(document, _systemChartOfAccounts[(int)AccountTypeMapping.DEPOSIT], documentSummary.Total.ToRounding(2));
                 }
             }
         }

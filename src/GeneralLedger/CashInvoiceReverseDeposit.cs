@@ -45,7 +45,7 @@ namespace Dallanix.Logic.GeneralLedger
                 {
                     depositAmount = depositAmount - document.CurrentJson.DepositFirstVatValue.Value.ToRounding(2);
                 }
-                _bookService.AddDebit(document, _systemChartOfAccounts[154], depositAmount);
+                _bookService.AddDebit(document, _systemChartOfAccounts[(int)AccountTypeMapping.DEPOSIT], depositAmount);
             }
 
         }

@@ -31,7 +31,7 @@ namespace Dallanix.Logic.GeneralLedger
             {
                 // The VAT value from the summary is rounded to two decimals. A zero VAT still
                 // produces a credit call.
-                _bookService.AddCredit(document, _systemChartOfAccounts[104], documentSummary.VatRateValue.ToRounding(2));
+                _bookService.AddCredit(document, _systemChartOfAccounts[(int)AccountTypeMapping.TAXRATE], documentSummary.VatRateValue.ToRounding(2));
             }
         }
     }

@@ -176,7 +176,7 @@ namespace Dallanix.Logic.GeneralLedger
                     // Zero totals are skipped, so no empty debit line is written.
                     if (resultTotalWithStock != decimal.Zero)
                     {
-                        _bookService.AddDebit(document, _systemChartOfAccounts[146], resultTotalWithStock.ToRounding(2));
+                        _bookService.AddDebit(document, _systemChartOfAccounts[MasterChartOfAccountIds.InventoryStock], resultTotalWithStock.ToRounding(2));
                     }
 
                     if(resultTotalWithOutProduct != decimal.Zero)
@@ -190,7 +190,7 @@ namespace Dallanix.Logic.GeneralLedger
                 // GrandTotal by a cent. For example, 10.005 + 0.70 gives 10.01 + 0.70 = 10.71
                 // against a GrandTotal of 10.705, which rounds to 10.71 or 10.70.
                 _bookService.AddDebit(document, _systemChartOfAccounts[104], documentSummary.VatRateValue.ToRounding(2));
-                _bookService.AddCredit(document, _systemChartOfAccounts[101], documentSummary.GrandTotal.ToRounding(2));
+                _bookService.AddCredit(document, _systemChartOfAccounts[MasterChartOfAccountIds.AccountReceivable], documentSummary.GrandTotal.ToRounding(2));
             }
 
 
@@ -225,7 +225,7 @@ namespace Dallanix.Logic.GeneralLedger
                 // This cast throws if DatePayment is null.
                 _bookService.DocumentDate = (DateTime)document.Current.DatePayment;
                 // GrandTotal is not rounded here, while the credits are rounded to 2 places.
-                _bookService.AddDebit(document, _systemChartOfAccounts[101], documentSummary.GrandTotal);
+                _bookService.AddDebit(document, _systemChartOfAccounts[MasterChartOfAccountIds.AccountReceivable], documentSummary.GrandTotal);
 
                 // Any withheld amount goes to a separate account that depends on the contact
                 // group; the collected amount is credited as usual.

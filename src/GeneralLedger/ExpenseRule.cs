@@ -56,11 +56,11 @@ namespace Dallanix.Logic.GeneralLedger
                     //add debit vat
                     if (!document.Current.SupplierInvoiceStatus.HasValue || document.Current.SupplierInvoiceStatus.Value == SupplierInvoiceStatus.None)
                     {
-                        _bookService.AddDebit(document, _systemChartOfAccounts[118], documentSummary.VatRateValue.ToRounding(), "", "");
+                        _bookService.AddDebit(document, _systemChartOfAccounts[MasterChartOfAccountIds.InputTax], documentSummary.VatRateValue.ToRounding(), "", "");
                     }
                     else
                     {
-                        _bookService.AddDebit(document, _systemChartOfAccounts[119], documentSummary.VatRateValue.ToRounding(), "", "");
+                        _bookService.AddDebit(document, _systemChartOfAccounts[MasterChartOfAccountIds.InputTaxAwait], documentSummary.VatRateValue.ToRounding(), "", "");
                     }
                 }
                 else
@@ -114,7 +114,7 @@ namespace Dallanix.Logic.GeneralLedger
                     }
                     else
                     {
-                        _bookService.AddCredit(document, _systemChartOfAccounts[131], c.TotalWithVat.ToRounding(), !string.IsNullOrEmpty(c.ProductItem.ExpenseDescription) ? c.ProductItem.ExpenseDescription : string.Empty, !string.IsNullOrEmpty(c.ProductItem.ExpenseDescription) ? c.ProductItem.ExpenseDescription : string.Empty);
+                        _bookService.AddCredit(document, _systemChartOfAccounts[MasterChartOfAccountIds.TradePayable], c.TotalWithVat.ToRounding(), !string.IsNullOrEmpty(c.ProductItem.ExpenseDescription) ? c.ProductItem.ExpenseDescription : string.Empty, !string.IsNullOrEmpty(c.ProductItem.ExpenseDescription) ? c.ProductItem.ExpenseDescription : string.Empty);
                     }
                 });
             }
@@ -160,7 +160,7 @@ namespace Dallanix.Logic.GeneralLedger
                     }
                     else
                     {
-                        _bookService.AddDebit(document, _systemChartOfAccounts[131], c.TotalWithVat.ToRounding(), !string.IsNullOrEmpty(c.ProductItem.ExpenseDescription) ? c.ProductItem.ExpenseDescription : string.Empty, !string.IsNullOrEmpty(c.ProductItem.ExpenseDescription) ? c.ProductItem.ExpenseDescription : string.Empty);
+                        _bookService.AddDebit(document, _systemChartOfAccounts[MasterChartOfAccountIds.TradePayable], c.TotalWithVat.ToRounding(), !string.IsNullOrEmpty(c.ProductItem.ExpenseDescription) ? c.ProductItem.ExpenseDescription : string.Empty, !string.IsNullOrEmpty(c.ProductItem.ExpenseDescription) ? c.ProductItem.ExpenseDescription : string.Empty);
                     }
                 });
             }

@@ -42,7 +42,7 @@ namespace Dallanix.Logic.GeneralLedger
                 // credit goes to account 116.
                 if (document.Current.DocumentReferences.Where(r => r.ReferenceDocumentType == DocumentTypes.DownPayment).FirstOrDefault() != null)
                 {
-                    _bookService.AddCredit(document, _systemChartOfAccounts[101], documentSummary.GrandTotal);
+                    _bookService.AddCredit(document, _systemChartOfAccounts[MasterChartOfAccountIds.AccountReceivable], documentSummary.GrandTotal);
                 }
                 else
                 {

@@ -40,13 +40,13 @@ namespace Dallanix.Logic.GeneralLedger
             {
                 // If the ledger already holds account 130 entries for this receipt, the credit
                 // goes to 130; otherwise it goes to 149.
-                if (_bookService.IsContainCashOnHand(document.Current.Id, DocumentTypes.Receipt, _systemChartOfAccounts[130]))
+                if (_bookService.IsContainCashOnHand(document.Current.Id, DocumentTypes.Receipt, _systemChartOfAccounts[(int)ChartOfAccountEnum.CashOnHand]))
                 {
-                    _bookService.AddCredit(document, _systemChartOfAccounts[130], (documentSummary.GrandTotal));
+                    _bookService.AddCredit(document, _systemChartOfAccounts[(int)ChartOfAccountEnum.CashOnHand], (documentSummary.GrandTotal));
                 }
                 else
                 {
-                    _bookService.AddCredit(document, _systemChartOfAccounts[149], (documentSummary.GrandTotal));
+                    _bookService.AddCredit(document, _systemChartOfAccounts[(int)ChartOfAccountEnum.DebtorsUnknown], (documentSummary.GrandTotal));
                 }
             }
 

@@ -43,13 +43,13 @@ namespace Dallanix.Logic.GeneralLedger
             {
                 // Keys 130 and 149 must exist in the chart map or the lookup throws
                 // KeyNotFoundException.
-                if (_bookService.IsContainCashOnHand(document.Current.Id, DocumentTypes.Invoice, _systemChartOfAccounts[130]))
+                if (_bookService.IsContainCashOnHand(document.Current.Id, DocumentTypes.Invoice, _systemChartOfAccounts[(int)ChartOfAccountEnum.CashOnHand]))
                 {
-                    _bookService.AddCredit(document, _systemChartOfAccounts[130], documentSummary.GrandTotal, string.Empty, string.Empty);
+                    _bookService.AddCredit(document, _systemChartOfAccounts[(int)ChartOfAccountEnum.CashOnHand], documentSummary.GrandTotal, string.Empty, string.Empty);
                 }
                 else
                 {
-                    _bookService.AddCredit(document, _systemChartOfAccounts[149], documentSummary.GrandTotal, string.Empty, string.Empty);
+                    _bookService.AddCredit(document, _systemChartOfAccounts[(int)ChartOfAccountEnum.DebtorsUnknown], documentSummary.GrandTotal, string.Empty, string.Empty);
                 }
             }
 		}

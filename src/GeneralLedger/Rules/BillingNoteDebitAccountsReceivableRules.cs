@@ -38,7 +38,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                 _bookService.DocumentDate = document.Current.PublishedOn;
                 // documentSummary is optional in the signature but is dereferenced here, so
                 // callers must supply it once the rules pass.
-                _bookService.AddDebit(document, _systemChartOfAccounts[101], documentSummary.GrandTotal.ToRounding(2));
+                _bookService.AddDebit(document, _systemChartOfAccounts[MasterChartOfAccountIds.AccountReceivable], documentSummary.GrandTotal.ToRounding(2));
             }
 
         }

@@ -44,11 +44,11 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                 // separately and not twice.
                 if (document.CurrentJson.IsVatInclusive)
                 {
-                    _bookService.AddCredit(document, _systemChartOfAccounts[154], documentSummary.ExcludingVatValue.ToRounding(2));
+                    _bookService.AddCredit(document, _systemChartOfAccounts[(int)AccountTypeMapping.DEPOSIT], documentSummary.ExcludingVatValue.ToRounding(2));
                 }
                 else
                 {
-                    _bookService.AddCredit(document, _systemChartOfAccounts[154], documentSummary.Total.ToRounding(2));
+                    _bookService.AddCredit(document, _systemChartOfAccounts[(int)AccountTypeMapping.DEPOSIT], documentSummary.Total.ToRounding(2));
                 }
             }
         }

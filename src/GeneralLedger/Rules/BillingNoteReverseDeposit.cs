@@ -47,7 +47,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
                     // the net amount, e.g. 1070 deposited with 70 VAT reduces the account by 1000.
                     deposited -= document.CurrentJson.DepositFirstVatValue.Value.ToRounding(2);
                 }
-                    _bookService.AddDebit(document, _systemChartOfAccounts[154], deposited);
+                    _bookService.AddDebit(document, _systemChartOfAccounts[(int)AccountTypeMapping.DEPOSIT], deposited);
             }
         }
     }

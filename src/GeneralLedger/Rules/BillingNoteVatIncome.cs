@@ -33,7 +33,7 @@ namespace Dallanix.Logic.GeneralLedger.Rules
             var rules = new List<Rule>(_rules) { new Rule($"{RuleParam.Current}.{RuleParam.Status}",ExpressionType.Equal,previouseStatus.ToString()) };
             if (RuleEngine.CompileRule<IDocumentModel<BillingNote, MongoDocument>>(rules).All(rule => rule(document)))
             {
-                _bookService.AddCredit(document, _systemChartOfAccounts[105], documentSummary.VatRateValue.ToRounding(2));
+                _bookService.AddCredit(document, _systemChartOfAccounts[(int)AccountTypeMapping.VAT], documentSummary.VatRateValue.ToRounding(2));
 
             }
         }
