@@ -115,7 +115,6 @@ namespace Dallanix.Logic.Logics
         {
             var items = new List<ExpenseCategory>();
 
-            long expCategoryId = 0;
             // A missing id throws inside ForEach before any save, so either every listed category
             // is marked deleted or none is. Each category is flagged in memory and written in one
             // Save call further down.
@@ -128,7 +127,6 @@ namespace Dallanix.Logic.Logics
                     throw new Exception("Cannot find expense category.");
                 }
 
-                expCategoryId = category.Id;
                 category.IsDelete = true;
 
                 items.Add(category);

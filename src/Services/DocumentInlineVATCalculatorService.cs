@@ -258,8 +258,8 @@ namespace Dallanix.Logic.Services
             }
             diff = Math.Abs(summary.ReferenceDocumentTotal - correct);
             // A non-MongoDocument carries no deduction.
-            summary.DeductionAmount = mongoDocument != null ? mongoDocument.DeductionAmount ?? 0 : 0;
-            summary.DocumentDeductionType = mongoDocument != null && mongoDocument.DocumentDeductionType.HasValue ? mongoDocument.DocumentDeductionType.Value : DeductionType.None;
+            summary.DeductionAmount = mongoDocument?.DeductionAmount ?? 0;
+            summary.DocumentDeductionType = mongoDocument?.DocumentDeductionType ?? DeductionType.None;
             summary.CorrectValueTotal = correct;
             summary.FinanceDifference = diff;
 
