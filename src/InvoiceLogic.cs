@@ -596,9 +596,9 @@ namespace Dallanix.Logic
         {
             var permissionDict = _currentProfile.GetPermissions();
             long? CreateBy = _currentProfile.User.Id;
-            // Returning null lifts the creator filter, so users who may see others' own records,
-            // or who lack the member permission, get no creator restriction.
-            if (permissionDict[ModulePermissionAdvance.SEE_OTHER_OWN] || (!(permissionDict[ModulePermissionAdvance.SEE_OTHER_MEMBER])))
+            // Returning null lifts the creator filter, so users who may see other members' records,
+            // or who lack the own-records permission, get no creator restriction.
+            if (permissionDict[ModulePermissionAdvance.SEE_OTHER_MEMBER] || (!(permissionDict[ModulePermissionAdvance.SEE_OTHER_OWN])))
             {
                 return null;
             }

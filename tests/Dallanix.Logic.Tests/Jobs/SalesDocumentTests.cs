@@ -566,6 +566,30 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void AMemberWhoMayNotSeeOtherMembersInvoicesDoesNotSeeTheOwners()
+        {
+            var invoice = CreateInvoice(CreateCustomer("Own Invoices Customer"));
+            // Every permission but seeing other members' records: the profile reads one character per module.
+            var permission = new string('1', 100).ToCharArray();
+            permission[(int)ModulePermissionAdvance.SEE_OTHER_MEMBER] = '0';
+            using (var container = _servers.Request())
+            {
+                var user = new User { UserName = "invoice.clerk@example.com", Email = "invoice.clerk@example.com", IsActive = 1 };
+                container.Resolve<IDataHandler<User>>().Save(CreateUpdateMode.Create, new[] { user });
+                container.Resolve<IDataHandler<CompanyUser>>().Save(CreateUpdateMode.Create, new[] { new CompanyUser { CompanyId = 1, UserId = user.Id, RoleId = 2, Permission = new string(permission), PackageId = 1, PackageStatus = PackageStatus.WAIT_CONFIRMED } });
+            }
+            Func<string, IEnumerable<long>> listed = userName =>
+            {
+                using (var container = _servers.Request(userName))
+                {
+                    return container.Resolve<InvoiceLogic>().FindResultBy(new DocumentQuery { CurrentPage = 1, PageSize = 1000 }).List.Select(d => d.RecordId).ToList();
+                }
+            };
+            Assert.DoesNotContain(invoice.Current.Id, listed("invoice.clerk@example.com"));
+            Assert.Contains(invoice.Current.Id, listed("owner@example.com"));
+        }
+
+        [Fact]
         public void ACreditNoteRefundedInCashIsPaidOutOfCash()
         {
             var credit = CreateCreditNote("Cash Refund Customer");
