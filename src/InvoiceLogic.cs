@@ -619,10 +619,10 @@ namespace Dallanix.Logic
             else
             {
                 // Both sides are rounded to two places before comparing, so paying 99.995 against
-                // a value of 100.00 rounds to 100.00 and marks the invoice BillingNoteCreated.
+                // a value of 100.00 rounds to 100.00 and marks the invoice CreditNoteReceived (paid).
                 var TotalPayment = Math.Round(_documentReferenceService.GetPartialTotalPaid(_getPart),2);
                 var TotalRref = Math.Round(_refInvoice.Value,2);
-                _refInvoice.Status = (TotalPayment >= TotalRref) ? InvoiceStatus.BillingNoteCreated : InvoiceStatus.PartialReceipt;
+                _refInvoice.Status = (TotalPayment >= TotalRref) ? InvoiceStatus.CreditNoteReceived : InvoiceStatus.PartialReceipt;
             }
         }
 
