@@ -311,13 +311,13 @@ namespace Dallanix.Logic
                                 currentInvoiceJson.TotalAmountPercent = 0;
                                 currentInvoiceJson.TotalAmountValue = amounts.TotalAmount;
                                 currentInvoiceJson.Amount = amounts.TotalAmount;
-                                // This calls FirstOrDefault on TaxIvItems directly, so the list
-                                // must not be null. It reads .Id from what CheckNull returns.
-                                TaxIvItem TaxIvItem = CheckNull.IsNotNull(currentInvoiceJson.TaxIvItems.FirstOrDefault<TaxIvItem>());
+                                // An earlier pass moved the tax items to BillTaxItems, read when
+                                // TaxIvItems is null. It reads .Id from what CheckNull returns.
+                                TaxIvItem TaxIvItem = CheckNull.IsNotNull((currentInvoiceJson.TaxIvItems ?? currentInvoiceJson.BillTaxItems).FirstOrDefault<TaxIvItem>());
                                 currentInvoiceJson.BillTaxItemId = TaxIvItem.Id;
                                 // The tax items move to BillTaxItems and TaxIvItems is cleared
-                                // before saving. A second pass would then find TaxIvItems null.
-                                currentInvoiceJson.BillTaxItems = currentInvoiceJson.TaxIvItems;
+                                // before saving; a later pass keeps the BillTaxItems it finds.
+                                currentInvoiceJson.BillTaxItems = currentInvoiceJson.TaxIvItems ?? currentInvoiceJson.BillTaxItems;
                                 currentInvoiceJson.TaxIvItems = null;
                                 ((IMongoDataHandler<Invoice, IMongoDBContext>)new MongoDataHandler<Invoice, IMongoDBContext>(_mongoHandler.Context(), _documentType.GetMongoCollectionName())).Update(invoiceReference.Current.Id, currentInvoiceJson);
                                 // The page entry is updated so that the result shows the

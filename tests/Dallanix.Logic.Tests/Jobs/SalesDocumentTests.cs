@@ -159,20 +159,24 @@ namespace Dallanix.Logic.Tests.Jobs
             {
                 Assert.True(container.Resolve<InvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, invoice));
             }
-            using (var container = _servers.Request())
+            // The same list asked for twice: the second pass finds the tax items the first moved.
+            for (var pass = 0; pass < 2; pass++)
             {
-                var listed = container.Resolve<InvoiceLogic>().FindResultByAsync(new DocumentQuery
+                using (var container = _servers.Request())
                 {
-                    CurrentPage = 1,
-                    PageSize = 10,
-                    Filter = new List<FilterOptions> { new FilterOptions { ColumnName = "ContactId", ColumnValue = contactId.ToString() } },
-                    InputBills = new List<InputBill> { new InputBill { id = invoice.Current.Id } }
-                }, null, true).Result;
+                    var listed = container.Resolve<InvoiceLogic>().FindResultByAsync(new DocumentQuery
+                    {
+                        CurrentPage = 1,
+                        PageSize = 10,
+                        Filter = new List<FilterOptions> { new FilterOptions { ColumnName = "ContactId", ColumnValue = contactId.ToString() } },
+                        InputBills = new List<InputBill> { new InputBill { id = invoice.Current.Id } }
+                    }, null, true).Result;
 
-                Assert.Equal(invoice.Current.Id, listed.List.Single().RecordId);
-                var body = container.Resolve<IMongoDataHandler<MongoDocument, IMongoDBContext>>().FindDocument(new ObjectId(invoice.Current.DocumentId));
-                Assert.Equal("tax-1", body.BillTaxItemId);
-                Assert.Equal("page-1.png", body.ProductItems.Single().transectionQuotationPreviewUrl);
+                    Assert.Equal(invoice.Current.Id, listed.List.Single().RecordId);
+                    var body = container.Resolve<IMongoDataHandler<MongoDocument, IMongoDBContext>>().FindDocument(new ObjectId(invoice.Current.DocumentId));
+                    Assert.Equal("tax-1", body.BillTaxItemId);
+                    Assert.Equal("page-1.png", body.ProductItems.Single().transectionQuotationPreviewUrl);
+                }
             }
         }
 
