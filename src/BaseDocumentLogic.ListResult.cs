@@ -106,10 +106,10 @@ namespace Dallanix.Logic
                         {
                             if (!string.IsNullOrEmpty(t.VatItemId))
                             {
-                                // BillRef is already filtered to this receipt, so this inner
-                                // filter keeps every entry. One TaxIvItem is added per reference,
-                                // and a bill referenced twice adds its tax lines twice.
-                                BillRef.Where(br => br.ReferenceId == w.Current.Id).ToList().ForEach(br =>
+                                // Only this bill's own references to the receipt are used, so
+                                // each tax line is added once per reference the bill itself made,
+                                // with that reference's Applied and OverPaid.
+                                BillRef.Where(br => br.DocumentId == s.Current.Id).ToList().ForEach(br =>
                                 {
                                     // Tax lines with zero or negative Amount are skipped. The
                                     // line's Amount seeds both remainAmount and baseRemainAmount.
