@@ -102,11 +102,8 @@ namespace Dallanix.Logic.Services
         private string GetKey(SimpleQuery query)
         {
 
-            // The date range is cleared so queries that differ only by dates share one cache
-            // entry. This changes the caller's query object.
-            query.StartDate = null;
-            query.EndDate = null;
-
+            // The date range is part of the key, so queries that differ only by dates get their
+            // own cache entries, and the caller's query is left as it was.
             return CustomJavaScriptSerializer.Serialize(query);
         }
         #endregion

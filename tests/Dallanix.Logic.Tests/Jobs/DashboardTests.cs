@@ -86,6 +86,23 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void ADashboardCachedForOneDateRangeIsNotReturnedForAnother()
+        {
+            using (var container = _servers.Request())
+            {
+                var cache = container.Resolve<IRedisDashboardsService>();
+                var firstQuarter = new Core.Helpers.SimpleQuery { Range = DataRange.YearNow, StartDate = new DateTime(2026, 1, 1), EndDate = new DateTime(2026, 3, 31) };
+                var secondQuarter = new Core.Helpers.SimpleQuery { Range = DataRange.YearNow, StartDate = new DateTime(2026, 4, 1), EndDate = new DateTime(2026, 6, 30) };
+                cache.SetHashData(1000, Dallanix.Logic.Services.RedisDashboardsService.DashboardType.Cash, firstQuarter);
+                cache.SetHashData(2500, Dallanix.Logic.Services.RedisDashboardsService.DashboardType.Cash, secondQuarter);
+
+                Assert.Equal("1000", cache.GetValue(Dallanix.Logic.Services.RedisDashboardsService.DashboardType.Cash, firstQuarter));
+                Assert.Equal("2500", cache.GetValue(Dallanix.Logic.Services.RedisDashboardsService.DashboardType.Cash, secondQuarter));
+                Assert.Equal(new DateTime(2026, 4, 1), secondQuarter.StartDate);
+            }
+        }
+
+        [Fact]
         public void AnApprovedExpenseNotYetPaidIsListedAmongTheOutstandingPayments()
         {
             long supplier;
