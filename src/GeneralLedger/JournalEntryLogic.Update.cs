@@ -109,12 +109,6 @@ namespace Dallanix.Logic.GeneralLedger
                         // true for every later entry even if that entry's own save returned 0.
                         if (count > 0)
                         {
-                            // Ledger lines are rebuilt rather than patched. The old lines for this
-                            // entry are deleted first and the full set from jv is saved below.
-                            this._bookOfAccountMongoHandler.DeleteBookOfAccount(this._currentProfile.Company.Id, new long[]
-                            {
-                                jv.Id
-                            });
                             List<long> ids = jv.BookOfAccounts.Select((BookOfAccount a) => a.ChartOfAccountId).ToList<long>();
                             // The lookup holds only non-deleted accounts of the current company.
                             // The indexer in the loop throws KeyNotFoundException for a line
@@ -146,6 +140,13 @@ namespace Dallanix.Logic.GeneralLedger
                                 bookOfAccount.RowNumber = rowNumber++;
                                 bookOfAccount.BookOfAccountIndex = this.CreateBookOfAccountIndex(entry, bookOfAccount);
                             }
+                            // Ledger lines are rebuilt rather than patched. The old lines for this
+                            // entry are deleted only once every new line has found its account, and
+                            // the full set from jv is saved in their place.
+                            this._bookOfAccountMongoHandler.DeleteBookOfAccount(this._currentProfile.Company.Id, new long[]
+                            {
+                                jv.Id
+                            });
                             this._bookOfAccountMongoHandler.SaveBookOfAccount(jv.BookOfAccounts.ToArray<BookOfAccount>());
                             entry.RuleCompileStatus = RuleCompileStatus.Compiled;
                             this._journalEntryHandler.Save(CreateUpdateMode.Update, new JournalEntry[]

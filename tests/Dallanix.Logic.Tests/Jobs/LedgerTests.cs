@@ -189,6 +189,12 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Equal(JournalEntryStatus.Pending, stored().Status);
                 Assert.All(((Dallanix.Data.Handlers.BookOfAccountMongoHandler)container.Resolve<Dallanix.Data.Interfaces.IBookOfAccountMongoHandler>()).FindBookOfAccount(1, created.Id), l => Assert.Equal(45, l.Value));
 
+                // An edit naming an account the company does not have is refused and keeps the lines.
+                var stale = entry(created.Id, JournalEntryStatus.Pending, 46);
+                stale.BookOfAccounts.Last().ChartOfAccountId = 999999;
+                Assert.ThrowsAny<Exception>(() => journals.CreateUpdate(new List<JournalEntry> { stale }));
+                Assert.Equal(new[] { 45m, 45m }, ((Dallanix.Data.Handlers.BookOfAccountMongoHandler)container.Resolve<Dallanix.Data.Interfaces.IBookOfAccountMongoHandler>()).FindBookOfAccount(1, created.Id).Select(l => l.Value));
+
                 Assert.True(journals.CreateUpdate(new List<JournalEntry> { entry(created.Id, JournalEntryStatus.Approved, 45) }).Item1);
                 var approved = stored();
                 Assert.Equal(JournalEntryStatus.Approved, approved.Status);
