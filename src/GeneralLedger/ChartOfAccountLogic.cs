@@ -70,7 +70,7 @@ namespace Dallanix.Logic.GeneralLedger
             var chartOfAccountWithTypeGrids = GetChartOfAccountWithTypeParent(chartOfAccounts, nodes);
             chartOfAccountWithTypeGrids = HandlerFilter(_searchQuery, chartOfAccountWithTypeGrids);
 
-            List<ChartOfAccountWithType> chartOfAccountWithTypeGridList = null;
+            List<ChartOfAccountWithType> chartOfAccountWithTypeGridList = chartOfAccountWithTypeGrids;
             if (_searchQuery.CurrentPage != null)
             {
                 if (_searchQuery.PageSize != null)
@@ -79,7 +79,7 @@ namespace Dallanix.Logic.GeneralLedger
                 }
             }
             // Balances are looked up only for the rows on the current page, which keeps the
-            // per-account Mongo queries to one page.
+            // per-account Mongo queries to one page. Without a page every row is taken.
             var endOfPeriodDate = GetEndOfPeriodDate(_searchQuery);
             var chartOfAccountIdList = chartOfAccountWithTypeGridList.Select(c => c.Id).ToList();
             var bookOfAccountList = FindBalance(_currentProfile.Company.Id, endOfPeriodDate, chartOfAccountIdList);
@@ -89,7 +89,7 @@ namespace Dallanix.Logic.GeneralLedger
             {
                 List = gridData,
                 Total = chartOfAccountWithTypeGrids.Count(),
-                CurrentPage = _searchQuery.CurrentPage.Value
+                CurrentPage = _searchQuery.CurrentPage ?? 1
             };
         }
 

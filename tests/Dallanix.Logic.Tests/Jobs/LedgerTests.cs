@@ -69,6 +69,8 @@ namespace Dallanix.Logic.Tests.Jobs
                 var chart = container.Resolve<ChartOfAccountLogic>().GetGridData("en", new SimpleQuery { CurrentPage = 1, PageSize = 500, Filter = new List<FilterOptions>(), Range = DataRange.SpecificMonth, Year = 2017, Month = 8 }).List;
                 var cash = chart.Single(c => c.Code == "11110" && c.Category == ChartOfAccountCategory.Asset);
                 Assert.Contains(chart, c => c.Code == "43000" && c.Category == ChartOfAccountCategory.Revenue);
+                // Asked without a page, the grid holds every account.
+                Assert.Equal(chart.Count(), container.Resolve<ChartOfAccountLogic>().GetGridData("en", new SimpleQuery { Filter = new List<FilterOptions>(), Range = DataRange.SpecificMonth, Year = 2017, Month = 8 }).List.Count());
 
                 var entry = Posted(container, date, 1234.56m);
 
