@@ -174,8 +174,12 @@ namespace Dallanix.Logic.GeneralLedger
         {
             var db = _journalEntryHandler.Context() as InvoicingEntities;
             // Canceled entries cannot be the starting point, and a missing or canceled id gives
-            // null here.
+            // null here, so there is no neighbour to return.
             var current = _journalEntryHandler.Find(c => c.Id == documentId && c.CompanyId == _currentProfile.Company.Id && c.Status != JournalEntryStatus.DELETE);
+            if (current == null)
+            {
+                return new JournalListResult() { List = new List<IJournalResult>() };
+            }
             var documentTypes = new List<DocumentTypes>() { current.DocumentType };
             List<JournalEntry> lstResult = null;
             JournalEntry data = null;

@@ -287,6 +287,8 @@ namespace Dallanix.Logic.Tests.Jobs
                 var journals = container.Resolve<JournalEntryLogic>();
                 Assert.Equal("JV2014030003", journals.FindNextPreviousJournalEntry(vouchers[1].Id, FindType.Next, "en").List.Single().DocumentSerial);
                 Assert.Equal("JV2014030001", journals.FindNextPreviousJournalEntry(vouchers[1].Id, FindType.Previous, "en").List.Single().DocumentSerial);
+                // An id no entry has leads nowhere.
+                Assert.Empty(journals.FindNextPreviousJournalEntry(0, FindType.Next, "en").List);
             }
         }
 
