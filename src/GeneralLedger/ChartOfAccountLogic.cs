@@ -559,7 +559,7 @@ namespace Dallanix.Logic.GeneralLedger
             var cashBook = bookOfAccountList.Where(b => b.ChartOfAccountId == cashChart.ChartOfAccountId).FirstOrDefault();
             if (cashBook != null)
             {
-                firstChannel.Value = cashBook.Value;
+                firstChannel.Value = cashBook.Balance;
                 firstChannel.ChartOfAccountId = cashBook.ChartOfAccountId;
             }
 

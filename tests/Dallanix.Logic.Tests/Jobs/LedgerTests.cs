@@ -137,6 +137,22 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void TheCashChannelOfTheBankingSummaryShowsTheBalanceOfCashOnHand()
+        {
+            using (var container = _servers.Request())
+            {
+                var noOtherChannel = new BankingEachChannelsDTO { BankAccounts = new List<BankAccountResult>(), PettyCashes = new List<PettyCashResult>(), Cheques = new List<ChequeResult>(), CreditCards = new List<CreditCardResult>(), OtherChannels = new List<OtherChannelsResult>() };
+                Func<decimal> cash = () => container.Resolve<ChartOfAccountLogic>().GetEachChannelSummary(new DateTime(2027, 12, 31), noOtherChannel).Single().Value;
+                var before = cash();
+
+                Posted(container, new DateTime(2027, 1, 4), 10m);
+                Posted(container, new DateTime(2027, 1, 5), 20m);
+
+                Assert.Equal(before + 30m, cash());
+            }
+        }
+
+        [Fact]
         public void AnUnbalancedEntryIsRefused()
         {
             using (var container = _servers.Request())
