@@ -803,7 +803,7 @@ namespace Dallanix.Logic.Services
 
         public bool AddInventoryBroughtFoward(long productId, DateTime publihsedOn, decimal unitPrice, decimal quantity)
         {
-            _createUpdateProductInventory(CreateUpdateMode.Add, productId, publihsedOn, unitPrice, quantity, InventoryType.AdjustmentIn);
+            _createUpdateProductInventory(CreateUpdateMode.Add, productId, publihsedOn, unitPrice, quantity, InventoryType.BroughtForward);
             _createUpdateStockOnHand(CreateUpdateMode.Add, productId, quantity);
 
             return true;

@@ -214,6 +214,22 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void AnOpeningInventoryIsBroughtForwardOnTheSqlStockCardBesideALaterAdjustment()
+        {
+            using (var container = _servers.Request())
+            {
+                var products = container.Resolve<IProductService>();
+                var product = products.CreateUpdate(CreateUpdateMode.Add, new ProductList { Type = ProductTypes.Stock, ProductCode = "SKU-SQL-BF", Name = "Stock opened" }, null);
+                Assert.True(products.AddInventoryBroughtFoward(product.Id, new DateTime(2024, 1, 1), 10, 5));
+                Assert.True(products.AddInventoryAdjustIn(product.Id, new DateTime(2024, 2, 1), 10, 2));
+
+                var card = products.GetStockCard(new List<long> { product.Id });
+                Assert.Equal(new[] { InventoryType.BroughtForward, InventoryType.AdjustmentIn }, card.Select(c => c.InventoryType));
+                Assert.Equal(7m, card.Last().Remaining);
+            }
+        }
+
+        [Fact]
         public void EditingAndDeletingAPurchaseMoveTheSqlStockOnHand()
         {
             using (var container = _servers.Request())
