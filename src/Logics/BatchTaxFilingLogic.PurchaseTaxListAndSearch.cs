@@ -195,11 +195,11 @@ namespace Dallanix.Logic.Logics
                 _searchQuery.SortBy = _searchQuery.SortBy.Where(c => c.name != "claimDate").ToList();
                 query = Data.Handlers.Documents.SimpleQueryExtensions.Filter(_searchQuery, query);
                 //sort by claim date
-                if (isSortByClaimDate.sortOrder == OrderBy.ASC)
+                if (isSortByClaimDate.sortOrder != OrderBy.ASC)
                 {
-                    // ASC maps to descending year/month order and the other direction to
-                    // ascending. Within a month, the highest No and then the latest CreatedOn
-                    // always come first.
+                    // A descending request orders year/month descending and ASC ascending.
+                    // Within a month, the highest No and then the latest CreatedOn always come
+                    // first.
                     query = query.OrderByDescending(c => c.ClaimDate.Year).ThenByDescending(c => c.ClaimDate.Month).ThenByDescending(c => c.No).ThenByDescending(c => c.CreatedOn);
                 }
                 else

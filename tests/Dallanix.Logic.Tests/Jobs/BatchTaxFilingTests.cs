@@ -70,6 +70,34 @@ namespace Dallanix.Logic.Tests.Jobs
             }
         }
 
+        [Fact]
+        public void FilingsSortedByClaimDateAscendingListTheEarlierMonthFirst()
+        {
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<BatchTaxFilingLogic>();
+                Func<DateTime, long> filed = claimDate => logic.CreateUpdateAsync(CreateUpdateMode.Add, new BatchTaxFilingResult
+                {
+                    ClaimDate = claimDate,
+                    TotalSellValue = 1000,
+                    TotalSellVatValue = 70,
+                    Value = 70,
+                    BuyItems = new List<BatchTaxFilingItem>(),
+                    SellItems = new List<BatchTaxFilingItem>()
+                }).Result.Id;
+                var june = filed(new DateTime(2025, 6, 30));
+                var may = filed(new DateTime(2025, 5, 31));
+
+                var listed = logic.FindResultByAsync(new DocumentQuery
+                {
+                    Filter = new List<FilterOptions>(),
+                    SortBy = new List<SortOptions> { new SortOptions { name = "claimDate", sortOrder = OrderBy.ASC } }
+                }).Result.List.Select(b => b.Id).ToList();
+
+                Assert.True(listed.IndexOf(may) < listed.IndexOf(june));
+            }
+        }
+
         /// <summary>
         /// A filing of 7% output VAT only, paid in full by the given method 15 days after its claim date.
         /// </summary>
