@@ -213,8 +213,8 @@ namespace Dallanix.Logic.Logics
             IDocumentLogic<IDocumentModel<T, MongoDocument>> documentLogicBuy,
             DocumentTypes documentType) where T: class, IDocument, IHasSupplierInvoice, IBatchTaxFilingItem
         {
-            // Checked buy items are the ones the caller kept on the filing.
-            var Ids = model.BuyItems.Where(c => c.CheckAble).Select(c => c.DocumentId);
+            // Checked buy items of this document type are the ones the caller kept on the filing.
+            var Ids = model.BuyItems.Where(c => c.CheckAble && c.DocumentType == documentType).Select(c => c.DocumentId);
 
             // The projection mutates the tracked entities and is lazy, so it runs again each time
             // the sequence is enumerated.

@@ -70,13 +70,13 @@ namespace Dallanix.Logic.Logics
         #region private Method ClearDocumentInBatchFilingItemBuy
 
         /// <summary>
-        /// Unlinks every item of _model regardless of document type and resets the status to
+        /// Unlinks the items of _model of one document type and resets their status to
         /// NotFiled. It is scoped by organization only, not by company.
         /// </summary>
-        private void ClearDocumentInBatchFilingItemBuy<T>()
+        private void ClearDocumentInBatchFilingItemBuy<T>(DocumentTypes documentType)
             where T : class, IDocument, IHasSupplierInvoice, IBatchTaxFilingItem
         {
-            var docIds = _model.Items.Select(c => c.DocumentId);
+            var docIds = _model.Items.Where(c => c.DocumentType == documentType).Select(c => c.DocumentId);
 
             DataContext.UpdateDocument<T>(docIds,
             s =>
@@ -93,13 +93,13 @@ namespace Dallanix.Logic.Logics
         #region private Method ClearDocumentInBatchFilingItemWHT
 
         /// <summary>
-        /// Unlinks the withholding documents of _model. No status is reset, because these documents
-        /// have none.
+        /// Unlinks the withholding documents of _model of one document type. No status is reset,
+        /// because these documents have none.
         /// </summary>
-        private void ClearDocumentInBatchFilingItemWHT<T>()
+        private void ClearDocumentInBatchFilingItemWHT<T>(DocumentTypes documentType)
             where T : class, IDocument, IBatchTaxFilingItem
         {
-            var docIds = _model.Items.Select(c => c.DocumentId);
+            var docIds = _model.Items.Where(c => c.DocumentType == documentType).Select(c => c.DocumentId);
 
             DataContext.UpdateDocument<T>(docIds,
             s =>
