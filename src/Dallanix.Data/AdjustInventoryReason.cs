@@ -4,6 +4,7 @@ namespace Dallanix.Data
     {
         None,
         InventoryIncrease,
-        Other
+        Other,
+        InventoryDecrease
     }
 }

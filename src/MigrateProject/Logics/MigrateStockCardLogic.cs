@@ -382,7 +382,7 @@ namespace Dallanix.Logic.MigrateProject.Logics
                             }
                             else if (item.Type == InventoryType.AdjustMin)
                             {
-                                item.Reason = AdjustInventoryReason.InventoryIncrease;
+                                item.Reason = AdjustInventoryReason.InventoryDecrease;
                             }
 
                             return item;
