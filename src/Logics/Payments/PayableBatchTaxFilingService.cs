@@ -72,11 +72,8 @@ namespace Dallanix.Logic.Logics.Payments
                 case PaymentMethod.CARD:
                     document = AddMoreInfoReceivePaymentByCreditCard(paymentInfo, document);
                     break;
-                // Only this service reduces petty cash as part of the payment. A null PettyCashId
-                // is passed as 0. The reduction runs before the document is saved.
                 case PaymentMethod.PETTYCASH:
                     document = AddMoreInfoReceivePaymentByPettyCash(paymentInfo, document);
-                    _bankTransferService.DeductionPaymentPettyCash(paymentInfo.PettyCashId ?? 0, paymentInfo.AmountCollected);
                     break;
                 case PaymentMethod.OTHERCHANNELS:
                     document = AddMoreInfoReceivePaymentByOtherChannel(paymentInfo, document);
@@ -89,6 +86,12 @@ namespace Dallanix.Logic.Logics.Payments
 
             if (_dataHandler.Save(CreateUpdateMode.Modify, document) <= 0) {
                 return null;
+            }
+
+            // Petty cash is reduced only once the payment is saved. A null PettyCashId is passed
+            // as 0.
+            if (paymentInfo.PaymentMethod == PaymentMethod.PETTYCASH) {
+                _bankTransferService.DeductionPaymentPettyCash(paymentInfo.PettyCashId ?? 0, paymentInfo.AmountCollected);
             }
 
             return document;

@@ -240,10 +240,6 @@ namespace Dallanix.Logic.Logics.Payments
                     break;
                 case PaymentMethod.PettyCash:
                     document = AddMoreInfoReceivePaymentByPettyCash(paymentInfo, (IPayablePettyCashDocument)document);
-                    // The petty cash deduction runs before the document is saved, so a failed or
-                    // zero-result save still leaves the petty cash reduced. A null PettyCashId is
-                    // passed as 0.
-                    _bankTransferService.DeductionPaymentPettyCash(paymentInfo.PettyCashId ?? 0, paymentInfo.AmountCollected);
                     break;
                 case PaymentMethod.OtherChannel:
                     document = AddMoreInfoReceivePaymentByOtherChannel(paymentInfo, (IPayableOtherChannelDocument)document);
@@ -257,6 +253,12 @@ namespace Dallanix.Logic.Logics.Payments
             var result = _creditNoteHandler.Save(CreateUpdateMode.Edit, (CreditNote)document) > 0;
             if (result == true)
             {
+                // The petty cash is reduced only once the payment is saved. A null PettyCashId is
+                // passed as 0.
+                if (paymentInfo.PaymentMethod == PaymentMethod.PettyCash)
+                {
+                    _bankTransferService.DeductionPaymentPettyCash(paymentInfo.PettyCashId ?? 0, paymentInfo.AmountCollected);
+                }
                 // A repeat payment on a document that was already Paid is passed on as an Edit so
                 // status-change handling can tell it from a first payment; every other prior
                 // status goes through as an Add.
@@ -403,9 +405,6 @@ namespace Dallanix.Logic.Logics.Payments
                     break;
                 case PaymentMethod.PettyCash:
                     document = AddMoreInfoReceivePaymentByPettyCash(paymentInfo, (IPayablePettyCashDocument)document);
-                    // The deduction happens before Save and is not undone if Save returns 0 or
-                    // throws. A null PettyCashId becomes 0.
-                    _bankTransferService.DeductionPaymentPettyCash(paymentInfo.PettyCashId ?? 0, paymentInfo.AmountCollected);
                     break;
                 case PaymentMethod.OtherChannel:
                     document = AddMoreInfoReceivePaymentByOtherChannel(paymentInfo, (IPayableOtherChannelDocument)document);
@@ -417,6 +416,12 @@ namespace Dallanix.Logic.Logics.Payments
             var result = _purchaseHandler.Save(CreateUpdateMode.Edit, (Purchase)document) > 0;
             if (result == true)
             {
+                // The petty cash is reduced only once the payment is saved. A null PettyCashId
+                // becomes 0.
+                if (paymentInfo.PaymentMethod == PaymentMethod.PettyCash)
+                {
+                    _bankTransferService.DeductionPaymentPettyCash(paymentInfo.PettyCashId ?? 0, paymentInfo.AmountCollected);
+                }
                 // A draft or waiting purchase has no payable yet: it is posted first, as an approved one's is,
                 // so that the payment clears it.
                 if (oldStatus < PurchaseStatus.PartiallyPaid)

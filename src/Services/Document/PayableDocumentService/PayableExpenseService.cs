@@ -69,8 +69,6 @@ namespace Dallanix.Logic.Services.Document.PayableDocumentService
                     break;
                 case PaymentMethod.PettyCash:
                     document = AddMoreInfoReceivePaymentByPettyCash(paymentInfo, (IPayablePettyCashDocument)document);
-                    _bankTransferService.DeductionPaymentPettyCash(paymentInfo.PettyCashId.GetValueOrDefault(),
-                        paymentInfo.AmountCollected);
                     break;
                     case PaymentMethod.OtherChannel:
                     document = AddMoreInfoReceivePaymentByOtherChannel(paymentInfo, (IPayableOtherChannelDocument)document);
@@ -82,6 +80,11 @@ namespace Dallanix.Logic.Services.Document.PayableDocumentService
             var resultIsSave = _expenseHandler.Save(CreateUpdateMode.Modify, (ExpenseList)document) > 0;
             if (resultIsSave)
             {
+                if (paymentInfo.PaymentMethod == PaymentMethod.PettyCash)
+                {
+                    _bankTransferService.DeductionPaymentPettyCash(paymentInfo.PettyCashId.GetValueOrDefault(),
+                        paymentInfo.AmountCollected);
+                }
                 // A draft or waiting-approval expense has no payable yet: it is posted first, as an approved
                 // one's is, so that the payment clears it.
                 if (status < ExpenseStatus.Partial)
