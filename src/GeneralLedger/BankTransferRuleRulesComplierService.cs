@@ -37,7 +37,7 @@ namespace Dallanix.Logic.GeneralLedger {
             _journalEntryLogic = journalEntryLogic;
             
 
-            // The cash withdrawal rule debits system account 100.
+            // The cash transfer rule debits system account 100.
             Attach(new BankTransferCashRule(bookService));
 
             Attach(new BankTransferBankAccountRule(bookService, bankAccountHandler));
@@ -230,7 +230,7 @@ namespace Dallanix.Logic.GeneralLedger {
     }
 
     /// <summary>
-    /// Cash withdrawals debit system account 100 only. This rule adds no credit line.
+    /// Transfers paid in cash debit system account 100; BankTransferCreditRule credits the source.
     /// </summary>
     public class BankTransferCashRule : IRuleEngine<BankTransfer, MongoDocument> {
 
@@ -243,7 +243,7 @@ namespace Dallanix.Logic.GeneralLedger {
             rules = new List<Rule> {
                 new Rule("Current.BankTransferType", 
                     System.Linq.Expressions.ExpressionType.Equal, 
-                    ((int) BankTransferType.WITHDRAW).ToString()),
+                    ((int) BankTransferType.Transfer).ToString()),
                 new Rule("Current.MethodPayment", 
                     System.Linq.Expressions.ExpressionType.Equal, 
                     ((int) BankTransferMethodPayment.CASH).ToString())

@@ -211,6 +211,28 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void APettyCashTransferredToCashOnHandIsPostedIntoCash()
+        {
+            var pettyCash = InRequest(c => OpenPettyCash(c, "Returning desk"));
+            var date = new DateTime(2026, 3, 9);
+
+            InRequest(c => c.Resolve<TransferLogic>().Transfer(new BankTransferResult
+            {
+                Amount = 350,
+                DocumentDate = date,
+                MethodPayment = PaymentMethod.Cash,
+                FromBankingChannelId = pettyCash.PettyCash.Id
+            }));
+
+            using (var container = _servers.Request())
+            {
+                var cash = container.Resolve<IDataHandler<SystemChartOfAccount>>().Find(c => c.CompanyId == 1 && c.SystemCode == (int)ChartOfAccountId.Cash).ChartOfAccountId;
+                Assert.Contains(Ledger(container, pettyCash.Id, date), l => l.DebitCredit == FinancialTransactionType.Credit && l.Value == 350);
+                Assert.Contains(Ledger(container, cash, date), l => l.DebitCredit == FinancialTransactionType.Debit && l.Value == 350);
+            }
+        }
+
+        [Fact]
         public void AKBankStatementStreamIsImportedOnceAndACountMismatchIsRefused()
         {
             const string file = "H|KBANK|2026-03-02\n"
