@@ -62,11 +62,11 @@ namespace Dallanix.Logic.GeneralLedger
                 {
                     Contact contact = null;
                     contact = _contactService.GetContactById(document.Current.ContactId);
-                    // Withholding goes to 122 for suppliers and 121 for customers; any other
-                    // contact group books no withholding line.
-                    if (contact.ContactGroup == ContactGroups.Supplier)
+                    // Withholding goes to 121 for customers (juristic) and to 122 for any other
+                    // contact group, as the withholding tax rules book it.
+                    if (contact.ContactGroup != ContactGroups.Customer)
                         _bookService.AddCredit(document, _systemChartOfAccounts[122], document.Current.PaymentWithHeld.ToRounding());
-                    else if (contact.ContactGroup == ContactGroups.Customer)
+                    else
                         _bookService.AddCredit(document, _systemChartOfAccounts[121], document.Current.PaymentWithHeld.ToRounding());
 
                     // Collected is credited after withholding, so GrandTotal is expected to equal

@@ -35,14 +35,14 @@ namespace Dallanix.Logic.Tests.Jobs
             _servers = servers;
         }
 
-        private long CreateCustomer(string name)
+        private long CreateCustomer(string name, ContactGroups group = ContactGroups.Corporation)
         {
             using (var container = _servers.Request())
             {
                 return container.Resolve<IContactService>().CreateUpdate(CreateUpdateMode.Create, new Contact
                 {
                     ContactType = ContactTypes.Customer,
-                    ContactGroup = ContactGroups.Corporation,
+                    ContactGroup = group,
                     NameLocal = name,
                     CompanyTaxId = "0105500000002",
                     Email = "buyer@example.com"
@@ -531,9 +531,9 @@ namespace Dallanix.Logic.Tests.Jobs
             Assert.Equal(new[] { "Credit 3210 11800", "Debit 210 21200", "Debit 3000 44000" }, Posted(credit.Current.Id, DocumentTypes.CreditNote).Single());
         }
 
-        private DocumentModel<CreditNote, MongoDocument> CreateCreditNote(string customer)
+        private DocumentModel<CreditNote, MongoDocument> CreateCreditNote(string customer, ContactGroups group = ContactGroups.Corporation)
         {
-            var contactId = CreateCustomer(customer);
+            var contactId = CreateCustomer(customer, group);
             var invoice = CreateInvoice(contactId);
             var credit = From(Model(new CreditNote(), contactId, "Service"), invoice.Current.Id, DocumentTypes.Invoice);
             credit.CurrentJson.IssueReasonCode = IssueReasonCreditNote.Adjust.ToString();
@@ -629,6 +629,22 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.True(container.Resolve<IPayableDocumentService<CreditNote>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.PettyCash, DateNow = Day.AddDays(4), AmountCollected = 3210, PettyCashId = pettyCash.PettyCash.Id }, credit.Current.Id));
             }
             Assert.Equal(new[] { "Credit 3210 " + pettyCash.Code, "Debit 3210 11800" }, Posted(credit.Current.Id, DocumentTypes.CreditNote).Last());
+        }
+
+        [Fact]
+        public void ACreditNoteRefundedFromPettyCashToAContactOfTheOtherGroupCreditsItsWithholding()
+        {
+            var credit = CreateCreditNote("Other Group Petty Cash Customer", ContactGroups.Others);
+            ChartOfAccountTreeResult pettyCash;
+            using (var container = _servers.Request())
+            {
+                pettyCash = BankingTests.OpenPettyCash(container, "Withholding desk");
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<CreditNote>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.PettyCash, DateNow = Day.AddDays(4), AmountCollected = 3110, AmountWithheld = 100, PettyCashId = pettyCash.PettyCash.Id }, credit.Current.Id));
+            }
+            Assert.Equal(new[] { "Credit 100 21410", "Credit 3110 " + pettyCash.Code, "Debit 3210 11800" }, Posted(credit.Current.Id, DocumentTypes.CreditNote).Last());
         }
 
         [Fact]
