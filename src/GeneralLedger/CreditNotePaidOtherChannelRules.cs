@@ -60,11 +60,11 @@ namespace Dallanix.Logic.GeneralLedger
                 {
                     Contact contact = null;
                     contact = _contactService.GetContactById(document.Current.ContactId);
-                    // Only supplier and customer contacts get a withholding credit; other groups
-                    // leave that amount unbooked.
-                    if (contact.ContactGroup == ContactGroups.Supplier)
+                    // Customer (juristic) contacts get the withholding credit on 121 and every
+                    // other group on 122, as the withholding tax rules book it.
+                    if (contact.ContactGroup != ContactGroups.Customer)
                         _bookService.AddCredit(document, _systemChartOfAccounts[122], document.Current.PaymentWithHeld.ToRounding());
-                    else if (contact.ContactGroup == ContactGroups.Customer)
+                    else
                         _bookService.AddCredit(document, _systemChartOfAccounts[121], document.Current.PaymentWithHeld.ToRounding());
 
                     _bookService.AddCredit(document, chartOfAccountId, document.Current.Collected.ToRounding());

@@ -648,6 +648,26 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void ACreditNoteRefundedThroughAnotherChannelToAContactOfTheOtherGroupCreditsItsWithholding()
+        {
+            var credit = CreateCreditNote("Other Group Channel Customer", ContactGroups.Others);
+            ChartOfAccountTreeResult channel;
+            using (var container = _servers.Request())
+            {
+                var logic = container.Resolve<Logics.OtherChannelsLogic>();
+                var coa = new ChartOfAccount { OtherChannels = new OtherChannels { Name = "Refund QR", Channel = PaymentChannelsType.BurTP, Type = OtherChannelsType.Deposit } };
+                coa.ParentId = logic.FindCharOfAccountFolder(coa);
+                coa.Code = logic.GetAvailableChartOfAccountCode(coa.ParentId.Value);
+                channel = logic.CreateChartOfAccount(coa);
+            }
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<IPayableDocumentService<CreditNote>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.OtherChannel, DateNow = Day.AddDays(4), AmountCollected = 3110, AmountWithheld = 100, OtherChannelId = channel.OtherChannels.Id }, credit.Current.Id));
+            }
+            Assert.Equal(new[] { "Credit 100 21410", "Credit 3110 " + channel.Code, "Debit 3210 11800" }, Posted(credit.Current.Id, DocumentTypes.CreditNote).Last());
+        }
+
+        [Fact]
         public void ACreditNoteAndItsRefundReadTheCreditNoteWordingAndItsInvoiceCountsIt()
         {
             var credit = CreateCreditNote("Worded Credit Customer");
