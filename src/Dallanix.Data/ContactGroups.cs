@@ -13,7 +13,7 @@ namespace Dallanix.Data
         Individual = Personal,
         INDIVIDUAL = Personal,
         // The withholding-tax rules credit juristic withholding (121) to a "Customer" and personal
-        // withholding (122) to a "Supplier" or "Seller".
+        // withholding (122) to any other group, a "Supplier" or "Seller" among them.
         Customer = Juristic,
         Seller = Personal,
         Suppiler = Personal,

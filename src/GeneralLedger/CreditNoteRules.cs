@@ -70,11 +70,11 @@ namespace Dallanix.Logic.GeneralLedger
                     // The contact is looked up only when there is withholding, because its group
                     // picks which withholding account is credited.
                     var contact = _contactService.GetContactById(document.Current.ContactId);
-                    // Only suppliers and customers get a withholding credit line. A contact in any
-                    // other group gets no such line.
-                    if(contact.ContactGroup == Data.ContactGroups.Suppiler)
+                    // Customers (juristic) get the withholding credit on 121 and a contact in any
+                    // other group on 122, as the withholding tax rules book it.
+                    if(contact.ContactGroup != Data.ContactGroups.Customer)
                         _bookService.AddCredit(document, _systemChartOfAccounts[122], document.Current.PaymentWithHeld   .ToRounding(), "", "");
-                    else if (contact.ContactGroup == Data.ContactGroups.Customer)
+                    else
                         _bookService.AddCredit(document, _systemChartOfAccounts[121], document.Current.PaymentWithHeld   .ToRounding(), "", "");
 
                     // For cheques, the collected amount goes to system account 125 rather than to
@@ -219,10 +219,11 @@ namespace Dallanix.Logic.GeneralLedger
                 if (document.Current.PaymentWithHeld > 0)
                 {
                     var contact = _contactService.GetContactById(document.Current.ContactId);
-                    // Only supplier and customer contacts receive a withholding credit line.
-                    if (contact.ContactGroup == Data.ContactGroups.Suppiler)
+                    // Customer (juristic) contacts receive the withholding credit on 121 and every
+                    // other group on 122.
+                    if (contact.ContactGroup != Data.ContactGroups.Customer)
                         _bookService.AddCredit(document, _systemChartOfAccounts[122], document.Current.PaymentWithHeld.ToRounding(), "", "");
-                    else if (contact.ContactGroup == Data.ContactGroups.Customer)
+                    else
                         _bookService.AddCredit(document, _systemChartOfAccounts[121], document.Current.PaymentWithHeld.ToRounding(), "", "");
 
                     _bookService.AddCredit(document, BankChartOfAccountId, document.Current.Collected.ToRounding(), "", "");
@@ -298,10 +299,11 @@ namespace Dallanix.Logic.GeneralLedger
                 if (document.Current.PaymentWithHeld > 0)
                 {
                     var contact = _contactService.GetContactById(document.Current.ContactId);
-                    // Only supplier and customer contacts receive a withholding credit line.
-                    if (contact.ContactGroup == Data.ContactGroups.Suppiler)
+                    // Customer (juristic) contacts receive the withholding credit on 121 and every
+                    // other group on 122.
+                    if (contact.ContactGroup != Data.ContactGroups.Customer)
                         _bookService.AddCredit(document, _systemChartOfAccounts[122], document.Current.PaymentWithHeld.ToRounding(), "", "");
-                    else if (contact.ContactGroup == Data.ContactGroups.Customer)
+                    else
                         _bookService.AddCredit(document, _systemChartOfAccounts[121], document.Current.PaymentWithHeld.ToRounding(), "", "");
 
                     _bookService.AddCredit(document, _systemChartOfAccounts[124], document.Current.Collected.ToRounding(), "", "");

@@ -232,13 +232,13 @@ namespace Dallanix.Logic.GeneralLedger
                 if (document.Current.PaymentWithHeld > 0)
                 {
                     var contact = _contactService.GetContactById(document.Current.ContactId);
-                    // A contact that is neither a Supplier nor a Customer gets no withholding
-                    // credit, so the entry can be left unbalanced.
-                    if (contact.ContactGroup == ContactGroups.Supplier)
+                    // A Customer (juristic) contact's withholding is credited to 121 and any other
+                    // group's to 122, as the withholding tax rules book it.
+                    if (contact.ContactGroup != ContactGroups.Customer)
                     {
                         _bookService.AddCredit(document, _systemChartOfAccounts[122], document.Current.PaymentWithHeld.ToRounding(2));
                     }
-                    else if (contact.ContactGroup == ContactGroups.Customer)
+                    else
                     {
                         _bookService.AddCredit(document, _systemChartOfAccounts[121], document.Current.PaymentWithHeld.ToRounding(2));
                     }

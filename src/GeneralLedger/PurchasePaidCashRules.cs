@@ -45,13 +45,13 @@ namespace Dallanix.Logic.GeneralLedger
                     // account.
                     var contact = _contactService.GetContactById(document.Current.ContactId);
                     // ภาษีหัก ณ ที่จ่าย
-                    if (contact.ContactGroup == (ContactGroups.Personal))
+                    if (contact.ContactGroup != (ContactGroups.Juristic))
                     {
-                        // Personal suppliers go to system account 122, juristic ones to 121; any
-                        // other group gets no tax credit while cash is still credited.
+                        // Juristic suppliers go to system account 121; personal ones and any
+                        // other group to 122.
                         _bookService.AddCredit(document, _systemChartOfAccounts[122], document.Current.PaymentWithHeld.ToRounding(2));
                     }
-                    else if (contact.ContactGroup == (ContactGroups.Juristic))
+                    else
                     {
                         _bookService.AddCredit(document, _systemChartOfAccounts[121], document.Current.PaymentWithHeld.ToRounding(2));
                     }

@@ -50,17 +50,17 @@ namespace Dallanix.Logic.GeneralLedger
                     var _cheque = _dataHandlerCheque.Find(b => b.Id == chequeId, c => c.ChartOfAccount);
                     ChequeCoaId = (_cheque?.ChartOfAccount?.Id) ?? _systemChartOfAccounts[125];
                 }
-                // Tax is credited only for a positive withheld amount, to 122 for personal and 121
-                // for juristic suppliers; other groups post none.
+                // Tax is credited only for a positive withheld amount, to 121 for juristic
+                // suppliers and 122 for personal and any other group.
                 if (document.Current.PaymentWithHeld > 0)
                 {
                     var contact = _contactService.GetContactById(document.Current.ContactId);
                     // ภาษีหัก ณ ที่จ่าย
-                    if (contact.ContactGroup == (ContactGroups.Personal))
+                    if (contact.ContactGroup != (ContactGroups.Juristic))
                     {
                         _bookService.AddCredit(document, _systemChartOfAccounts[122], document.Current.PaymentWithHeld.ToRounding(2));
                     }
-                    else if (contact.ContactGroup == (ContactGroups.Juristic))
+                    else
                     {
                         _bookService.AddCredit(document, _systemChartOfAccounts[121], document.Current.PaymentWithHeld.ToRounding(2));
                     }

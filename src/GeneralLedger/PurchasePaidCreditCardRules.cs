@@ -48,18 +48,18 @@ namespace Dallanix.Logic.GeneralLedger
                     CreditCardCoaId = _creditCard?.ChartOfAccount?.Id ?? _systemChartOfAccounts[124];
                 }
 
-                // Tax is credited only for a positive withheld amount, to 122 for personal and 121
-                // for juristic suppliers; other groups post none, but the card is still credited
-                // with Collected.
+                // Tax is credited only for a positive withheld amount, to 121 for juristic
+                // suppliers and 122 for personal and any other group; the card is credited with
+                // Collected.
                 if (document.Current.PaymentWithHeld > 0)
                 {
                     var contact = _contactService.GetContactById(document.Current.ContactId);
                     // ภาษีหัก ณ ที่จ่าย
-                    if (contact.ContactGroup == (ContactGroups.Personal))
+                    if (contact.ContactGroup != (ContactGroups.Juristic))
                     {
                         _bookService.AddCredit(document, _systemChartOfAccounts[122], document.Current.PaymentWithHeld.ToRounding(2));
                     }
-                    else if (contact.ContactGroup == (ContactGroups.Juristic))
+                    else
                     {
                         _bookService.AddCredit(document, _systemChartOfAccounts[121], document.Current.PaymentWithHeld.ToRounding(2));
                     }

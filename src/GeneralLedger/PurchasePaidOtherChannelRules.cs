@@ -61,13 +61,13 @@ namespace Dallanix.Logic.GeneralLedger
                     // plain payments.
                     var receipt = _contactService.GetContactById(document.Current.ContactId);
 
-                    // A contact that is neither Seller nor Customer gets no withholding credit, so
-                    // only the collected amount is booked.
-                    if (receipt.ContactGroup == ContactGroups.Seller)
+                    // A Customer (juristic) contact's withholding goes to 121 and any other
+                    // group's to 122.
+                    if (receipt.ContactGroup != ContactGroups.Customer)
                     {
                         _bookService.AddCredit(document, _systemChartOfAccounts[122], document.Current.PaymentWithHeld.ToRounding(2));
                     }
-                    else if (receipt.ContactGroup == ContactGroups.Customer)
+                    else
                     {
                         _bookService.AddCredit(document, _systemChartOfAccounts[121], document.Current.PaymentWithHeld.ToRounding(2));
                     }

@@ -229,7 +229,7 @@ namespace Dallanix.Logic.Tests.Jobs
         [Fact]
         public void TheTaxWithheldFromAPurchasePaymentIsCreditedByTheSuppliersGroup()
         {
-            foreach (var group in new[] { Tuple.Create(ContactGroups.Juristic, 121), Tuple.Create(ContactGroups.Personal, 122) })
+            foreach (var group in new[] { Tuple.Create(ContactGroups.Juristic, 121), Tuple.Create(ContactGroups.Personal, 122), Tuple.Create(ContactGroups.Others, 122) })
             {
                 var purchase = Purchase(Supplier("Withheld " + group.Item1, group.Item1), 1000);
 

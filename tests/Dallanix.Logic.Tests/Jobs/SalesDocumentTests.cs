@@ -668,6 +668,21 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
+        public void ACreditNoteRefundedByCardChequeTransferOrCashToAContactOfTheOtherGroupCreditsItsWithholding()
+        {
+            // Each method with the account its refund is credited to (a transfer to no bank account of the company falls back to 11300).
+            foreach (var refund in new[] { Tuple.Create(PaymentMethod.CreditCardPaid, "21610"), Tuple.Create(PaymentMethod.ChequePaid, "21710"), Tuple.Create(PaymentMethod.BankTransfer, "11300"), Tuple.Create(PaymentMethod.Cash, "11100") })
+            {
+                var credit = CreateCreditNote("Other Group " + refund.Item1 + " Customer", ContactGroups.Others);
+                using (var container = _servers.Request())
+                {
+                    Assert.True(container.Resolve<IPayableDocumentService<CreditNote>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = refund.Item1, DateNow = Day.AddDays(4), AmountCollected = 3110, AmountWithheld = 100, ChequeDate = Day, TransferBankAccountId = 0 }, credit.Current.Id));
+                }
+                Assert.Equal(new[] { "Credit 100 21410", "Credit 3110 " + refund.Item2, "Debit 3210 11800" }, Posted(credit.Current.Id, DocumentTypes.CreditNote).Last());
+            }
+        }
+
+        [Fact]
         public void ACreditNoteAndItsRefundReadTheCreditNoteWordingAndItsInvoiceCountsIt()
         {
             var credit = CreateCreditNote("Worded Credit Customer");
