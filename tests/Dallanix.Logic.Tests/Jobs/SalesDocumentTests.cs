@@ -545,19 +545,27 @@ namespace Dallanix.Logic.Tests.Jobs
             return credit;
         }
 
+        /// <summary>
+        /// A member of company 1 with every permission but one: the profile reads one character per module.
+        /// </summary>
+        private void AddMember(string userName, ModulePermissionAdvance withheld)
+        {
+            var permission = new string('1', 100).ToCharArray();
+            permission[(int)withheld] = '0';
+            using (var container = _servers.Request())
+            {
+                var user = new User { UserName = userName, Email = userName, IsActive = 1 };
+                container.Resolve<IDataHandler<User>>().Save(CreateUpdateMode.Create, new[] { user });
+                container.Resolve<IDataHandler<CompanyUser>>().Save(CreateUpdateMode.Create, new[] { new CompanyUser { CompanyId = 1, UserId = user.Id, RoleId = 2, Permission = new string(permission), PackageId = 1, PackageStatus = PackageStatus.WAIT_CONFIRMED } });
+            }
+        }
+
         [Fact]
         public void AMemberWhoMayViewOnlyOwnCreditNotesDoesNotSeeTheOwners()
         {
             var credit = CreateCreditNote("Own Credit Notes Customer");
-            // Every permission but viewing all credit notes: the profile reads one character per module.
-            var permission = new string('1', 100).ToCharArray();
-            permission[(int)ModulePermissionAdvance.CreditNoteViewDoc] = '0';
-            using (var container = _servers.Request())
-            {
-                var user = new User { UserName = "credit.clerk@example.com", Email = "credit.clerk@example.com", IsActive = 1 };
-                container.Resolve<IDataHandler<User>>().Save(CreateUpdateMode.Create, new[] { user });
-                container.Resolve<IDataHandler<CompanyUser>>().Save(CreateUpdateMode.Create, new[] { new CompanyUser { CompanyId = 1, UserId = user.Id, RoleId = 2, Permission = new string(permission), PackageId = 1, PackageStatus = PackageStatus.WAIT_CONFIRMED } });
-            }
+            // Every permission but viewing all credit notes.
+            AddMember("credit.clerk@example.com", ModulePermissionAdvance.CreditNoteViewDoc);
             Func<string, IEnumerable<long>> listed = userName =>
             {
                 using (var container = _servers.Request(userName))
@@ -573,15 +581,8 @@ namespace Dallanix.Logic.Tests.Jobs
         public void AMemberWhoMayNotSeeOtherMembersInvoicesDoesNotSeeTheOwners()
         {
             var invoice = CreateInvoice(CreateCustomer("Own Invoices Customer"));
-            // Every permission but seeing other members' records: the profile reads one character per module.
-            var permission = new string('1', 100).ToCharArray();
-            permission[(int)ModulePermissionAdvance.SEE_OTHER_MEMBER] = '0';
-            using (var container = _servers.Request())
-            {
-                var user = new User { UserName = "invoice.clerk@example.com", Email = "invoice.clerk@example.com", IsActive = 1 };
-                container.Resolve<IDataHandler<User>>().Save(CreateUpdateMode.Create, new[] { user });
-                container.Resolve<IDataHandler<CompanyUser>>().Save(CreateUpdateMode.Create, new[] { new CompanyUser { CompanyId = 1, UserId = user.Id, RoleId = 2, Permission = new string(permission), PackageId = 1, PackageStatus = PackageStatus.WAIT_CONFIRMED } });
-            }
+            // Every permission but seeing other members' records.
+            AddMember("invoice.clerk@example.com", ModulePermissionAdvance.SEE_OTHER_MEMBER);
             Func<string, IEnumerable<long>> listed = userName =>
             {
                 using (var container = _servers.Request(userName))
@@ -632,26 +633,13 @@ namespace Dallanix.Logic.Tests.Jobs
         }
 
         [Fact]
-        public void ACreditNoteRefundedFromPettyCashToAContactOfTheOtherGroupCreditsItsWithholding()
+        public void ACreditNoteRefundedByAnyMethodToAContactOfTheOtherGroupCreditsItsWithholding()
         {
-            var credit = CreateCreditNote("Other Group Petty Cash Customer", ContactGroups.Others);
-            ChartOfAccountTreeResult pettyCash;
+            ChartOfAccountTreeResult pettyCash, channel;
             using (var container = _servers.Request())
             {
                 pettyCash = BankingTests.OpenPettyCash(container, "Withholding desk");
             }
-            using (var container = _servers.Request())
-            {
-                Assert.True(container.Resolve<IPayableDocumentService<CreditNote>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.PettyCash, DateNow = Day.AddDays(4), AmountCollected = 3110, AmountWithheld = 100, PettyCashId = pettyCash.PettyCash.Id }, credit.Current.Id));
-            }
-            Assert.Equal(new[] { "Credit 100 21410", "Credit 3110 " + pettyCash.Code, "Debit 3210 11800" }, Posted(credit.Current.Id, DocumentTypes.CreditNote).Last());
-        }
-
-        [Fact]
-        public void ACreditNoteRefundedThroughAnotherChannelToAContactOfTheOtherGroupCreditsItsWithholding()
-        {
-            var credit = CreateCreditNote("Other Group Channel Customer", ContactGroups.Others);
-            ChartOfAccountTreeResult channel;
             using (var container = _servers.Request())
             {
                 var logic = container.Resolve<Logics.OtherChannelsLogic>();
@@ -660,23 +648,13 @@ namespace Dallanix.Logic.Tests.Jobs
                 coa.Code = logic.GetAvailableChartOfAccountCode(coa.ParentId.Value);
                 channel = logic.CreateChartOfAccount(coa);
             }
-            using (var container = _servers.Request())
-            {
-                Assert.True(container.Resolve<IPayableDocumentService<CreditNote>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = PaymentMethod.OtherChannel, DateNow = Day.AddDays(4), AmountCollected = 3110, AmountWithheld = 100, OtherChannelId = channel.OtherChannels.Id }, credit.Current.Id));
-            }
-            Assert.Equal(new[] { "Credit 100 21410", "Credit 3110 " + channel.Code, "Debit 3210 11800" }, Posted(credit.Current.Id, DocumentTypes.CreditNote).Last());
-        }
-
-        [Fact]
-        public void ACreditNoteRefundedByCardChequeTransferOrCashToAContactOfTheOtherGroupCreditsItsWithholding()
-        {
             // Each method with the account its refund is credited to (a transfer to no bank account of the company falls back to 11300).
-            foreach (var refund in new[] { Tuple.Create(PaymentMethod.CreditCardPaid, "21610"), Tuple.Create(PaymentMethod.ChequePaid, "21710"), Tuple.Create(PaymentMethod.BankTransfer, "11300"), Tuple.Create(PaymentMethod.Cash, "11100") })
+            foreach (var refund in new[] { Tuple.Create(PaymentMethod.PettyCash, pettyCash.Code), Tuple.Create(PaymentMethod.OtherChannel, channel.Code), Tuple.Create(PaymentMethod.CreditCardPaid, "21610"), Tuple.Create(PaymentMethod.ChequePaid, "21710"), Tuple.Create(PaymentMethod.BankTransfer, "11300"), Tuple.Create(PaymentMethod.Cash, "11100") })
             {
                 var credit = CreateCreditNote("Other Group " + refund.Item1 + " Customer", ContactGroups.Others);
                 using (var container = _servers.Request())
                 {
-                    Assert.True(container.Resolve<IPayableDocumentService<CreditNote>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = refund.Item1, DateNow = Day.AddDays(4), AmountCollected = 3110, AmountWithheld = 100, ChequeDate = Day, TransferBankAccountId = 0 }, credit.Current.Id));
+                    Assert.True(container.Resolve<IPayableDocumentService<CreditNote>>().UpdateReceivePayment(new PaymentModel { PaymentMethod = refund.Item1, DateNow = Day.AddDays(4), AmountCollected = 3110, AmountWithheld = 100, ChequeDate = Day, TransferBankAccountId = 0, PettyCashId = pettyCash.PettyCash.Id, OtherChannelId = channel.OtherChannels.Id }, credit.Current.Id));
                 }
                 Assert.Equal(new[] { "Credit 100 21410", "Credit 3110 " + refund.Item2, "Debit 3210 11800" }, Posted(credit.Current.Id, DocumentTypes.CreditNote).Last());
             }
