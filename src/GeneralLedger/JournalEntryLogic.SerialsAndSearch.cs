@@ -270,8 +270,8 @@ namespace Dallanix.Logic.GeneralLedger
 
             // Page defaults to 1 and page size to 20. Paging is applied only when both values are
             // given, and otherwise every matching entry is returned.
-            int page = _searchQuery.CurrentPage.HasValue ? _searchQuery.CurrentPage.Value : 1;
-            int pageSize = _searchQuery.PageSize.HasValue ? _searchQuery.PageSize.Value : 20;
+            int page = _searchQuery?.CurrentPage ?? 1;
+            int pageSize = _searchQuery?.PageSize ?? 20;
 
             var pageList = new SimpleList<JournalEntry>();
             pageList.Query = predicate;
@@ -279,7 +279,7 @@ namespace Dallanix.Logic.GeneralLedger
             pageList.Total = predicate.Count();
             pageList.CurrentPage = page;
 
-            if (_searchQuery.CurrentPage.HasValue && _searchQuery.PageSize.HasValue)
+            if (_searchQuery?.CurrentPage != null && _searchQuery.PageSize.HasValue)
             {
                 pageList.List = predicate.ToPagedList(page, pageSize);
             }

@@ -114,6 +114,8 @@ namespace Dallanix.Logic.Tests.Jobs
 
                 var lines = ((Dallanix.Data.Handlers.BookOfAccountMongoHandler)container.Resolve<Dallanix.Data.Interfaces.IBookOfAccountMongoHandler>()).FindBookOfAccount(1, entry.Id);
                 Assert.Equal(new[] { "Credit 250", "Debit 250" }, lines.Select(l => l.DebitCredit + " " + l.Value.ToString("0.##")).OrderBy(l => l));
+                // Listed without a query, the voucher comes with its two lines.
+                Assert.Equal(2, journals.FindBy(null).List.Single(j => j.Id == entry.Id).BookOfAccounts.Count);
             }
         }
 
