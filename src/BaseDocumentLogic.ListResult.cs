@@ -45,10 +45,9 @@ namespace Dallanix.Logic
             List<Dallanix.Data.DocumentReference> docRefByMe = null;
             if (_queryableDoc != null)
             {
-                // This runs the whole query just to read the type of its first row. An empty query
-                // leaves FirstOrDefault returning null, so the GetDocumentType call needs at least
-                // one row.
-                var docType = _queryableDoc.ToList().FirstOrDefault().GetDocumentType();
+                // The type is read from the query's first row. An empty query has no documents on
+                // the page, so the logic's own type is used.
+                var docType = _queryableDoc.FirstOrDefault()?.GetDocumentType() ?? _documentType;
                 docRefToMe = _documentReferenceService.GetRefDocs(DocumentIds.ToArray(), docType).ToList().ToTokenInputJson().ToList();
                 docRefByMe = _documentReferenceService.GetDocs(DocumentIds.ToArray(), docType).ToList().ToTokenInputJson().ToList();
             }

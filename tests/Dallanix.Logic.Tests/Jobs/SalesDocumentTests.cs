@@ -97,6 +97,9 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Equal(3210m, ((DocumentResult)row).Total);
                 Assert.False(first.Current.IsDelete);
                 Assert.NotEqual(row.DocumentSerial, listed.Single(d => d.RecordId == second.Current.Id).DocumentSerial);
+                // Narrowed to a document that isn't there, the list is empty.
+                var entities = (InvoicingEntities)container.Resolve<IDocumentDataHandler<Quotation>>().Context();
+                Assert.Empty(logic.FindResultBy(new DocumentQuery { CurrentPage = 1, PageSize = 100 }, entities.Quotation.Where(q => q.Id == 0)).List);
                 var detail = container.Resolve<IMongoDataHandler<MongoDocument, IMongoDBContext>>().FindDocument(new ObjectId(first.Current.DocumentId));
                 Assert.Equal(row.DocumentSerial, detail.DocumentSerial);
                 Assert.Equal("Consulting", detail.ProductItems.Single().Name);
@@ -926,5 +929,6 @@ namespace Dallanix.Logic.Tests.Jobs
             }
             Assert.Equal(new[] { "Credit 210 21200", "Credit 3000 41100", "Debit 3210 11810" }, Posted(invoice.Current.Id, DocumentTypes.Invoice).Single());
         }
+
     }
 }
