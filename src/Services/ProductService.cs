@@ -289,7 +289,7 @@ namespace Dallanix.Logic.Services
                 });
 
                 result.List = productResult;
-                result.Total = productResult.Count;
+                result.Total = productListview.Total;
                 result.IsDB = true;
             }
            

@@ -77,6 +77,12 @@ namespace Dallanix.Logic.Tests.Jobs
 
                 Assert.Equal("SKU-FIND", found.Code);
                 Assert.Equal(250m, found.SellPrice);
+
+                // A search over more products than a page holds counts them all.
+                products.CreateUpdate(CreateUpdateMode.Add, new ProductList { Type = ProductTypes.Service, ProductCode = "SKU-FIND-2", Name = "Found again" }, null);
+                var page = products.Search("Found", new SimpleQuery { CurrentPage = 1, PageSize = 1 });
+                Assert.Single(page.List);
+                Assert.Equal(2, page.Total);
             }
         }
 
@@ -226,6 +232,7 @@ namespace Dallanix.Logic.Tests.Jobs
                 var card = products.GetStockCard(new List<long> { product.Id });
                 Assert.Equal(new[] { InventoryType.BroughtForward, InventoryType.AdjustmentIn }, card.Select(c => c.InventoryType));
                 Assert.Equal(7m, card.Last().Remaining);
+
             }
         }
 
