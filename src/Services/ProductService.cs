@@ -756,12 +756,13 @@ namespace Dallanix.Logic.Services
 
             if (source.Count() == 0) return items;
 
-            var last = source.Last();
+            var last = source.GroupBy(s => s.ProductId).ToDictionary(g => g.Key, g => g.Last());
             decimal remaining = decimal.Zero;
 
             foreach (var evt in source)
             {
                 string unitName = String.Empty;
+                remaining = items.LastOrDefault(i => i.ProductId == evt.ProductId)?.Remaining ?? decimal.Zero;
 
                 switch (evt.Type)
                 {
@@ -782,7 +783,7 @@ namespace Dallanix.Logic.Services
 
                 items.Add(new StockCard
                 {
-                    ProductId = productIds.First(),
+                    ProductId = evt.ProductId,
                     InventoryId = evt.Id,
                     InventoryType = evt.Type,
                     DocumentId = evt.DocumentId,
@@ -794,7 +795,7 @@ namespace Dallanix.Logic.Services
                     UnitName = unitName,
                     Total = evt.Quantity * evt.UnitPrice,
                     Remaining = remaining,
-                    AllowDelete = evt.Equals(last) && (evt.Type == InventoryType.AdjustmentIn || evt.Type == InventoryType.ExportReturn || evt.Type == InventoryType.PurchaseReturned)
+                    AllowDelete = evt.Equals(last[evt.ProductId]) && (evt.Type == InventoryType.AdjustmentIn || evt.Type == InventoryType.ExportReturn || evt.Type == InventoryType.PurchaseReturned)
                 });
             }
 

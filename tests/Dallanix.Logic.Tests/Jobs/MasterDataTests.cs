@@ -233,6 +233,12 @@ namespace Dallanix.Logic.Tests.Jobs
                 Assert.Equal(new[] { InventoryType.BroughtForward, InventoryType.AdjustmentIn }, card.Select(c => c.InventoryType));
                 Assert.Equal(7m, card.Last().Remaining);
 
+                // The cards of two products, asked together, keep each product's own rows and balance.
+                var other = products.CreateUpdate(CreateUpdateMode.Add, new ProductList { Type = ProductTypes.Stock, ProductCode = "SKU-SQL-BF-2", Name = "Stock opened too" }, null);
+                products.AddInventoryBroughtFoward(other.Id, new DateTime(2024, 1, 15), 20, 3);
+                products.AddInventoryAdjustIn(other.Id, new DateTime(2024, 1, 20), 20, 1);
+                var both = products.GetStockCard(new List<long> { product.Id, other.Id });
+                Assert.Equal(new[] { $"{product.Id} 5 False", $"{other.Id} 3 False", $"{other.Id} 4 True", $"{product.Id} 7 True" }, both.Select(c => $"{c.ProductId} {c.Remaining:0.##} {c.AllowDelete}"));
             }
         }
 
