@@ -460,10 +460,10 @@ namespace Dallanix.Logic.Services
                         {
                             item.Id = newProduct.Id;
                             item.UnitAmount = 1;
-                            item.SellChartOfAccountId = newProduct.SellChartOfAccountId.Value;
+                            item.SellChartOfAccountId = newProduct.SellChartOfAccountId ?? 0;
                             item.OriginalPrice = newProduct.UnitPrice ?? 0;
                             item.OriginalPriceWithVat = newProduct.UnitPriceWithVat ?? 0;
-                            item.Type = ProductTypes.Service;
+                            item.Type = newProduct.Type;
                         }
                         else
                         {
@@ -527,12 +527,11 @@ namespace Dallanix.Logic.Services
                                         model.SellChartOfAccountId = serviceCoa?.Id;
                                         break;
                                     case ProductTypes.Noninventory:
+                                    case ProductTypes.Pack:
                                         var buySellCoa = new List<int> { (int)SystemCode.SalesRevenue, (int)SystemCode.CostOfSalesCogs };
                                         var coasResult = _chartOfAccountHandler.FindList(c => c.CompanyId == _currentProfile.Company.Id && c.IsFolder == false && c.IsDelete == false && buySellCoa.Contains(c.SystemChartOfAccount.SystemCode), c => c.SystemChartOfAccount).ToList();
                                         model.SellChartOfAccountId = coasResult.Where(c => c.SystemChartOfAccount.SystemCode == (int)SystemCode.SalesRevenue).Select(s => s.Id).FirstOrDefault();
                                         model.BuyChartOfAccountId = coasResult.Where(c => c.SystemChartOfAccount.SystemCode == (int)SystemCode.CostOfSalesCogs).Select(s => s.Id).FirstOrDefault();
-                                        break;
-                                    case ProductTypes.Pack:
                                         break;
                                     case ProductTypes.Stock:
                                         throw new Exception("Create inline product stock not support");
@@ -554,10 +553,10 @@ namespace Dallanix.Logic.Services
 
                                 item.Id = result.Id;
                                 item.UnitAmount = 1;
-                                item.SellChartOfAccountId = result.SellChartOfAccountId.Value;
+                                item.SellChartOfAccountId = result.SellChartOfAccountId ?? 0;
                                 item.OriginalPrice = pricePerUnit;
                                 item.OriginalPriceWithVat = sellingPriceWithVat ?? 0;
-                                item.Type = ProductTypes.Service;
+                                item.Type = result.Type;
                                 newProduct = result;
                             }
                             else
@@ -649,7 +648,7 @@ namespace Dallanix.Logic.Services
                              {
                                  if (item.Id == pro.Id)
                                  {
-                                     item.SellChartOfAccountId = pro.SellChartOfAccountId.Value;
+                                     item.SellChartOfAccountId = pro.SellChartOfAccountId ?? 0;
                                  }
                              });
                          });
@@ -684,7 +683,7 @@ namespace Dallanix.Logic.Services
                             {
                                 if (item.Id == pro.Id)
                                 {
-                                    item.BuyChartOfAccountId = pro.BuyChartOfAccountId.Value;
+                                    item.BuyChartOfAccountId = pro.BuyChartOfAccountId ?? 0;
                                 }
                             });
                         });

@@ -930,5 +930,47 @@ namespace Dallanix.Logic.Tests.Jobs
             Assert.Equal(new[] { "Credit 210 21200", "Credit 3000 41100", "Debit 3210 11810" }, Posted(invoice.Current.Id, DocumentTypes.Invoice).Single());
         }
 
+        [Fact]
+        public void APackTypedOnAnInvoiceOfARestoredCompanyStaysAPackAndIsPostedAlsoOnceTheCompanyKeepsItsOwnBooks()
+        {
+            var contactId = CreateCustomer("Restored Company Customer");
+            using (var container = _servers.Request())
+            {
+                // A company restored to the old product keeps no books of its own (MigrateHelper.RestoreData).
+                var company = container.Resolve<ICurrentProfile>().Company;
+                company.IsAdvance = false;
+                container.Resolve<IDataHandler<Company>>().Save(CreateUpdateMode.Modify, company);
+            }
+            var typed = Model(new Invoice { Status = InvoiceStatus.WaitingForPayment }, contactId, "Gift basket");
+            typed.CurrentJson.ProductItems.Single().Type = ProductTypes.Pack;
+            long hamper;
+            try
+            {
+                using (var container = _servers.Request())
+                {
+                    Assert.True(container.Resolve<InvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, typed));
+                    hamper = container.Resolve<IProductService>().CreateUpdate(CreateUpdateMode.Add, new ProductList { Type = ProductTypes.Pack, ProductCode = "SKU-HAMPER", Name = "Hamper" }, null).Id;
+                }
+            }
+            finally
+            {
+                using (var container = _servers.Request())
+                {
+                    // Its first migration task makes it keep its own books again.
+                    container.Resolve<MigrateHelper>().AddMigrationTask(MigrationTypes.Products);
+                }
+            }
+            Assert.Equal(ProductTypes.Pack, typed.CurrentJson.ProductItems.Single().Type);
+            Assert.Equal(new[] { "Credit 210 21200", "Credit 3000 41100", "Debit 3210 11810" }, Posted(typed.Current.Id, DocumentTypes.Invoice).Single());
+
+            // The pack stored then, with no sales account, is sold as a service.
+            var stored = Model(new Invoice { Status = InvoiceStatus.WaitingForPayment }, contactId, "Hamper");
+            stored.CurrentJson.ProductItems.Single().Id = hamper;
+            using (var container = _servers.Request())
+            {
+                Assert.True(container.Resolve<InvoiceLogic>().CreateUpdate(CreateUpdateMode.Create, stored));
+            }
+            Assert.Equal(new[] { "Credit 210 21200", "Credit 3000 42100", "Debit 3210 11810" }, Posted(stored.Current.Id, DocumentTypes.Invoice).Single());
+        }
     }
 }
